@@ -1,0 +1,6 @@
+using ELLEDEX.DataConditions;
+
+namespace ELLEDEX.Encounter.DataConditions {
+    public class EncounterDataConditionList : GenericDataConditionList<IEncounterDataCondition, Encounter> {
+    }
+}

@@ -1,0 +1,79 @@
+using ELLEDEX.AbilityEffects;
+using ELLEDEX.DataConditions.GenericDataConditionComparers;
+using ELLEDEX.Entities.DataConditions;
+using ELLEDEX.Entities.SubComponents;
+
+namespace ELLEDEX.Entities
+{
+    /// <summary>
+    /// Checks whether one AI ability, chosen by index, is off cooldown.
+    /// </summary>
+    public class AIAgentAbilityReady : EntityDataConditionBase<IsComparer, int>
+    {
+        EntityAIAgent m_aiAgent;
+
+        #region Evaluate Condition
+        public override EffectBlockMessageData GetScrollingErrorTextData(EffectApplicationCondition _eApplicationCondition)
+        {
+            EffectBlockMessageData defaultData = new EffectBlockMessageData();
+
+            return defaultData;
+        }
+
+        protected override bool bGetConditionMetStateInternal(Entity _checkTarget, Entity _checkSource = null)
+        {
+            // The agent is cached on first success and reused for later targets, even if a
+            // different entity is checked.
+            if (m_aiAgent == null && !_checkTarget.bTryGetSubComponent<EntityAIAgent>(out m_aiAgent))
+            {
+                return false;
+            }
+
+            bool bAbilityReady = m_aiAgent.AgentCooldowns.bIsAbilityReady(m_eTCompareValue);
+
+            if (m_eTComparer == IsComparer.Is)
+            {
+                return bAbilityReady;
+            }
+            else if (m_eTComparer == IsComparer.IsNot)
+            {
+                return !bAbilityReady;
+            }
+
+            return false;
+        }
+        #endregion
+
+        #region Event Listener Handling
+        protected override void StartEventListener()
+        {
+            if (!m_eventListenerTarget.bTryGetSubComponent<EntityAIAgent>(out EntityAIAgent aiAgent)) return;
+            // Only cooldown completion triggers re-evaluation; an ability entering cooldown does
+            // not.
+            aiAgent.m_onAbilityFinishedCooldownEvent += OnAbilityFinishedCooldown;
+        }
+
+        void OnAbilityFinishedCooldown(int _iAbilityIndex) {
+            // Ignores other abilities finishing their cooldown.
+            if(_iAbilityIndex != m_eTCompareValue)
+            {
+                return;
+            }
+
+            UpdateEventBasedConditionMetState();
+        }
+
+        protected override void StopEventListener()
+        {
+            // Unsubscribes from the cached agent, which may not be the one subscribed to in the
+            // start method.
+            if(m_aiAgent == null)
+            {
+                return;
+            }
+
+            m_aiAgent.m_onAbilityFinishedCooldownEvent -= OnAbilityFinishedCooldown;
+        }
+        #endregion
+    }
+}

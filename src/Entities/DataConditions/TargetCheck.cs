@@ -1,0 +1,6 @@
+namespace ELLEDEX.Entities.DataConditions {
+    public enum TargetCheck {
+        Owner,
+        Target
+    }
+}

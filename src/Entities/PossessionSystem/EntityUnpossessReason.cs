@@ -1,0 +1,9 @@
+namespace ELLEDEX.Entities.PossessionSystem {
+    public enum EntityUnpossessReason {
+        PossessOtherEntity,
+        EntityDestroyed,
+        EntityInanimate,
+        SpecialEffect,
+        PossessSpell,
+    }
+}

@@ -1,0 +1,16 @@
+using ELLEDEX.PlayerProgression;
+using UnityEngine;
+
+namespace ELLEDEX.GenericGameEvents
+{
+    public class LockProgressionMilestoneGameEvent : GenericGameEventBase
+    {
+        [SerializeField]
+        private ProgressionMilestoneBase_SO m_progressionMilestone = null;
+
+        public override void OnActivation(GameObject _goInteractor, GameObject _goEventOwner = null)
+        {
+            ProgressionSaveData.bRemoveProgressionMilestone(m_progressionMilestone);
+        }
+    }
+}

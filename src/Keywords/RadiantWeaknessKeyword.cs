@@ -1,0 +1,12 @@
+using ELLEDEX.Entities;
+using ELLEDEX.Entities.SubComponents.Damage;
+using UnityEngine;
+
+namespace ELLEDEX.Keywords
+{
+    /// <summary>
+    /// A scriptable object defining a Radiant weakness keyword.
+    /// </summary>
+    [CreateAssetMenu(fileName = "RadiantWeaknessKeyword", menuName = "Entities/Keywords/Weaknesses/Radiant")]
+    public class RadiantWeaknessKeyword : DamageModifierKeywordBase { }
+}
