@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using AbilityEffects;
 using System.Linq;
-using Utility.Unity.Gizmos;
+using WelroRix.Unity.Gizmos;
 using CustomPrimitiveColliders;
 using ELLEDEX.EntityAbilities.Projectiles;
 using ELLEDEX.Entities.Props;

@@ -8,7 +8,7 @@ using WelroRix.Unity;
 using WelroRix.Unity.EventManager;
 using WelroRix.Unity.Extensions;
 using ELLEDEX.AbilityStateMachine;
-using MM.Audio;
+using ELLEDEX.Audio;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.Effects;
 using ELLEDEX.Entities.SubComponents;

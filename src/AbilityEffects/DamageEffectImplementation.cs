@@ -1,4 +1,4 @@
-using ELLEDEX.Entities.SubComponents.Damage;
+using static ELLEDEX.Entities.SubComponents.Damage;
 using ELLEDEX.Keywords;
 using UnityEngine;
 

@@ -3,6 +3,7 @@ namespace ELLEDEX.AbilityEffects
     using Entities;
 
     using AbilityArea;
+    using GameConstants;
 
 /// <summary>
 /// This is a class for defining Ability Effect Recipes.  Working Implementation data should reside in the implmentation classes which derive from these

@@ -1,5 +1,5 @@
 using ELLEDEX.Entities;
-using ELLEDEX.Entities.SubComponents.EntityHealth;
+using static ELLEDEX.Entities.SubComponents.EntityHealth;
 using UnityEngine;
 
 namespace ELLEDEX.AbilityEffects

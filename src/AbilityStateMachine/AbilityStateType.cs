@@ -9,6 +9,7 @@ namespace ELLEDEX.AbilityStateMachine {
         Continuous,
         SingleActivation,
         Recovery,
-        Powercharge
+        Powercharge,
+        Aim
     }
 }

@@ -1,5 +1,5 @@
 using ELLEDEX.Entities.SubComponents;
-using ELLEDEX.Projectile;
+using ELLEDEX.EntityAbilities.Projectiles;
 using UnityEngine;
 
 namespace ELLEDEX.AbilityStateMachine {

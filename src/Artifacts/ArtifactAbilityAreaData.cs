@@ -5,7 +5,7 @@ using ELLEDEX.AbilityArea;
 using ELLEDEX.Audio;
 using ELLEDEX.EntityAbilities;
 using ELLEDEX.Entities;
-using ELLEDEX.Entities.EntityDataEnums;
+using static ELLEDEX.Entities.EntityDataEnums;
 using Sirenix.OdinInspector;
 using UnityEngine;
 

@@ -19,7 +19,7 @@ using ELLEDEX.GameConstants;
 using ELLEDEX.PlayerProgression;
 using ELLEDEX.AbilityArea;
 using ELLEDEX.Shop;
-using MM.StatTrackingSystem;
+using ELLEDEX.StatTrackingSystem;
 using ELLEDEX.DropFramework;
 using MM.UI;
 

@@ -7,10 +7,10 @@ using WelroRix.Unity.OdinInspector;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.GameConstants;
-using MM.GameState;
+using ELLEDEX.GameState;
 using ELLEDEX.Interactables;
 using ELLEDEX.LineOfSight;
-using MM.SceneManagement;
+using ELLEDEX.SceneManagement;
 using ELLEDEX.World;
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -182,7 +182,7 @@ namespace ELLEDEX.DropFramework
         /// </summary>
         private void TryRegisterSceneDependantBehaviour()
         {
-            if (GameStateManager.eGameState != GameStateManager.GameState.Mission)
+            if (GameStateManager.eGameState != GameStateManager.GameState.Dungeon)
             {
                 return;
             }
@@ -192,7 +192,7 @@ namespace ELLEDEX.DropFramework
 
         private void TryUnregisterSceneDependantBehaviour()
         {
-            if (GameStateManager.eGameState != GameStateManager.GameState.Mission)
+            if (GameStateManager.eGameState != GameStateManager.GameState.Dungeon)
             {
                 return;
             }

@@ -3,7 +3,7 @@ using WelroRix.Singletons;
 using ELLEDEX.AbilityArea;
 using ELLEDEX.AbilityStateMachine;
 using ELLEDEX.Entities;
-using ELLEDEX.Entities.EntityDataEnums;
+using static ELLEDEX.Entities.EntityDataEnums;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.EntityAbilities;
 using ELLEDEX.EntityAbilities.Projectiles;

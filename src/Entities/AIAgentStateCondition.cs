@@ -1,5 +1,5 @@
 using ELLEDEX.AbilityEffects;
-using ELLEDEX.AI.Behaviors.AIAction;
+using static ELLEDEX.AI.Behaviors.AIAction;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Entities.SubComponents;

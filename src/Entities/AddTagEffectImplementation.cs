@@ -1,5 +1,6 @@
 using ELLEDEX.Entities.Effects;
 using UnityEngine;
+using EffectGroup = ELLEDEX.Entities.Effects.EffectGroup;
 
 namespace ELLEDEX.Entities
 {

@@ -1,9 +1,10 @@
 using ELLEDEX.AbilityEffects;
-using ELLEDEX.AI.Behaviors.AIAction;
+using static ELLEDEX.AI.Behaviors.AIAction;
 using ELLEDEX.DataConditions;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using ELLEDEX.Entities.SubComponents;
 using UnityEngine;
+using ELLEDEX.Entities.DataConditions;
 
 
 namespace ELLEDEX.Entities

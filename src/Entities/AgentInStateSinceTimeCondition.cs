@@ -1,9 +1,10 @@
-using ELLEDEX.AI.Behaviors.AIAction;
+using static ELLEDEX.AI.Behaviors.AIAction;
 using ELLEDEX.AbilityEffects;
 using ELLEDEX.DataConditions;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using ELLEDEX.Entities.SubComponents;
 using UnityEngine;
+using ELLEDEX.Entities.DataConditions;
 
 
 namespace ELLEDEX.Entities
@@ -29,13 +30,13 @@ namespace ELLEDEX.Entities
             if (m_aiAgent != null && m_eTCompareValue.HasFlag(m_aiAgent.AIAgentStateMachine.CurrentState.eGetStateType()))
             {
                 // GreaterThan is inclusive; at exactly m_fTimeInState it is met.
-                if (m_eTComparer == NumericComparer.GreaterThan)
+                if (m_eTComparer == NumericComparer.Greater)
                     return Time.time - m_aiAgent.fStateEnterTime >= m_fTimeInState;
 
-                else if (m_eTComparer == NumericComparer.EqualTo)
+                else if (m_eTComparer == NumericComparer.Equal)
                     return Time.time - m_aiAgent.fStateEnterTime == m_fTimeInState;
 
-                else if(m_eTComparer == NumericComparer.LessThan)
+                else if(m_eTComparer == NumericComparer.Smaller)
                     return Time.time - m_aiAgent.fStateEnterTime <= m_fTimeInState;
             }
             

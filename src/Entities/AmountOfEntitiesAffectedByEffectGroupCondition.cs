@@ -36,15 +36,15 @@ namespace ELLEDEX.Entities
             switch (m_eTComparer)
             {
                 // Only the three listed comparers are handled; any other value throws.
-                case NumericComparer.LessOrNotSet:
+                case NumericComparer.Smaller:
                     bResult = EntityEffectHandler.iGetAffectedEntitiesOfEffectGroup(m_effectGroupSO) < m_eTCompareValue;
                     break;
 
-                case NumericComparer.EqualOrNotSet:
+                case NumericComparer.Equal:
                     bResult = EntityEffectHandler.iGetAffectedEntitiesOfEffectGroup(m_effectGroupSO) == m_eTCompareValue;
                     break;
 
-                case NumericComparer.GreaterOrNotSet:
+                case NumericComparer.Greater:
                     bResult = EntityEffectHandler.iGetAffectedEntitiesOfEffectGroup(m_effectGroupSO) > m_eTCompareValue;
                     break;
 

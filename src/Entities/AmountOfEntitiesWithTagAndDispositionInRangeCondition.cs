@@ -1,7 +1,7 @@
 namespace ELLEDEX.Entities
 {
     using DataConditions;
-    using DataConditions.GenericDataConditionComparers;
+    using ELLEDEX.DataConditions.GenericDataConditionComparers;
     using EntityAffiliations;
     using SubComponents;
     using UnityEngine;
@@ -58,7 +58,7 @@ namespace ELLEDEX.Entities
             // An unknown comparer always yields false, whatever the count.
             return m_eTComparer switch
             {
-                NumericComparer.Less => _iEntityAmount < m_eTCompareValue,
+                NumericComparer.Smaller => _iEntityAmount < m_eTCompareValue,
                 NumericComparer.Equal => _iEntityAmount == m_eTCompareValue,
                 NumericComparer.Greater => _iEntityAmount > m_eTCompareValue,
                 _ => false,

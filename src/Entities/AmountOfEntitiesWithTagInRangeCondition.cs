@@ -1,7 +1,7 @@
 namespace ELLEDEX.Entities
 {
     using DataConditions;
-    using DataConditions.GenericDataConditionComparers;
+    using ELLEDEX.DataConditions.GenericDataConditionComparers;
     using SubComponents;
     using UnityEngine;
 
@@ -40,7 +40,7 @@ namespace ELLEDEX.Entities
             // fail. An unknown comparer always fails.
             return m_eTComparer switch
             {
-                NumericComparer.Less => _iEntityAmount < m_eTCompareValue,
+                NumericComparer.Smaller => _iEntityAmount < m_eTCompareValue,
                 NumericComparer.Equal => _iEntityAmount == m_eTCompareValue,
                 NumericComparer.Greater => _iEntityAmount > m_eTCompareValue,
                 _ => false,

@@ -52,11 +52,11 @@ namespace ELLEDEX.Entities
         {
             switch (_eComparerValue)
             {
-                case ELLEDEX.DataConditions.GenericDataConditionComparers.NumericComparer.Lower:
+                case ELLEDEX.DataConditions.GenericDataConditionComparers.NumericComparer.Smaller:
                     return _eApplicationCondition == EffectApplicationCondition.DontApply ? m_strLowerTrue : m_strLowerFalse;
-                case ELLEDEX.DataConditions.GenericDataConditionComparers.NumericComparer.Exact:
+                case ELLEDEX.DataConditions.GenericDataConditionComparers.NumericComparer.Equal:
                     return _eApplicationCondition == EffectApplicationCondition.DontApply ? m_strExactTrue : m_strExactFalse;
-                case ELLEDEX.DataConditions.GenericDataConditionComparers.NumericComparer.Higher:
+                case ELLEDEX.DataConditions.GenericDataConditionComparers.NumericComparer.Greater:
                     return _eApplicationCondition == EffectApplicationCondition.DontApply ? m_strHigherTrue : m_strHigherFalse;
                 default:
                     return string.Empty;

@@ -2,7 +2,7 @@ using ELLEDEX.AbilityEffects;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Entities.Effects.EffectGroup;
-using ELLEDEX.Entities.Effects.EntityEffectDataEnums;
+using ELLEDEX.Entities.Effects;
 using ELLEDEX.Entities.SubComponents;
 using UnityEngine;
 

@@ -13,7 +13,7 @@ using ELLEDEX.Entities.Effects;
 using ELLEDEX.Entities.Effects.EffectGroup;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.SubComponents;
-using ELLEDEX.Entities.SubComponents.Damage;
+using static ELLEDEX.Entities.SubComponents.Damage;
 using ELLEDEX.Entities.Visuals;
 using ELLEDEX.EntityAbilities;
 using ELLEDEX.GameConstants;
@@ -1876,10 +1876,10 @@ namespace ELLEDEX.Entities
         {
             switch (DataSheet.eEntityType)
             {
-                case EntityDataSheet.EntityType.Normal:
+                case EntityDataEnums.EntityType.CoreEntity:
                     MonoBehaviourSingleton<UnityEventManager<EntityEvent>>.Instance.TriggerEvent(new CoreEntityOnScreenChangedEvent(this, _bIsOnScreen));
                     break;
-                case EntityDataSheet.EntityType.Static:
+                case EntityDataEnums.EntityType.StaticEntity:
                     break;
                 default:
                     break;

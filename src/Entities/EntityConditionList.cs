@@ -421,14 +421,14 @@ namespace ELLEDEX.Entities
         {
             switch (m_eTComparer)
             {
-                case NumericComparer.Lower:
+                case NumericComparer.Smaller:
                     // The limit is squared to match the squared distance. A limit of 3 compares
                     // against 9, so targets closer than 3 units pass Lower.
                     return _fDistanceToTarget < m_eTCompareValue * m_eTCompareValue;
-                case NumericComparer.Exact:
+                case NumericComparer.Equal:
                     // Exact float equality on squared distances rarely holds for moving entities.
                     return _fDistanceToTarget == m_eTCompareValue * m_eTCompareValue;
-                case NumericComparer.Higher:
+                case NumericComparer.Greater:
                     return _fDistanceToTarget > m_eTCompareValue * m_eTCompareValue;
                 default:
                     return false;
@@ -551,9 +551,9 @@ namespace ELLEDEX.Entities
         {
             switch (m_eTComparer)
             {
-                case NumericComparer.Lower: return _iEntityAmount < m_eTCompareValue;
-                case NumericComparer.Exact: return _iEntityAmount == m_eTCompareValue;
-                case NumericComparer.Higher: return _iEntityAmount > m_eTCompareValue;
+                case NumericComparer.Smaller: return _iEntityAmount < m_eTCompareValue;
+                case NumericComparer.Equal: return _iEntityAmount == m_eTCompareValue;
+                case NumericComparer.Greater: return _iEntityAmount > m_eTCompareValue;
                 default: return false;
             }
         }

@@ -1,7 +1,7 @@
 namespace ELLEDEX.Entities
 {
     using DataConditions;
-    using DataConditions.GenericDataConditionComparers;
+    using ELLEDEX.DataConditions.GenericDataConditionComparers;
     using EventSystem;
     using WelroRix.Singletons;
     using WelroRix.Unity.EventManager;

@@ -3,10 +3,11 @@ using WelroRix.Unity.EventManager;
 using ELLEDEX.AbilityArea;
 using ELLEDEX.AbilityEffects;
 using ELLEDEX.Entities.SubComponents;
-using ELLEDEX.Entities.SubComponents.Damage;
+using static ELLEDEX.Entities.SubComponents.Damage;
 using ELLEDEX.Keywords;
 using System.Collections.Generic;
 using UnityEngine;
+using ELLEDEX.GameConstants;
 
 namespace ELLEDEX.Entities
 {

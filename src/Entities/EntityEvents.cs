@@ -2,10 +2,11 @@ using WelroRix.Unity.EventManager;
 using ELLEDEX.AbilityEffects;
 using ELLEDEX.Entities.Effects;
 using ELLEDEX.Entities.SubComponents;
-using ELLEDEX.Entities.SubComponents.Damage;
+using static ELLEDEX.Entities.SubComponents.Damage;
 using ELLEDEX.Keywords;
 using System.Collections.Generic;
 using UnityEngine;
+using ELLEDEX.GameConstants;
 
 namespace ELLEDEX.Entities
 {

@@ -19,7 +19,7 @@ using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.PlayerProgression;
 using ELLEDEX.Keywords;
 using ELLEDEX.Entities.Visuals;
-using MM.GameState;
+using ELLEDEX.GameState;
 using LB_LoadingScreen;
 using ELLEDEX.EntityAffiliations;
 using UnityEngine.Assertions;

@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using ELLEDEX.Artifacts;
 using ELLEDEX.Entities.PossessionSystem;
+using GenericDataConditionComparers = ELLEDEX.DataConditions.GenericDataConditionComparers;
 
 namespace ELLEDEX.Entities
 {

@@ -3,7 +3,7 @@ using WelroRix.Singletons;
 using ELLEDEX.EntityAbilities.Spells;
 using ELLEDEX.EntityStatSystem;
 using ELLEDEX.PlayerProgression;
-using MM.SaveLoad;
+using ELLEDEX.SaveLoad;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using WelroRix.Unity.EventManager;
-using MM.Audio;
+using ELLEDEX.Audio;
 using ELLEDEX.GameConstants;
 
 namespace ELLEDEX.Entities

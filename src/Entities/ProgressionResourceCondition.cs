@@ -41,13 +41,13 @@ namespace ELLEDEX.Entities
 
             switch (m_eTComparer)
             {
-                case NumericComparer.LessThan:
+                case NumericComparer.Smaller:
                     // The comparisons are strict. With a value of 100, LessThan passes at 99 and
                     // GreaterThan passes at 101, but neither passes at 100.
                     return iGetPlayerResourceAmount(_playerController) < m_eTCompareValue;
                 case NumericComparer.Equal:
                     return iGetPlayerResourceAmount(_playerController) == m_eTCompareValue;
-                case NumericComparer.GreaterThan:
+                case NumericComparer.Greater:
                     return iGetPlayerResourceAmount(_playerController) > m_eTCompareValue;
                 default:
                     throw new NotImplementedException();

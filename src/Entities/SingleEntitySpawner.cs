@@ -16,6 +16,7 @@ using ELLEDEX.Keywords;
 using ELLEDEX.SceneManagement;
 using UnityEngine;
 using UnityEngine.Scripting.APIUpdating;
+using EffectGroup = ELLEDEX.Entities.Effects.EffectGroup;
 
 namespace ELLEDEX.Entities
 {

@@ -1,7 +1,7 @@
 namespace ELLEDEX.Entities
 {
     using DataConditions;
-    using DataConditions.GenericDataConditionComparers;
+    using ELLEDEX.DataConditions.GenericDataConditionComparers;
     using SubComponents;
 
     /// <summary>

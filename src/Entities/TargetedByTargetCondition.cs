@@ -1,7 +1,7 @@
 namespace ELLEDEX.Entities
 {
     using DataConditions;
-    using DataConditions.GenericDataConditionComparers;
+    using ELLEDEX.DataConditions.GenericDataConditionComparers;
 
     /// <summary>
     /// Checks whether the target's cursor is snapped onto the owner. When no owner is given, it

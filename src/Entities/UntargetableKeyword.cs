@@ -1,7 +1,7 @@
 using System;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;
-using ELLEDEX.Entities.SubComponents.Damage;
+using static ELLEDEX.Entities.SubComponents.Damage;
 using ELLEDEX.Keywords;
 using UnityEngine;
 

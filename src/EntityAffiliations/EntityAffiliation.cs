@@ -1,5 +1,5 @@
 using ELLEDEX.Entities;
-using ELLEDEX.Entities.EntityDataEnums;
+using static ELLEDEX.Entities.EntityDataEnums;
 using WelroRix.Maths;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;

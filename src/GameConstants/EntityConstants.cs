@@ -1,6 +1,6 @@
 using WelroRix.Unity;
 using ELLEDEX.Entities;
-using ELLEDEX.Entities.EntityDataEnums;
+using static ELLEDEX.Entities.EntityDataEnums;
 using ELLEDEX.Entities.Effects.EffectGroup;
 using ELLEDEX.Entities.SubComponents;
 using UnityEngine;

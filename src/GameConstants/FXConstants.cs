@@ -1,5 +1,5 @@
 using LB_ObjectPooling.Unity.AutoRecycleComponents;
-using MM.Audio;
+using ELLEDEX.Audio;
 using UnityEngine;
 
 namespace ELLEDEX.GameConstants

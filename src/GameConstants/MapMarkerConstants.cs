@@ -1,6 +1,6 @@
 using System;
 
-using MM.Database;
+using ELLEDEX.Database;
 using ELLEDEX.PlayerProgression;
 using ELLEDEX.World;
 

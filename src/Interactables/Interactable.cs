@@ -6,8 +6,8 @@ using WelroRix.Unity;
 using WelroRix.Unity.Extensions;
 using WelroRix.Unity.OdinInspector;
 using ELLEDEX.AbilityEffects;
-using MM.Audio;
-using MM.DataConditions;
+using ELLEDEX.Audio;
+using ELLEDEX.DataConditions;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Entities.SubComponents;
@@ -774,7 +774,7 @@ namespace ELLEDEX.Interactables
             // CheckType.One: the first remote to become active (count goes above 0) starts this
             // one if it is inactive; the last to deactivate (count back to 0) starts it again
             // while active, which the state machine takes as the toggle back.
-            if (m_eCheckType == CheckType.One) //if any interactable is set to active, this one should be active
+            if (m_eCheckType == CheckType.OR) //if any interactable is set to active, this one should be active
             {
                 if (m_iRemoteCount > 0)
                 {

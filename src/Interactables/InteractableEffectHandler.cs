@@ -7,7 +7,7 @@ namespace ELLEDEX.Interactables
     using GameConstants;
     using WelroRix.Singletons;
     using ELLEDEX.Audio;
-    using ELLEDEX.Entities.SubComponents.Collision;
+    using static EntityCollisionManager;
     using ELLEDEX.Interactables.DataConditions;
     using System;
     using System.Collections.Generic;
@@ -15,7 +15,7 @@ namespace ELLEDEX.Interactables
     using Entities.SubComponents;
     using WelroRix.Unity.OdinInspector;
     using AbilityEffects;
-    using Entities.SubComponents.Damage;
+    using static Entities.SubComponents.Damage;
     using AbilityArea;
 
     /// <summary>

@@ -1,6 +1,7 @@
 using UnityEngine;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;
+using ELLEDEX.GameConstants;
 
 namespace ELLEDEX.Keywords
 {

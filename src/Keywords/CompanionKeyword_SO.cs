@@ -2,7 +2,7 @@ using UnityEngine;
 using ELLEDEX.GameState;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;
-using ELLEDEX.Entities.SubComponents.Damage;
+using static ELLEDEX.Entities.SubComponents.Damage;
 using ELLEDEX.Entities.PossessionSystem;
 using WelroRix.Singletons;
 using WelroRix.Unity.EventManager;

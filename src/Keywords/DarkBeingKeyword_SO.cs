@@ -1,6 +1,6 @@
 using UnityEngine;
 using ELLEDEX.Entities;
-using ELLEDEX.Entities.SubComponents.Damage;
+using static ELLEDEX.Entities.SubComponents.Damage;
 
 namespace ELLEDEX.Keywords
 {

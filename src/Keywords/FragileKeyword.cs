@@ -1,5 +1,5 @@
 using ELLEDEX.Entities;
-using ELLEDEX.Entities.SubComponents.Damage;
+using static ELLEDEX.Entities.SubComponents.Damage;
 
 namespace ELLEDEX.Keywords
 {

@@ -4,6 +4,7 @@ using ELLEDEX.Entities;
 using ELLEDEX.Entities.Effects;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.Entities.Effects.EffectGroup;
+using ELLEDEX.GameConstants;
 
 namespace ELLEDEX.Keywords
 {

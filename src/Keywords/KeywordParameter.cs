@@ -3,7 +3,7 @@ using WelroRix.Enums;
 using ELLEDEX.AbilityEffects;
 using ELLEDEX.AI.Behaviors.Movement;
 using ELLEDEX.Entities;
-using ELLEDEX.Entities.SubComponents.Damage;
+using static ELLEDEX.Entities.SubComponents.Damage;
 using UnityEngine;
 using UnityEngine.Scripting.APIUpdating;
 

@@ -7,6 +7,7 @@ using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.GameConstants;
 using System;
 using UnityEngine;
+using EntityMovement = ELLEDEX.Entities.EntityMovement;
 
 namespace ELLEDEX.AI.BehaviorTree
 {

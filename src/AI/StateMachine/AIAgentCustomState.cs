@@ -1,5 +1,5 @@
 using ELLEDEX.AI.Behaviors;
-using ELLEDEX.AI.Behaviors.AIAction;
+using static ELLEDEX.AI.Behaviors.AIAction;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;
 using UnityEngine;

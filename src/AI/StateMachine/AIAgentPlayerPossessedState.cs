@@ -1,6 +1,6 @@
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;
-using ELLEDEX.AI.Behaviors.AIAction;
+using static ELLEDEX.AI.Behaviors.AIAction;
 
 namespace ELLEDEX.AI.StateMachine
 {

@@ -1,5 +1,5 @@
 using System.Collections;
-using ELLEDEX.AI.Behaviors.AIAction;
+using static ELLEDEX.AI.Behaviors.AIAction;
 using ELLEDEX.AI.Behaviors.Movement;
 using ELLEDEX.Audio;
 using ELLEDEX.DataConditions;

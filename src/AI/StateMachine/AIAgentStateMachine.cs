@@ -1,5 +1,5 @@
 using System;
-using ELLEDEX.AI.Behaviors.AIAction;
+using static ELLEDEX.AI.Behaviors.AIAction;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;
 

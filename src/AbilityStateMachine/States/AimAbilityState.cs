@@ -10,6 +10,8 @@ namespace ELLEDEX.AbilityStateMachine.States
     /// </summary>
     public class AimAbilityState<TAbilityHandler> : GenericAbilityStateBase<TAbilityHandler> where TAbilityHandler : class, IAbilityHandler
     {
+        public override AbilityStateType eStateType { get { return AbilityStateType.Aim; } }
+
         public AimAbilityState(TAbilityHandler _IAbilityHandler, GenericAbilityStateMachine<TAbilityHandler> _abilityStateMachine) : base(_IAbilityHandler, _abilityStateMachine)
         {
         }

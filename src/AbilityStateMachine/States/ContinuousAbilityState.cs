@@ -2,6 +2,7 @@ namespace ELLEDEX.AbilityStateMachine.States
 {
     using Audio;
     using EntityAbilities;
+    using GameConstants;
     using Entities.SubComponents;
     using LB_ObjectPooling.Unity.AutoRecycleComponents;
     using UnityEngine;

@@ -1,7 +1,7 @@
 using WelroRix.Extensions;
 using WelroRix.Unity.EventManager;
 using ELLEDEX.AI.Behaviors;
-using ELLEDEX.AI.Behaviors.AIAction;
+using static ELLEDEX.AI.Behaviors.AIAction;
 using ELLEDEX.DataConditions;
 using UnityEngine;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;

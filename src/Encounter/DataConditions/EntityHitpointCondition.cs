@@ -29,21 +29,21 @@ namespace ELLEDEX.Encounter.DataConditions
             switch ( m_eHitpointConditionType )
             {
                 case HitpointConditionType.Percent:
-                    if ( m_eTComparer == NumericComparer.LessThan )
+                    if ( m_eTComparer == NumericComparer.Smaller )
                     {
                         // Relative health is scaled to 0 to 100, so 0.25 relative health with a
                         // compare value of 30 passes LessThan.
                         return _entity.fGetRelativeHealth() * 100 < m_fCompareValue;
                     }
 
-                    if ( m_eTComparer == NumericComparer.Equals )
+                    if ( m_eTComparer == NumericComparer.Equal )
                     {
                         // Exact float equality, so this passes only when the values match exactly,
                         // such as 0 or 100.
                         return _entity.fGetRelativeHealth() * 100 == m_fCompareValue;
                     }
 
-                    if ( m_eTComparer == NumericComparer.GreaterThan )
+                    if ( m_eTComparer == NumericComparer.Greater )
                     {
                         return _entity.fGetRelativeHealth() * 100 > m_fCompareValue;
                     }
@@ -51,17 +51,17 @@ namespace ELLEDEX.Encounter.DataConditions
                     // A comparer outside the three handled ones falls through to false.
                     break;
                 case HitpointConditionType.Hitpoints:
-                    if ( m_eTComparer == NumericComparer.LessThan )
+                    if ( m_eTComparer == NumericComparer.Smaller )
                     {
                         return _entity.DataSheetInstance.fHealth < m_fCompareValue;
                     }
 
-                    if ( m_eTComparer == NumericComparer.Equals )
+                    if ( m_eTComparer == NumericComparer.Equal )
                     {
                         return _entity.DataSheetInstance.fHealth == m_fCompareValue;
                     }
 
-                    if ( m_eTComparer == NumericComparer.GreaterThan )
+                    if ( m_eTComparer == NumericComparer.Greater )
                     {
                         return _entity.DataSheetInstance.fHealth > m_fCompareValue;
                     }

@@ -70,7 +70,7 @@ namespace ELLEDEX.Entities.AchievementListener
 		private void OnEntityDefeated(EntityDefeatedEvent _event)
 		{
 			// Defeats that happen outside gameplay state do not count.
-			if (GameState.GameStateManager.eGameState != GameState.GameStateManager.GameState.Gameplay)
+			if (GameState.GameStateManager.eGameState != GameState.GameStateManager.GameState.Dungeon)
 				return;
 			
 			//Find matching entity

@@ -39,7 +39,7 @@ namespace ELLEDEX.Entities.AchievementListener
 
 		private void OnEncounterCompletedEvent(EncounterCompletedEvent _event)
 		{
-			if (GameState.GameStateManager.eGameState != GameState.GameStateManager.GameState.Gameplay)
+			if (GameState.GameStateManager.eGameState != GameState.GameStateManager.GameState.Dungeon)
 				return;
 
 			// Only completed combat encounters of the Challenge subtype count. The listener is

@@ -47,7 +47,7 @@ namespace ELLEDEX.Entities.AchievementListener
         {
             // Resource changes outside active play, such as in menus or on level load, do not
             // count.
-            if (GameStateManager.eGameState != GameStateManager.GameState.PlayLevel)
+            if (GameStateManager.eGameState != GameStateManager.GameState.Dungeon)
                 return;
 
             if (_event.m_eResourceType != PlayerResources.ResourceType.Credits)

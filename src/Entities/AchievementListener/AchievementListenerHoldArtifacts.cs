@@ -47,7 +47,7 @@ namespace ELLEDEX.Entities.AchievementListener
 
         private void OnPlayerArtifactsChangedEvent(PlayerArtifactsChangedEvent _event)
         {
-            if (GameStateManager.eGameState != GameStateManager.GameState.PlayLevel)
+            if (GameStateManager.eGameState != GameStateManager.GameState.Dungeon)
                 return;
             
             // More than one key means at least two artifacts are held; a count of exactly one does

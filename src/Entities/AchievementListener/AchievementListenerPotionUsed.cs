@@ -45,7 +45,7 @@ namespace ELLEDEX.Entities.AchievementListener
 
         private void OnEntityStopCastingEvent(EntityStopCastingEvent _event)
         {
-            if (GameStateManager.eGameState != GameStateManager.GameState.PlayLevel)
+            if (GameStateManager.eGameState != GameStateManager.GameState.Dungeon)
                 return;
 
             // Casts by other entities, such as enemies, are ignored.

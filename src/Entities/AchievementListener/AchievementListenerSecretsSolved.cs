@@ -62,7 +62,7 @@ namespace ELLEDEX.Entities.AchievementListener
 
         private void OnEncounterCompletedEvent(EncounterCompletedEvent _event)
         {
-            if (GameStateManager.eGameState != GameStateManager.GameState.PlayLevel)
+            if (GameStateManager.eGameState != GameStateManager.GameState.Dungeon)
                 return;
             
             // Encounter is both a namespace and a type, which is why the name is fully qualified.

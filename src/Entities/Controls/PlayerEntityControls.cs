@@ -1,4 +1,4 @@
-using MM.InputUtils;
+using ELLEDEX.InputUtils;
 using UnityEngine;
 
 namespace ELLEDEX.Entities.Controls

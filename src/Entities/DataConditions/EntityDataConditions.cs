@@ -1,6 +1,6 @@
 using WelroRix.Unity.OdinInspector;
 using ELLEDEX.AbilityEffects;
-using MM.DataConditions;
+using ELLEDEX.DataConditions;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.PlayerProgression.Conditions;
 using Sirenix.OdinInspector;

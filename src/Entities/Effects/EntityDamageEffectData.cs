@@ -1,7 +1,7 @@
 using System;
 using WelroRix.Extensions;
 using ELLEDEX.Entities.SubComponents;
-using ELLEDEX.Entities.SubComponents.Damage;
+using static ELLEDEX.Entities.SubComponents.Damage;
 using UnityEngine;
 
 namespace ELLEDEX.Entities.Effects

@@ -788,7 +788,7 @@ namespace ELLEDEX.Entities.PossessionSystem {
                 Ray ray;
                 // Without a floor hit, the mouse ray is met with the horizontal plane at the
                 // cursor's current height; if that fails too, the cursor stays where it is.
-                if (MonoBehaviourSingleton<RewiredControllerManager>.Instance.bMouseRaycast(out hit, out ray, GameConstants.GameConstants.s_eFloorLayer, QueryTriggerInteraction.Ignore)) {
+                if (MonoBehaviourSingleton<RewiredControllerManager>.Instance.bMouseRaycast(out hit, out ray, GameConstants.GameConstants.Instance.EntityConstants.FloorLayer, QueryTriggerInteraction.Ignore)) {
                     v3WorldSpace = hit.point;
                 }
                 else {

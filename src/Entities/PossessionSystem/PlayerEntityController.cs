@@ -652,7 +652,7 @@ namespace ELLEDEX.Entities.PossessionSystem
         {
             // Outside a run the artifacts are saved as they are; during a run some are taken out
             // only for the save and restored right after.
-            if (GameStateManager.eGameState != GameStateManager.GameState.InRun)
+            if (GameStateManager.eGameState != GameStateManager.GameState.Dungeon)
             {
                 // We don't remove artifacts for hub actions, e.g. imprinting crystal artifact upgrades or recovering lost items
                 MonoBehaviourSingleton<SaveLoadManager>.Instance.SaveProgressionData("PlayerArtifactData", PlayerArtifactData);

@@ -76,7 +76,7 @@ namespace ELLEDEX.Entities.Props
 		{
 			// Registration only happens in game; outside that state the prop stays active and
 			// never gets scene load callbacks.
-			if (GameStateManager.eGameState == GameStateManager.GameState.InGame)
+			if (GameStateManager.eGameState == GameStateManager.GameState.Dungeon)
 				ISceneDependantBehaviour.s_registerSceneDependantObjectEvent?.Invoke(this);
 		}
 
@@ -142,7 +142,7 @@ namespace ELLEDEX.Entities.Props
 
 		void OnDestroy()
 		{
-			if (GameStateManager.eGameState == GameStateManager.GameState.InGame)
+			if (GameStateManager.eGameState == GameStateManager.GameState.Dungeon)
 				ISceneDependantBehaviour.s_unregisterSceneDependantObjectEvent?.Invoke(this);
 			// The prop is no longer ticked here, so the queue is drained directly instead of
 			// waiting for late update.

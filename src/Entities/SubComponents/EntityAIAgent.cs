@@ -10,7 +10,7 @@ using WelroRix.Extensions;
 using ELLEDEX.AI.BehaviorTree;
 using ELLEDEX.AI.Behaviors;
 using ELLEDEX.AI.Behaviors.Movement;
-using ELLEDEX.AI.Behaviors.AIAction;
+using static ELLEDEX.AI.Behaviors.AIAction;
 using ELLEDEX.Entities.EntityMovement;
 using WelroRix.Unity.ScriptableObjectVariables;
 using ELLEDEX.Entities.AI;

@@ -243,14 +243,14 @@ namespace ELLEDEX.Entities.SubComponents
         }
 
         /// <summary>Sets the horizontal-movement-input to the provided value.</summary>
-        public void SetHorizontalMovementInput(float _fHorizontal, float _fDeadZone)
+        public void SetHorizontalMovementInput(float _fHorizontal, float _fDeadZone = 0.0f)
         {
             m_fMovementInputDeadZone = _fDeadZone;
             m_v2MovementInput.x = _fHorizontal;
         }
 
         /// <summary>Sets the vertical-movement-input to the provided value.</summary>
-        public void SetVerticalMovementInput(float _fVertical, float _fDeadZone)
+        public void SetVerticalMovementInput(float _fVertical, float _fDeadZone = 0.0f)
         {
             m_fMovementInputDeadZone = _fDeadZone;
             m_v2MovementInput.y = _fVertical;

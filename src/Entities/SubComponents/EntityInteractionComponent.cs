@@ -19,7 +19,7 @@ using Rewired.ControllerExtensions;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using UnityEngine;
-using PlayerController = ELLEDEX.Entities.PossessionSystem.PlayerController;
+using PlayerController = ELLEDEX.Entities.PossessionSystem.PlayerEntityController;
 
 namespace ELLEDEX.Entities.SubComponents
 {

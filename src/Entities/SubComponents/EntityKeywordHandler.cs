@@ -6,6 +6,7 @@ using System.Linq;
 using UnityEngine;
 using WelroRix.Unity.EventManager;
 using ELLEDEX.Keywords;
+using EffectGroup = ELLEDEX.Entities.Effects.EffectGroup;
 
 namespace ELLEDEX.Entities.SubComponents
 {

@@ -1,5 +1,5 @@
 using HighlightPlus;
-using BradeVio;
+using LB_ObjectPooling;
 using WelroRix.Singletons;
 using WelroRix.Unity;
 using WelroRix.Unity.AnimationRigging;

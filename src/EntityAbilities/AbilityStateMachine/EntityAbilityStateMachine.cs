@@ -1,5 +1,5 @@
 using EasyCharacterMovement;
-using BradeVio.Unity.AutoRecycleComponents;
+using LB_ObjectPooling.Unity.AutoRecycleComponents;
 using WelroRix.Singletons;
 using WelroRix.Unity.EventManager;
 using ELLEDEX.AbilityArea;

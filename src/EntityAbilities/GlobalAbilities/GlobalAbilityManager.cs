@@ -3,7 +3,7 @@ using WelroRix.Unity.EventManager;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.GameConstants;
-using MM.GameState;
+using ELLEDEX.GameState;
 using Sirenix.Utilities;
 using System.Collections.Generic;
 using System.Linq;

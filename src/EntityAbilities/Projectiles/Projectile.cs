@@ -8,7 +8,7 @@ using ELLEDEX.Audio;
 using ELLEDEX.AbilityArea;
 using ELLEDEX.AbilityStateMachine;
 using ELLEDEX.Entities;
-using ELLEDEX.Entities.EntityDataEnums;
+using static ELLEDEX.Entities.EntityDataEnums;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.EntityAffiliations;
 using ELLEDEX.GameConstants;

@@ -4,8 +4,8 @@ using System.Linq;
 using WelroRix.Unity.EasySave3;
 using ELLEDEX.Consumables;
 using ELLEDEX.Encounter;
-using ELLEDEX.Entities.EntityDataEnums;
-using MM.SaveLoad;
+using static ELLEDEX.Entities.EntityDataEnums;
+using ELLEDEX.SaveLoad;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 

@@ -1,7 +1,7 @@
 using System;
 using ELLEDEX.DataConditions;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;
-using ELLEDEX.Entities.SubComponents.Damage;
+using static ELLEDEX.Entities.SubComponents.Damage;
 using ELLEDEX.GameConstants;
 using UnityEngine;
 

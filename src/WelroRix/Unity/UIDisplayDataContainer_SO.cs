@@ -1,7 +1,7 @@
 namespace WelroRix.Unity
 {
     using System;
-    using MM.Loca;
+    using ELLEDEX.Loca;
     using UnityEngine;
     using OdinInspector;
     using UnityEngine.AddressableAssets;

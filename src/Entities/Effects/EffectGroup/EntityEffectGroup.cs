@@ -11,7 +11,7 @@ using WelroRix.Unity.OdinInspector;
 using WelroRix.Extensions;
 using ELLEDEX.AbilityEffects;
 using ELLEDEX.Entities.SubComponents;
-using ELLEDEX.Entities.SubComponents.Damage;
+using static ELLEDEX.Entities.SubComponents.Damage;
 using ELLEDEX.GameConstants;
 using ELLEDEX.Keywords;
 using Sirenix.OdinInspector;

@@ -1,5 +1,5 @@
 using ELLEDEX.Entities.Effects.EffectGroup;
-using ELLEDEX.Entities.SubComponents.Damage;
+using static ELLEDEX.Entities.SubComponents.Damage;
 using ELLEDEX.Keywords;
 using System;
 using System.Collections.Generic;
