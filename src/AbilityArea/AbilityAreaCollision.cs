@@ -1,13 +1,12 @@
 using System.Collections.Generic;
 using UnityEngine;
-using AbilityEffects;
+using ELLEDEX.AbilityEffects;
 using System.Linq;
 using WelroRix.Unity.Gizmos;
 using CustomPrimitiveColliders;
 using ELLEDEX.EntityAbilities.Projectiles;
 using ELLEDEX.Entities.Props;
 using ELLEDEX.Interactables;
-using EffectOverTime;
 using ELLEDEX.EntityAbilities.Trajectory;
 using WelroRix.Singletons;
 

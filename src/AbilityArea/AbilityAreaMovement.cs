@@ -33,7 +33,7 @@ namespace ELLEDEX.AbilityArea
 
 			// Turning the component off for MovementType.None stops LateUpdate from running at
 			// all.
-			enabled = m_eMovementType is not AbilityAreaData.MovementType.None;
+			enabled = m_eMovementType is not AbilityAreaData.MovementType.Static;
 
 			if (enabled)
 			{
@@ -273,7 +273,7 @@ namespace ELLEDEX.AbilityArea
 
 					// With no target, the zone sticks to the owner, either at its visual center or
 					// at its root.
-					if (m_eAbilityTargetingType is EntityAbilities.AbilityBase.TargetingType.NoTarget)
+					if (m_eAbilityTargetingType is EntityAbilities.AbilityBase.TargetingType.Self)
 					{
 						m_tMoveTarget = m_abilityAreaObject.AbilityUsageData.TargetingData.m_bAreaOnTargetCenter
 							? m_abilityAreaObject.OwnerEntity.tVisualCenterAnchor

@@ -200,7 +200,7 @@ namespace ELLEDEX.AbilityArea
                 // Instantaneous areas stop on the first lifetime check whatever the linger time;
                 // DoStartArea also stops them right after start. Only lingering areas get OnFinish
                 // and OnCancel groups on expiry.
-                if (m_fActiveTime >= m_areaData.fLingerDuration || m_areaData.eDuration == AbilityAreaData.Duration.Instantaneous)
+                if (m_fActiveTime >= m_areaData.fLingerDuration || m_areaData.eDuration == AbilityAreaData.Duration.Instant)
                 {
                     if (m_areaData.eDuration == AbilityAreaData.Duration.Lingering)
                     {
@@ -583,7 +583,7 @@ namespace ELLEDEX.AbilityArea
             {
                 StopArea(m_stopByContinuousAbilityFinishData);
             }
-            else if (m_areaData.eDuration == AbilityAreaData.Duration.Instantaneous)
+            else if (m_areaData.eDuration == AbilityAreaData.Duration.Instant)
             {
                 StopArea(new AbilityAreaStopData(AbilityAreaStopReason.LifeTimeExpired));
             }

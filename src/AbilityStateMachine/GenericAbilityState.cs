@@ -458,7 +458,7 @@ namespace ELLEDEX.AbilityStateMachine
 			m_abilityHandler.IActivateAbility(m_abilityUsageData);
 		}
 
-		public virtual void FinishUsingAbility(EntityAbilityHandler.FinishUsingAbilityMode _eFinishAbilityMode, float _fTimeOffset)
+		public virtual void FinishUsingAbility(EntityAbilityHandler.FinishUsingAbilityMode _eFinishAbilityMode, float _fTimeOffset = 0f)
 		{
 			m_abilityHandler.IOnAbilityFinished(m_abilityUsageData, _eFinishAbilityMode);
 			// Any mode other than FinishedAbility counts as an interrupt and plays its sound.

@@ -1,5 +1,5 @@
 using ELLEDEX.Entities.PossessionSystem;
-using ELLEDEX.PlayerProgression.PlayerResources;
+using static ELLEDEX.PlayerProgression.PlayerResources;
 using UnityEngine;
 
 namespace ELLEDEX.Achievements

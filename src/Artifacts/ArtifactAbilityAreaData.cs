@@ -524,7 +524,7 @@ namespace ELLEDEX.Artifacts
         /// Ground and Sticky areas do not use movement or rotation speed, so both speed rows follow
         /// this one rule.
         /// </summary>
-        protected override bool v_bShowSpeedValues => eActualMovementType != MovementType.Ground &&
+        protected override bool v_bShowSpeedValues => eActualMovementType != MovementType.Static &&
                                                       eActualMovementType != MovementType.Sticky;
 
         protected override bool v_bHideMovementSpeed => !m_bModifyMovementSpeed;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Database;
+using ELLEDEX.Database;
 using WelroRix.Math;
 using ELLEDEX.EntityAbilities;
 using ELLEDEX.Entities.PossessionSystem;

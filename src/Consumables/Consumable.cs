@@ -1,5 +1,6 @@
 using WelroRix.Extensions;
 using WelroRix.Singletons;
+using WelroRix.Unity;
 using ELLEDEX.Audio;
 using ELLEDEX.DropFramework;
 using ELLEDEX.Entities;

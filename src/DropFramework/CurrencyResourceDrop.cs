@@ -6,7 +6,7 @@ using ELLEDEX.Audio;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.GameConstants;
-using ELLEDEX.PlayerProgression.PlayerResources;
+using static ELLEDEX.PlayerProgression.PlayerResources;
 using UnityEngine;
 
 namespace ELLEDEX.DropFramework

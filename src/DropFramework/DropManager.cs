@@ -14,6 +14,7 @@ using System.Linq;
 using WelroRix.Extensions;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities;
+using WelroRix.Unity.EventManager;
 
 namespace ELLEDEX.DropFramework
 {

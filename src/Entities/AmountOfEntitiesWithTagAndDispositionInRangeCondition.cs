@@ -5,6 +5,7 @@ namespace ELLEDEX.Entities
     using EntityAffiliations;
     using SubComponents;
     using UnityEngine;
+    using WelroRix.Singletons;
 
     /// <summary>
     /// Like the tag count, but an entity is counted only if it also has the tag and its

@@ -391,7 +391,7 @@ namespace ELLEDEX.Entities
         {
             if (DataSheetInstance.liInnateKeywords != null)
                 for (int i = 0; i < DataSheetInstance.liInnateKeywords.Count; i++)
-                    SubComponent<EntityKeywordHandler>().AddAndApplyKeyword(DataSheetInstance.liInnateKeywords[i]);
+                    SubComponent<EntityKeywordHandler>().AddAndApplyKeyword(DataSheetInstance.liInnateKeywords[i], true);
         }
 
         private void ApplyInnateEffectGroups()
@@ -914,7 +914,7 @@ namespace ELLEDEX.Entities
 
         [DebugWatch]
         List<(EntityMovementPattern,int)> m_liMovementPatternOverrides = new List<(EntityMovementPattern, int)>();
-        public void AddMovementPatternOverride(EntityMovementPattern _movementPattern, int _iPriority)
+        public void AddMovementPatternOverride(EntityMovementPattern _movementPattern, int _iPriority = 0)
         {
             if (_movementPattern == null)
                 return;
@@ -950,7 +950,7 @@ namespace ELLEDEX.Entities
             }
         }
 
-        public void RemoveMovementPatternOverride(EntityMovementPattern _movementPattern, int _iPriority)
+        public void RemoveMovementPatternOverride(EntityMovementPattern _movementPattern, int _iPriority = 0)
         {
             if (_movementPattern == null)
                 return;
@@ -1399,7 +1399,7 @@ namespace ELLEDEX.Entities
                 entityHealth.ModifyInitialShieldHealth(_fValue);
         }
 
-        public void ResetEntityHealth(EntityHealth.HealthType _eHealthType)
+        public void ResetEntityHealth(EntityHealth.HealthType _eHealthType = EntityHealth.HealthType.All)
         {
             if (bTryGetSubComponent(out EntityHealth cEntityHealth))
                 cEntityHealth.ResetEntityHealth(_eHealthType);
@@ -1535,7 +1535,7 @@ namespace ELLEDEX.Entities
             return arpsFx;
         }
 
-        public void SetLookAtTarget(Transform _tLookAt, bool _bHeadLookAt, bool _bBodyLookAt)
+        public void SetLookAtTarget(Transform _tLookAt, bool _bHeadLookAt = true, bool _bBodyLookAt = false)
         {
             if (_bHeadLookAt)
                 SubComponent<EntityVisualComponent>().SetLookAtTarget(_tLookAt);

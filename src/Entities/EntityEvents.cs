@@ -28,7 +28,7 @@ namespace ELLEDEX.Entities
         public int m_iRewiredPlayer;
         public EntityManager.EntitySpawnCause m_eSpawnCause;
 
-        public EntitySpawnedEvent(Entity _entitySender, EntityManager.EntitySpawnCause _eSpawnCause, int _iRewiredPlayer) : base(_entitySender)
+        public EntitySpawnedEvent(Entity _entitySender, EntityManager.EntitySpawnCause _eSpawnCause, int _iRewiredPlayer = -1) : base(_entitySender)
         {
             m_eSpawnCause = _eSpawnCause;
             m_iRewiredPlayer = _iRewiredPlayer;
@@ -45,7 +45,7 @@ namespace ELLEDEX.Entities
     /// </summary>
     public class BeforeEntitySpawnedEvent : EntitySpawnedEvent
     {
-        public BeforeEntitySpawnedEvent(Entity _entitySender, EntityManager.EntitySpawnCause _eSpawnCause, int _iRewiredPlayer)
+        public BeforeEntitySpawnedEvent(Entity _entitySender, EntityManager.EntitySpawnCause _eSpawnCause, int _iRewiredPlayer = -1)
             : base(_entitySender, _eSpawnCause, _iRewiredPlayer) { }
     }
 
@@ -173,14 +173,14 @@ namespace ELLEDEX.Entities
     {
         public Sprite m_abilityIcon;
 
-        public EntityStartCastingEvent(Entity _entitySender, bool _bRecovery, bool _bShowCastBar) : base(_entitySender, _bRecovery, _bShowCastBar) { }
+        public EntityStartCastingEvent(Entity _entitySender, bool _bRecovery, bool _bShowCastBar = true) : base(_entitySender, _bRecovery, _bShowCastBar) { }
     }
 
     public class EntityUpdateCastEvent : EntityCastEvent
     {
         public float m_fProgress;
 
-        public EntityUpdateCastEvent(Entity _entitySender, bool _bRecovery, bool _bShowCastBar) : base(_entitySender, _bRecovery, _bShowCastBar) { }
+        public EntityUpdateCastEvent(Entity _entitySender, bool _bRecovery, bool _bShowCastBar = true) : base(_entitySender, _bRecovery, _bShowCastBar) { }
     }
 
     public class EntityStopCastingEvent : EntityCastEvent

@@ -125,7 +125,7 @@ namespace ELLEDEX.Entities
         public PlayerTargetingData m_targetingData;
         public Entity m_targetBeforeChange;
 
-        public PlayerTargetingDataChangedEvent(Entity _entitySender, int _iRePlayer) : base(_entitySender, _iRePlayer)
+        public PlayerTargetingDataChangedEvent(Entity _entitySender, int _iRePlayer = -1) : base(_entitySender, _iRePlayer)
         {
 
         }

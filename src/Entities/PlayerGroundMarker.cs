@@ -8,7 +8,7 @@ namespace ELLEDEX.Entities
     using System;
     using ELLEDEX.Entities.PossessionSystem;
     using ELLEDEX.Entities.SubComponents;
-    using ELLEDEX.LoadingScreen;
+    using ELLEDEX.LoadingScreenSystem;
 
     /// <summary>
     /// Ground marker that fades in when the wand is drawn and out when stowed, plus a

@@ -4,7 +4,7 @@ using WelroRix.Unity.EventManager;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Entities.PossessionSystem;
-using ELLEDEX.PlayerProgression.PlayerResources;
+using static ELLEDEX.PlayerProgression.PlayerResources;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using ELLEDEX.AbilityEffects;

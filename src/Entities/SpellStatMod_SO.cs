@@ -60,7 +60,7 @@ namespace ELLEDEX.Entities
         /// </summary>
         private static EntityDataEnums.Tier eGetNextTier(EntityDataEnums.Tier _eTier)
         {
-            if (_eTier >= EntityDataEnums.Tier.T3)
+            if (_eTier >= EntityDataEnums.Tier.Tier3)
                 return EntityDataEnums.Tier.MaxTier;
 
             return _eTier + 1;

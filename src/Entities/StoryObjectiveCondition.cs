@@ -13,6 +13,12 @@ namespace ELLEDEX.Entities
 	/// </summary>
 	public class StoryObjectiveCondition : EntityDataConditionBase<IsComparer, StoryObjective_SO>
 	{
+		protected override bool bGetConditionMetStateInternal(Entity _checkTarget, Entity _checkSource = null)
+		{
+			// Is needs the objective to be running, any other value needs it not to be.
+			return StoryStateHandler.bIsStoryObjectiveActive(m_eTCompareValue) == (m_eTComparer == IsComparer.Is);
+		}
+
 		protected override void StartEventListener()
 		{
 			StoryStateHandler.OnStoryObjectiveStarted += OnStoryObjectiveStarted;

@@ -2,7 +2,6 @@ namespace ELLEDEX.Entities
 {
     using DataConditions;
     using ELLEDEX.DataConditions.GenericDataConditionComparers;
-    using EventSystem;
     using WelroRix.Singletons;
     using WelroRix.Unity.EventManager;
     using SubComponents;

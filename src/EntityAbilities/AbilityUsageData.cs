@@ -187,7 +187,7 @@ namespace ELLEDEX.EntityAbilities
             UpdateModificationData(_entityArtifacts);
         }
 
-        public void ResetChainIndex(EntityArtifacts _entityArtifacts)
+        public void ResetChainIndex(EntityArtifacts _entityArtifacts = null)
         {
             m_iChainIndex = 0;
             UpdateModificationData(_entityArtifacts);
@@ -390,7 +390,7 @@ namespace ELLEDEX.EntityAbilities
             UpdateModificationData(_entityArtifacts);
         }
         
-        public void SetAbilityGetter(IAbilityGetter _ability, EntityArtifacts _entityArtifacts, int _iChainIndex)
+        public void SetAbilityGetter(IAbilityGetter _ability, EntityArtifacts _entityArtifacts = null, int _iChainIndex = 0)
         {
             SetAbilityGetter(_ability, _ability, _entityArtifacts, _iChainIndex);
         }

@@ -13,7 +13,7 @@ namespace ELLEDEX.EntityAbilities {
         /// Abilities are indexed from 0 up to iGetLastIndex. bIsLastAbility tells whether an index
         /// is the end of a chain.
         /// </summary>
-        AbilityBase GetAbilityBase(int _iIndex);
+        AbilityBase GetAbilityBase(int _iIndex = 0);
         bool bIsLastAbility(int _iIndex);
         int iGetLastIndex();
 

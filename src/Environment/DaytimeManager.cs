@@ -47,9 +47,9 @@ namespace ELLEDEX.Environment
 				return;
 			}
 
-			LoadingScreen.RequestFadeIn(TransitionType.Fade, () =>
+			LoadingScreenSystem.LoadingScreen.RequestFadeIn(TransitionType.Fade, () =>
 			{
-				ChangeDaytime(_eDaytime, () => LoadingScreen.RequestFadeOut(TransitionType.Fade, _onLightingSceneChanged));
+				ChangeDaytime(_eDaytime, () => LoadingScreenSystem.LoadingScreen.RequestFadeOut(TransitionType.Fade, _onLightingSceneChanged));
 			}, true);
 		}
 

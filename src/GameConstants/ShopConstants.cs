@@ -1,4 +1,4 @@
-using ELLEDEX.PlayerProgression.PlayerResources;
+using static ELLEDEX.PlayerProgression.PlayerResources;
 using ELLEDEX.Shop;
 using UnityEngine;
 using UnityEngine.Localization;

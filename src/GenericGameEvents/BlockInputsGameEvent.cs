@@ -93,7 +93,7 @@ namespace ELLEDEX.GenericGameEvents
                     false,
                     0f,
                     null,
-                    state:Entities.Effects.EntityEffectDataEnums.DurationType.Temporary);
+                    _eDurationTypeOverride: Entities.Effects.EntityEffectDataEnums.DurationType.Temporary);
             }
             // FreezePosition is added as an extra constraint and later removed. Other constraints
             // on the rigidbody are left as they are.

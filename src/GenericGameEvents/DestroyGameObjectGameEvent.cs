@@ -22,7 +22,7 @@ namespace ELLEDEX.GenericGameEvents
         {
             if(m_goObjectToDestroy != null)
             {
-                Destroy(m_goObjectToDestroy);
+                GameObject.Destroy(m_goObjectToDestroy);
             }
         }
         #endregion

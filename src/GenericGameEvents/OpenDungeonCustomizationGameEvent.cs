@@ -1,4 +1,4 @@
-using SaveLoadSystem;
+using ELLEDEX.SaveLoad;
 using World.Data;
 using ELLEDEX.UI;
 using System;

@@ -3,7 +3,7 @@ using ELLEDEX.Audio.Utility;
 using ELLEDEX.GameConstants;
 using ELLEDEX.Interactables;
 using ELLEDEX.Shop;
-using SaveLoadSystem;
+using ELLEDEX.SaveLoad;
 using System;
 using UnityEngine;
 

@@ -5,7 +5,7 @@ using ELLEDEX.Entities;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.GameConstants;
-using ELLEDEX.PlayerProgression.PlayerResources;
+using static ELLEDEX.PlayerProgression.PlayerResources;
 using ELLEDEX.Shop;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,7 +62,7 @@ namespace ELLEDEX.GenericGameEvents
 
             // Destroy only after both players' drops are set up, since the drops refer to this
             // container.
-            Destroy(artifactContainer);
+            GameObject.Destroy(artifactContainer);
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace ELLEDEX.GenericGameEvents
                 liCurrencyArtifactDropEntries.Add(currencyArtifactDropEntry);
             }
 
-            DropManager.Instance.DetermineAndSpawnDrops(liCurrencyArtifactDropEntries, _v3DropPosition, _seedData: m_seedData);
+            DropManager.Instance.DetermineAndSpawnDrops(liCurrencyArtifactDropEntries, _v3DropPosition, _randomSeedData: m_seedData);
         }
         #endregion Methods
     }

@@ -28,7 +28,7 @@ namespace ELLEDEX.GenericGameEvents
         public static void StartCutscene(GameObject _goInteractor = null)
         {
             // Disable player input during cutscenes
-            RewiredControllerManager.Instance.PushControllerMapRuleSetAllPlayers(ControllerMapRuleSet.NONE);
+            RewiredControllerManager.Instance.PushControllerMapRuleSetAllPlayers(ControllerMapRuleSet.None);
             // Disable ingame hud during cutscenes
             UnityEventManager<GeneralGameEvent>.Instance.TriggerEvent(new IngameHudVisibilityBlockerEvent(_goInteractor, _bBlockVisibility: true));
             // Disable all ai agent behaviours (behavior trees)

@@ -24,7 +24,7 @@ namespace ELLEDEX.GenericGameEvents
         public static void StopCutscene(GameObject _goInteractor = null)
         {
             // Enable player input after cutscene
-            RewiredControllerManager.Instance.PopControllerMapRuleSetAllPlayers(ControllerMapRuleSet.NONE);
+            RewiredControllerManager.Instance.PopControllerMapRuleSetAllPlayers(ControllerMapRuleSet.None);
             // Enable ingame hud after cutscene
             UnityEventManager<GeneralGameEvent>.Instance.TriggerEvent(new IngameHudVisibilityBlockerEvent(_goInteractor, _bBlockVisibility: false));
             // Enable all ai agent behaviours (behavior trees)

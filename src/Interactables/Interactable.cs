@@ -844,7 +844,7 @@ namespace ELLEDEX.Interactables
             }
         }
 
-        public void DeactivateCollider(bool _bDisable)
+        public void DeactivateCollider(bool _bDisable = false)
         {
             TryCacheLayer();
 

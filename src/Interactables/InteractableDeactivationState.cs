@@ -37,7 +37,7 @@ namespace ELLEDEX.Interactables
         {
             // The interacting entity is passed along so the active-state change can record who
             // triggered it.
-            m_interactable.SetInteractableActiveState(m_interactable.InteractingEntity);
+            m_interactable.SetInteractableActiveState(m_interactable.InteractingEntity, false);
             m_interactable.SetVisual(StateData.goStateVisual, InteractableStateMachine.InteractableState.Deactivation);
             
             m_interactableStateMachine.InvokeFinishInteractionCallback();

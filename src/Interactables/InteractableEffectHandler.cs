@@ -9,6 +9,7 @@ namespace ELLEDEX.Interactables
     using ELLEDEX.Audio;
     using static EntityCollisionManager;
     using ELLEDEX.Interactables.DataConditions;
+    using ELLEDEX.Encounter.DataConditions;
     using System;
     using System.Collections.Generic;
     using UnityEngine;

@@ -42,7 +42,7 @@ namespace ELLEDEX.Keywords
             // Message text comes from the game constants singleton, which must exist when an
             // effect is blocked.
             EffectBlockMessageData playerMessageData = new EffectBlockMessageData { m_strText = MonoBehaviourSingleton<GameConstants.GameConstants>.Instance.EntityConditionConstants.ImmuneKeywordBlockMessage };
-            MonoBehaviourSingleton<UnityEventManager<EntityEvent>>.Instance.TriggerEvent(new EntityEffectsBlockedEvent(_IEntityEffectHandler, blockMessageData: playerMessageData));
+            MonoBehaviourSingleton<UnityEventManager<EntityEvent>>.Instance.TriggerEvent(new EntityEffectsBlockedEvent(_IEntityEffectHandler, _messageData: playerMessageData));
         }
 
         protected override void ApplyKeywordImplementation(Entity _entityTarget, KeywordParameter _parameter)

@@ -23,7 +23,7 @@ namespace ELLEDEX.Keywords
 
             // Was removed by Transmute.
             if (_keywordRemovalData != null
-                && _keywordRemovalData.m_eRemovalReason == EntityKeywordHandler.KeywordRemovalReason.EffectRemoval
+                && _keywordRemovalData.m_eRemovalReason == KeywordRemovalData.RemovalReason.ParentKeywordEffectRemoved
                 && _keywordRemovalData.m_parentEffectGroupRemovalData.m_eRemovalReason == EntityEffectRemovalData.RemovalReason.UniqueKeyword
                 && _keywordRemovalData.m_parentEffectGroupRemovalData.m_removedByUniqueKeyword == Keyword)
             {

@@ -5,7 +5,7 @@ using ELLEDEX.DropFramework;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.GameConstants;
-using ELLEDEX.PlayerProgression.PlayerResources;
+using static ELLEDEX.PlayerProgression.PlayerResources;
 using System;
 using System.Collections.Generic;
 using System.Linq;

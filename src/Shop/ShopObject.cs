@@ -10,7 +10,7 @@ using ELLEDEX.Entities;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Interactables;
 using ELLEDEX.LineOfSight;
-using ELLEDEX.PlayerProgression.PlayerResources;
+using static ELLEDEX.PlayerProgression.PlayerResources;
 using Rewired;
 using Sirenix.OdinInspector;
 using System.Collections;

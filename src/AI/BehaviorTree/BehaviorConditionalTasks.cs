@@ -13,6 +13,8 @@ using WelroRix.Extensions;
 using WelroRix.Singletons;
 using UnityEngine;
 using ELLEDEX.AI.Behaviors;
+using AIConditionItemList = ELLEDEX.Entities.DataConditions.EntityDataConditionList;
+using TooltipAttribute = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 
 namespace ELLEDEX.AI.BehaviorTree
 {

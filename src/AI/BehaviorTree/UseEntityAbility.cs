@@ -8,6 +8,8 @@ using ELLEDEX.EntityAbilities;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;
 using UnityEngine;
+using AIConditionItemList = ELLEDEX.Entities.DataConditions.EntityDataConditionList;
+using EntityStateType = ELLEDEX.AI.Behaviors.AIAction.AIAgentStates;
 
 namespace ELLEDEX.AI.BehaviorTree
 {

@@ -197,7 +197,7 @@ namespace ELLEDEX.AI.StateMachine
         }
 
 
-        public void StopStateMachine(bool _bDispose)
+        public void StopStateMachine(bool _bDispose = false)
         {
             if (!m_bIsRunning)
             {

@@ -18,6 +18,7 @@ namespace ELLEDEX.Entities.Effects
         [Flags]
         public enum ActivationTiming
         {
+            None                = 0,
             /// <summary>
             /// These are flags, so one group can activate at several timings. Each value is a
             /// separate bit, so new entries must use the next free power of two.

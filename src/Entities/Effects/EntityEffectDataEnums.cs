@@ -12,7 +12,8 @@ namespace ELLEDEX.Entities.Effects
 			Hitpoint,
 			Physics,
 			Movement,
-			Special
+			Special,
+			None = -1
 		}
 
 		[Flags]

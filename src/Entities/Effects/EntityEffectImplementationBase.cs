@@ -92,7 +92,7 @@ namespace ELLEDEX.Entities.Effects
 			// type; with no handler VFX always plays.
 			if (m_implementationData.m_applicationData.IEntityEffectHandler != null)
 			{
-				if (m_implementationData.m_applicationData.IEntityEffectHandler.eEffectHandlerType != EntityEffectHandlerEnums.EffectHandlerType.Ability)
+				if (m_implementationData.m_applicationData.IEntityEffectHandler.eEffectHandlerType != IEntityEffectHandler.EntityEffectHandlerType.Entity)
 				{
 					return;
 				}
@@ -119,7 +119,7 @@ namespace ELLEDEX.Entities.Effects
 
 			if (m_implementationData.m_applicationData.IEntityEffectHandler != null)
 			{
-				if (m_implementationData.m_applicationData.IEntityEffectHandler.eEffectHandlerType != EntityEffectHandlerEnums.EffectHandlerType.Ability)
+				if (m_implementationData.m_applicationData.IEntityEffectHandler.eEffectHandlerType != IEntityEffectHandler.EntityEffectHandlerType.Entity)
 				{
 					return;
 				}
@@ -233,7 +233,7 @@ namespace ELLEDEX.Entities.Effects
 			}
 		}
 
-		public void SetEffectGroupOwner(EntityEffectGroup _effectGroup, bool _bRegisterInGroup)
+		public void SetEffectGroupOwner(EntityEffectGroup _effectGroup, bool _bRegisterInGroup = true)
 		{
 			EffectGroupOwnerInstance = _effectGroup;
 

@@ -3,7 +3,6 @@ using Rewired;
 using WelroRix.Maths;
 
 using ELLEDEX.Entities.Effects.EffectGroup;
-using ELLEDEX.Entities.Physics;
 using ELLEDEX.Entities.SubComponents;
 
 namespace ELLEDEX.Entities.Effects

@@ -58,7 +58,7 @@ namespace ELLEDEX.Entities.PossessionSystem
             m_liActiveArtifacts.Add(_artifact);
 
             // only abilities are supported at the moment
-            if (_artifact != null && _artifact.eType == ArtifactType.Ability && _artifact.IModifyAbility != null)
+            if (_artifact != null && _artifact.eType == ArtifactData.ArtifactType.Unique && _artifact.IModifyAbility != null)
             {
                 List<IAbilityArtifact> liAbilityArtifacts;
                 // One list per modified ability; the same artifact may appear more than once, and
@@ -149,7 +149,7 @@ namespace ELLEDEX.Entities.PossessionSystem
             m_liArtifactDataKeys.Remove(_artifact.strGuid);
 
             List<IAbilityArtifact> liAbilityArtifacts;
-            if (_artifact.eType == ArtifactType.Ability && _artifact.IModifyAbility != null && m_dictAbilityArtifactLookup.TryGetValue(_artifact.IModifyAbility, out liAbilityArtifacts))
+            if (_artifact.eType == ArtifactData.ArtifactType.Unique && _artifact.IModifyAbility != null && m_dictAbilityArtifactLookup.TryGetValue(_artifact.IModifyAbility, out liAbilityArtifacts))
             {
                 liAbilityArtifacts.Remove(_artifact);
             }

@@ -1243,7 +1243,7 @@ namespace ELLEDEX.Entities.PossessionSystem
 
         #region Teleportation FX
 
-        public void PlayTeleportArrivalFx(bool _bPlaySfx, bool _bPlayerRespawn)
+        public void PlayTeleportArrivalFx(bool _bPlaySfx, bool _bPlayerRespawn = false)
         {
             if (CurrentControlledEntity == null)
             {

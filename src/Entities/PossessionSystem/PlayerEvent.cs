@@ -1,6 +1,6 @@
 using ELLEDEX.Artifacts;
 using ELLEDEX.Interactables;
-using ELLEDEX.PlayerProgression.PlayerResources;
+using static ELLEDEX.PlayerProgression.PlayerResources;
 
 namespace ELLEDEX.Entities.PossessionSystem
 {

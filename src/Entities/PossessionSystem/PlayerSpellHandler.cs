@@ -764,7 +764,7 @@ namespace ELLEDEX.Entities.PossessionSystem
         {
             // The modifier is sampled at the moment the spell button changes state, so pressing it
             // after the spell button has no effect on that cast.
-            o_eSlot = m_bSpellModifierInput ? SpellSelectionPreset.SpellSlot.Slot1Alt : SpellSelectionPreset.SpellSlot.Slot1;
+            o_eSlot = m_bSpellModifierInput ? SpellSelectionPreset.SpellSlot.Slot3 : SpellSelectionPreset.SpellSlot.Slot1;
             return GetActiveSpellPreset().GetSpell(o_eSlot);
         }
 
@@ -786,7 +786,7 @@ namespace ELLEDEX.Entities.PossessionSystem
 
         private IAbilityGetter IGetSpell2(out SpellSelectionPreset.SpellSlot o_eSlot)
         {
-            o_eSlot = m_bSpellModifierInput ? SpellSelectionPreset.SpellSlot.Slot2Alt : SpellSelectionPreset.SpellSlot.Slot2;
+            o_eSlot = m_bSpellModifierInput ? SpellSelectionPreset.SpellSlot.Slot4 : SpellSelectionPreset.SpellSlot.Slot2;
             return GetActiveSpellPreset().GetSpell(o_eSlot);
         }
 

@@ -528,28 +528,28 @@ namespace ELLEDEX.Entities.SubComponents
 
             // None means the preset replaces only the custom state. Otherwise each flagged state
             // gets the preset, and Custom is also covered by its own flag.
-            if (_preset.BehaviourPresetData.eOverwriteStates == AIBehaviourPresetData.EStateIgnoreFlags.None)
+            if (_preset.BehaviourPresetData.eOverwriteStates == AIAgentStates.None)
             {
                 m_aiAgentStateMachine.CustomState.SetCustomPreset(_preset);
             }
             else
             {
-                if (EnumHelper.bHasFlag((int)_preset.BehaviourPresetData.eOverwriteStates, (int)AIBehaviourPresetData.EStateIgnoreFlags.Idle))
+                if (EnumHelper.bHasFlag((int)_preset.BehaviourPresetData.eOverwriteStates, (int)AIAgentStates.Idle))
                 {
                     m_aiAgentStateMachine.IdleState.SetCustomPreset(_preset);
                 }
 
-                if (EnumHelper.bHasFlag((int)_preset.BehaviourPresetData.eOverwriteStates, (int)AIBehaviourPresetData.EStateIgnoreFlags.Alert))
+                if (EnumHelper.bHasFlag((int)_preset.BehaviourPresetData.eOverwriteStates, (int)AIAgentStates.Alert))
                 {
                     m_aiAgentStateMachine.AlertState.SetCustomPreset(_preset);
                 }
 
-                if (EnumHelper.bHasFlag((int)_preset.BehaviourPresetData.eOverwriteStates, (int)AIBehaviourPresetData.EStateIgnoreFlags.Aggro))
+                if (EnumHelper.bHasFlag((int)_preset.BehaviourPresetData.eOverwriteStates, (int)AIAgentStates.Aggro))
                 {
                     m_aiAgentStateMachine.AggroState.SetCustomPreset(_preset);
                 }
 
-                if (EnumHelper.bHasFlag((int)_preset.BehaviourPresetData.eOverwriteStates, (int)AIBehaviourPresetData.EStateIgnoreFlags.Custom))
+                if (EnumHelper.bHasFlag((int)_preset.BehaviourPresetData.eOverwriteStates, (int)AIAgentStates.Custom))
                 {
                     m_aiAgentStateMachine.CustomState.SetCustomPreset(_preset);
                 }

@@ -594,7 +594,7 @@ namespace ELLEDEX.Entities.SubComponents
 			return !m_abilityStateMachine.bOnCooldown && !m_abilityStateMachine.bUsingAbility && !m_abilityStateMachine.bIsSpellInRecovery(m_selectedAbilityGetter);
 		}
 		public bool bFinishedCharging => m_abilityStateMachine.ChargeAbilityState.bFinishedCharging;
-		public bool bHasAnyPowerlevel => m_abilityStateMachine.AbilityUsageData.eCurrentPowerLevel != AbilityBase.PowerLevel.None;
+		public bool bHasAnyPowerlevel => m_abilityStateMachine.AbilityUsageData.eCurrentPowerLevel != AbilityUsageData.AbilityPowerlevel.None;
 		public bool bActiveCastChainFinished => m_abilityStateMachine.AbilityUsageData != null && m_abilityStateMachine.AbilityUsageData.bActiveCastChainFinished;
 		public bool bRecovering => m_abilityStateMachine.bRecovering;
 		public AbilityStateType eCurrentAbilityStateType => m_abilityStateMachine.CurrentState.eStateType;

@@ -917,12 +917,12 @@ namespace ELLEDEX.Entities.SubComponents
             {
                 effectHandler.QueueDelayedEffectGroup(this, _effectGroupData, () =>
                 {
-                    effectHandler.TryApplyEffectGroup(_effectGroupData.EffectGroup, _entityOwner, _entityOwner, null, canTick:false, isAreaOfEffect:false, _effectGroupData.fDurationOverride, _effectGroupData.liChildEffectGroups, _effectGroupData.bOverrideDurationType, _effectGroupData.eDurationTypeOverride);
+                    effectHandler.TryApplyEffectGroup(_effectGroupData.EffectGroup, _entityOwner, _entityOwner, null, _bIsInnate: false, _bIsContact: false, _effectGroupData.fDurationOverride, _effectGroupData.liChildEffectGroups, _effectGroupData.bOverrideDurationType, _effectGroupData.eDurationTypeOverride);
                 });
             }
             else
             {
-                effectHandler.TryApplyEffectGroup(_effectGroupData.EffectGroup, _entityOwner, _entityOwner, null, canTick: false, isAreaOfEffect: false, _effectGroupData.fDurationOverride, _effectGroupData.liChildEffectGroups, _effectGroupData.bOverrideDurationType, _effectGroupData.eDurationTypeOverride);
+                effectHandler.TryApplyEffectGroup(_effectGroupData.EffectGroup, _entityOwner, _entityOwner, null, _bIsInnate: false, _bIsContact: false, _effectGroupData.fDurationOverride, _effectGroupData.liChildEffectGroups, _effectGroupData.bOverrideDurationType, _effectGroupData.eDurationTypeOverride);
             }
 
             return true;

@@ -69,13 +69,13 @@ namespace ELLEDEX.Entities.SubComponents
             // the normal revive group.
             if (GameStateManager.bInHub)
             {
-                m_entity.TryApplyEffectGroup(GameConstants.GameConstants.Instance.EntityConstants.FullReviveEffectGroup);
+                m_entity.TryApplyEffectGroup(GameConstants.GameConstants.Instance.EntityConstants.FullReviveEffectGroup, m_entity, m_entity);
                 RewiredControllerManager.Instance.PopControllerMapRuleSet(m_entity.iPlayerId, ControllerMapRuleSet.RestoreWorldInteractCancelRuleSet);
                 m_restoreInteractable.RemoveValidEntity(m_entity);
             }
             else
             {
-                m_entity.TryApplyEffectGroup(GameConstants.GameConstants.Instance.EntityConstants.ReviveEffectGroup);
+                m_entity.TryApplyEffectGroup(GameConstants.GameConstants.Instance.EntityConstants.ReviveEffectGroup, m_entity, m_entity);
             }
         }
 

@@ -401,7 +401,7 @@ namespace ELLEDEX.Entities.SubComponents
                 // resolves.
                 if(eHealthType.HasFlag(HealthType.Health) && _damageEffectImplementation != null &&
                    _damageEffectImplementation.AbilityUsageData != null &&
-                   _damageEffectImplementation.AbilityUsageData.Ability.eAbilityType == EAbilityType.Offensive &&
+                   _damageEffectImplementation.AbilityUsageData.Ability.eAbilityType == EntityAbilities.AbilityBase.AbilityType.OffensiveSpell &&
                    _damageEffectImplementation.EntityOwner != null &&
                    _damageEffectImplementation.EntityOwner.bIsPlayerEntity)
                 {

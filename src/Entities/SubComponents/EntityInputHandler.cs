@@ -257,14 +257,14 @@ namespace ELLEDEX.Entities.SubComponents
         }
 
         /// <summary>Sets the horizontal-LookDirectionInput-movement-input to the provided value.</summary>
-        public void SetHorizontalLookDirectionInput(float _fHorizontal, float _fDeadZone)
+        public void SetHorizontalLookDirectionInput(float _fHorizontal, float _fDeadZone = 0.0f)
         {
             m_fLookDirectionInputDeadZone = _fDeadZone;
             m_v2LookDirectionInput.x = _fHorizontal;
         }
 
         /// <summary>Sets the vertical-LookDirectionInput-movement-input to the provided value.</summary>
-        public void SetVerticalLookDirectionInput(float _fVertical, float _fDeadZone)
+        public void SetVerticalLookDirectionInput(float _fVertical, float _fDeadZone = 0.0f)
         {
             m_fLookDirectionInputDeadZone = _fDeadZone;
             m_v2LookDirectionInput.y = _fVertical;

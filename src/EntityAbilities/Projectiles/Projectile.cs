@@ -55,7 +55,7 @@ namespace ELLEDEX.EntityAbilities.Projectiles
 			IAbilityHandler _abilityHandler,
 			AbilityUsageData _abilityUsageData,
 			Transform _tSpawnPoint,
-			Action<Projectile> _OnProjectileOwnerChangedCallback,
+			Action<Projectile> _OnProjectileOwnerChangedCallback = null,
 			Transform _tIgnoreTransform = null,
 			EntityArtifacts _entityArtifacts = null)
 		{

@@ -83,7 +83,7 @@ namespace ELLEDEX.EntityAbilities.Trajectory
 	        }
         }
 
-        public TrajectoryObject SpawnTrajectory(TrajectorySpawnData _spawnData, System.Action<TrajectoryObject> _ownerChangedCallback)
+        public TrajectoryObject SpawnTrajectory(TrajectorySpawnData _spawnData, System.Action<TrajectoryObject> _ownerChangedCallback = null)
         {
 	        TrajectoryObject trajectoryObject = new TrajectoryObject(this, _spawnData);
 			

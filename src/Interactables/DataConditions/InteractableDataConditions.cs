@@ -1,5 +1,6 @@
 using System;
 using ELLEDEX.DataConditions;
+using ELLEDEX.Encounter.DataConditions;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using static ELLEDEX.Entities.SubComponents.Damage;
 using ELLEDEX.GameConstants;

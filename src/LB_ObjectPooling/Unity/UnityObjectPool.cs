@@ -14,10 +14,9 @@ namespace LB_ObjectPooling.Unity
         private readonly GameObject m_goPrefab;
         private readonly Stack<GameObject> m_stackInactive = new Stack<GameObject>();
         private readonly HashSet<GameObject> m_hashInactive = new HashSet<GameObject>();
-        private readonly HashSet<GameObject> m_hashActive = new HashSet<GameObject>();
         private int m_iCullBlockCount;
 
-        public UnityObjectPool(GameObject _goPrefab, bool _bCullable)
+        internal UnityObjectPool(GameObject _goPrefab, bool _bCullable)
         {
             m_goPrefab = _goPrefab;
             bCullable = _bCullable;
@@ -83,7 +82,6 @@ namespace LB_ObjectPooling.Unity
                 return;
             }
 
-            m_hashActive.Remove(_goInstance);
             UnityObjectPooler.RegisterInstance(_goInstance, this);
 
             // A fresh array, since a hook may recycle other copies of this pool.
@@ -114,7 +112,7 @@ namespace LB_ObjectPooling.Unity
         }
 
         /// <summary>
-        /// Destroys the inactive copies after their OnPoolCulled hooks. Copies in use are kept.
+        /// Destroys the waiting copies after their OnPoolCulled hooks; copies in use are kept.
         /// </summary>
         internal void Cull()
         {
@@ -136,9 +134,6 @@ namespace LB_ObjectPooling.Unity
                 UnityObjectPooler.UnregisterInstance(go);
                 Object.Destroy(go);
             }
-
-            // Copies destroyed with their scene are forgotten.
-            m_hashActive.RemoveWhere(_go => _go == null);
         }
 
         /// <summary>
@@ -162,7 +157,6 @@ namespace LB_ObjectPooling.Unity
             }
 
             go.SetActive(false);
-            m_hashActive.Add(go);
 
             IObjectPoolable[] arPoolables = go.GetComponents<IObjectPoolable>();
             for (int i = 0; i < arPoolables.Length; i++)

@@ -41,6 +41,15 @@ public class AstarPath : MonoBehaviour
 		}
 	}
 
+	/// <summary>Checks again which nodes inside the bounds are blocked by obstacle colliders (see GridGraph).</summary>
+	public void UpdateGraphs(Bounds _bounds)
+	{
+		foreach (NavGraph graph in data.graphs)
+		{
+			graph.UpdateArea(_bounds);
+		}
+	}
+
 	/// <summary>The nearest node of any graph, whatever its walkability or tag.</summary>
 	public NNInfo GetNearest(Vector3 _v3Position)
 	{

@@ -8,6 +8,7 @@ namespace Pathfinding
 		private bool m_bWalkable = true;
 		private uint m_uTag;
 		internal uint m_uArea;
+		internal bool m_bBlocked;
 
 		internal GraphNode(NavGraph _graph, int _iNodeIndex, Vector3 _v3Position)
 		{
@@ -25,9 +26,10 @@ namespace Pathfinding
 		/// <summary>The centre of the node in world space.</summary>
 		public Vector3 position { get; }
 
+		/// <summary>Walkable as set, unless an obstacle collider of the graph's collision mask stands on the node.</summary>
 		public bool Walkable
 		{
-			get { return m_bWalkable; }
+			get { return m_bWalkable && !m_bBlocked; }
 			set
 			{
 				m_bWalkable = value;

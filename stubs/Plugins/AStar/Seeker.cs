@@ -5,7 +5,8 @@ namespace Pathfinding
 {
 	/// <summary>
 	/// Requests paths: a path started in one frame is calculated and handed to its callbacks (the one given to
-	/// StartPath, then pathCallback) in the seeker's next Update. A new request replaces one still waiting.
+	/// StartPath, then pathCallback) in the seeker's next Update. A new request replaces one still waiting, whose
+	/// callbacks are then not called.
 	/// </summary>
 	public class Seeker : MonoBehaviour
 	{
@@ -40,17 +41,16 @@ namespace Pathfinding
 			return path;
 		}
 
-		/// <summary>Drops the waiting request: it fails and its callbacks are not called.</summary>
+		/// <summary>Fails the waiting request: its callbacks get it, with error set, in the next Update.</summary>
 		public void CancelCurrentPathRequest(bool _bPool = true)
 		{
-			if (m_pendingPath != null)
+			if (m_pendingPath != null && !m_pendingPath.IsDone())
 			{
 				m_pendingPath.FailWithError("Canceled by script.");
-				m_pendingPath = null;
 			}
 		}
 
-		/// <summary>True when no request is waiting.</summary>
+		/// <summary>True when no request is waiting for its callbacks.</summary>
 		public bool IsDone()
 		{
 			return m_pendingPath == null;

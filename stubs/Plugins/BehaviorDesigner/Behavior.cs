@@ -256,8 +256,9 @@ namespace BehaviorDesigner.Runtime
 		}
 
 		/// <summary>
-		/// A new task of the template's type with the template's serialized fields (public or [SerializeField]); its
-		/// own unnamed variables are copied, named or empty ones are bound to this tree's variables.
+		/// A new task of the template's type with the template's serialized fields (public or [SerializeField]; lists
+		/// and arrays copied); its own unnamed variables are copied, named or empty ones are bound to this tree's
+		/// variables.
 		/// </summary>
 		private static Task CopyTask(Task _template)
 		{
@@ -267,7 +268,7 @@ namespace BehaviorDesigner.Runtime
 			{
 				foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (field.IsInitOnly || field.IsNotSerialized || !(field.IsPublic || field.IsDefined(typeof(SerializeField), true)))
+					if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute), false) || !(field.IsPublic || field.IsDefined(typeof(SerializeField), true)))
 					{
 						continue;
 					}
@@ -277,6 +278,14 @@ namespace BehaviorDesigner.Runtime
 						SharedVariable own = (SharedVariable)Activator.CreateInstance(variable.GetType(), true);
 						own.SetValue(variable.GetValue());
 						value = own;
+					}
+					else if (value is Array array)
+					{
+						value = array.Clone();
+					}
+					else if (value != null && value.GetType().IsGenericType && value.GetType().GetGenericTypeDefinition() == typeof(List<>))
+					{
+						value = Activator.CreateInstance(value.GetType(), value);
 					}
 					field.SetValue(copy, value);
 				}

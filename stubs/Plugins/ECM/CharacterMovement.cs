@@ -1,5 +1,4 @@
-// Stand-in for the Easy Character Movement plug-in: CharacterMovement, which moves the character's Rigidbody by
-// the velocity it is given, with its own gravity and ground detection.
+// Stand-in for the Easy Character Movement plug-in: CharacterMovement, moving the Rigidbody by the given velocity.
 using System;
 using System.Collections;
 using UnityEngine;
@@ -14,6 +13,9 @@ namespace ECM.Components
 	/// </summary>
 	public class CharacterMovement : MonoBehaviour
 	{
+		/// <summary>Ground closer than this under the feet counts as touching: no snapping pull then.</summary>
+		private const float c_fGroundSkin = 0.01f;
+
 		public float m_fDeltaTime;
 		/// <summary>Height change the owner wants this step (hovering), applied as vertical velocity.</summary>
 		public float m_fAirborneYOffset;
@@ -182,7 +184,7 @@ namespace ECM.Components
 				if (m_bIsGrounded && snapToGround && fVertical <= 0f && fStep > 0f)
 				{
 					// Held on the ground: moves onto the ground point within this step.
-					fVertical = -GroundDetection.groundDistance / fStep;
+					fVertical = GroundDetection.groundDistance > c_fGroundSkin ? -GroundDetection.groundDistance / fStep : 0f;
 				}
 				else if (m_bUseGravity && !m_bIsGrounded)
 				{

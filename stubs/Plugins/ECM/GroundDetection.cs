@@ -1,5 +1,4 @@
-// Stand-in for the Easy Character Movement plug-in: ground detection, a ray cast down from the feet of the
-// character's collider through the engine stand-in's physics.
+// Stand-in for the Easy Character Movement plug-in: ground detection, a ray cast down from the collider's feet.
 using UnityEngine;
 
 namespace ECM.Components

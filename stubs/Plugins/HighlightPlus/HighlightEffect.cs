@@ -1,5 +1,4 @@
-// Stand-in for the Highlight Plus plug-in: the highlight effect and its profiles, kept as plain state (nothing
-// renders here).
+// Stand-in for the Highlight Plus plug-in: the highlight effect and its profiles as plain state (nothing renders).
 using UnityEngine;
 
 namespace HighlightPlus

@@ -1,5 +1,4 @@
-// Stand-in for the Rewired plug-in: a player, whose actions hold the values the program sets and whose input
-// event delegates fire from them once per input tick.
+// Stand-in for the Rewired plug-in: a player, its action values set by the program and its input event delegates.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -83,7 +83,10 @@ namespace UnityEngine
 						{
 							Call(mb, GetMessages(mb.GetType()).FixedUpdate);
 						}
-						PhysicsWorld.Simulate(Time.fixedDeltaTime);
+						if (Physics.autoSimulation)
+						{
+							PhysicsWorld.Simulate(Time.fixedDeltaTime);
+						}
 						ResumeCoroutines(Coroutine.Wait.FixedUpdate);
 					}
 					finally
@@ -98,6 +101,7 @@ namespace UnityEngine
 					Call(mb, GetMessages(mb.GetType()).Update);
 				}
 				ResumeCoroutines(Coroutine.Wait.NextFrame);
+				ParticleSystem.UpdateAll();
 				foreach (AsyncOperation op in s_liOperations.ToArray())
 				{
 					if (!op.Advance())

@@ -225,6 +225,9 @@ namespace UnityEngine
 
 		// ---------------------------------------------------------------- turning
 
+		/// <summary>Turns by the angle about the axis, in the transform's own space.</summary>
+		public void Rotate(Vector3 _v3Axis, float _fAngle) => localRotation = localRotation * Quaternion.AngleAxis(_fAngle, _v3Axis);
+
 		public void LookAt(Transform _target) => LookAt(_target.position, Vector3.up);
 
 		public void LookAt(Vector3 _v3WorldPosition) => LookAt(_v3WorldPosition, Vector3.up);

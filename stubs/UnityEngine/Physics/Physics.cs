@@ -12,6 +12,9 @@ namespace UnityEngine
 
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
+		/// <summary>While false, the frame runner skips the physics step.</summary>
+		public static bool autoSimulation { get; set; } = true;
+
 		public static bool queriesHitTriggers { get; set; } = true;
 
 		// ---------------------------------------------------------------- rays

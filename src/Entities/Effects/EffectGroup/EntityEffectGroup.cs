@@ -693,12 +693,12 @@ namespace ELLEDEX.Entities.Effects.EffectGroup
         {
             switch (m_eDurationType)
             {
-                case EntityEffectDataEnums.DurationType.Timed:
+                case EntityEffectDataEnums.DurationType.Temporary:
                 {
                     return m_fTimeSinceApplied >= fCalculatedDuration;
                 }
                 case EntityEffectDataEnums.DurationType.Instant:
-                case EntityEffectDataEnums.DurationType.Infinite:
+                case EntityEffectDataEnums.DurationType.Persistent:
                 {
                     return false;
                 }

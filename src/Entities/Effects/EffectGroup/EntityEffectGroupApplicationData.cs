@@ -33,7 +33,7 @@ namespace ELLEDEX.Entities.Effects.EffectGroup
             AbilityAreaObject _abilityArea,
             bool _bIsInnate,
             bool _bIsContact,
-            List<EntityEffectGroup> _liChildEffectGroups)
+            List<EntityEffectGroup> _liChildEffectGroups = null)
         {
             // The target is set before SetData runs because CalculatePotency reads EntityTarget,
             // and SetData never assigns it.

@@ -98,7 +98,7 @@ namespace ELLEDEX.Entities.Effects.SpecialEffects
                     spawnOffset = parent.InverseTransformDirection(m_spawnEntityEffectData.v3SpawnOffset);
                 }
                 
-                Entity spawnedEntity = MonoBehaviourSingleton<EntityManager>.Instance.SpawnEntity(dataSheetToSpawn, parent, spawnOffset, parent.gameObject.scene, visualData: null, spawnCause: EntityManager.EntitySpawnCause.Effect);
+                Entity spawnedEntity = MonoBehaviourSingleton<EntityManager>.Instance.SpawnEntity(dataSheetToSpawn, parent, spawnOffset, parent.gameObject.scene, _visualOverride: null, _eSpawnCause: EntityManager.EntitySpawnCause.Effect);
 
                 // The base tier is applied first and the offset second, so both flags together
                 // give the owner's default tier plus its tier difference. Example: owner default

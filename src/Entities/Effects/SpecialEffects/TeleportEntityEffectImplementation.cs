@@ -93,7 +93,7 @@ namespace ELLEDEX.Entities.Effects.SpecialEffects
         {
             // Ground maps to graph mask bit 1 and any other graph type to bit 2, so this assumes
             // the ground graph is graph index 0 and the other graph is index 1.
-            int iGraphMask = m_effectData.ValidGraphType == ValidGraphType.Ground ? 1 : 2; //Get the current GraphMask
+            int iGraphMask = m_effectData.ValidGraphType == EntityAbilities.AbilityBase.GraphType.GroundWalkable ? 1 : 2; //Get the current GraphMask
             NNInfo nnAstar = AstarPath.active.GetNearest(_v3TeleportPosition, new NNConstraint() { graphMask = (GraphMask)iGraphMask }); //Get nearest Walkable node to the _v3TeleportPosition
 
             // This nearest lookup has no walkable constraint, so the node found may be blocked.

@@ -12,7 +12,7 @@ namespace ELLEDEX.EntityAbilities.GlobalAbilities.StateMachine
         /// <summary>
         /// Forwards everything to the generic base; this class only overrides behaviour.
         /// </summary>
-        public GlobalAbilityHandlerStateMachine(GlobalAbilityHandler _IAbilityHandler, Transform _tOwnerTransform, AbilityConstants _abilityConstants, BeforeCastSequenceFinishedEvent _beforeCastSequenceFinishedCallback, CastSequenceFinishedEvent _castSequenceFinishedCallback, Action _cooldownFinishedCallback) : base(_IAbilityHandler, _tOwnerTransform, _abilityConstants, _beforeCastSequenceFinishedCallback, _castSequenceFinishedCallback, _cooldownFinishedCallback) { }
+        public GlobalAbilityHandlerStateMachine(GlobalAbilityHandler _IAbilityHandler, Transform _tOwnerTransform, AbilityConstants _abilityConstants, BeforeCastSequenceFinishedEvent _beforeCastSequenceFinishedCallback, CastSequenceFinishedEvent _castSequenceFinishedCallback, Action _cooldownFinishedCallback = null) : base(_IAbilityHandler, _tOwnerTransform, _abilityConstants, _beforeCastSequenceFinishedCallback, _castSequenceFinishedCallback, _cooldownFinishedCallback) { }
 
         /// <summary>
         /// This is necessary since the handler is not a regular ownertransform can be returned.
@@ -102,7 +102,7 @@ namespace ELLEDEX.EntityAbilities.GlobalAbilities.StateMachine
             Transform tTarget = m_abilityHandler.tGetAbilityTarget();
             // A graph type with the Human flag uses graph 0; any other type uses graph 1. This
             // assumes graph 1 exists and both graphs are GridGraphs, or the cast throws.
-            int iGraphIndex = !_currentAbilityUsageData.TargetingData.m_validGraphType.HasFlag(AbilityConstants.AbilityGraphType.Human) ? 1 : 0;
+            int iGraphIndex = _currentAbilityUsageData.TargetingData.m_validGraphType != AbilityBase.GraphType.GroundWalkable ? 1 : 0;
             GridGraph gridGraph = (GridGraph)AstarPath.active.graphs[iGraphIndex];
             Vector2 v2Range = _currentAbilityUsageData.TargetingData.m_v2Range;
 

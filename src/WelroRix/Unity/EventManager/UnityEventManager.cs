@@ -5,10 +5,11 @@ using WelroRix.Singletons;
 namespace WelroRix.Unity.EventManager
 {
     /// <summary>
-    /// Event channel for one event family. Listeners subscribe to a concrete event type and are
-    /// called at once, in the order they subscribed, when an event of exactly that type is
-    /// triggered. One instance exists per family: a scene may hold a subclass (EntityEventManager
-    /// and the like); otherwise the first read of Instance creates a plain manager.
+    /// Event channel for one event family. Listeners subscribe to an event type and are called at
+    /// once, in the order they subscribed, when an event of that type or of a type derived from it
+    /// is triggered. One instance exists per family: a scene may hold a subclass
+    /// (EntityEventManager and the like); otherwise the first read of Instance creates a plain
+    /// manager.
     /// </summary>
     public class UnityEventManager<TBase> : MonoBehaviourSingletonLazy<UnityEventManager<TBase>> where TBase : GameEvent
     {
@@ -56,17 +57,29 @@ namespace WelroRix.Unity.EventManager
         }
 
         /// <summary>
-        /// Calls the listeners of the event's own type. Listeners added while the event is being
-        /// sent are first called by the next trigger; listeners removed meanwhile are skipped.
+        /// Calls the listeners of the event's own type, then those of each base type up to the
+        /// family's base. Listeners added while the event is being sent are first called by the
+        /// next trigger; listeners removed meanwhile are skipped.
         /// </summary>
         public void TriggerEvent(TBase _event)
         {
-            if (_event == null || !m_dictListeners.TryGetValue(_event.GetType(), out List<Listener> liListeners) || liListeners.Count == 0)
+            if (_event == null)
             {
                 return;
             }
 
-            Listener[] arListeners = liListeners.ToArray();
+            for (Type type = _event.GetType(); type != null && typeof(TBase).IsAssignableFrom(type); type = type.BaseType)
+            {
+                if (m_dictListeners.TryGetValue(type, out List<Listener> liListeners) && liListeners.Count > 0)
+                {
+                    InvokeListeners(liListeners, _event);
+                }
+            }
+        }
+
+        private static void InvokeListeners(List<Listener> _liListeners, TBase _event)
+        {
+            Listener[] arListeners = _liListeners.ToArray();
             for (int i = 0; i < arListeners.Length; i++)
             {
                 Listener listener = arListeners[i];
@@ -78,7 +91,7 @@ namespace WelroRix.Unity.EventManager
                 if (listener.m_bOnce)
                 {
                     listener.m_bRemoved = true;
-                    liListeners.Remove(listener);
+                    _liListeners.Remove(listener);
                 }
 
                 listener.m_invoke(_event);
