@@ -72,7 +72,7 @@ namespace ELLEDEX.Encounter
                                                                             _currentAbilityUsageData.TargetingData.m_v2Range.x,
                                                                             _currentAbilityUsageData.TargetingData.m_v2Range.y,
                                                                             m_abilityHandler.Encounter.transform.position,
-                                                                            ref v3GeneratedPosition,
+                                                                            out v3GeneratedPosition,
                                                                             _currentAbilityUsageData.TargetingData.m_bConsiderUnwalkableNodes,
                                                                             _currentAbilityUsageData.TargetingData.m_bRequiresPath);
 

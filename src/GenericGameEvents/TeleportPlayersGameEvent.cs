@@ -20,7 +20,7 @@ namespace ELLEDEX.GenericGameEvents
         private bool m_bBlockCameraTeleport = false;
 
         [SerializeField]
-        private WorldRoomSpawnData m_spawnData = null;
+        private WorldRoomSpawnData m_spawnData = default;
         
         public override void OnActivation(GameObject _goInteractor, GameObject _goEventOwner = null)
         {
