@@ -1,4 +1,3 @@
-using BRIRAREN;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.Effects;
 using ELLEDEX.Entities.Effects.EffectGroup;

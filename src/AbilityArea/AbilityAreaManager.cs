@@ -1,4 +1,3 @@
-using BRIRAREN;
 using System.Collections.Generic;
 
 namespace ELLEDEX.AbilityArea

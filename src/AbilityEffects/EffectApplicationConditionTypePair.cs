@@ -1,4 +1,3 @@
-using DataConditions;
 using System;
 
 namespace ELLEDEX.AbilityEffects

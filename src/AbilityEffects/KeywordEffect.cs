@@ -5,7 +5,6 @@ using ELLEDEX.Entities;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using DataConditions;
 
 namespace ELLEDEX.AbilityEffects
 {

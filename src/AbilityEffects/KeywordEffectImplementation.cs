@@ -2,7 +2,6 @@ using ELLEDEX.EntityAbilities;
 using ELLEDEX.Keywords;
 using ELLEDEX.Entities;
 using UnityEngine;
-using DataConditions;
 
 namespace ELLEDEX.AbilityEffects
 {

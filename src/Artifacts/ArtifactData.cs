@@ -21,7 +21,6 @@ using ELLEDEX.AbilityArea;
 using ELLEDEX.Shop;
 using ELLEDEX.StatTrackingSystem;
 using ELLEDEX.DropFramework;
-using MM.UI;
 
 namespace ELLEDEX.Artifacts
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ELLEDEX.Database;
-using WelroRix.Math;
 using ELLEDEX.EntityAbilities;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.GameConstants;

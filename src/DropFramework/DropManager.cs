@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using WelroRix.Math;
 using System.Linq;
 using WelroRix.Extensions;
 using ELLEDEX.Entities.PossessionSystem;

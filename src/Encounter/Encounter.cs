@@ -1,6 +1,5 @@
 using LB_ObjectPooling.Unity;
 using WelroRix.Singletons;
-using WelroRix.Tools;
 using WelroRix.Unity;
 using WelroRix.Unity.EventManager;
 using WelroRix.Unity.OdinInspector;
@@ -8,10 +7,8 @@ using ELLEDEX.Audio;
 using ELLEDEX.Encounter.DataConditions;
 using ELLEDEX.Entities;
 using static ELLEDEX.Entities.EntityDataEnums;
-using ELLEDEX.Entities.ItemRoutineSystem;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.EntityAbilities;
-using ELLEDEX.EntityAbilities.AbilityLoot;
 using ELLEDEX.EntityAbilities.Projectiles;
 using ELLEDEX.EntityAbilities.Trajectory;
 using ELLEDEX.GenericGameEvents;

@@ -9,7 +9,6 @@ using ELLEDEX.EntityAbilities;
 using ELLEDEX.EntityAbilities.Projectiles;
 using ELLEDEX.EntityAbilities.Trajectory;
 using ELLEDEX.GameConstants;
-using MM.TargetingHelp;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using static ELLEDEX.Entities.SubComponents.EntityAbilityHandler;

@@ -1,6 +1,5 @@
 using ELLEDEX.AbilityStateMachine;
 using ELLEDEX.AbilityStateMachine.States;
-using ELLEDEX.AbilityStateMachine.States.AbilityCastSequence;
 using ELLEDEX.Entities;
 using ELLEDEX.EntityAbilities;
 using ELLEDEX.GameConstants;

@@ -1,6 +1,5 @@
 using LB_ObjectPooling;
 using LB_ObjectPooling.Unity;
-using ELLEDEX.Attributes;
 using UnityEngine;
 
 namespace ELLEDEX.Entities

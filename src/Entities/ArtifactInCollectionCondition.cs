@@ -5,8 +5,6 @@ using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.PlayerProgression;
 using ELLEDEX.AbilityEffects;
-using ELLEDEX.Utility;
-using ELLEDEX.World.Components;
 using UnityEngine;
 
 namespace ELLEDEX.Entities

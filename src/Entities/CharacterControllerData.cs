@@ -2,7 +2,6 @@ namespace ELLEDEX.Entities
 {
     using ELLEDEX.Entities.DataConditions;
     using WelroRix.Unity.OdinInspector;
-    using WelroRix.Unity.OdinInspector.Attributes;
     using WelroRix.Singletons;
     using System.Collections.Generic;
     using System.Linq;
@@ -11,7 +10,6 @@ namespace ELLEDEX.Entities
     using ELLEDEX.Artifacts;
     using ELLEDEX.SaveLoad;
     using System;
-    using LB_ObjectPooling.Unity.Poolers;
     using Environment;
     using UnityEngine.ResourceManagement.AsyncOperations;
     using UnityEngine.AddressableAssets;

@@ -4,10 +4,7 @@ using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.PlayerProgression;
-using ELLEDEX.Quirks;
 using ELLEDEX.AbilityEffects;
-using ELLEDEX.Utility;
-using ELLEDEX.World.Components;
 
 namespace ELLEDEX.Entities
 {

@@ -1,4 +1,3 @@
-using WelroRix.Designer;
 using WelroRix.Singletons;
 using ELLEDEX.AbilityEffects;
 using ELLEDEX.DataConditions;
@@ -6,18 +5,15 @@ using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.GameConstants;
 using ELLEDEX.Keywords;
-using ELLEDEX.Library;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.SubComponents;
 using WelroRix.Unity.EventManager;
-using ELLEDEX.General;
 using System;
 using System.Collections;
 using System.Linq;
 using UnityEngine;
 using Sirenix.Serialization;
 using Sirenix.OdinInspector;
-using ELLEDEX.Cross_System_Events;
 
 namespace ELLEDEX.Entities
 {

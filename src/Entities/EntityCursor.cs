@@ -2,9 +2,7 @@ using System;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.GameConstants;
 using UnityEngine;
-using MM.Utility;
 using ELLEDEX.EntityAbilities;
-using MM.Extensions;
 
 using WelroRix.Unity;
 using WelroRix.Unity.OdinInspector;

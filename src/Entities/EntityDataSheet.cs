@@ -1,8 +1,6 @@
 using WelroRix;
-using WelroRix.Attributes;
 using WelroRix.Unity;
 using WelroRix.Unity.OdinInspector;
-using ELLEDEX.Attributes;
 using ELLEDEX.Audio;
 using ELLEDEX.DropFramework;
 using ELLEDEX.Entities.DataConditions;

@@ -4,7 +4,6 @@ using WelroRix.Unity;
 using WelroRix.Unity.OdinInspector;
 using ELLEDEX.DropFramework;
 using ELLEDEX.GameState;
-using ELLEDEX.InputDevices;
 using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Keywords;
 using ELLEDEX.EntityAbilities;
@@ -12,11 +11,8 @@ using Sirenix.OdinInspector;
 using System.Linq;
 using ELLEDEX.Audio;
 using ELLEDEX.DataConditions;
-using ELLEDEX.Entities.Targeting;
-using ELLEDEX.Rendering;
 using ELLEDEX.Entities.Visuals;
 using ELLEDEX.Entities.EntityMovement;
-using ELLEDEX.Entities.Targeting.Strategies;
 using UnityEngine;
 
 namespace ELLEDEX.Entities

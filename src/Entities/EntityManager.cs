@@ -20,12 +20,10 @@ using ELLEDEX.PlayerProgression;
 using ELLEDEX.Keywords;
 using ELLEDEX.Entities.Visuals;
 using ELLEDEX.GameState;
-using LB_LoadingScreen;
 using ELLEDEX.EntityAffiliations;
 using UnityEngine.Assertions;
 using ELLEDEX.EntityAbilities.Spells;
 using ELLEDEX.EntityStatSystem;
-using MM.SaveLoad;
 
 namespace ELLEDEX.Entities
 {

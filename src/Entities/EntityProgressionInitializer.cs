@@ -9,7 +9,6 @@ using Sirenix.Serialization;
 using UnityEngine;
 
 using ELLEDEX.Keywords;
-using LB_LoadingScreen;
 
 namespace ELLEDEX.Entities
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.Visuals;
 using ELLEDEX.Keywords;
-using ELLEDEX.Entities.StatusEffects;
 
 namespace ELLEDEX.Entities
 {

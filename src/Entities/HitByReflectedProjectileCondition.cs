@@ -1,15 +1,11 @@
 using WelroRix.Singletons;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using ELLEDEX.EntityAbilities.Projectiles;
-using ELLEDEX.Entities.Conditions;
 using ELLEDEX.Entities.DataConditions;
 using System.Collections;
 using ELLEDEX.AbilityEffects;
-using ELLEDEX.Utility;
-using ELLEDEX.World.Components;
 using UnityEngine;
 using WelroRix.Unity;
-using ELLEDEX.Code.Utility;
 
 namespace ELLEDEX.Entities
 {

@@ -1,16 +1,11 @@
 using WelroRix.Singletons;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using ELLEDEX.EntityAbilities.Trajectory;
-using ELLEDEX.Entities.Conditions;
 using ELLEDEX.Entities.DataConditions;
-using ELLEDEX.Entities.Events;
 using System.Collections;
 using ELLEDEX.AbilityEffects;
-using ELLEDEX.Utility;
-using ELLEDEX.World.Components;
 using UnityEngine;
 using WelroRix.Unity;
-using ELLEDEX.Code.Utility;
 
 namespace ELLEDEX.Entities
 {

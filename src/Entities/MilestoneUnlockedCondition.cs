@@ -1,5 +1,3 @@
-using WelroRix.AddressableUtility;
-using WelroRix.Unity.DataConditions;
 using ELLEDEX.AbilityEffects;
 using ELLEDEX.DataConditions;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;

@@ -2,14 +2,11 @@ using WelroRix.Unity.EventManager;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using ELLEDEX.EntityAbilities;
 using ELLEDEX.Entities.DataConditions;
-using ELLEDEX.Entities.Events;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.SubComponents;
 using System.Collections;
 using ELLEDEX.AbilityEffects;
 using ELLEDEX.Database;
-using ELLEDEX.Utility;
-using ELLEDEX.World.Components;
 using UnityEngine;
 
 namespace ELLEDEX.Entities

@@ -7,8 +7,6 @@ using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Entities.SubComponents;
 using System.Collections;
 using ELLEDEX.Entities.PossessionSystem;
-using ELLEDEX.Utility;
-using ELLEDEX.World.Components;
 using UnityEngine;
 
 namespace ELLEDEX.Entities

@@ -6,9 +6,6 @@ using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Entities.PossessionSystem;
 using System.Collections;
-using ELLEDEX.Entities.Events;
-using ELLEDEX.Utility;
-using ELLEDEX.World.Components;
 using UnityEngine;
 
 namespace ELLEDEX.Entities

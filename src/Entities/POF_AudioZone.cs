@@ -1,5 +1,4 @@
 using WelroRix.Extensions;
-using WelroRix.FindingReferenceHolders;
 using System.Collections.Generic;
 using UnityEngine;
 using ELLEDEX.Encounter;
@@ -11,10 +10,7 @@ using WelroRix.Unity.EventManager;
 using WelroRix.Unity.Extensions;
 using WelroRix.Unity.OdinInspector;
 using ELLEDEX.Audio;
-using ELLEDEX.Audio.Database;
-using ELLEDEX.Audio.Interface;
 using ELLEDEX.Entities.SubComponents;
-using ELLEDEX.Interface;
 using UnityEngine.Serialization;
 
 namespace ELLEDEX.Entities

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using WelroRix.Singletons;
 using WelroRix.Unity;
 using WelroRix.Unity.EventManager;
-using WelroRix.Unity.Utility;
 using ELLEDEX.CharacterCreation;
 using ELLEDEX.CharacterCreation.Character;
 using ELLEDEX.Entities.Effects;

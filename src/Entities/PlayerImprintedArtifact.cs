@@ -6,8 +6,6 @@ using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.PlayerProgression;
 using System.Linq;
 using ELLEDEX.AbilityEffects;
-using ELLEDEX.Utility;
-using ELLEDEX.World.Components;
 
 namespace ELLEDEX.Entities
 {

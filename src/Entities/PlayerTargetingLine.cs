@@ -1,5 +1,4 @@
 using ELLEDEX.Entities.SubComponents;
-using ELLEDEX.Extensions;
 using WelroRix.Maths;
 using WelroRix.Singletons;
 using WelroRix.Unity.EventManager;

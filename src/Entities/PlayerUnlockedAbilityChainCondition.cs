@@ -2,13 +2,10 @@ using WelroRix.Singletons;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using ELLEDEX.EntityAbilities;
 using ELLEDEX.EntityAbilities.Chains;
-using ELLEDEX.EntityAbilities.Chains.Inputs;
 using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Entities.PossessionSystem;
 using System.Linq;
 using ELLEDEX.AbilityEffects;
-using ELLEDEX.Utility;
-using ELLEDEX.World.Components;
 
 namespace ELLEDEX.Entities
 {

@@ -5,8 +5,6 @@ using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Entities.PossessionSystem;
 using System.Linq;
 using ELLEDEX.AbilityEffects;
-using ELLEDEX.Utility;
-using ELLEDEX.World.Components;
 
 namespace ELLEDEX.Entities
 {

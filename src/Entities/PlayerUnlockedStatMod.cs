@@ -4,8 +4,6 @@ using ELLEDEX.EntityStatSystem;
 using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.AbilityEffects;
-using ELLEDEX.Utility;
-using ELLEDEX.World.Components;
 using UnityEngine;
 
 namespace ELLEDEX.Entities

@@ -8,8 +8,6 @@ using static ELLEDEX.PlayerProgression.PlayerResources;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using ELLEDEX.AbilityEffects;
-using ELLEDEX.Utility;
-using ELLEDEX.World.Components;
 
 namespace ELLEDEX.Entities
 {

@@ -1,4 +1,3 @@
-using WelroRix.Unity.DataConditions;
 using ELLEDEX.AbilityEffects;
 using ELLEDEX.DataConditions;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;

@@ -4,7 +4,6 @@ using UnityEngine;
 
 #if UNITY_EDITOR
 #endif
-using ELLEDEX.EntityAbilities.GameInput;
 using ELLEDEX.GameConstants;
 using WelroRix;
 using WelroRix.Singletons;
@@ -13,12 +12,8 @@ using WelroRix.Unity;
 using Random = UnityEngine.Random;
 
 using ELLEDEX.AbilityArea;
-using ELLEDEX.AbilityArea.AI;
-using ELLEDEX.EntityAbilities.AI;
 using ELLEDEX.EntityAbilities.Projectiles;
 using ELLEDEX.PlayerProgression;
-using ELLEDEX.Utility;
-using ELLEDEX.SpellArchive;
 using LB_ObjectPooling.Unity.AutoRecycleComponents;
 using ELLEDEX.Audio;
 using ELLEDEX.Entities;
@@ -26,7 +21,6 @@ using ELLEDEX.Entities.Effects;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.EntityAbilities.Trajectory;
-using ELLEDEX.BehaviorTrees.LB_AI.Client;
 using ELLEDEX.Shop;
 using ELLEDEX.StatTrackingSystem;
 using Sirenix.OdinInspector;

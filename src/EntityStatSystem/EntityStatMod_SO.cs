@@ -9,9 +9,6 @@ using WelroRix.Unity;
 using WelroRix.Unity.EventManager;
 using WelroRix.Singletons;
 using ELLEDEX.Entities.PossessionSystem;
-using ELLEDEX.NewGame;
-using ELLEDEX.StatTracking;
-using ELLEDEX.StatTracking.Databases;
 
 namespace ELLEDEX.EntityStatSystem
 {

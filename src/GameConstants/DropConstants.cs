@@ -1,6 +1,5 @@
 using ELLEDEX.DropFramework;
 using ELLEDEX.Audio;
-using ELLEDEX.Localization.XLocalization;
 
 
 using UnityEngine;

@@ -1,5 +1,4 @@
 using ELLEDEX.GenericGameEvents;
-using ELLEDEX.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using WelroRix.Unity;

@@ -1,7 +1,6 @@
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.GameConstants;
-using ELLEDEX.GameEvents;
 using ELLEDEX.Interactables;
 using ELLEDEX.DropFramework;
 using UnityEngine;

@@ -1,9 +1,6 @@
 using ELLEDEX.SaveLoad;
-using World.Data;
-using ELLEDEX.UI;
 using System;
 using UnityEngine;
-using ELLEDEX.Dungeon;
 using WelroRix.Unity;
 using ELLEDEX.GameConstants;
 

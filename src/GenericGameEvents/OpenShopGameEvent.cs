@@ -1,5 +1,4 @@
 using ELLEDEX.Audio;
-using ELLEDEX.Audio.Utility;
 using ELLEDEX.GameConstants;
 using ELLEDEX.Interactables;
 using ELLEDEX.Shop;

@@ -1,7 +1,6 @@
 using WelroRix.Unity.EventManager;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.SubComponents;
-using ELLEDEX.GameEvents;
 using ELLEDEX.InputUtils;
 using System;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using WelroRix.VisualEffects;
 using ELLEDEX.Audio;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using WelroRix.CollisionDetection;
 using WelroRix.Singletons;
 using WelroRix.Unity.EventManager;
 using WelroRix.Unity.Extensions;

@@ -1,5 +1,4 @@
 using ELLEDEX.Entities;
-using ELLEDEX.Entities.Data;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.Entities.PossessionSystem;
 

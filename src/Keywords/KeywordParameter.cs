@@ -1,5 +1,4 @@
 using System;
-using WelroRix.Enums;
 using ELLEDEX.AbilityEffects;
 using ELLEDEX.AI.Behaviors.Movement;
 using ELLEDEX.Entities;

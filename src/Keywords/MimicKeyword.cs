@@ -1,4 +1,3 @@
-using LB_Database;
 using UnityEngine;
 
 namespace ELLEDEX.Keywords

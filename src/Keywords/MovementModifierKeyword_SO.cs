@@ -1,4 +1,3 @@
-using EasyCharacterMovement;
 using ELLEDEX.Entities.SubComponents;
 using UnityEngine;
 

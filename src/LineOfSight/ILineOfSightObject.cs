@@ -6,7 +6,6 @@ using System;
 using UnityEngine;
 using WelroRix.Unity;
 using WelroRix.Unity.EventManager;
-using ELLEDEX.Dialogue;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using IsComparer = ELLEDEX.DataConditions.GenericDataConditionComparers.IsComparer;

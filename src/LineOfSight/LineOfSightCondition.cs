@@ -5,7 +5,6 @@ using ELLEDEX.Entities;
 using UnityEngine;
 using WelroRix.Unity;
 using WelroRix.Unity.EventManager;
-using ELLEDEX.Dialogue;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using IsComparer = ELLEDEX.DataConditions.GenericDataConditionComparers.IsComparer;

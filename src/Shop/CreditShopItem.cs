@@ -1,6 +1,5 @@
 using WelroRix.Singletons;
 using ELLEDEX.Entities.PossessionSystem;
-using MM.Extensions;
 using ELLEDEX.PlayerProgression;
 
 using UnityEngine;

@@ -3,7 +3,6 @@ using WelroRix.Unity;
 using ELLEDEX.GameConstants;
 using ELLEDEX.Loca;
 using ELLEDEX.PlayerProgression;
-using ELLEDEX.Utilities.AddressableUtils.Loca;
 using System;
 using UnityEngine;
 using UnityEngine.Localization;

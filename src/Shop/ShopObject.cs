@@ -1,6 +1,5 @@
 using WelroRix.Singletons;
 using WelroRix.Unity;
-using WelroRix.Unity.DelayManagement;
 using WelroRix.Unity.EventManager;
 using ELLEDEX.AbilityEffects;
 using ELLEDEX.Artifacts;
@@ -18,7 +17,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using ELLEDEX.GameConstants;
 using ELLEDEX.DropFramework;
-using ELLEDEX.Quests;
 using ELLEDEX.Consumables;
 
 namespace ELLEDEX.Shop

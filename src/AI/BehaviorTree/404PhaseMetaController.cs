@@ -1,14 +1,11 @@
 using UnityEngine;
 using BehaviorDesigner.Runtime.Tasks;
-using ELLEDEX.Environment.Triggers;
 using BehaviorDesigner.Runtime;
 using ELLEDEX.Entities.SubComponents;
-using WelroRix.Context.Advanced;
 using WelroRix.Maths;
 using ELLEDEX.Encounter;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
-using WelroRix.PropertyAttributes;
 using ELLEDEX.Entities;
 
 namespace ELLEDEX.AI.BehaviorTree

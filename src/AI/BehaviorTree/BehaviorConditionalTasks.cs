@@ -2,11 +2,9 @@ using System;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 
-using ELLEDEX.EntityStats.DynamicStats;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.Keywords;
-using ELLEDEX.Attributes;
 using ELLEDEX.Encounter;
 
 using WelroRix.Extensions;

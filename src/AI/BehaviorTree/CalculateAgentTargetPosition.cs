@@ -1,10 +1,7 @@
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using ELLEDEX.DebugTextDisplay;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.EntityMovement;
-using ELLEDEX.Entities.Loco;
-using ELLEDEX.Entities.Movement.Character;
 using ELLEDEX.Entities.SubComponents;
 using Pathfinding;
 using UnityEngine;

@@ -3,9 +3,7 @@ using System.Collections;
 using UnityEngine;
 using BehaviorDesigner.Runtime.Tasks;
 using ELLEDEX.Entities;
-using ELLEDEX.Entities.DataSheets;
 using ELLEDEX.Entities.SubComponents;
-using ELLEDEX.EntityStates;
 using BehaviorDesigner.Runtime;
 
 namespace ELLEDEX.AI.BehaviorTree

@@ -1,5 +1,4 @@
 using ELLEDEX.Entities;
-using ELLEDEX.Entities.Events;
 using ELLEDEX.Entities.SubComponents;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using WelroRix.Unity.OdinInspector;
 using ELLEDEX.AI.Behaviors;
-using ELLEDEX.Entities.Abilities;
 using ELLEDEX.Entities.SubComponents;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using WelroRix.Debugging;
 using ELLEDEX.AI.Behaviors.Movement;
 using ELLEDEX.Entities.SubComponents;
 using Pathfinding;

@@ -1,4 +1,3 @@
-using WelroRix.Debugging;
 using WelroRix.Unity.EventManager;
 using ELLEDEX.Encounter;
 using ELLEDEX.PlayerProgression;

@@ -1,5 +1,4 @@
 using WelroRix.Singletons;
-using WelroRix.Utility;
 using WelroRix.Unity.EventManager;
 
 using ELLEDEX.Entities.Effects.EffectGroup;

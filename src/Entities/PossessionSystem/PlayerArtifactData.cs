@@ -1,5 +1,4 @@
 using WelroRix.Singletons;
-using WelroRix.Unity.EasySave3;
 using WelroRix.Unity.EventManager;
 using ELLEDEX.Artifacts;
 using ELLEDEX.EntityAbilities;

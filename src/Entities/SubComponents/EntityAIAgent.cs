@@ -5,7 +5,6 @@ using Sirenix.OdinInspector;
 using System;
 using ELLEDEX.Entities.PossessionSystem;
 using System.Collections.Generic;
-using ELLEDEX.EntityAI;
 using WelroRix.Extensions;
 using ELLEDEX.AI.BehaviorTree;
 using ELLEDEX.AI.Behaviors;
@@ -15,13 +14,10 @@ using ELLEDEX.Entities.EntityMovement;
 using WelroRix.Unity.ScriptableObjectVariables;
 using ELLEDEX.Entities.AI;
 using Pathfinding.RVO;
-using ELLEDEX.AI.Util;
 using WelroRix.Unity.Colliders;
-using ELLEDEX.Entities.EntityCombat;
 using ELLEDEX.AbilityStateMachine;
 using WelroRix.Unity.OdinInspector;
 using ELLEDEX.EntityAbilities;
-using WelroRix.Audio;
 using WelroRix.Singletons;
 
 namespace ELLEDEX.Entities.SubComponents

@@ -6,8 +6,6 @@ using WelroRix.Unity;
 using WelroRix.Unity.OdinInspector;
 using WelroRix.Unity.Extensions;
 using WelroRix.Unity.Colliders;
-using WelroRix.Trackers;
-using WelroRix.Effects;
 using LB_ObjectPooling;
 using LB_ObjectPooling.Unity.AutoRecycleComponents;
 using ELLEDEX.Entities.PossessionSystem;

@@ -2,10 +2,7 @@ using ELLEDEX.DropFramework;
 using ELLEDEX.GameConstants;
 using ELLEDEX.GameState;
 using ELLEDEX.Interactables;
-using ELLEDEX.Interactables.SubComponent.TimelineUtility;
 using ELLEDEX.InputUtils;
-using ELLEDEX.ObjectPooling;
-using ELLEDEX.PostProcessing.RadialBlur;
 using UnityEngine;
 
 namespace ELLEDEX.Entities.SubComponents

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Entities.States;
 using WelroRix.Extensions;
 using WelroRix.Singletons;
 using WelroRix.Unity.OdinInspector;

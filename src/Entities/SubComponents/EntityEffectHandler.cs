@@ -1,4 +1,3 @@
-using WelroRix.Pooling;
 using ELLEDEX.Audio;
 using ELLEDEX.Entities.Effects;
 using ELLEDEX.Entities.Effects.EffectGroup;

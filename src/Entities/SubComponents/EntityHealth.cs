@@ -4,7 +4,6 @@ using WelroRix.Singletons;
 using WelroRix.Unity;
 using WelroRix.Unity.EventManager;
 using WelroRix.Unity.OdinInspector;
-using ELLEDEX.Abilities;
 using ELLEDEX.Entities.Effects;
 using ELLEDEX.GameConstants;
 using ELLEDEX.InputUtils;

@@ -5,12 +5,9 @@ using WelroRix.Singletons;
 using WelroRix.Unity.OdinInspector;
 using ELLEDEX.AbilityStateMachine;
 using ELLEDEX.EntityAbilities;
-using ELLEDEX.EntitySizeSystem;
-using ELLEDEX.EntityStatusEffects;
 using ELLEDEX.GameConstants;
 using ELLEDEX.GameState;
 using ELLEDEX.InputUtils;
-using ELLEDEX.Quests.QuestReporting;
 using Rewired;
 using UnityEngine;
 

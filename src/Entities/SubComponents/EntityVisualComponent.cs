@@ -1,7 +1,6 @@
 using LB_ObjectPooling.Unity;
 using LB_ObjectPooling.Unity.AutoRecycleComponents;
 using WelroRix.Unity.OdinInspector;
-using ELLEDEX.Entities.EntityComponents;
 using ELLEDEX.Entities.Visuals;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,11 +1,9 @@
-using EasyCharacterMovement;
 using LB_ObjectPooling.Unity.AutoRecycleComponents;
 using WelroRix.Singletons;
 using WelroRix.Unity.EventManager;
 using ELLEDEX.AbilityArea;
 using ELLEDEX.AbilityStateMachine.States;
 using ELLEDEX.Entities;
-using MM.RunMisc.Badges;
 using Pathfinding;
 using System;
 using System.Collections.Generic;

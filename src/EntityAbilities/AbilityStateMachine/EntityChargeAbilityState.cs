@@ -7,7 +7,6 @@ using LB_ObjectPooling.Unity.AutoRecycleComponents;
 using WelroRix.Singletons;
 using WelroRix.Unity.EventManager;
 using UnityEngine;
-using EasyCharacterMovement;
 
 namespace ELLEDEX.EntityAbilities.AbilityStateMachine
 {

@@ -9,7 +9,6 @@ using WelroRix.Unity;
 using WelroRix.Unity.EventManager;
 using System.Collections;
 using UnityEngine;
-using EasyCharacterMovement;
 
 namespace ELLEDEX.EntityAbilities.AbilityStateMachine
 {

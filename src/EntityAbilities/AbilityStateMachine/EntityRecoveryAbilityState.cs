@@ -1,6 +1,5 @@
 using WelroRix.Singletons;
 using WelroRix.Unity.EventManager;
-using WelroRix.Unity.MonoBehaviours;
 using ELLEDEX.AbilityStateMachine.States;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;

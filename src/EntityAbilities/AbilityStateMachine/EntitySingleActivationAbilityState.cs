@@ -2,7 +2,6 @@ using LB_ObjectPooling;
 using LB_ObjectPooling.Unity.AutoRecycleComponents;
 using WelroRix.Singletons;
 using WelroRix.Unity.EventManager;
-using WelroRix.Unity.MonoBehaviours;
 using ELLEDEX.AbilityStateMachine.States;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;

@@ -1,10 +1,8 @@
 using WelroRix.Extensions;
 using WelroRix.Unity;
 using WelroRix.Unity.OdinInspector;
-using ELLEDEX.EntityAbilities.UI;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.PossessionSystem;
-using ELLEDEX.EntityStats;
 using ELLEDEX.GameConstants;
 using ELLEDEX.PlayerProgression;
 using ELLEDEX.Shop;

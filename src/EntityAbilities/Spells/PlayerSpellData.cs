@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WelroRix.Unity.EasySave3;
 using ELLEDEX.Consumables;
 using ELLEDEX.Encounter;
 using static ELLEDEX.Entities.EntityDataEnums;

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using ELLEDEX.Entities.Effects.EffectGroup;
-using ELLEDEX.Entities.Components;
 
 
 namespace ELLEDEX.Entities.Effects.SpecialEffects

@@ -1,5 +1,4 @@
 using ELLEDEX.DataConditions;
-using ELLEDEX.DataConditions.Keywords;
 using ELLEDEX.EntityAbilities;
 using ELLEDEX.EntityAbilities.GlobalAbilities;
 using ELLEDEX.Entities.DataConditions;

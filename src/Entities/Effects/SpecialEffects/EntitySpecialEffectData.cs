@@ -3,7 +3,6 @@ using UnityEngine;
 using Sirenix.OdinInspector;
 
 using ELLEDEX.Entities.Effects.EffectGroup;
-using ELLEDEX.Entities.Components;
 
 
 namespace ELLEDEX.Entities.Effects.SpecialEffects

@@ -1,5 +1,4 @@
 using ELLEDEX.Entities.DataConditions;
-using ELLEDEX.Entities.EntityStates;
 using ELLEDEX.Entities.Effects.EffectGroup;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.Keywords;

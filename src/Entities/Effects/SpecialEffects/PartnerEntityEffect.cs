@@ -1,4 +1,3 @@
-using ELLEDEX.Entities.EntityStates;
 using ELLEDEX.Entities.Effects.EffectGroup;
 using ELLEDEX.Entities.SubComponents;
 using UnityEngine;

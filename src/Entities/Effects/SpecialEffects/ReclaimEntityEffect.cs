@@ -1,4 +1,3 @@
-using WelroRix.Formatting;
 using WelroRix.Singletons;
 using ELLEDEX.Artifacts;
 using ELLEDEX.Entities.Effects.EffectGroup;

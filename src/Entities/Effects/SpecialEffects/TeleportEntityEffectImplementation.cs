@@ -1,5 +1,4 @@
 using UnityEngine;
-using MM.GameState;
 using ELLEDEX.Entities.SubComponents;
 using Pathfinding;
 
