@@ -15,8 +15,8 @@ namespace ELLEDEX.InputUtils
         NoInput,
         AllInputsDisabled,
         /// <summary>
-        /// Gameplay with the world interaction and cancel inputs, used while a defeated player
-        /// waits to be restored.
+        /// Only the world interaction and cancel inputs, used while a defeated player waits to be
+        /// restored.
         /// </summary>
         RestoreWorldInteractCancelRuleSet,
     }

@@ -67,6 +67,7 @@ namespace ELLEDEX.InputUtils
             ControllerMapRuleSet ePrevious = data.eActiveRuleSet;
 
             data.Push(_eRuleSet, _iPriority, _bClearStack);
+            ApplyControllerMaps(_iPlayerId);
 
             OnControllerRuleSetPushed?.Invoke(_iPlayerId);
             NotifyIfActiveRuleSetChanged(_iPlayerId, ePrevious);
@@ -99,6 +100,7 @@ namespace ELLEDEX.InputUtils
 
             if (data.bPop(_eRuleSet))
             {
+                ApplyControllerMaps(_iPlayerId);
                 NotifyIfActiveRuleSetChanged(_iPlayerId, ePrevious);
             }
         }
@@ -146,6 +148,25 @@ namespace ELLEDEX.InputUtils
                 m_dictRuleSetData.Add(_iPlayerId, data);
             }
             return data;
+        }
+
+        /// <summary>
+        /// Enables only the player's maps of the categories of the rule set in force, so the
+        /// other inputs stop reaching the game. Also when nothing is left pushed (None).
+        /// </summary>
+        private void ApplyControllerMaps(int _iPlayerId)
+        {
+            if (_iPlayerId < 0 || _iPlayerId >= ReInput.players.playerCount)
+            {
+                return;
+            }
+
+            Player.ControllerHelper.MapHelper maps = ReInput.players.GetPlayer(_iPlayerId).controllers.maps;
+            maps.SetAllMapsEnabled(false);
+            foreach (string strCategory in RewiredPlayerControllerMapRuleSetData.arGetMapCategoriesForRuleSet(GetActiveRuleSet(_iPlayerId)))
+            {
+                maps.SetMapsEnabled(true, strCategory);
+            }
         }
 
         private void NotifyIfActiveRuleSetChanged(int _iPlayerId, ControllerMapRuleSet _ePrevious)

@@ -44,6 +44,27 @@ namespace ELLEDEX.InputUtils
         }
 
         /// <summary>
+        /// The controller map categories a rule set enables; the player's other maps are disabled
+        /// while it is in force, so the actions of those categories do not reach the game.
+        /// </summary>
+        public static string[] arGetMapCategoriesForRuleSet(ControllerMapRuleSet _eRuleSet)
+        {
+            switch (_eRuleSet)
+            {
+                case ControllerMapRuleSet.Gameplay:
+                    return new[] { "Gameplay" };
+                case ControllerMapRuleSet.MainMenu:
+                    return new[] { "MainMenu" };
+                case ControllerMapRuleSet.Cutscene:
+                    return new[] { "Cutscene" };
+                case ControllerMapRuleSet.RestoreWorldInteractCancelRuleSet:
+                    return new[] { "WorldInteract", "Cancel" };
+                default:
+                    return new string[0];
+            }
+        }
+
+        /// <summary>
         /// None while nothing is pushed.
         /// </summary>
         public ControllerMapRuleSet eActiveRuleSet

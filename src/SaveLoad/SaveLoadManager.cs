@@ -75,7 +75,8 @@ namespace ELLEDEX.SaveLoad
 
 		/// <summary>
 		/// Returns a runtime copy of the default asset with the fields saved under the key written
-		/// over it, so the asset itself is never changed.
+		/// over it, so the asset itself is never changed. The copy rebuilds its runtime references
+		/// from its saved keys also when nothing is saved, as in a new game.
 		/// </summary>
 		public T LoadProgressionDataSOWithKey<T>(string _strKey, T _defaultValue) where T : ScriptableObject
 		{
@@ -84,9 +85,9 @@ namespace ELLEDEX.SaveLoad
 			if (ProgressionData.TryGetPropertyValue(_strKey, out JsonNode node) && node is JsonObject jsonObject)
 			{
 				SaveDataSerializer.Populate(instance, jsonObject);
-				(instance as ICustomSerializationCallbackReceiver)?.OnAfterCustomDeserialize();
 			}
 
+			(instance as ICustomSerializationCallbackReceiver)?.OnAfterCustomDeserialize();
 			return instance;
 		}
 

@@ -133,6 +133,7 @@ namespace ELLEDEX.EntityAbilities.Projectiles
         }
         void OnParticleSystemStopped()
         {
+            m_bParticleSystemsStopped = true;
             if (m_bTrailsCleared)
             {
                 DoRecycle();

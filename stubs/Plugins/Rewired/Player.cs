@@ -1,4 +1,4 @@
-// Stand-in for the Rewired plug-in: a player, its action values set by the program and its input event delegates.
+// Stand-in for the Rewired plug-in: a player, its action values set by the program, its input event delegates and its enabled maps.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -145,9 +145,9 @@ namespace Rewired
 			{
 				controller.Tick();
 			}
-			foreach (ActionState state in m_dictActions.Values)
+			foreach (KeyValuePair<int, ActionState> kvp in m_dictActions)
 			{
-				state.Tick(_fTime);
+				kvp.Value.Tick(_fTime, controllers.maps.bIsActionEnabled(kvp.Key));
 			}
 			foreach (Registration registration in m_liRegistrations.ToArray())
 			{
@@ -175,6 +175,8 @@ namespace Rewired
 
 			public IEnumerable<Controller> Controllers => m_liControllers;
 
+			public MapHelper maps { get; } = new MapHelper();
+
 			public bool hasMouse => m_liControllers.Exists(_c => _c.type == ControllerType.Mouse);
 
 			public bool hasKeyboard => m_liControllers.Exists(_c => _c.type == ControllerType.Keyboard);
@@ -194,6 +196,40 @@ namespace Rewired
 			public void RemoveController(Controller _controller)
 			{
 				m_liControllers.Remove(_controller);
+			}
+
+			/// <summary>Which of the player's controller maps are enabled, by map category; all are at first. An action reads
+			/// as released while its category's maps are disabled.</summary>
+			public sealed class MapHelper
+			{
+				private readonly Dictionary<string, bool> m_dictCategoryStates = new Dictionary<string, bool>();
+				private bool m_bAllEnabled = true;
+
+				internal MapHelper()
+				{
+				}
+
+				public void SetAllMapsEnabled(bool _bState)
+				{
+					m_bAllEnabled = _bState;
+					m_dictCategoryStates.Clear();
+				}
+
+				public void SetMapsEnabled(bool _bState, string _strCategoryName)
+				{
+					m_dictCategoryStates[_strCategoryName] = _bState;
+				}
+
+				/// <summary>An action defined without a category is in the maps of every category: it counts while any is enabled.</summary>
+				internal bool bIsActionEnabled(int _iActionId)
+				{
+					string strCategory = ReInput.GetActionCategory(_iActionId);
+					if (strCategory == null)
+					{
+						return m_bAllEnabled || m_dictCategoryStates.ContainsValue(true);
+					}
+					return m_dictCategoryStates.TryGetValue(strCategory, out bool bState) ? bState : m_bAllEnabled;
+				}
 			}
 		}
 	}
@@ -221,10 +257,10 @@ namespace Rewired
 		internal bool bDoublePressUp => bButtonUp && m_fPressGap <= c_fDoublePressTime;
 		internal float fDelta => m_fValue - m_fPreviousValue;
 
-		internal void Tick(float _fTime)
+		internal void Tick(float _fTime, bool _bEnabled)
 		{
 			m_fPreviousValue = m_fValue;
-			m_fValue = m_fSetValue;
+			m_fValue = _bEnabled ? m_fSetValue : 0f;
 			if (bButtonDown)
 			{
 				m_fPreviousPressStartTime = m_fPressStartTime;

@@ -16,6 +16,7 @@ namespace Rewired
 	{
 		private static readonly Dictionary<int, string> s_dictActionNames = new Dictionary<int, string>();
 		private static readonly Dictionary<string, int> s_dictActionIds = new Dictionary<string, int>();
+		private static readonly Dictionary<int, string> s_dictActionCategories = new Dictionary<int, string>();
 		private static PlayerHelper s_players;
 		private static InputTicker s_ticker;
 		private static bool s_bTickedOutsideTicker;
@@ -31,11 +32,13 @@ namespace Rewired
 			}
 		}
 
-		/// <summary>Names an action, so that players and delegates can use the name for the id.</summary>
-		public static void DefineAction(int _iActionId, string _strName)
+		/// <summary>Names an action, so that players and delegates can use the name for the id. With a map category the
+		/// action counts only while the player's maps of that category are enabled (see Player.ControllerHelper.MapHelper).</summary>
+		public static void DefineAction(int _iActionId, string _strName, string _strCategory = null)
 		{
 			s_dictActionNames[_iActionId] = _strName;
 			s_dictActionIds[_strName] = _iActionId;
+			s_dictActionCategories[_iActionId] = _strCategory;
 		}
 
 		/// <summary>Replaces the players with _iCount new ones (ids 0 to _iCount - 1).</summary>
@@ -65,6 +68,7 @@ namespace Rewired
 			s_players = null;
 			s_dictActionNames.Clear();
 			s_dictActionIds.Clear();
+			s_dictActionCategories.Clear();
 			s_bTickedOutsideTicker = false;
 		}
 
@@ -75,6 +79,11 @@ namespace Rewired
 				throw new ArgumentException($"No Rewired action is named '{_strName}'; name it with ReInput.DefineAction first.");
 			}
 			return iId;
+		}
+
+		internal static string GetActionCategory(int _iActionId)
+		{
+			return s_dictActionCategories.TryGetValue(_iActionId, out string strCategory) ? strCategory : null;
 		}
 
 		internal static string GetActionName(int _iActionId)

@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using ELLEDEX.DataConditions;
+using ELLEDEX.DataConditions.GenericDataConditionComparers;
+using ELLEDEX.Encounter.DataConditions;
+using ELLEDEX.Entities;
+using ELLEDEX.Entities.DataConditions;
+using ELLEDEX.World.Story;
+using UnityEngine;
+using Xunit;
+using EncounterGameObjectActiveCondition = ELLEDEX.Encounter.DataConditions.GameObjectActiveCondition;
+using EntityGameObjectActiveCondition = ELLEDEX.Entities.GameObjectActiveCondition;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The data-condition framework as the game's own conditions and condition lists use it.
+    /// </summary>
+    public class ConditionTests : GameTestBase
+    {
+        [Fact]
+        public void StoryConditionsInEventBasedListCallOwnerOnlyWhenListStateChanges()
+        {
+            StoryObjective_SO objective = ScriptableObject.CreateInstance<StoryObjective_SO>();
+            objective.strGuid = Guid.NewGuid().ToString();
+            StorySequence_SO sequence = ScriptableObject.CreateInstance<StorySequence_SO>();
+            sequence.liObjectives.Add(objective);
+            Entity entity = new GameObject("Player").AddComponent<Entity>();
+            int iHandlersBefore = iStoryHandlerCount();
+
+            EntityDataConditionList list = ConditionList<EntityDataConditionList, IEntityDataCondition>(CheckType.AND,
+                Condition(new HasActiveStorySequenceCondition(), HasComparer.Has),
+                Condition(new StoryObjectiveCondition(), IsComparer.Is, objective));
+            List<bool> liCalls = new List<bool>();
+
+            Assert.False(list.bInitializeConditionsEventBased(entity, (_list, _bMet) => liCalls.Add(_bMet)));
+
+            // The sequence condition is met first while the list stays unmet; the owner hears of
+            // the list only once the sequence starts its objective.
+            StoryStateHandler.SetActiveStorySequence(sequence);
+            Assert.Equal(new[] { true }, liCalls);
+
+            StoryStateHandler.SetActiveStorySequence(null);
+            Assert.Equal(new[] { true, false }, liCalls);
+
+            list.Dispose();
+            Assert.Equal(iHandlersBefore, iStoryHandlerCount());
+        }
+
+        [Fact]
+        public void PolledConditionInEventBasedListIsEvaluatedWhenAsked()
+        {
+            Entity entity = new GameObject("Agent").AddComponent<Entity>();
+            GameObject goDoor = new GameObject("Door");
+            EntityDataConditionList list = ConditionList<EntityDataConditionList, IEntityDataCondition>(CheckType.AND,
+                Condition(new EntityGameObjectActiveCondition(), IsComparer.IsNot, goDoor));
+
+            Assert.False(list.bInitializeConditionsEventBased(entity));
+
+            goDoor.SetActive(false);
+
+            Assert.True(list.bUpdateConditionStates(entity, entity));
+        }
+
+        [Theory]
+        [InlineData(HasComparer.Has, false, false)]
+        [InlineData(HasComparer.HasNot, false, true)]
+        [InlineData(HasComparer.HasNot, true, false)]
+        public void HasComparerDecidesActiveStorySequenceCondition(HasComparer _eComparer, bool _bSequenceActive, bool _bExpected)
+        {
+            StorySequence_SO sequence = ScriptableObject.CreateInstance<StorySequence_SO>();
+            StoryObjective_SO objective = ScriptableObject.CreateInstance<StoryObjective_SO>();
+            objective.strGuid = Guid.NewGuid().ToString();
+            sequence.liObjectives.Add(objective);
+            Entity entity = new GameObject("Player").AddComponent<Entity>();
+            EntityDataConditionList list = ConditionList<EntityDataConditionList, IEntityDataCondition>(CheckType.AND,
+                Condition(new HasActiveStorySequenceCondition(), _eComparer));
+            list.InitializeConditions(entity);
+
+            StoryStateHandler.SetActiveStorySequence(_bSequenceActive ? sequence : null);
+            bool bMet = list.bUpdateConditionStates(entity);
+            StoryStateHandler.SetActiveStorySequence(null);
+
+            Assert.Equal(_bExpected, bMet);
+        }
+
+        /// <summary>
+        /// The target stands 3 units from the owner; the comparisons are strict.
+        /// </summary>
+        [Theory]
+        [InlineData(NumericComparer.Smaller, 4f, true)]
+        [InlineData(NumericComparer.Smaller, 3f, false)]
+        [InlineData(NumericComparer.Equal, 3f, true)]
+        [InlineData(NumericComparer.Greater, 3f, false)]
+        [InlineData(NumericComparer.Greater, 2f, true)]
+        public void NumericComparerDecidesRangeToCondition(NumericComparer _eComparer, float _fRange, bool _bExpected)
+        {
+            Entity owner = new GameObject("Caster").AddComponent<Entity>();
+            Entity target = new GameObject("Target").AddComponent<Entity>();
+            target.transform.position = new Vector3(3f, 0f, 0f);
+            EntityDataConditionList list = ConditionList<EntityDataConditionList, IEntityDataCondition>(CheckType.AND,
+                Condition(new RangeToCondition(), _eComparer, _fRange));
+            list.InitializeConditions(owner);
+
+            Assert.Equal(_bExpected, list.bUpdateConditionStates(target, owner));
+        }
+
+        /// <summary>
+        /// Polled as an encounter polls its start and completion lists; these conditions do not
+        /// read the encounter.
+        /// </summary>
+        [Theory]
+        [InlineData(CheckType.AND, new[] { true, false }, false)]
+        [InlineData(CheckType.AND, new[] { true, true }, true)]
+        [InlineData(CheckType.OR, new[] { false, true }, true)]
+        [InlineData(CheckType.OR, new[] { false, false }, false)]
+        [InlineData(CheckType.AND, new bool[0], true)]
+        [InlineData(CheckType.OR, new bool[0], true)]
+        public void EncounterListCombinesConditionsByCheckType(CheckType _eCheckType, bool[] _arActive, bool _bExpected)
+        {
+            IEncounterDataCondition[] arConditions = new IEncounterDataCondition[_arActive.Length];
+            for (int i = 0; i < _arActive.Length; i++)
+            {
+                GameObject go = new GameObject("Switch" + i);
+                go.SetActive(_arActive[i]);
+                arConditions[i] = Condition(new EncounterGameObjectActiveCondition(), IsComparer.Is, go);
+            }
+            EncounterDataConditionList list = ConditionList<EncounterDataConditionList, IEncounterDataCondition>(_eCheckType, arConditions);
+            list.InitializeConditions(null);
+
+            Assert.Equal(_bExpected, list.bUpdateConditionStates(null));
+        }
+
+        private static TCondition Condition<TCondition>(TCondition _condition, object _eComparer, object _compareValue = null)
+        {
+            SetField(_condition, "m_eTComparer", _eComparer);
+            if (_compareValue != null)
+            {
+                SetField(_condition, "m_eTCompareValue", _compareValue);
+            }
+            return _condition;
+        }
+
+        private static TList ConditionList<TList, TCondition>(CheckType _eCheckType, params TCondition[] _arConditions) where TList : new()
+        {
+            TList list = new TList();
+            SetField(list, "m_liDataConditions", new List<TCondition>(_arConditions));
+            SetField(list, "m_eCheckType", _eCheckType);
+            return list;
+        }
+
+        /// <summary>
+        /// Handlers on the story events that the conditions above listen to.
+        /// </summary>
+        private static int iStoryHandlerCount()
+        {
+            int iCount = 0;
+            foreach (string strEvent in new[] { "OnActiveStorySequenceChanged", "OnStoryObjectiveStarted", "OnStoryObjectiveFinished" })
+            {
+                Delegate handlers = (Delegate)typeof(StoryStateHandler).GetField(strEvent, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+                iCount += handlers == null ? 0 : handlers.GetInvocationList().Length;
+            }
+            return iCount;
+        }
+    }
+}
