@@ -330,7 +330,8 @@ namespace UnityEngine
 					Vector3 v3Normal = v3OnOwn - v3OnOther;
 					_v3Normal = v3Normal.sqrMagnitude > 0f ? v3Normal.normalized : -_v3Direction;
 					_fHit = Math.Max(0f, fT - (c_fSkin - fGap));
-					return true;
+					// A surface the shape rests on stops only a move into it, not one along or away from it.
+					return Vector3.Dot(_v3Direction, _v3Normal) < 0f;
 				}
 				fT += (fGap - c_fSkin * 0.5f) * 0.9f;
 				if (fT >= _fMax)
