@@ -17,6 +17,11 @@ namespace UnityEngine
 
 		public static bool queriesHitTriggers { get; set; } = true;
 
+		/// <summary>The layer collision matrix: colliders on an ignored pair of layers neither touch nor trigger.</summary>
+		public static void IgnoreLayerCollision(int _iLayer1, int _iLayer2, bool _bIgnore = true) => PhysicsWorld.IgnoreLayerCollision(_iLayer1, _iLayer2, _bIgnore);
+
+		public static bool GetIgnoreLayerCollision(int _iLayer1, int _iLayer2) => PhysicsWorld.bIgnoresLayerCollision(_iLayer1, _iLayer2);
+
 		// ---------------------------------------------------------------- rays
 
 		public static bool Raycast(Vector3 _v3Origin, Vector3 _v3Direction, float _fMaxDistance = Mathf.Infinity, int _iLayerMask = DefaultRaycastLayers, QueryTriggerInteraction _eTriggers = QueryTriggerInteraction.UseGlobal)

@@ -44,6 +44,25 @@ namespace UnityEngine
 		private static readonly List<Collider> s_liColliders = new List<Collider>();
 		private static readonly List<Rigidbody> s_liBodies = new List<Rigidbody>();
 		private static Dictionary<(int, int), (Collider a, Collider b, bool bTrigger)> s_dictContacts = new Dictionary<(int, int), (Collider, Collider, bool)>();
+		private static readonly HashSet<(int, int)> s_hashIgnoredLayerPairs = new HashSet<(int, int)>();
+
+		internal static void IgnoreLayerCollision(int _iLayer1, int _iLayer2, bool _bIgnore)
+		{
+			(int, int) pair = (Math.Min(_iLayer1, _iLayer2), Math.Max(_iLayer1, _iLayer2));
+			if (_bIgnore)
+			{
+				s_hashIgnoredLayerPairs.Add(pair);
+			}
+			else
+			{
+				s_hashIgnoredLayerPairs.Remove(pair);
+			}
+		}
+
+		internal static bool bIgnoresLayerCollision(int _iLayer1, int _iLayer2)
+		{
+			return s_hashIgnoredLayerPairs.Contains((Math.Min(_iLayer1, _iLayer2), Math.Max(_iLayer1, _iLayer2)));
+		}
 
 		internal static void OnComponentAdded(Component _c)
 		{
@@ -74,6 +93,7 @@ namespace UnityEngine
 			s_liColliders.Clear();
 			s_liBodies.Clear();
 			s_dictContacts.Clear();
+			s_hashIgnoredLayerPairs.Clear();
 			Physics.gravity = new Vector3(0f, -9.81f, 0f);
 			Physics.queriesHitTriggers = true;
 		}
@@ -291,7 +311,8 @@ namespace UnityEngine
 				swept.Encapsulate(new Bounds(swept.center + _v3Displacement, swept.size));
 				foreach (Collider other in s_liColliders)
 				{
-					if (other.isTrigger || !other.IsLive || other.attachedRigidbody == _body || !swept.Intersects(other.bounds))
+					if (other.isTrigger || !other.IsLive || other.attachedRigidbody == _body || !swept.Intersects(other.bounds)
+						|| bIgnoresLayerCollision(own.gameObject.layer, other.gameObject.layer))
 					{
 						continue;
 					}
@@ -370,7 +391,8 @@ namespace UnityEngine
 					Collider b = liLive[j];
 					Rigidbody bodyA = liBodies[i];
 					Rigidbody bodyB = liBodies[j];
-					if ((bodyA == null && bodyB == null) || (bodyA != null && bodyA == bodyB) || !liBounds[i].Intersects(liBounds[j]))
+					if ((bodyA == null && bodyB == null) || (bodyA != null && bodyA == bodyB) || !liBounds[i].Intersects(liBounds[j])
+						|| bIgnoresLayerCollision(a.gameObject.layer, b.gameObject.layer))
 					{
 						continue;
 					}

@@ -1,0 +1,182 @@
+using System.Collections.Generic;
+using System.Reflection;
+using ELLEDEX.AI.Behaviors;
+using ELLEDEX.AI.Behaviors.Movement;
+using ELLEDEX.AI.BehaviorTree;
+using ELLEDEX.Entities;
+using ELLEDEX.Entities.DataConditions;
+using ELLEDEX.Entities.EntityMovement;
+using ELLEDEX.Entities.SubComponents;
+using BehaviorDesigner.Runtime;
+using Pathfinding;
+using UnityEngine;
+using static ELLEDEX.Entities.EntityDataEnums;
+using Object = UnityEngine.Object;
+using DestinationPriority = ELLEDEX.AI.Behaviors.Movement.AIBehaviourPreset.AIBehaviourPresetData.DestinationPriority;
+
+namespace ELLEDEX.Startup
+{
+	public static partial class HeadlessWorld
+	{
+		/// <summary>
+		/// Puts the agent prefab's behaviour tree on the agent's own object, where the tree's tasks
+		/// look for the agent (Wire gave it a child of its own). Entities spawned afterwards run it.
+		/// </summary>
+		public static void PlaceAgentTreeOnAgent()
+		{
+			const BindingFlags c_eFlags = BindingFlags.Instance | BindingFlags.NonPublic;
+			Entity prefab = (Entity)typeof(EntityManager).GetField("p_agentEntity", c_eFlags).GetValue(EntityManager.Instance);
+			EntityAIAgent agent = prefab.GetComponentInChildren<EntityAIAgent>(true);
+			if (agent.GetComponent<BehaviorTree>() != null)
+			{
+				return;
+			}
+			BehaviorTree wiredTree = (BehaviorTree)typeof(EntityAIAgent).GetField("m_behaviorTree", c_eFlags).GetValue(agent);
+			Set(agent, "m_behaviorTree", agent.gameObject.AddComponent<BehaviorTree>());
+			if (wiredTree != null)
+			{
+				Object.DestroyImmediate(wiredTree.gameObject);
+			}
+		}
+
+		/// <summary>
+		/// A behaviour preset: target the closest hostile in sight (or nothing), and every
+		/// _fDestinationCheckCooldown seconds (0: never) head for the node nearest the target.
+		/// </summary>
+		public static AIBehaviourPreset CreateBehaviourPreset(string _strName, AITargeting.TargetingBehavior _eTargeting, float _fDestinationCheckCooldown)
+		{
+			AITargeting targeting = new AITargeting();
+			Set(targeting, "m_eTargetingBehavior", _eTargeting);
+			Set(targeting, "m_eDispositionPreset", DispositionPreset.Hostile);
+			Set(targeting, "m_fTargetingCooldown", 0.25f);
+
+			AIBehaviourPreset preset = CreateAsset<AIBehaviourPreset>(_strName);
+			return Set(preset, "m_behaviourPresetData", new AIBehaviourPreset.AIBehaviourPresetData(targeting, _fDestinationCheckCooldown, 1f,
+				0f, DestinationPriority.None, 0f, DestinationPriority.RangeExact));
+		}
+
+		/// <summary>
+		/// A condition of the game comparing a disposition with a duration.
+		/// </summary>
+		public static T CreateDispositionCondition<T>(float _fDuration) where T : EntityDataConditionBase<Disposition, float>, new()
+		{
+			T condition = new T();
+			Set(condition, "m_eTComparer", Disposition.Hostile);
+			return Set(condition, "m_eTCompareValue", _fDuration);
+		}
+
+		private static void SetAIConditions(EntityDataConditionList _list, params IEntityDataCondition[] _arConditions)
+		{
+			Set(_list, "m_liDataConditions", new List<IEntityDataCondition>(_arConditions));
+		}
+
+		/// <summary>
+		/// The behaviour tree of a hunting agent, from the game's own tasks run in order: while AI
+		/// is on and the entity can act, pick a target, and while it has one, work out where to go
+		/// and walk there over the grid.
+		/// </summary>
+		public static ExternalBehavior CreateHuntTree(string _strName)
+		{
+			ExternalBehavior tree = CreateAsset<ExternalBehavior>(_strName);
+			tree.SetTasks(
+				new InitializeTreeVariables(),
+				new BehaviorConditionalTasks.IsAIEnabled(),
+				new BehaviorConditionalTasks.AllowedToAct(),
+				new GetTarget(),
+				new BehaviorConditionalTasks.HasValidTarget { m_targetEntity = new SharedEntity { Name = "m_abilityTargetEntity" } },
+				new CalculateAgentTargetPosition(),
+				new MoveTowardsEntityTargetPosition());
+			return tree;
+		}
+
+		/// <summary>
+		/// AI data of a hunter: idle, it targets nothing; a hostile in sight for a moment makes it
+		/// alert (it faces the hostile), a second more in sight or aggro range makes it aggro (it
+		/// chases); no hostile in sight for 1.5 s makes it idle again.
+		/// </summary>
+		public static EntityAIData CreateHunterAIData(string _strName)
+		{
+			EntityAIData aiData = CreateAsset<EntityAIData>(_strName);
+			Set(aiData, "m_externalBehaviorTree", CreateHuntTree(_strName + "Tree"));
+			Set(aiData, "m_idleBehaviourPreset", CreateBehaviourPreset(_strName + "Idle", AITargeting.TargetingBehavior.NoTarget, 0f));
+			Set(aiData, "m_alertBehaviourPreset", CreateBehaviourPreset(_strName + "Alert", AITargeting.TargetingBehavior.ClosestInLoS, 0f));
+			Set(aiData, "m_aggroBehaviourPreset", CreateBehaviourPreset(_strName + "Aggro", AITargeting.TargetingBehavior.ClosestInLoS, 0.25f));
+			SetAIConditions(aiData.EnterAlertConditions, CreateDispositionCondition<DispositionInLineOfSightForDurationCondition>(0.1f));
+			SetAIConditions(aiData.EnterAggroConditions, CreateDispositionCondition<DispositionInLoSOrAggroRangeForDurationCondition>(1f));
+			SetAIConditions(aiData.EnterIdleConditions, CreateDispositionCondition<DispositionNotInLineOfSightForDurationCondition>(1.5f));
+			Set(aiData, "m_fLineOfSightRange", 6f);
+			Set(aiData, "m_iLineOfSightAngle", 90);
+			return Set(aiData, "m_fAggroRange", 2f);
+		}
+
+		/// <summary>
+		/// An enemy with the hunter's AI, slower than the player (2.5 m/s), that bites (5 damage)
+		/// what hostile it touches.
+		/// </summary>
+		public static EntityDataSheet CreateHunterDataSheet(string _strName)
+		{
+			EntityDataSheet dataSheet = CreateDataSheet(_strName, Affiliation.Enemy, 30f, true);
+			Set(dataSheet, "m_entityAIData", CreateHunterAIData(_strName + "AIData"));
+			EntityMovementPattern movementPattern = CreateMovementPattern(_strName + "MovementPattern");
+			Set(movementPattern, "m_fMovementSpeed", 2.5f);
+			Set(dataSheet, "p_movementPattern", movementPattern);
+			Set(dataSheet, "p_playerMovementPattern", movementPattern);
+			dataSheet.liContactEffectGroupData.Add(CreateContactEffect(CreateDamageEffectGroup(_strName + "Bite", 5f)));
+			return dataSheet;
+		}
+
+		/// <summary>
+		/// Spawns an agent of the data sheet at the position facing _v3Forward, running a frame for
+		/// the spawn. Its spawner is in a scene loaded already, so it heard of the load before the
+		/// spawn and froze the entity as if the scene were away; it is told of the load again, as
+		/// when its level finishes loading.
+		/// </summary>
+		public static Entity SpawnAgent(EntityDataSheet _dataSheet, Vector3 _v3Position, Vector3 _v3Forward)
+		{
+			PlaceAgentTreeOnAgent();
+			SingleEntitySpawner spawner = CreateEntitySpawner(_dataSheet, _v3Position);
+			spawner.transform.rotation = Quaternion.LookRotation(_v3Forward);
+			EngineLoop.Step();
+			spawner.OnDependantSceneLoaded();
+			// The agent turns (to its target, else the way it walks), so its sight follows.
+			Set(spawner.SpawnedEntity.SubComponent<EntityCharacterController>(), "m_bUpdateRotation", true);
+			return spawner.SpawnedEntity;
+		}
+
+		/// <summary>
+		/// A wall standing on the floor; the grid nodes within a metre of it become unwalkable, so
+		/// paths keep agents off it.
+		/// </summary>
+		public static GameObject CreateWall(Vector3 _v3Center, Vector3 _v3Size)
+		{
+			GameObject go = new GameObject("Wall");
+			go.transform.position = _v3Center + Vector3.up * (_v3Size.y * 0.5f);
+			go.AddComponent<BoxCollider>().size = _v3Size;
+			BlockGridNodes(_v3Center, _v3Size, true);
+			return go;
+		}
+
+		/// <summary>
+		/// Makes the grid nodes within a metre of the box (centre and size on the floor)
+		/// unwalkable, or with _bBlock false walkable again.
+		/// </summary>
+		public static void BlockGridNodes(Vector3 _v3Center, Vector3 _v3Size, bool _bBlock)
+		{
+			foreach (NavGraph graph in AstarPath.active.data.graphs)
+			{
+				if (!(graph is GridGraph grid))
+				{
+					continue;
+				}
+				foreach (GridNode node in grid.nodes)
+				{
+					Vector3 v3Offset = node.position - _v3Center;
+					if (Mathf.Abs(v3Offset.x) < _v3Size.x * 0.5f + 1f && Mathf.Abs(v3Offset.z) < _v3Size.z * 0.5f + 1f)
+					{
+						node.Walkable = !_bBlock;
+					}
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,225 @@
+using System.Collections.Generic;
+using System.Reflection;
+using ELLEDEX.AbilityArea;
+using ELLEDEX.Artifacts;
+using ELLEDEX.DropFramework;
+using ELLEDEX.Entities;
+using ELLEDEX.EntityAbilities;
+using ELLEDEX.GameConstants;
+using UnityEngine;
+using static ELLEDEX.Entities.EntityDataEnums;
+using Constants = ELLEDEX.GameConstants.GameConstants;
+
+namespace ELLEDEX.Startup
+{
+	/// <summary>
+	/// Drops and artifacts: the drop constants' coin sizes and drop objects, drop tables, and
+	/// artifacts modifying an ability.
+	/// </summary>
+	public static partial class HeadlessWorld
+	{
+		#region Drops
+
+		/// <summary>
+		/// The seed manager of the core scene set to the seed a player would type, so drops roll
+		/// the same every run.
+		/// </summary>
+		public static RandomSeedManager SetUpRandomSeed(string _strSeed)
+		{
+			RandomSeedManager seedManager = CreateRandomSeedManager();
+			seedManager.SetCurrentSeed(_strSeed);
+			return seedManager;
+		}
+
+		/// <summary>
+		/// Fills the drop constants of the running world: coins and experience orbs worth 1, 5, 10
+		/// and 50, a drop object prefab for each kind, and the launch of dropped objects (1-1.5 m/s
+		/// sideways, 3-4 m/s up).
+		/// </summary>
+		public static DropConstants SetUpDropConstants()
+		{
+			DropConstants dropConstants = Constants.Instance.DropConstants;
+			Set(dropConstants, "m_fMinHorizontalForce", 1f);
+			Set(dropConstants, "m_fMaxHorizontalForce", 1.5f);
+			Set(dropConstants, "m_fMinVerticalForce", 3f);
+			Set(dropConstants, "m_fMaxVerticalForce", 4f);
+
+			foreach ((string strSize, int iAmount) in new[] { ("small", 1), ("medium", 5), ("large", 10), ("huge", 50) })
+			{
+				SetDropInformation(dropConstants, "m_" + strSize + "Currency", DropEntry.DropType.Currency, iAmount);
+				SetDropInformation(dropConstants, "m_" + strSize + "Experience", DropEntry.DropType.Experience, iAmount);
+			}
+			SetDropInformation(dropConstants, "m_genericArtifact", DropEntry.DropType.Artifact, 1);
+			SetDropInformation(dropConstants, "m_uniqueArtifact", DropEntry.DropType.Artifact, 1);
+
+			// Resource drops keep the constants of the first world they roll in; a world built
+			// again starts afresh, as a new run of the game would.
+			typeof(ResourceDropBase).GetField("s_dropConstants", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, dropConstants);
+			return dropConstants;
+		}
+
+		private static void SetDropInformation(DropConstants _dropConstants, string _strField, DropEntry.DropType _eDropType, int _iAmount)
+		{
+			DropConstants.DropInformation information = GetSerializedField<DropConstants.DropInformation>(_dropConstants, _strField);
+			Set(information, "m_eDropType", _eDropType);
+			Set(information, "m_iAmount", _iAmount);
+			Set(information, "p_dropObject", CreateDropObjectPrefab(_strField.Substring(2) + "Drop"));
+		}
+
+		/// <summary>
+		/// A drop object prefab: a small falling sphere, a 2 m trigger that starts its flight to a
+		/// player and a half metre trigger that hands it over, and visuals with a sprite.
+		/// </summary>
+		public static DropObject CreateDropObjectPrefab(string _strName)
+		{
+			GameObject go = CreatePrefab(_strName);
+			Rigidbody rigidbody = go.AddComponent<Rigidbody>();
+			SphereCollider physicsCollider = go.AddComponent<SphereCollider>();
+			physicsCollider.radius = 0.2f;
+
+			SphereCollider startLerpTrigger = CreateChild("StartLerpTrigger", go.transform).AddComponent<SphereCollider>();
+			startLerpTrigger.isTrigger = true;
+			startLerpTrigger.radius = 2f;
+			SphereCollider pickUpTrigger = CreateChild("PickUpTrigger", go.transform).AddComponent<SphereCollider>();
+			pickUpTrigger.isTrigger = true;
+			pickUpTrigger.radius = 0.5f;
+			GameObject goVisuals = CreateChild("Visuals", go.transform);
+			goVisuals.AddComponent<SpriteRenderer>();
+
+			DropObject dropObject = Add<DropObject>(go);
+			Set(dropObject, "m_rigidBody", rigidbody);
+			Set(dropObject, "m_physicsCollider", physicsCollider);
+			Set(dropObject, "m_startLerpTrigger", startLerpTrigger);
+			Set(dropObject, "m_pickUpTrigger", pickUpTrigger);
+			Set(dropObject, "m_goVisuals", goVisuals);
+			Set(dropObject, "m_fLerpDuration", 0.5f);
+			Set(dropObject, "m_lerpCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+			return dropObject;
+		}
+
+		/// <summary>
+		/// A drop table of pools; each pool drops one of its entries, picked by the seed.
+		/// </summary>
+		public static DropTable CreateDropTable(string _strName, params DropEntry[][] _arPools)
+		{
+			DropTable dropTable = CreateAsset<DropTable>(_strName);
+			foreach (DropEntry[] arEntries in _arPools)
+			{
+				DropEntryPool pool = new DropEntryPool();
+				Set(pool, "m_liDropEntries", new List<DropEntry>(arEntries));
+				dropTable.liDropPools.Add(pool);
+			}
+			return dropTable;
+		}
+
+		/// <summary>
+		/// An entry that always drops, or with _fChance percent when a chance is given.
+		/// </summary>
+		public static DropEntry CreateDropEntry(DropBase _dropBase, float _fChance = -1f)
+		{
+			if (_fChance >= 0f)
+			{
+				Set(_dropBase, "m_bHasDropChance", true);
+				Set(_dropBase, "m_fDropChancePercentage", _fChance);
+			}
+			return new DropEntry(_dropBase, _dropBase.eDropType);
+		}
+
+		public static DropEntry CreateCurrencyEntry(int _iAmount, float _fChance = -1f)
+		{
+			return CreateDropEntry(new CurrencyResourceDrop(_iAmount), _fChance);
+		}
+
+		public static DropEntry CreateExperienceEntry(int _iAmount, float _fChance = -1f)
+		{
+			return CreateDropEntry(new ExperienceResourceDrop(_iAmount), _fChance);
+		}
+
+		public static DropEntry CreateArtifactEntry(ArtifactContainer _container, float _fChance = -1f)
+		{
+			return CreateDropEntry(new ArtifactDrop(_container), _fChance);
+		}
+
+		/// <summary>
+		/// An enemy that leaves the world when defeated and drops what the table gives.
+		/// </summary>
+		public static EntityDataSheet CreateLooterDataSheet(string _strName, DropTable _dropTable)
+		{
+			EntityDataSheet dataSheet = CreateDataSheet(_strName, Affiliation.Enemy, 20f, true);
+			return Set(dataSheet, "m_dropTable", _dropTable);
+		}
+
+		/// <summary>
+		/// A serialized field's value, as the inspector shows it.
+		/// </summary>
+		private static T GetSerializedField<T>(object _target, string _strField)
+		{
+			return (T)_target.GetType().GetField(_strField, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_target);
+		}
+
+		#endregion
+
+		#region Artifacts
+
+		/// <summary>
+		/// An ability an artifact can modify, with inline area data; its aimed range is the
+		/// default 15 m.
+		/// </summary>
+		public static AbilityBase CreateAbility(string _strName)
+		{
+			AbilityBase ability = CreateAsset<AbilityBase>(_strName);
+			ability.strGuid = strAssetGuid(_strName);
+			// The inline area and its shape are serialized references, which the defaults leave
+			// unset: a sphere of the default half metre.
+			AbilityAreaData areaData = new AbilityAreaData();
+			FillSerializedDefaults(areaData);
+			areaData.AreaShape = new SphereAbilityArea();
+			Set(GetSerializedField<AbilityAreaReference>(ability, "m_areaData"), "m_areaData", areaData);
+			return ability;
+		}
+
+		/// <summary>
+		/// A unique artifact that sets the maximum aim range of _ability.
+		/// </summary>
+		public static ArtifactData CreateArtifact(string _strName, AbilityBase _ability, float _fMaxAimRange)
+		{
+			ArtifactData artifact = CreateAsset<ArtifactData>(_strName);
+			artifact.strGuid = strAssetGuid(_strName);
+			Set(artifact, "m_eType", ArtifactData.ArtifactType.Unique);
+			Set(artifact, "m_modifyAbility", _ability);
+			ArtifactTargetingData targetingData = GetSerializedField<ArtifactTargetingData>(artifact, "m_artifactTargetingData");
+			Set(targetingData, "m_bModifyMaxAimRange", true);
+			Set(targetingData, "m_fMaxAimRange", _fMaxAimRange);
+			return artifact;
+		}
+
+		/// <summary>
+		/// An artifact lying in the active scene, handed to the first player that touches its
+		/// half metre trigger.
+		/// </summary>
+		public static ArtifactObject CreateArtifactObject(ArtifactData _artifact, Vector3 _v3Position)
+		{
+			GameObject go = new GameObject("ArtifactObject_" + _artifact.name);
+			go.SetActive(false);
+			go.transform.position = _v3Position;
+			SphereCollider trigger = go.AddComponent<SphereCollider>();
+			trigger.isTrigger = true;
+			trigger.radius = 0.5f;
+			ArtifactObject artifactObject = Add<ArtifactObject>(go);
+			Set(artifactObject, "m_artifactData", _artifact);
+			go.SetActive(true);
+			return artifactObject;
+		}
+
+		/// <summary>
+		/// A container a drop or shop picks one of its artifacts from.
+		/// </summary>
+		public static ArtifactContainer CreateArtifactContainer(string _strName, params IAbilityArtifact[] _arArtifacts)
+		{
+			ArtifactContainer container = CreateAsset<ArtifactContainer>(_strName);
+			return Set(container, "m_arArtifacts", _arArtifacts);
+		}
+
+		#endregion
+	}
+}

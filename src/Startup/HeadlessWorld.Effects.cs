@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using ELLEDEX.DataConditions.GenericDataConditionComparers;
+using ELLEDEX.Entities;
+using ELLEDEX.Entities.DataConditions;
+using ELLEDEX.Entities.Effects;
+using ELLEDEX.Entities.Effects.EffectGroup;
+using ELLEDEX.Entities.SubComponents;
+using ELLEDEX.Keywords;
+using static ELLEDEX.Entities.EntityDataEnums;
+using static ELLEDEX.Entities.Effects.EntityEffectDataEnums;
+using Constants = ELLEDEX.GameConstants.GameConstants;
+
+namespace ELLEDEX.Startup
+{
+	/// <summary>
+	/// Effect groups and keywords as the effect assets hold them: timed groups whose entries tick,
+	/// push or grant keywords.
+	/// </summary>
+	public static partial class HeadlessWorld
+	{
+		public const float c_fContinuousEffectTickRate = 0.5f;
+
+		/// <summary>
+		/// Continuous effects tick every half second, the global rate the effect data is written
+		/// for; the constants' default of 0 would tick every frame with a tick rate of 0, which the
+		/// effects take for a one-off activation.
+		/// </summary>
+		public static void SetEffectTickRate()
+		{
+			Set(Constants.Instance.EffectConstants, "m_fContinuousEffectTickRate", c_fContinuousEffectTickRate);
+		}
+
+		/// <summary>
+		/// An effect group of the duration type and duration holding the entries.
+		/// </summary>
+		public static EntityEffectGroup CreateEffectGroup(string _strName, DurationType _eDurationType, float _fDuration, params IEntityEffectGroupEntry[] _arEntries)
+		{
+			EntityEffectGroup effectGroup = CreateAsset<EntityEffectGroup>(_strName);
+			Set(effectGroup, "m_eDurationType", _eDurationType);
+			Set(effectGroup, "m_fDuration", _fDuration);
+			effectGroup.liEffects.AddRange(_arEntries);
+			return effectGroup;
+		}
+
+		/// <summary>
+		/// An entry of the effect type acting at the timing, with its data as the inspector leaves
+		/// it; the caller sets the data through entry.Effect.
+		/// </summary>
+		public static TEntry CreateEffectEntry<TEntry, TData>(EffectType _eEffectType, EffectTiming _eTiming)
+			where TEntry : EntityEffectGroupEntry<TData>, new() where TData : EntityEffectDataBase, new()
+		{
+			TEntry entry = new TEntry();
+			FillSerializedDefaults(entry);
+			Set(entry, "m_eTiming", _eTiming);
+			Set(entry.Effect, "m_eEffectType", _eEffectType);
+			return entry;
+		}
+
+		/// <summary>
+		/// A temporary group dealing _fDamage of the type spread over its duration, a share on
+		/// every tick.
+		/// </summary>
+		public static EntityEffectGroup CreateDamageOverTimeEffectGroup(string _strName, float _fDamage, Damage.DamageType _eDamageType, float _fDuration)
+		{
+			DamageEffectGroupEntry entry = CreateEffectEntry<DamageEffectGroupEntry, EntityDamageEffectData>(EffectType.Damage, EffectTiming.Continuous);
+			Set(entry.Effect, "m_damageOverDuration", new Damage.DamageData(EntityHealth.HealthType.All) { m_fDamage = _fDamage, m_eDamageType = _eDamageType });
+			return CreateEffectGroup(_strName, DurationType.Temporary, _fDuration, entry);
+		}
+
+		/// <summary>
+		/// A temporary group healing _fHealPerTick on every tick while it lasts.
+		/// </summary>
+		public static EntityEffectGroup CreateHealEffectGroup(string _strName, float _fHealPerTick, float _fDuration)
+		{
+			HitpointEffectGroupEntry entry = CreateEffectEntry<HitpointEffectGroupEntry, EntityHitpointEffectData>(EffectType.Hitpoint, EffectTiming.Continuous);
+			Set(entry.Effect, "m_fHitpointModifier", _fHealPerTick);
+			Set(entry.Effect, "m_eHealthType", EntityHealth.HealthType.Health);
+			return CreateEffectGroup(_strName, DurationType.Temporary, _fDuration, entry);
+		}
+
+		/// <summary>
+		/// A temporary group granting the keywords while it lasts: the entry is continuous, so
+		/// its keywords stay until the group is removed (an entry of another timing is dropped
+		/// a frame after it acted).
+		/// </summary>
+		public static EntityEffectGroup CreateKeywordEffectGroup(string _strName, float _fDuration, params KeywordBase[] _arKeywords)
+		{
+			KeywordEffectGroupEntry entry = CreateEffectEntry<KeywordEffectGroupEntry, EntityKeywordEffectData>(EffectType.Keyword, EffectTiming.Continuous);
+			foreach (KeywordBase keyword in _arKeywords)
+			{
+				entry.Effect.liApplyKeywords.Add(new KeywordParameterPair { m_keyword = keyword, m_liParameters = new List<KeywordParameter>() });
+			}
+			return CreateEffectGroup(_strName, DurationType.Temporary, _fDuration, entry);
+		}
+
+		/// <summary>
+		/// A group pushing the target away from the group's owner with an impulse of _fForce when
+		/// applied; a negative force pulls it towards the owner. It lasts no time, so it leaves
+		/// the target on the next frame and can push again (a group of the Instant duration type
+		/// stays on the target and is only refreshed when applied again).
+		/// </summary>
+		public static EntityEffectGroup CreatePushEffectGroup(string _strName, float _fForce)
+		{
+			PhysicsEffectGroupEntry entry = CreateEffectEntry<PhysicsEffectGroupEntry, EntityPhysicsEffectData>(EffectType.Physics, EffectTiming.OnStart);
+			Set(entry.Effect, "m_fExplosionForce", System.Math.Abs(_fForce));
+			Set(entry.Effect, "m_bInvertDirection", _fForce < 0f);
+			return CreateEffectGroup(_strName, DurationType.Temporary, 0f, entry);
+		}
+
+		/// <summary>
+		/// Keeps the group off entities of the affiliation: its prevent-application condition is
+		/// met by a target of that affiliation.
+		/// </summary>
+		public static EntityEffectGroup PreventOnAffiliation(EntityEffectGroup _effectGroup, Affiliation _eAffiliation)
+		{
+			AffiliationCondition condition = new AffiliationCondition();
+			Set(condition, "m_eTComparer", IsComparer.Is);
+			Set(condition, "m_eTCompareValue", _eAffiliation);
+			Set(_effectGroup.PreventApplicationCondition, "m_liDataConditions", new List<IEntityDataCondition> { condition });
+			return _effectGroup;
+		}
+	}
+}

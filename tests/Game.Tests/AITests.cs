@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using ELLEDEX.Entities;
+using ELLEDEX.Entities.SubComponents;
+using ELLEDEX.Startup;
+using Pathfinding;
+using UnityEngine;
+using Xunit;
+using static ELLEDEX.AI.Behaviors.AIAction;
+using static ELLEDEX.Entities.EntityDataEnums;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// A hunter (the game's agent, its state machine and behaviour tree tasks) in the start's
+    /// world: player 0 at the origin, a wall at x -2.75 (4 m long on z), the hunter at x -5.5
+    /// facing the player.
+    /// </summary>
+    public class AITests : GameTestBase, IDisposable
+    {
+        private static readonly Vector3 s_v3Wall = new Vector3(-2.75f, 0f, 0f);
+
+        private Entity m_player;
+        private Entity m_hunter;
+        private EntityAIAgent m_agent;
+        private readonly List<(AIAgentStates eState, Vector3 v3Position)> m_liStates = new List<(AIAgentStates, Vector3)>();
+        private readonly List<string> m_liErrors = new List<string>();
+
+        /// <summary>
+        /// Builds the hunt; errors logged from then on are collected.
+        /// </summary>
+        private void CreateHunt(Affiliation _eAffiliation = Affiliation.Enemy)
+        {
+            HeadlessWorld.CreateWorld();
+            EngineLoop.RunFrames(2);
+            Application.logMessageReceived += OnLog;
+            m_player = HeadlessWorld.GetPlayerEntity(0);
+            HeadlessWorld.CreateWall(s_v3Wall, new Vector3(1f, 2f, 4f));
+            EntityDataSheet dataSheet = HeadlessWorld.CreateHunterDataSheet("Hunter");
+            HeadlessWorld.Set(dataSheet, "m_eAffiliation", _eAffiliation);
+            m_hunter = HeadlessWorld.SpawnAgent(dataSheet, new Vector3(-5.5f, 0f, 0f), Vector3.right);
+            m_agent = m_hunter.SubComponent<EntityAIAgent>();
+            m_agent.OnAggroStateChanged += _eState => m_liStates.Add((_eState, m_hunter.transform.position));
+        }
+
+        private void OnLog(string _strCondition, string _strStackTrace, LogType _eType)
+        {
+            if (_eType == LogType.Exception || _eType == LogType.Error)
+            {
+                m_liErrors.Add(_strCondition);
+            }
+        }
+
+        void IDisposable.Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            Dispose();
+        }
+
+        /// <summary>
+        /// Idle, the hunter sees the hostile player in its line of sight: it grows alert, turns
+        /// its target to the player and stands (the alert preset seeks no destination), and after
+        /// a second more in sight turns aggro.
+        /// </summary>
+        [Fact]
+        public void HunterNoticesPlayerGrowsAlertThenAggro()
+        {
+            CreateHunt();
+            Assert.Equal(AIAgentStates.Idle, m_agent.AIAgentStateMachine.eCurrentState);
+            Assert.Null(m_agent.EntityTarget);
+
+            EngineLoop.RunFrames(150);
+
+            Assert.Equal(new[] { AIAgentStates.Alert, AIAgentStates.Aggro }, m_liStates.ConvertAll(_state => _state.eState));
+            Assert.True(Vector3.Distance(m_liStates[1].v3Position, new Vector3(-5.5f, 0f, 0f)) < 0.1f, "alert hunter walked");
+            Assert.Same(m_player, m_agent.EntityTarget);
+            Assert.Empty(m_liErrors);
+        }
+
+        /// <summary>
+        /// Aggro, the hunter walks the A* path round the wall (the grid's nodes by the wall are
+        /// unwalkable) to the player and bites it on contact.
+        /// </summary>
+        [Fact]
+        public void HunterWalksPathRoundWallToPlayerAndBites()
+        {
+            CreateHunt();
+            EngineLoop.RunFrames(90);
+            Assert.Equal(AIAgentStates.Aggro, m_agent.AIAgentStateMachine.eCurrentState);
+            EngineLoop.RunFrames(2);
+            Path path = m_agent.AgentPath.Path;
+            Assert.NotNull(path);
+            Assert.Contains(path.vectorPath, _v3 => Mathf.Abs(_v3.z) > 3f);
+            Assert.All(path.vectorPath, _v3 => Assert.True(AstarPath.active.data.gridGraph.GetNode(_v3).Walkable));
+
+            EngineLoop.RunFrames(360);
+
+            Assert.True(Vector3.Distance(m_hunter.transform.position, m_player.transform.position) < 1.2f, $"hunter at {m_hunter.transform.position}");
+            Assert.Equal(95f, m_player.DataSheetInstance.fHealth);
+            Assert.Empty(m_liErrors);
+        }
+
+        /// <summary>
+        /// When the player gets out of its line of sight, the hunter drops the target at its next
+        /// retargeting and stops; it stays aggro until no hostile was in sight for 1.5 s, then
+        /// turns idle.
+        /// </summary>
+        [Fact]
+        public void HunterLosesPlayerOutOfSightStopsThenIdles()
+        {
+            CreateHunt();
+            EngineLoop.RunFrames(450);
+            Assert.Same(m_player, m_agent.EntityTarget);
+
+            m_player.SubComponent<EntityCharacterController>().CharacterMovement.Teleport(new Vector3(15f, 0f, 0f), Quaternion.identity);
+            EngineLoop.RunFrames(30);
+            Assert.Null(m_agent.EntityTarget);
+            Vector3 v3Stopped = m_hunter.transform.position;
+            EngineLoop.RunFrames(30);
+            Assert.True(Vector3.Distance(v3Stopped, m_hunter.transform.position) < 0.1f, "hunter walks on without a target");
+            Assert.Equal(AIAgentStates.Aggro, m_agent.AIAgentStateMachine.eCurrentState);
+
+            EngineLoop.RunFrames(60);
+            Assert.Equal(AIAgentStates.Idle, m_agent.AIAgentStateMachine.eCurrentState);
+            Assert.Null(m_agent.EntityTarget);
+            Assert.Empty(m_liErrors);
+        }
+
+        /// <summary>
+        /// The sight conditions count only hostiles: a hunter on the player's side sees the player
+        /// and stays idle without a target.
+        /// </summary>
+        [Fact]
+        public void FriendlyHunterIgnoresPlayerInSight()
+        {
+            CreateHunt(Affiliation.PlayerAlly);
+            EngineLoop.RunFrames(150);
+
+            Assert.Contains(m_agent.Entity.SubComponent<EntityLineOfSightComponent>().liEntitiesInLoS, _handler => _handler.Entity == m_player);
+            Assert.Empty(m_liStates);
+            Assert.Null(m_agent.EntityTarget);
+            Assert.True(Vector3.Distance(m_hunter.transform.position, new Vector3(-5.5f, 0f, 0f)) < 0.1f);
+        }
+    }
+}

@@ -1,0 +1,230 @@
+using System.Collections.Generic;
+using System.Linq;
+using ELLEDEX.Entities;
+using ELLEDEX.Entities.Effects.EffectGroup;
+using ELLEDEX.Entities.SubComponents;
+using ELLEDEX.Keywords;
+using ELLEDEX.Startup;
+using Rewired;
+using UnityEngine;
+using WelroRix.Unity.EventManager;
+using Xunit;
+using static ELLEDEX.Entities.EntityDataEnums;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Effect groups and the keywords they grant, applied through the entities' effect handlers in
+	/// the start's world: the player at the origin, the enemy five metres in front of it.
+	/// </summary>
+	public class EffectsTests : GameTestBase, System.IDisposable
+	{
+		private readonly Entity m_player;
+		private readonly Entity m_enemy;
+		private readonly List<string> m_liExceptions = new List<string>();
+		private readonly List<EntityTakeDamageEvent> m_liDamage = new List<EntityTakeDamageEvent>();
+
+		public EffectsTests()
+		{
+			Application.logMessageReceived += OnLog;
+			ReInput.Reset();
+			SingleEntitySpawner enemySpawner = HeadlessWorld.CreateWorld();
+			EngineLoop.RunFrames(2);
+			// The enemy spawns frozen, as if its level were not loaded yet; told it is, it updates.
+			enemySpawner.OnDependantSceneLoaded();
+			HeadlessWorld.SetEffectTickRate();
+			m_player = HeadlessWorld.GetPlayerEntity(0);
+			m_enemy = enemySpawner.SpawnedEntity;
+			UnityEventManager<EntityEvent>.Instance.AddListener<EntityTakeDamageEvent>(m_liDamage.Add);
+		}
+
+		public new void Dispose()
+		{
+			Application.logMessageReceived -= OnLog;
+			ReInput.Reset();
+			base.Dispose();
+		}
+
+		private void OnLog(string _strCondition, string _strStackTrace, LogType _eType)
+		{
+			if (_eType == LogType.Exception)
+			{
+				m_liExceptions.Add(_strCondition + "\n" + _strStackTrace);
+			}
+		}
+
+		/// <summary>
+		/// A burn deals its damage over its duration, a share every half second tick, and leaves
+		/// the target when the duration is over, recorded in the removal timeline.
+		/// </summary>
+		[Fact]
+		public void BurnTicksItsDamageOverItsDurationThenExpires()
+		{
+			EntityEffectGroup burn = HeadlessWorld.CreateDamageOverTimeEffectGroup("Burn", 10f, Damage.DamageType.Heat, 2f);
+			EntityEffectHandler effects = m_enemy.SubComponent<EntityEffectHandler>();
+
+			effects.TryApplyEffectGroup(burn, m_player, m_player);
+			EngineLoop.RunFrames(100);
+			Assert.True(effects.bHasEffectGroup(burn));
+
+			EngineLoop.RunFrames(30);
+			Assert.False(effects.bHasEffectGroup(burn));
+			Assert.True(effects.bHasEffectGroupInTimeline(burn));
+			Assert.Equal(new[] { 2.5f, 2.5f, 2.5f, 2.5f }, m_liDamage.Select(_damage => _damage.m_fTotalActualDamage));
+			Assert.All(m_liDamage, _damage => Assert.Equal(Damage.DamageType.Heat, _damage.m_eDamageType));
+			Assert.Equal(40f, m_enemy.DataSheetInstance.fHealth);
+			Assert.Empty(m_liExceptions);
+		}
+
+		/// <summary>
+		/// Applied again by the same owner, the group is refreshed only with a duration longer than
+		/// what is left; applied by another owner, a second instance stacks.
+		/// </summary>
+		[Fact]
+		public void ReappliedGroupRefreshesForSameOwnerAndStacksForAnother()
+		{
+			EntityEffectGroup burn = HeadlessWorld.CreateDamageOverTimeEffectGroup("Burn", 10f, Damage.DamageType.Heat, 2f);
+			EntityEffectHandler effects = m_enemy.SubComponent<EntityEffectHandler>();
+			EntityEffectGroup instance = effects.TryApplyEffectGroup(burn, m_player, m_player);
+			EngineLoop.RunFrames(60);
+
+			Assert.Same(instance, effects.TryApplyEffectGroup(burn, m_player, m_player, _fDurationOverride: 0.5f));
+			Assert.InRange(instance.fTimeSinceApplied, 0.9f, 1.1f);
+
+			Assert.Same(instance, effects.TryApplyEffectGroup(burn, m_player, m_player));
+			Assert.Equal(0f, instance.fTimeSinceApplied);
+
+			EntityEffectGroup stacked = effects.TryApplyEffectGroup(burn, m_enemy, m_enemy);
+			Assert.NotSame(instance, stacked);
+			Assert.Equal(2, effects.liActiveEffectGroupInstances.Count(_group => _group.m_effectGroupSO == burn));
+		}
+
+		/// <summary>
+		/// Immaterial granted by an effect group puts the player on the immaterial layer and keeps
+		/// pushes off it; when the group ends the keyword goes, the player is grounded and pushable.
+		/// </summary>
+		[Fact]
+		public void ImmaterialFromEffectGroupChangesLayerAndBlocksPushUntilGroupEnds()
+		{
+			EntityEffectHandler effects = m_player.SubComponent<EntityEffectHandler>();
+			EntityEffectGroup phase = HeadlessWorld.CreateKeywordEffectGroup("Phase", 0.5f, HeadlessWorld.CreateAsset<ImmaterialKeyword>("ImmaterialKeyword"));
+			EntityEffectGroup push = HeadlessWorld.CreatePushEffectGroup("Push", 6f);
+
+			effects.TryApplyEffectGroup(phase, m_player, m_player);
+			effects.TryApplyEffectGroup(push, m_enemy, m_enemy);
+			EngineLoop.RunFrames(10);
+			Assert.True(m_player.bHasKeyword<ImmaterialKeyword>());
+			Assert.Equal(HeadlessWorld.c_iImmaterialLayer, m_player.gameObject.layer);
+			Assert.Equal(0f, m_player.transform.position.z, 3);
+
+			EngineLoop.RunFrames(30);
+			Assert.False(effects.bHasEffectGroup(phase));
+			Assert.False(m_player.bHasKeyword<ImmaterialKeyword>());
+			Assert.False(m_player.bIsImmaterial);
+			Assert.Equal(HeadlessWorld.c_iGroundedLayer, m_player.gameObject.layer);
+
+			effects.TryApplyEffectGroup(push, m_enemy, m_enemy);
+			EngineLoop.RunFrames(60);
+			Assert.True(m_player.transform.position.z < -0.5f);
+			Assert.Empty(m_liExceptions);
+		}
+
+		/// <summary>
+		/// A push drives the target away from the group's owner until its movement stops it; the
+		/// inverted push pulls it back as far.
+		/// </summary>
+		[Fact]
+		public void PushDrivesTargetAwayFromOwnerAndPullBringsItBack()
+		{
+			EntityEffectHandler effects = m_player.SubComponent<EntityEffectHandler>();
+
+			effects.TryApplyEffectGroup(HeadlessWorld.CreatePushEffectGroup("Push", 6f), m_enemy, m_enemy);
+			EngineLoop.RunFrames(60);
+			Vector3 v3Pushed = m_player.transform.position;
+			Assert.InRange(v3Pushed.z, -1.2f, -0.5f);
+			Assert.Equal(0f, v3Pushed.x, 3);
+
+			effects.TryApplyEffectGroup(HeadlessWorld.CreatePushEffectGroup("Pull", -6f), m_enemy, m_enemy);
+			EngineLoop.RunFrames(60);
+			Assert.Equal(0f, m_player.transform.position.z, 1);
+		}
+
+		/// <summary>
+		/// Swift from two haste groups speeds the player's walk by the swift modifier while either
+		/// lasts; the walk is back to its pattern's speed once both have ended.
+		/// </summary>
+		[Fact]
+		public void SwiftSpeedsWalkWhileAnyGroupGrantsIt()
+		{
+			EntityEffectHandler effects = m_player.SubComponent<EntityEffectHandler>();
+			SwiftKeyword_SO swift = HeadlessWorld.CreateAsset<SwiftKeyword_SO>("SwiftKeyword");
+			effects.TryApplyEffectGroup(HeadlessWorld.CreateKeywordEffectGroup("Haste", 0.5f, swift), m_player, m_player);
+			effects.TryApplyEffectGroup(HeadlessWorld.CreateKeywordEffectGroup("LongHaste", 1f, swift), m_player, m_player);
+
+			Assert.Equal(7.5f, fWalkSpeed(45), 2);
+			Assert.True(m_player.bHasKeyword<SwiftKeyword_SO>());
+			Assert.Equal(5f, fWalkSpeed(30), 2);
+			Assert.False(m_player.bHasKeyword<SwiftKeyword_SO>());
+		}
+
+		/// <summary>
+		/// An impervious enemy blocks the burn's damage and the blocker's message event is sent;
+		/// once impervious ends the burn's ticks resume for the rest of its duration.
+		/// </summary>
+		[Fact]
+		public void ImperviousBlocksBurnWithMessageAndBurnResumesWhenItEnds()
+		{
+			List<EntityEffectsBlockedEvent> liBlocked = new List<EntityEffectsBlockedEvent>();
+			UnityEventManager<EntityEvent>.Instance.AddListener<EntityEffectsBlockedEvent>(liBlocked.Add);
+			EntityEffectHandler effects = m_enemy.SubComponent<EntityEffectHandler>();
+
+			effects.TryApplyEffectGroup(HeadlessWorld.CreateKeywordEffectGroup("Shield", 1f, HeadlessWorld.CreateAsset<ImperviousKeyword>("ImperviousKeyword")), m_enemy, m_enemy);
+			effects.TryApplyEffectGroup(HeadlessWorld.CreateDamageOverTimeEffectGroup("Burn", 10f, Damage.DamageType.Heat, 2f), m_player, m_player);
+			EntityEffectsBlockedEvent blocked = Assert.Single(liBlocked);
+			Assert.Same(effects, blocked.m_IEffectHandler);
+			Assert.NotNull(blocked.messageData);
+
+			EngineLoop.RunFrames(55);
+			Assert.Empty(m_liDamage);
+
+			EngineLoop.RunFrames(75);
+			Assert.Equal(2, m_liDamage.Count);
+			Assert.Equal(45f, m_enemy.DataSheetInstance.fHealth);
+			Assert.Empty(m_liExceptions);
+		}
+
+		/// <summary>
+		/// A heal whose prevent condition names enemies is refused on the enemy and heals the
+		/// player on every tick.
+		/// </summary>
+		[Fact]
+		public void HealPreventedOnEnemyByConditionHealsPlayer()
+		{
+			EntityEffectGroup heal = HeadlessWorld.PreventOnAffiliation(HeadlessWorld.CreateHealEffectGroup("Heal", 5f, 1f), Affiliation.Enemy);
+			m_player.TryApplyEffectGroup(HeadlessWorld.CreateDamageEffectGroup("Hit", 20f), m_enemy, m_enemy);
+
+			Assert.Null(m_enemy.SubComponent<EntityEffectHandler>().TryApplyEffectGroup(heal, m_enemy, m_enemy));
+			Assert.False(m_enemy.SubComponent<EntityEffectHandler>().bHasEffectGroup(heal));
+
+			Assert.NotNull(m_player.SubComponent<EntityEffectHandler>().TryApplyEffectGroup(heal, m_player, m_player));
+			EngineLoop.RunFrames(70);
+			Assert.Equal(90f, m_player.DataSheetInstance.fHealth);
+			Assert.Empty(m_liExceptions);
+		}
+
+		/// <summary>
+		/// Walks player 0 sideways by input for _iFrames and returns its speed.
+		/// </summary>
+		private float fWalkSpeed(int _iFrames)
+		{
+			Player rePlayer = ReInput.players.GetPlayer(0);
+			for (int i = 0; i < _iFrames; i++)
+			{
+				rePlayer.SetAxis("MoveHorizontal", 1f);
+				ReInput.Tick();
+				EngineLoop.Step();
+			}
+			return m_player.GetComponent<Rigidbody>().velocity.magnitude;
+		}
+	}
+}

@@ -1,0 +1,272 @@
+using System;
+using System.Collections.Generic;
+using ELLEDEX.DataConditions;
+using ELLEDEX.Encounter;
+using ELLEDEX.Entities;
+using ELLEDEX.Entities.PossessionSystem;
+using ELLEDEX.Entities.SubComponents;
+using ELLEDEX.GenericGameEvents;
+using ELLEDEX.Interactables;
+using ELLEDEX.Interactables.DataConditions;
+using ELLEDEX.Startup;
+using Rewired;
+using UnityEngine;
+using WelroRix.Unity.EventManager;
+using Xunit;
+using EncounterObject = ELLEDEX.Encounter.Encounter;
+using InteractionType = ELLEDEX.Interactables.Interactable.InteractionType;
+
+namespace Game.Tests
+{
+    public class EncountersTests : GameTestBase, IDisposable
+    {
+        /// <summary>
+        /// The Rewired players outlive the engine's world: a fresh set before and after, so no
+        /// input delegates of another test's player remain.
+        /// </summary>
+        public EncountersTests()
+        {
+            ReInput.Reset();
+        }
+
+        void IDisposable.Dispose()
+        {
+            Dispose();
+            ReInput.Reset();
+        }
+
+        /// <summary>
+        /// The start's world after its first frames, player 0 given its interaction component.
+        /// </summary>
+        private static Entity CreateWorldWithPlayer()
+        {
+            HeadlessWorld.CreateWorld();
+            EngineLoop.RunFrames(2);
+            Entity player = HeadlessWorld.GetPlayerEntity(0);
+            HeadlessWorld.AddInteractionComponent(player);
+            return player;
+        }
+
+        private static void Frames(int _iFrames, string _strAxis = null, float _fValue = 0f, string _strButton = null)
+        {
+            Player rePlayer = ReInput.players.GetPlayer(0);
+            for (int i = 0; i < _iFrames; i++)
+            {
+                if (_strAxis != null)
+                {
+                    rePlayer.SetAxis(_strAxis, _fValue);
+                }
+                if (_strButton != null)
+                {
+                    rePlayer.SetButton(_strButton, i == 0);
+                }
+                ReInput.Tick();
+                EngineLoop.Step();
+            }
+            if (_strAxis != null)
+            {
+                rePlayer.SetAxis(_strAxis, 0f);
+            }
+        }
+
+        private static void PressInteract()
+        {
+            Frames(2, _strButton: "Interact");
+        }
+
+        /// <summary>
+        /// Walking player 0 into a lever's range makes it the player's interactable; the interact
+        /// input then activates it, and its activation event pays currency.
+        /// </summary>
+        [Fact]
+        public void InteractInputInRangeActivatesInteractableAndRunsItsEvents()
+        {
+            Entity player = CreateWorldWithPlayer();
+            List<PlayerResourceModifiedEvent> liPaid = new List<PlayerResourceModifiedEvent>();
+            UnityEventManager<PlayerEvent>.Instance.AddListener<PlayerResourceModifiedEvent>(_event => liPaid.Add(_event));
+            Interactable lever = HeadlessWorld.CreateInteractable("Lever", new Vector3(-3f, 0f, 0f), InteractionType.DirectOnly, false, HeadlessWorld.CreateModifyResourceEvent(100));
+            Frames(1);
+
+            Frames(40, "MoveHorizontal", -1f);
+            Frames(2);
+            Assert.Same(lever, EntityInteractionComponent.Player1Interactable);
+            PressInteract();
+
+            Assert.True(lever.bInteractableActive);
+            Assert.Same(player, lever.InteractingEntity);
+            PlayerResourceModifiedEvent paid = Assert.Single(liPaid);
+            Assert.Equal(100, paid.m_iAmountChanged);
+            Assert.Equal(100, paid.m_iNewValue);
+        }
+
+        /// <summary>
+        /// Out of range the press fails (the fail event gets the player id) and the interactable
+        /// stays inactive.
+        /// </summary>
+        [Fact]
+        public void InteractInputOutOfRangeFails()
+        {
+            CreateWorldWithPlayer();
+            Interactable lever = HeadlessWorld.CreateInteractable("Lever", new Vector3(-6f, 0f, 0f), InteractionType.DirectOnly, false);
+            List<int> liFailed = new List<int>();
+            EntityInteractionComponent.OnFailInteraction += liFailed.Add;
+            Frames(2);
+
+            PressInteract();
+
+            Assert.Equal(new[] { 0 }, liFailed);
+            Assert.False(lever.bInteractableActive);
+        }
+
+        /// <summary>
+        /// An interactable with a deactivation state toggles with each press; a single interaction
+        /// one disables itself after the first and ignores the second.
+        /// </summary>
+        [Theory]
+        [InlineData(false, false)]
+        [InlineData(true, true)]
+        public void SecondPressDeactivatesUnlessSingleInteraction(bool _bSingleInteraction, bool _bActiveAfterSecondPress)
+        {
+            CreateWorldWithPlayer();
+            Interactable lever = HeadlessWorld.CreateInteractable("Lever", Vector3.zero, InteractionType.DirectOnly, true);
+            HeadlessWorld.Set(lever, "m_bSingleInteraction", _bSingleInteraction);
+            Frames(3);
+
+            PressInteract();
+            Assert.True(lever.bInteractableActive);
+            PressInteract();
+
+            Assert.Equal(_bActiveAfterSecondPress, lever.bInteractableActive);
+        }
+
+        /// <summary>
+        /// A trigger interactable starts when the player steps in, without input, and deactivates
+        /// when the player leaves.
+        /// </summary>
+        [Fact]
+        public void TriggerInteractableFollowsPlayerInsideIt()
+        {
+            CreateWorldWithPlayer();
+            Interactable pad = HeadlessWorld.CreateInteractable("Pad", new Vector3(-3f, 0f, 0f), InteractionType.Trigger, true);
+            Frames(1);
+
+            Frames(40, "MoveHorizontal", -1f);
+            Assert.True(pad.bInteractableActive);
+
+            Frames(60, "MoveHorizontal", 1f);
+            Assert.False(pad.bInteractableActive);
+        }
+
+        /// <summary>
+        /// A remote interactable linked to a lever follows it: activated with it, running its
+        /// activation event, and deactivated with it, running its deactivation event.
+        /// </summary>
+        [Fact]
+        public void RemoteInteractableFollowsLinkedInteractable()
+        {
+            CreateWorldWithPlayer();
+            GameObject goBarrier = new GameObject("Barrier");
+            Interactable lever = HeadlessWorld.CreateInteractable("Lever", Vector3.zero, InteractionType.DirectOnly, true);
+            Interactable gate = HeadlessWorld.CreateRemoteInteractable("Gate", new Vector3(0f, 0f, -4f), CheckType.AND, new[] { lever },
+                new GenericGameEventBase[] { HeadlessWorld.CreateSetActiveEvent(goBarrier, false) }, HeadlessWorld.CreateSetActiveEvent(goBarrier, true));
+            Frames(3);
+
+            PressInteract();
+            Assert.True(gate.bInteractableActive);
+            Assert.False(goBarrier.activeSelf);
+
+            PressInteract();
+            Assert.False(gate.bInteractableActive);
+            Assert.True(goBarrier.activeSelf);
+        }
+
+        /// <summary>
+        /// With two linked levers and one activated, a remote checking OR starts and one
+        /// checking AND waits for the other.
+        /// </summary>
+        [Theory]
+        [InlineData(CheckType.OR, true)]
+        [InlineData(CheckType.AND, false)]
+        public void RemoteCheckTypeDecidesWhetherOneLinkedInteractableIsEnough(CheckType _eCheckType, bool _bActive)
+        {
+            Entity player = CreateWorldWithPlayer();
+            Interactable leverA = HeadlessWorld.CreateInteractable("LeverA", new Vector3(-8f, 0f, 0f), InteractionType.DirectOnly, true);
+            Interactable leverB = HeadlessWorld.CreateInteractable("LeverB", new Vector3(8f, 0f, 0f), InteractionType.DirectOnly, true);
+            Interactable gate = HeadlessWorld.CreateRemoteInteractable("Gate", new Vector3(0f, 0f, -8f), _eCheckType, new[] { leverA, leverB },
+                new GenericGameEventBase[0]);
+            Frames(2);
+
+            leverA.StartInteraction(player);
+            Frames(1);
+
+            Assert.Equal(_bActive, gate.bInteractableActive);
+        }
+
+        /// <summary>
+        /// An effect based interactable starts when an effect group meeting its effect handler's
+        /// conditions is applied to it: damage does, a group without damage does not. The
+        /// interacting entity is the group's owner.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void DamageConditionOfEffectHandlerStartsInteractable(bool _bDamage)
+        {
+            Entity player = CreateWorldWithPlayer();
+            Interactable crystal = HeadlessWorld.CreateInteractable("Crystal", new Vector3(0f, 0f, -4f), InteractionType.EffectBased, false);
+            HeadlessWorld.AddEffectHandler(crystal, new AffectedByDamageCondition());
+            Frames(2);
+
+            ELLEDEX.Entities.Effects.EffectGroup.EntityEffectGroup strike = HeadlessWorld.CreateDamageEffectGroup("Strike", 10f);
+            if (!_bDamage)
+            {
+                strike.liEffects.Clear();
+            }
+            crystal.InteractableEffectHandler.TryApplyEffectGroup(strike, player, player);
+            Frames(1);
+
+            Assert.Equal(_bDamage, crystal.bInteractableActive);
+            Assert.Same(_bDamage ? player : null, crystal.InteractingEntity);
+        }
+
+        /// <summary>
+        /// A combat encounter stays inactive until a player enters its trigger; then it starts,
+        /// its start events spawn its enemies, and it completes, paying its reward, only once the
+        /// damage the player deals has defeated every one of them.
+        /// </summary>
+        [Fact]
+        public void EncounterStartsOnTriggerAndCompletesWhenItsEnemiesAreDefeated()
+        {
+            Entity player = CreateWorldWithPlayer();
+            List<EncounterEvent> liEvents = new List<EncounterEvent>();
+            UnityEventManager<EncounterEvent>.Instance.AddListener<EncounterStartedEvent>(liEvents.Add);
+            UnityEventManager<EncounterEvent>.Instance.AddListener<EncounterCompletedEvent>(liEvents.Add);
+            EntityDataSheet enemyDataSheet = HeadlessWorld.CreateDataSheet("EncounterEnemy", EntityDataEnums.Affiliation.Enemy, 20f, true);
+            EncounterObject encounter = HeadlessWorld.CreateCombatEncounter("Encounter", new Vector3(4f, 0f, 0f), new Vector3(2f, 2f, 4f), enemyDataSheet, 50,
+                new[] { new Vector3(0f, 0f, -5f), new Vector3(2f, 0f, -5f) }, out SingleEntitySpawner[] arSpawners);
+            Frames(5);
+            Assert.Equal(EncounterObject.EncounterState.Inactive, encounter.eEncounterState);
+            Assert.All(arSpawners, _spawner => Assert.Null(_spawner.SpawnedEntity));
+
+            Frames(50, "MoveHorizontal", 1f);
+            Assert.Equal(EncounterObject.EncounterState.Active, encounter.eEncounterState);
+            Assert.IsType<EncounterStartedEvent>(Assert.Single(liEvents));
+            Entity[] arEnemies = { arSpawners[0].SpawnedEntity, arSpawners[1].SpawnedEntity };
+            Assert.All(arEnemies, _enemy => Assert.Same(enemyDataSheet, _enemy.DataSheet));
+
+            ELLEDEX.Entities.Effects.EffectGroup.EntityEffectGroup strike = HeadlessWorld.CreateDamageEffectGroup("Strike", 50f);
+            arEnemies[0].TryApplyEffectGroup(strike, player, player);
+            Frames(5);
+            Assert.True(arSpawners[0].bEntityDefeated);
+            Assert.Equal(EncounterObject.EncounterState.Active, encounter.eEncounterState);
+
+            int iCurrency = PlayerEntityController.StaticPlayerResources.iCurrency;
+            arEnemies[1].TryApplyEffectGroup(strike, player, player);
+            Frames(5);
+            Assert.Equal(EncounterObject.EncounterState.Completed, encounter.eEncounterState);
+            Assert.Equal(2, liEvents.Count);
+            Assert.True(Assert.IsType<EncounterCompletedEvent>(liEvents[1]).m_bSuccessful);
+            Assert.Equal(iCurrency + 50, PlayerEntityController.StaticPlayerResources.iCurrency);
+        }
+    }
+}
