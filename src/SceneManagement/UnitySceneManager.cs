@@ -133,8 +133,19 @@ namespace ELLEDEX.SceneManagement
 			liBehaviours.Add(_behaviour);
 			_behaviour.OnSceneDependantBehaviourRegistered();
 
-			// A behaviour registered while its scene is being loaded waits for the load to finish.
+			// A behaviour registered while its scene is being loaded waits for the load to finish;
+			// one registered in a loaded scene hears of it a frame later, after its own start-up,
+			// as it would once a scene load finishes.
 			if (scene.isLoaded && !s_hashLoadingScenes.Contains(strSceneName))
+			{
+				Instance.StartCoroutine(NotifySceneLoadedNextFrame(_behaviour, strSceneName));
+			}
+		}
+
+		private static IEnumerator NotifySceneLoadedNextFrame(ISceneDependantBehaviour _behaviour, string _strSceneName)
+		{
+			yield return null;
+			if (s_dictSceneDependantBehaviours.TryGetValue(_strSceneName, out List<ISceneDependantBehaviour> liBehaviours) && liBehaviours.Contains(_behaviour))
 			{
 				_behaviour.OnDependantSceneLoaded();
 			}

@@ -21,8 +21,8 @@ namespace ELLEDEX.Startup
 		#region Drops
 
 		/// <summary>
-		/// The seed manager of the core scene set to the seed a player would type, so drops roll
-		/// the same every run.
+		/// The seed manager of the core scene set to the seed a player would type: spawners seeded
+		/// from it give their entities seeds, and their drops roll the same every run.
 		/// </summary>
 		public static RandomSeedManager SetUpRandomSeed(string _strSeed)
 		{
@@ -138,6 +138,15 @@ namespace ELLEDEX.Startup
 		public static DropEntry CreateArtifactEntry(ArtifactContainer _container, float _fChance = -1f)
 		{
 			return CreateDropEntry(new ArtifactDrop(_container), _fChance);
+		}
+
+		/// <summary>
+		/// Seeds a spawner before it spawns, as the level seeds its spawners: its entity gets a
+		/// seed of its own drawn from the spawners' seed, which the entity's drops roll with.
+		/// </summary>
+		public static void SeedSpawner(SingleEntitySpawner _spawner)
+		{
+			_spawner.SetSeedData(RandomSeedManager.Instance.RequestRandomInstance(RandomSeedManager.c_strSingleEntitySpawnerSeedType), true);
 		}
 
 		/// <summary>

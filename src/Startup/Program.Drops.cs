@@ -42,6 +42,7 @@ namespace ELLEDEX.Startup
 				new[] { HeadlessWorld.CreateArtifactEntry(HeadlessWorld.CreateArtifactContainer("LooterArtifacts", artifact)) },
 				new[] { HeadlessWorld.CreateExperienceEntry(7, 50f) });
 			SingleEntitySpawner spawner = HeadlessWorld.CreateEntitySpawner(HeadlessWorld.CreateLooterDataSheet("Looter", dropTable), v3Start + new Vector3(3f, 0f, 0f));
+			HeadlessWorld.SeedSpawner(spawner);
 
 			UnityEventManager<DropEvent> dropEvents = UnityEventManager<DropEvent>.Instance;
 			UnityEventManager<PlayerEvent> playerEvents = UnityEventManager<PlayerEvent>.Instance;
@@ -56,10 +57,6 @@ namespace ELLEDEX.Startup
 			playerEvents.AddListener(onArtifact);
 
 			EngineLoop.RunFrames(2);
-			// A spawner in a scene that is loaded already hears of the load before its spawn, and
-			// spawns its entity frozen as if the scene were not there; it is told again, as when
-			// its level finishes loading.
-			spawner.OnDependantSceneLoaded();
 			spawner.SpawnedEntity.TryApplyEffectGroup(HeadlessWorld.CreateDamageEffectGroup("Strike", 20f), player, player);
 			EngineLoop.RunFrames(60);
 

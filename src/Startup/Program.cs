@@ -19,6 +19,9 @@ namespace ELLEDEX.Startup
 
 		public static int Main(string[] _arArgs)
 		{
+			// Each start begins a new game: it saves into a folder of its own.
+			Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Game-" + Guid.NewGuid().ToString("N"));
+			System.IO.Directory.CreateDirectory(Application.persistentDataPath);
 			ListenToGameEvents();
 
 			HeadlessWorld.CreateWorld();

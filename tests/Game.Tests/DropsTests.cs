@@ -213,14 +213,12 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// An enemy with the drop table, three metres right of the player, woken as its loaded
-		/// level would wake it.
+		/// An enemy with the drop table, three metres right of the player.
 		/// </summary>
 		private static SingleEntitySpawner SpawnLooter(DropTable _dropTable)
 		{
 			SingleEntitySpawner spawner = HeadlessWorld.CreateEntitySpawner(HeadlessWorld.CreateLooterDataSheet("Looter", _dropTable), new Vector3(3f, 0f, 0f));
 			EngineLoop.RunFrames(2);
-			spawner.OnDependantSceneLoaded();
 			return spawner;
 		}
 
