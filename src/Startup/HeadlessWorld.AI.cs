@@ -1,60 +1,18 @@
 using System.Collections.Generic;
-using System.Reflection;
 using ELLEDEX.AI.Behaviors;
-using ELLEDEX.AI.Behaviors.Movement;
 using ELLEDEX.AI.BehaviorTree;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Entities.EntityMovement;
-using ELLEDEX.Entities.SubComponents;
 using BehaviorDesigner.Runtime;
 using Pathfinding;
 using UnityEngine;
 using static ELLEDEX.Entities.EntityDataEnums;
-using Object = UnityEngine.Object;
-using DestinationPriority = ELLEDEX.AI.Behaviors.Movement.AIBehaviourPreset.AIBehaviourPresetData.DestinationPriority;
 
 namespace ELLEDEX.Startup
 {
 	public static partial class HeadlessWorld
 	{
-		/// <summary>
-		/// Puts the agent prefab's behaviour tree on the agent's own object, where the tree's tasks
-		/// look for the agent (Wire gave it a child of its own). Entities spawned afterwards run it.
-		/// </summary>
-		public static void PlaceAgentTreeOnAgent()
-		{
-			const BindingFlags c_eFlags = BindingFlags.Instance | BindingFlags.NonPublic;
-			Entity prefab = (Entity)typeof(EntityManager).GetField("p_agentEntity", c_eFlags).GetValue(EntityManager.Instance);
-			EntityAIAgent agent = prefab.GetComponentInChildren<EntityAIAgent>(true);
-			if (agent.GetComponent<BehaviorTree>() != null)
-			{
-				return;
-			}
-			BehaviorTree wiredTree = (BehaviorTree)typeof(EntityAIAgent).GetField("m_behaviorTree", c_eFlags).GetValue(agent);
-			Set(agent, "m_behaviorTree", agent.gameObject.AddComponent<BehaviorTree>());
-			if (wiredTree != null)
-			{
-				Object.DestroyImmediate(wiredTree.gameObject);
-			}
-		}
-
-		/// <summary>
-		/// A behaviour preset: target the closest hostile in sight (or nothing), and every
-		/// _fDestinationCheckCooldown seconds (0: never) head for the node nearest the target.
-		/// </summary>
-		public static AIBehaviourPreset CreateBehaviourPreset(string _strName, AITargeting.TargetingBehavior _eTargeting, float _fDestinationCheckCooldown)
-		{
-			AITargeting targeting = new AITargeting();
-			Set(targeting, "m_eTargetingBehavior", _eTargeting);
-			Set(targeting, "m_eDispositionPreset", DispositionPreset.Hostile);
-			Set(targeting, "m_fTargetingCooldown", 0.25f);
-
-			AIBehaviourPreset preset = CreateAsset<AIBehaviourPreset>(_strName);
-			return Set(preset, "m_behaviourPresetData", new AIBehaviourPreset.AIBehaviourPresetData(targeting, _fDestinationCheckCooldown, 1f,
-				0f, DestinationPriority.None, 0f, DestinationPriority.RangeExact));
-		}
-
 		/// <summary>
 		/// A condition of the game comparing a disposition with a duration.
 		/// </summary>
@@ -117,29 +75,20 @@ namespace ELLEDEX.Startup
 		{
 			EntityDataSheet dataSheet = CreateDataSheet(_strName, Affiliation.Enemy, 30f, true);
 			Set(dataSheet, "m_entityAIData", CreateHunterAIData(_strName + "AIData"));
-			EntityMovementPattern movementPattern = CreateMovementPattern(_strName + "MovementPattern");
-			Set(movementPattern, "m_fMovementSpeed", 2.5f);
-			Set(dataSheet, "p_movementPattern", movementPattern);
-			Set(dataSheet, "p_playerMovementPattern", movementPattern);
+			Set(Get<EntityMovementPattern>(dataSheet, "p_movementPattern"), "m_fMovementSpeed", 2.5f);
 			dataSheet.liContactEffectGroupData.Add(CreateContactEffect(CreateDamageEffectGroup(_strName + "Bite", 5f)));
 			return dataSheet;
 		}
 
 		/// <summary>
 		/// Spawns an agent of the data sheet at the position facing _v3Forward, running a frame for
-		/// the spawn. Its spawner is in a scene loaded already, so it heard of the load before the
-		/// spawn and froze the entity as if the scene were away; it is told of the load again, as
-		/// when its level finishes loading.
+		/// the spawn.
 		/// </summary>
 		public static Entity SpawnAgent(EntityDataSheet _dataSheet, Vector3 _v3Position, Vector3 _v3Forward)
 		{
-			PlaceAgentTreeOnAgent();
 			SingleEntitySpawner spawner = CreateEntitySpawner(_dataSheet, _v3Position);
 			spawner.transform.rotation = Quaternion.LookRotation(_v3Forward);
 			EngineLoop.Step();
-			spawner.OnDependantSceneLoaded();
-			// The agent turns (to its target, else the way it walks), so its sight follows.
-			Set(spawner.SpawnedEntity.SubComponent<EntityCharacterController>(), "m_bUpdateRotation", true);
 			return spawner.SpawnedEntity;
 		}
 

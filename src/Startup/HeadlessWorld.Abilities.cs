@@ -9,7 +9,6 @@ using ELLEDEX.EntityAbilities.Spells;
 using CustomPrimitiveColliders;
 using UnityEngine;
 using static ELLEDEX.Entities.EntityDataEnums;
-using Object = UnityEngine.Object;
 using Constants = ELLEDEX.GameConstants.GameConstants;
 
 namespace ELLEDEX.Startup
@@ -56,14 +55,29 @@ namespace ELLEDEX.Startup
 		}
 
 		/// <summary>
-		/// An ability used at once around its user: an instant sphere area of _fRadius that deals
-		/// _fDamage to the hostile entities it holds when it starts, then _fRecoveryTime of
-		/// recovery.
+		/// An ability asset with its guid and an inline sphere area of _fRadius that lasts a
+		/// moment.
+		/// </summary>
+		public static T CreateAbilityAsset<T>(string _strName, float _fRadius) where T : AbilityBase
+		{
+			T ability = CreateAsset<T>(_strName);
+			ability.strGuid = strAssetGuid(_strName);
+			AbilityAreaData areaData = new AbilityAreaData();
+			FillSerializedDefaults(areaData);
+			areaData.eAreaType = AbilityAreaData.AreaType.Sphere;
+			areaData.AreaShape = new SphereAbilityArea { m_fRadius = _fRadius };
+			Set(Get<AbilityAreaReference>(ability, "m_areaData"), "m_areaData", areaData);
+			return ability;
+		}
+
+		/// <summary>
+		/// An ability used at once around its user: an instant sphere area of _fRadius that hits
+		/// the hostile entities it holds when it starts for _fDamage (again at each use), then
+		/// _fRecoveryTime of recovery.
 		/// </summary>
 		public static T CreateAreaAbility<T>(string _strName, AbilityBase.AbilityType _eType, float _fDamage, float _fRadius, float _fRecoveryTime) where T : AbilityBase
 		{
-			T ability = CreateAsset<T>(_strName);
-			Set(ability, "m_strGUID", strAssetGuid(_strName));
+			T ability = CreateAbilityAsset<T>(_strName, _fRadius);
 			Set(ability, "m_eAbilityType", _eType);
 
 			ability.ActivationData.m_eActivationType = AbilityBase.ActivationType.InstantActivation;
@@ -72,17 +86,8 @@ namespace ELLEDEX.Startup
 			ability.TargetingData.m_eTravelType = AbilityBase.TravelType.Instant;
 			ability.TargetingData.m_eAffectedDispositions = DispositionPreset.Hostile;
 
-			AbilityAreaData areaData = new AbilityAreaData();
-			FillSerializedDefaults(areaData);
-			Set(areaData, "m_eAreaType", AbilityAreaData.AreaType.Sphere);
-			Set(areaData, "m_abilityArea", new SphereAbilityArea { m_fRadius = _fRadius });
-			Set(areaData, "m_eDuration", AbilityAreaData.Duration.Instant);
-			AbilityAreaReference areaReference = new AbilityAreaReference();
-			Set(areaReference, "m_areaData", areaData);
-			Set(ability, "m_areaData", areaReference);
-
 			AbilityEffectGroupData effectGroupData = new AbilityEffectGroupData();
-			effectGroupData.SetEffectGroup(CreateDamageEffectGroup(_strName + "Damage", _fDamage));
+			effectGroupData.SetEffectGroup(CreateHitEffectGroup(_strName + "Damage", _fDamage));
 			effectGroupData.SetActivationTiming(AbilityEffectGroupData.ActivationTiming.OnEnter);
 			ability.liAbilityEffectGroups.Add(effectGroupData);
 			return ability;
@@ -146,21 +151,6 @@ namespace ELLEDEX.Startup
 			bool bStarted = abilityHandler.bStartCastSequence();
 			abilityHandler.bInCastSequence = false;
 			return bStarted;
-		}
-
-		/// <summary>
-		/// Tells the spawner of the entity that the scene it depends on is loaded, as loading the
-		/// room does: the entity, frozen since its spawn, is updated again.
-		/// </summary>
-		public static void LoadSceneOfEntity(Entity _entity)
-		{
-			foreach (SingleEntitySpawner spawner in Object.FindObjectsOfType<SingleEntitySpawner>())
-			{
-				if (spawner.SpawnedEntity == _entity)
-				{
-					spawner.OnDependantSceneLoaded();
-				}
-			}
 		}
 
 		/// <summary>

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
-using ELLEDEX.AbilityArea;
 using ELLEDEX.Artifacts;
 using ELLEDEX.DropFramework;
 using ELLEDEX.Entities;
@@ -26,41 +24,43 @@ namespace ELLEDEX.Startup
 		/// </summary>
 		public static RandomSeedManager SetUpRandomSeed(string _strSeed)
 		{
-			RandomSeedManager seedManager = CreateRandomSeedManager();
-			seedManager.SetCurrentSeed(_strSeed);
-			return seedManager;
+			RandomSeedManager.Instance.SetCurrentSeed(_strSeed);
+			return RandomSeedManager.Instance;
 		}
 
 		/// <summary>
-		/// Fills the drop constants of the running world: coins and experience orbs worth 1, 5, 10
-		/// and 50, a drop object prefab for each kind, and the launch of dropped objects (1-1.5 m/s
-		/// sideways, 3-4 m/s up).
+		/// The drop constants of the running world, filled by CreateGameConstants.
 		/// </summary>
 		public static DropConstants SetUpDropConstants()
 		{
-			DropConstants dropConstants = Constants.Instance.DropConstants;
-			Set(dropConstants, "m_fMinHorizontalForce", 1f);
-			Set(dropConstants, "m_fMaxHorizontalForce", 1.5f);
-			Set(dropConstants, "m_fMinVerticalForce", 3f);
-			Set(dropConstants, "m_fMaxVerticalForce", 4f);
+			return Constants.Instance.DropConstants;
+		}
+
+		/// <summary>
+		/// Fills the drop constants: coins and experience orbs worth 1, 5, 10 and 50, health
+		/// drops healing 10, a drop object prefab for each kind, and the launch of dropped objects
+		/// (1-1.5 m/s sideways, 3-4 m/s up).
+		/// </summary>
+		private static void FillDropConstants(DropConstants _dropConstants)
+		{
+			Set(_dropConstants, "m_fMinHorizontalForce", 1f);
+			Set(_dropConstants, "m_fMaxHorizontalForce", 1.5f);
+			Set(_dropConstants, "m_fMinVerticalForce", 3f);
+			Set(_dropConstants, "m_fMaxVerticalForce", 4f);
 
 			foreach ((string strSize, int iAmount) in new[] { ("small", 1), ("medium", 5), ("large", 10), ("huge", 50) })
 			{
-				SetDropInformation(dropConstants, "m_" + strSize + "Currency", DropEntry.DropType.Currency, iAmount);
-				SetDropInformation(dropConstants, "m_" + strSize + "Experience", DropEntry.DropType.Experience, iAmount);
+				SetDropInformation(_dropConstants, "m_" + strSize + "Currency", DropEntry.DropType.Currency, iAmount);
+				SetDropInformation(_dropConstants, "m_" + strSize + "Experience", DropEntry.DropType.Experience, iAmount);
 			}
-			SetDropInformation(dropConstants, "m_genericArtifact", DropEntry.DropType.Artifact, 1);
-			SetDropInformation(dropConstants, "m_uniqueArtifact", DropEntry.DropType.Artifact, 1);
-
-			// Resource drops keep the constants of the first world they roll in; a world built
-			// again starts afresh, as a new run of the game would.
-			typeof(ResourceDropBase).GetField("s_dropConstants", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, dropConstants);
-			return dropConstants;
+			SetDropInformation(_dropConstants, "m_genericArtifact", DropEntry.DropType.Artifact, 1);
+			SetDropInformation(_dropConstants, "m_uniqueArtifact", DropEntry.DropType.Artifact, 1);
+			SetDropInformation(_dropConstants, "m_health", DropEntry.DropType.Health, 10);
 		}
 
 		private static void SetDropInformation(DropConstants _dropConstants, string _strField, DropEntry.DropType _eDropType, int _iAmount)
 		{
-			DropConstants.DropInformation information = GetSerializedField<DropConstants.DropInformation>(_dropConstants, _strField);
+			DropConstants.DropInformation information = Get<DropConstants.DropInformation>(_dropConstants, _strField);
 			Set(information, "m_eDropType", _eDropType);
 			Set(information, "m_iAmount", _iAmount);
 			Set(information, "p_dropObject", CreateDropObjectPrefab(_strField.Substring(2) + "Drop"));
@@ -158,33 +158,17 @@ namespace ELLEDEX.Startup
 			return Set(dataSheet, "m_dropTable", _dropTable);
 		}
 
-		/// <summary>
-		/// A serialized field's value, as the inspector shows it.
-		/// </summary>
-		private static T GetSerializedField<T>(object _target, string _strField)
-		{
-			return (T)_target.GetType().GetField(_strField, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_target);
-		}
-
 		#endregion
 
 		#region Artifacts
 
 		/// <summary>
-		/// An ability an artifact can modify, with inline area data; its aimed range is the
-		/// default 15 m.
+		/// An ability an artifact can modify, with an inline sphere area of the default half
+		/// metre; its aimed range is the default 15 m.
 		/// </summary>
 		public static AbilityBase CreateAbility(string _strName)
 		{
-			AbilityBase ability = CreateAsset<AbilityBase>(_strName);
-			ability.strGuid = strAssetGuid(_strName);
-			// The inline area and its shape are serialized references, which the defaults leave
-			// unset: a sphere of the default half metre.
-			AbilityAreaData areaData = new AbilityAreaData();
-			FillSerializedDefaults(areaData);
-			areaData.AreaShape = new SphereAbilityArea();
-			Set(GetSerializedField<AbilityAreaReference>(ability, "m_areaData"), "m_areaData", areaData);
-			return ability;
+			return CreateAbilityAsset<AbilityBase>(_strName, 0.5f);
 		}
 
 		/// <summary>
@@ -196,7 +180,7 @@ namespace ELLEDEX.Startup
 			artifact.strGuid = strAssetGuid(_strName);
 			Set(artifact, "m_eType", ArtifactData.ArtifactType.Unique);
 			Set(artifact, "m_modifyAbility", _ability);
-			ArtifactTargetingData targetingData = GetSerializedField<ArtifactTargetingData>(artifact, "m_artifactTargetingData");
+			ArtifactTargetingData targetingData = Get<ArtifactTargetingData>(artifact, "m_artifactTargetingData");
 			Set(targetingData, "m_bModifyMaxAimRange", true);
 			Set(targetingData, "m_fMaxAimRange", _fMaxAimRange);
 			return artifact;
@@ -208,9 +192,7 @@ namespace ELLEDEX.Startup
 		/// </summary>
 		public static ArtifactObject CreateArtifactObject(ArtifactData _artifact, Vector3 _v3Position)
 		{
-			GameObject go = new GameObject("ArtifactObject_" + _artifact.name);
-			go.SetActive(false);
-			go.transform.position = _v3Position;
+			GameObject go = CreateSceneObject("ArtifactObject_" + _artifact.name, _v3Position);
 			SphereCollider trigger = go.AddComponent<SphereCollider>();
 			trigger.isTrigger = true;
 			trigger.radius = 0.5f;

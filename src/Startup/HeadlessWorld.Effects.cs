@@ -18,42 +18,13 @@ namespace ELLEDEX.Startup
 	/// </summary>
 	public static partial class HeadlessWorld
 	{
-		public const float c_fContinuousEffectTickRate = 0.5f;
-
 		/// <summary>
-		/// Continuous effects tick every half second, the global rate the effect data is written
-		/// for; the constants' default of 0 would tick every frame with a tick rate of 0, which the
-		/// effects take for a one-off activation.
+		/// Sets the effect constants' tick rate of continuous effects back to the half second
+		/// the world starts with (CreateGameConstants).
 		/// </summary>
 		public static void SetEffectTickRate()
 		{
 			Set(Constants.Instance.EffectConstants, "m_fContinuousEffectTickRate", c_fContinuousEffectTickRate);
-		}
-
-		/// <summary>
-		/// An effect group of the duration type and duration holding the entries.
-		/// </summary>
-		public static EntityEffectGroup CreateEffectGroup(string _strName, DurationType _eDurationType, float _fDuration, params IEntityEffectGroupEntry[] _arEntries)
-		{
-			EntityEffectGroup effectGroup = CreateAsset<EntityEffectGroup>(_strName);
-			Set(effectGroup, "m_eDurationType", _eDurationType);
-			Set(effectGroup, "m_fDuration", _fDuration);
-			effectGroup.liEffects.AddRange(_arEntries);
-			return effectGroup;
-		}
-
-		/// <summary>
-		/// An entry of the effect type acting at the timing, with its data as the inspector leaves
-		/// it; the caller sets the data through entry.Effect.
-		/// </summary>
-		public static TEntry CreateEffectEntry<TEntry, TData>(EffectType _eEffectType, EffectTiming _eTiming)
-			where TEntry : EntityEffectGroupEntry<TData>, new() where TData : EntityEffectDataBase, new()
-		{
-			TEntry entry = new TEntry();
-			FillSerializedDefaults(entry);
-			Set(entry, "m_eTiming", _eTiming);
-			Set(entry.Effect, "m_eEffectType", _eEffectType);
-			return entry;
 		}
 
 		/// <summary>
@@ -79,18 +50,25 @@ namespace ELLEDEX.Startup
 		}
 
 		/// <summary>
-		/// A temporary group granting the keywords while it lasts: the entry is continuous, so
-		/// its keywords stay until the group is removed (an entry of another timing is dropped
-		/// a frame after it acted).
+		/// A temporary group granting the keywords while it lasts.
 		/// </summary>
 		public static EntityEffectGroup CreateKeywordEffectGroup(string _strName, float _fDuration, params KeywordBase[] _arKeywords)
+		{
+			return CreateEffectGroup(_strName, DurationType.Temporary, _fDuration, CreateKeywordEntry(_arKeywords));
+		}
+
+		/// <summary>
+		/// An entry granting the keywords: it is continuous, so its keywords stay until its group
+		/// is removed (an entry of another timing is dropped a frame after it acted).
+		/// </summary>
+		public static KeywordEffectGroupEntry CreateKeywordEntry(params KeywordBase[] _arKeywords)
 		{
 			KeywordEffectGroupEntry entry = CreateEffectEntry<KeywordEffectGroupEntry, EntityKeywordEffectData>(EffectType.Keyword, EffectTiming.Continuous);
 			foreach (KeywordBase keyword in _arKeywords)
 			{
 				entry.Effect.liApplyKeywords.Add(new KeywordParameterPair { m_keyword = keyword, m_liParameters = new List<KeywordParameter>() });
 			}
-			return CreateEffectGroup(_strName, DurationType.Temporary, _fDuration, entry);
+			return entry;
 		}
 
 		/// <summary>

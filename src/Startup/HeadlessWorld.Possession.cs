@@ -1,13 +1,8 @@
-using System;
-using System.Linq;
-using System.Reflection;
 using ELLEDEX.Entities;
-using ELLEDEX.Entities.Effects;
 using ELLEDEX.Entities.Effects.EffectGroup;
 using ELLEDEX.GameConstants;
 using ELLEDEX.Keywords;
 using ELLEDEX.SceneManagement;
-using UnityEngine;
 using static ELLEDEX.Entities.EntityDataEnums;
 using Constants = ELLEDEX.GameConstants.GameConstants;
 
@@ -27,18 +22,11 @@ namespace ELLEDEX.Startup
 		/// <summary>
 		/// The effect group that makes an entity the companion of the player whose entity applies
 		/// it (the spawner gives it to the companions it spawns): the Companion keyword, lasting
-		/// until it is removed. Set in the effect constants unless one is there.
+		/// until it is removed. The world's effect constants hold it (CreateGameConstants).
 		/// </summary>
 		public static EntityEffectGroup SetCompanionEffectGroup()
 		{
-			EffectConstants effectConstants = Constants.Instance.EffectConstants;
-			if (effectConstants.CompanionEffectGroup == null)
-			{
-				KeywordEffectGroupEntry entry = CreateEffectEntry<KeywordEffectGroupEntry, EntityKeywordEffectData>(EntityEffectDataEnums.EffectType.Keyword, EntityEffectDataEnums.EffectTiming.Continuous);
-				entry.Effect.liApplyKeywords.Add(new KeywordParameterPair { m_keyword = CreateAsset<CompanionKeyword>("CompanionKeyword") });
-				Set(effectConstants, "m_companionEffectGroup", CreateEffectGroup("Companion", EntityEffectDataEnums.DurationType.Persistent, 0f, entry));
-			}
-			return effectConstants.CompanionEffectGroup;
+			return Constants.Instance.EffectConstants.CompanionEffectGroup;
 		}
 
 		/// <summary>
@@ -51,75 +39,28 @@ namespace ELLEDEX.Startup
 		}
 
 		/// <summary>
-		/// Gives the prefab the player spawner spawns from, and player 0's body if there is one, a
-		/// sub component of type T that the game's player prefab carries (possession of another
-		/// entity switches the interaction component off; a defeated player's artifacts are
-		/// cleared from the artifact component). Returns the body's component.
+		/// Player 0's sub component of type T (the player prefab carries the interaction and
+		/// artifact components the game's player prefab has), or null without a body.
 		/// </summary>
 		public static T AddPlayerSubComponent<T>() where T : EntitySubComponent
 		{
-			AddSubComponent<T>((Entity)typeof(PlayerEntitySpawner).GetField("p_playerEntity", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(PlayerEntitySpawner.Instance));
-			Entity player = GetPlayerEntity(0);
-			return player == null ? null : AddSubComponent<T>(player);
+			return GetPlayerEntity(0)?.GetComponent<T>();
 		}
 
 		/// <summary>
-		/// Adds a sub component of type T to the entity unless it has one. A spawned entity takes
-		/// it in as at its awake, initialization and possession.
-		/// </summary>
-		private static T AddSubComponent<T>(Entity _entity) where T : EntitySubComponent
-		{
-			T subComponent = _entity.GetComponent<T>();
-			if (subComponent != null)
-			{
-				return subComponent;
-			}
-
-			subComponent = Add<T>(_entity.gameObject);
-			Type mainType = typeof(EntityMainComponent<IEntitySubComponent>);
-			EntitySubComponent[] arSubComponents = (EntitySubComponent[])mainType.GetField("m_arSubComponents", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_entity);
-			Set(_entity, "m_arSubComponents", arSubComponents.Append(subComponent).ToArray());
-			Wire(_entity.gameObject);
-			if (_entity.bInitialized)
-			{
-				mainType.GetMethod("InitDictionary", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(_entity, null);
-				subComponent.SetMainComponent(_entity);
-				subComponent.InitializeSubComponent();
-				subComponent.OnEntityInitialized();
-				subComponent.OnAfterEntitySubComponentsInitialized();
-				if (_entity.bIsPossessed)
-				{
-					subComponent.OnPossessEntity(_entity.EntityController);
-				}
-			}
-			return subComponent;
-		}
-
-		/// <summary>
-		/// Gives the entity constants the effect group entities that stay after defeat receive
-		/// (one that lasts until it is removed and does nothing else), unless one is set already.
+		/// The effect group entities that stay after defeat receive; the world's entity constants
+		/// hold it (CreateGameConstants).
 		/// </summary>
 		public static void SetDefeatedEffectGroup()
 		{
-			EntityConstants entityConstants = Constants.Instance.EntityConstants;
-			if (entityConstants.DefeatedEffectGroup == null)
-			{
-				EntityEffectGroup effectGroup = CreateAsset<EntityEffectGroup>("Defeated");
-				Set(effectGroup, "m_eDurationType", EntityEffectDataEnums.DurationType.Persistent);
-				Set(entityConstants, "m_defeatedEffectGroup", effectGroup);
-			}
 		}
 
 		/// <summary>
 		/// The random seed manager of the core scene, which drops draw from (a defeated player
-		/// drops what it carries), unless one is there.
+		/// drops what it carries).
 		/// </summary>
 		public static RandomSeedManager CreateRandomSeedManager()
 		{
-			if (RandomSeedManager.Instance == null)
-			{
-				Add<RandomSeedManager>(new GameObject("RandomSeedManager"));
-			}
 			return RandomSeedManager.Instance;
 		}
 

@@ -18,13 +18,11 @@ namespace ELLEDEX.Startup
 	public static partial class HeadlessWorld
 	{
 		/// <summary>
-		/// The level's shop manager, with the seed manager its shop seeds come from.
+		/// The level's shop manager; its shop seeds come from the core scene's seed manager.
 		/// </summary>
 		public static ShopManager CreateShopManager()
 		{
-			CreateRandomSeedManager();
-			GameObject go = new GameObject("ShopManager");
-			go.SetActive(false);
+			GameObject go = CreateSceneObject("ShopManager", Vector3.zero);
 			ShopManager shopManager = Add<ShopManager>(go);
 			go.SetActive(true);
 			return shopManager;
@@ -32,7 +30,7 @@ namespace ELLEDEX.Startup
 
 		/// <summary>
 		/// Makes the health drops of the running world: a drop object healing _iHealAmount when
-		/// picked up, unless the drop constants have one.
+		/// picked up, unless the drop constants have one (CreateGameConstants gives them one).
 		/// </summary>
 		public static void SetUpHealthDrop(int _iHealAmount)
 		{
@@ -139,9 +137,7 @@ namespace ELLEDEX.Startup
 		/// </summary>
 		public static ShopObject CreateAbilityShopObject(AbilityBase _ability, int _iCost, Vector3 _v3Position)
 		{
-			GameObject go = new GameObject("ShopObject_" + _ability.name);
-			go.SetActive(false);
-			go.transform.position = _v3Position;
+			GameObject go = CreateSceneObject("ShopObject_" + _ability.name, _v3Position);
 			SphereCollider trigger = go.AddComponent<SphereCollider>();
 			trigger.isTrigger = true;
 			trigger.center = Vector3.up;

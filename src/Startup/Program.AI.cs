@@ -2,7 +2,6 @@ using System;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;
 using Pathfinding;
-using Rewired;
 using UnityEngine;
 using static ELLEDEX.AI.Behaviors.AIAction;
 
@@ -19,25 +18,29 @@ namespace ELLEDEX.Startup
 		static partial void RunAI()
 		{
 			Entity player = HeadlessWorld.GetPlayerEntity(0);
-			Player rePlayer = ReInput.players.GetPlayer(0);
-			Entity hunter = null;
-			EntityAIAgent agent = null;
-			Vector3? v3PathEnd = null;
-			Vector3 v3LastPosition = Vector3.zero;
-			Entity lastTarget = null;
 
-			void Walk(int _iFrames, float _fMoveHorizontal, float _fMoveVertical)
+			// Off into the open, away from the enemy beside the player.
+			Walk(0f, -1f, 60);
+			Walk(0f, 0f, 30);
+
+			Vector3 v3WallCenter = player.transform.position + new Vector3(-2.75f, 0f, 0f);
+			Vector3 v3WallSize = new Vector3(1f, 2f, 4f);
+			GameObject goWall = HeadlessWorld.CreateWall(v3WallCenter, v3WallSize);
+			Entity hunter = HeadlessWorld.SpawnAgent(HeadlessWorld.CreateHunterDataSheet("Hunter"), player.transform.position + new Vector3(-5.5f, 0f, 0f), Vector3.right);
+			EntityAIAgent agent = hunter.SubComponent<EntityAIAgent>();
+			Vector3 v3LastPosition = hunter.transform.position;
+			Vector3? v3PathEnd = null;
+			Entity lastTarget = null;
+			Console.WriteLine($"ai: {hunter.name} at {v3LastPosition} is {agent.AIAgentStateMachine.eCurrentState}, a wall between it and {player.name} at {player.transform.position}");
+			Action<AIAgentStates> onStateChanged = _eState => Console.WriteLine($"ai: {hunter.name} is {_eState} at {hunter.transform.position}");
+			agent.OnAggroStateChanged += onStateChanged;
+
+			// Walks frame by frame, printing what the hunter does.
+			void WalkWatching(float _fMoveHorizontal, float _fMoveVertical, int _iFrames)
 			{
 				for (int i = 0; i < _iFrames; i++)
 				{
-					rePlayer.SetAxis("MoveHorizontal", _fMoveHorizontal);
-					rePlayer.SetAxis("MoveVertical", _fMoveVertical);
-					ReInput.Tick();
-					EngineLoop.Step();
-					if (hunter == null)
-					{
-						continue;
-					}
+					Walk(_fMoveHorizontal, _fMoveVertical, 1);
 					// A path is worked out every frame; one is printed when it leads somewhere else.
 					Path path = agent.AgentPath.Path;
 					if (path != null && (v3PathEnd == null || Vector3.Distance(path.vectorPath[path.vectorPath.Count - 1], v3PathEnd.Value) > 2f))
@@ -58,37 +61,21 @@ namespace ELLEDEX.Startup
 				}
 			}
 
-			// Off into the open, away from the enemy beside the player.
-			Walk(60, 0f, -1f);
-			Walk(30, 0f, 0f);
-
-			Vector3 v3WallCenter = player.transform.position + new Vector3(-2.75f, 0f, 0f);
-			Vector3 v3WallSize = new Vector3(1f, 2f, 4f);
-			GameObject goWall = HeadlessWorld.CreateWall(v3WallCenter, v3WallSize);
-			hunter = HeadlessWorld.SpawnAgent(HeadlessWorld.CreateHunterDataSheet("Hunter"), player.transform.position + new Vector3(-5.5f, 0f, 0f), Vector3.right);
-			agent = hunter.SubComponent<EntityAIAgent>();
-			v3LastPosition = hunter.transform.position;
-			Console.WriteLine($"ai: {hunter.name} at {v3LastPosition} is {agent.AIAgentStateMachine.eCurrentState}, a wall between it and {player.name} at {player.transform.position}");
-			Action<AIAgentStates> onStateChanged = _eState => Console.WriteLine($"ai: {hunter.name} is {_eState} at {hunter.transform.position}");
-			agent.OnAggroStateChanged += onStateChanged;
-
-			Walk(420, 0f, 0f);
+			WalkWatching(0f, 0f, 420);
 			Console.WriteLine($"ai: {player.name} runs off from {player.transform.position}");
-			Walk(180, 1f, 0f);
-			Walk(150, 0f, 0f);
+			WalkWatching(1f, 0f, 180);
+			WalkWatching(0f, 0f, 150);
 			Console.WriteLine($"ai: {player.name} at {player.transform.position}, {hunter.name} at {hunter.transform.position}");
 
 			// The hunter and the wall go; the player walks back. The entity object is pooled for
-			// later spawns, so it is no longer listened to and turns no more than the prefab's.
+			// later spawns, so it is no longer listened to.
 			hunter.DestroyEntity(new EntityDestroyData(EntityDestroyData.DestroyReason.Despawn));
 			agent.OnAggroStateChanged -= onStateChanged;
-			HeadlessWorld.Set(hunter.SubComponent<EntityCharacterController>(), "m_bUpdateRotation", false);
-			hunter = null;
 			UnityEngine.Object.Destroy(goWall);
 			HeadlessWorld.BlockGridNodes(v3WallCenter, v3WallSize, false);
-			Walk(180, -1f, 0f);
-			Walk(60, 0f, 1f);
-			Walk(30, 0f, 0f);
+			Walk(-1f, 0f, 180);
+			Walk(0f, 1f, 60);
+			Walk(0f, 0f, 30);
 			Console.WriteLine($"ai: {player.name} is back at {player.transform.position} with {player.DataSheetInstance.fHealth} health");
 		}
 	}

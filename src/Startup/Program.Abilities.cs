@@ -4,7 +4,6 @@ using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.EntityAbilities;
 using ELLEDEX.EntityAbilities.Projectiles;
 using ELLEDEX.EntityAbilities.Spells;
-using Rewired;
 using UnityEngine;
 using static ELLEDEX.Entities.EntityDataEnums;
 
@@ -28,8 +27,7 @@ namespace ELLEDEX.Startup
 			}
 
 			HeadlessWorld.AddAbilities(1f);
-			HeadlessWorld.LoadSceneOfEntity(enemy);
-			SpellAbility bolt = HeadlessWorld.CreateProjectileSpell("PlayerBolt", 10f, 1.5f, 0.25f);
+			SpellAbility bolt = HeadlessWorld.CreateProjectileSpell("PlayerBolt", 5f, 1.5f, 0.25f);
 			HeadlessWorld.EquipPlayerSpell(0, bolt, SpellSelectionPreset.SpellSlot.Slot1);
 
 			int iCasts = 0;
@@ -49,19 +47,18 @@ namespace ELLEDEX.Startup
 			enemy.OnEntityHitByProjectile += OnHitByProjectile;
 
 			// A press of the first spell button, then half a second.
-			Player rePlayer = ReInput.players.GetPlayer(0);
-			PressButton(rePlayer, "Spell1", 1);
+			PressButton("Spell1");
 			RunInputFrames(30);
 
 			// Pressed again while the cooldown runs: no cast sequence starts.
 			int iCastsBefore = iCasts;
-			PressButton(rePlayer, "Spell1", 1);
+			PressButton("Spell1");
 			Console.WriteLine($"spell 1 pressed again at {Time.time:0.00} s: {(iCasts == iCastsBefore ? "no cast, on cooldown" : "cast")}");
 			RunInputFrames(10);
 
 			// Held: the waiting cast starts once the cooldown is over and repeats after each
 			// recovery while the button is down.
-			PressButton(rePlayer, "Spell1", 40);
+			PressButton("Spell1", 40);
 			RunInputFrames(60);
 			Console.WriteLine($"{player.name} cast {iCasts} times; {enemy.name} has {enemy.DataSheetInstance.fHealth} health");
 
@@ -75,23 +72,6 @@ namespace ELLEDEX.Startup
 			playerAbilities.OnActivatedAbility -= OnActivated;
 			enemyAbilities.OnActivatedAbility -= OnActivated;
 			enemy.OnEntityHitByProjectile -= OnHitByProjectile;
-
-			void RunInputFrames(int _iFrames)
-			{
-				for (int i = 0; i < _iFrames; i++)
-				{
-					ReInput.Tick();
-					EngineLoop.Step();
-				}
-			}
-
-			// Holds the button for _iFrames frames, then releases it.
-			void PressButton(Player _rePlayer, string _strAction, int _iFrames)
-			{
-				_rePlayer.SetButton(_strAction, true);
-				RunInputFrames(_iFrames);
-				_rePlayer.SetButton(_strAction, false);
-			}
 		}
 	}
 }

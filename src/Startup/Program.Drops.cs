@@ -6,7 +6,6 @@ using ELLEDEX.Entities;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.EntityAbilities;
-using Rewired;
 using UnityEngine;
 using WelroRix.Unity.EventManager;
 
@@ -27,10 +26,7 @@ namespace ELLEDEX.Startup
 			PlayerEntityController controller = EntityPossessionManager.Instance.GetPlayerController(0);
 			Vector3 v3Start = player.transform.position;
 
-			HeadlessWorld.SetUpDropConstants();
 			HeadlessWorld.SetUpRandomSeed(c_strDropSeed);
-			// Artifacts act on the player's entity through its artifact sub component.
-			HeadlessWorld.AddPlayerSubComponent<EntityArtifacts>();
 			AbilityBase ability = HeadlessWorld.CreateAbility("Bolt");
 			ArtifactData artifact = HeadlessWorld.CreateArtifact("FarBoltArtifact", ability, 25f);
 			// Containers only hand out artifacts of abilities the player has unlocked.
@@ -61,16 +57,9 @@ namespace ELLEDEX.Startup
 			EngineLoop.RunFrames(60);
 
 			// Walks right over the drops for a second, then back to the start.
-			Player rePlayer = ReInput.players.GetPlayer(0);
-			for (int i = 0; i < 240 && (i < 60 || player.transform.position.x > v3Start.x + 0.5f); i++)
-			{
-				rePlayer.SetAxis("MoveHorizontal", i < 60 ? 1f : -1f);
-				ReInput.Tick();
-				EngineLoop.Step();
-			}
-			rePlayer.SetAxis("MoveHorizontal", 0f);
-			ReInput.Tick();
-			EngineLoop.RunFrames(30);
+			Walk(1f, 0f, 60);
+			Walk(-1f, 0f, 180, () => player.transform.position.x <= v3Start.x + 0.5f);
+			Walk(0f, 0f, 30);
 
 			dropEvents.RemoveListener(onDropped);
 			dropEvents.RemoveListener(onPickedUp);

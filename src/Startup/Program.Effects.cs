@@ -3,11 +3,9 @@ using ELLEDEX.Entities;
 using ELLEDEX.Entities.Effects.EffectGroup;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.Keywords;
-using Rewired;
 using UnityEngine;
 using WelroRix.Unity.EventManager;
 using static ELLEDEX.Entities.EntityDataEnums;
-using Object = UnityEngine.Object;
 
 namespace ELLEDEX.Startup
 {
@@ -22,16 +20,12 @@ namespace ELLEDEX.Startup
 		static partial void RunEffectsAndKeywords()
 		{
 			Entity player = HeadlessWorld.GetPlayerEntity(0);
-			Entity enemy = EntityManager.Instance.liActiveEntities.Find(_entity => _entity.DataSheetInstance.eAffiliation == Affiliation.Enemy);
+			Entity enemy = HeadlessWorld.GetFirstEntity(Affiliation.Enemy);
 			if (player == null || enemy == null)
 			{
 				Console.WriteLine("effects: no player or enemy to affect");
 				return;
 			}
-			HeadlessWorld.SetEffectTickRate();
-			// The enemy's spawner spawned it frozen, as if its level were not loaded; told the
-			// level is there, the enemy updates and its effects tick.
-			Array.Find(Object.FindObjectsOfType<SingleEntitySpawner>(), _spawner => _spawner.SpawnedEntity == enemy)?.OnDependantSceneLoaded();
 
 			UnityEventManager<EntityEffectGroupEvent> effectEvents = UnityEventManager<EntityEffectGroupEvent>.Instance;
 			UnityEventManager<EntityEvent> entityEvents = UnityEventManager<EntityEvent>.Instance;
@@ -82,8 +76,8 @@ namespace ELLEDEX.Startup
 			// to normal speed. The walks go left and right, back to the start.
 			EntityEffectGroup haste = HeadlessWorld.CreateKeywordEffectGroup("Haste", 0.5f, HeadlessWorld.CreateAsset<SwiftKeyword_SO>("SwiftKeyword"));
 			playerEffects.TryApplyEffectGroup(haste, player, player);
-			Walk(player, -1f, 30);
-			Walk(player, 1f, 45);
+			WalkSideways(player, -1f, 30);
+			WalkSideways(player, 1f, 45);
 			Console.WriteLine($"{player.name} is back at {player.transform.position}");
 
 			// Immaterial moves the player to the immaterial layer and blocks the enemy's push;
@@ -120,19 +114,11 @@ namespace ELLEDEX.Startup
 		/// Walks the entity sideways with player 0's input for _iFrames, prints its speed at the
 		/// end, then lets it stop.
 		/// </summary>
-		private static void Walk(Entity _entity, float _fDirection, int _iFrames)
+		private static void WalkSideways(Entity _entity, float _fDirection, int _iFrames)
 		{
-			Player rePlayer = ReInput.players.GetPlayer(0);
-			for (int i = 0; i < _iFrames; i++)
-			{
-				rePlayer.SetAxis("MoveHorizontal", _fDirection);
-				ReInput.Tick();
-				EngineLoop.Step();
-			}
+			Walk(_fDirection, 0f, _iFrames);
 			Console.WriteLine($"{_entity.name} walks at {_entity.GetComponent<Rigidbody>().velocity.magnitude:0.0} m/s");
-			rePlayer.SetAxis("MoveHorizontal", 0f);
-			ReInput.Tick();
-			EngineLoop.RunFrames(30);
+			Walk(0f, 0f, 30);
 		}
 
 		/// <summary>

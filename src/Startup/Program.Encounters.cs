@@ -7,7 +7,6 @@ using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.GenericGameEvents;
 using ELLEDEX.Interactables;
 using ELLEDEX.Interactables.DataConditions;
-using Rewired;
 using UnityEngine;
 using WelroRix.Unity.EventManager;
 using EncounterObject = ELLEDEX.Encounter.Encounter;
@@ -16,8 +15,6 @@ namespace ELLEDEX.Startup
 {
 	public static partial class Program
 	{
-		public const int c_iMaxWalkFrames = 240;
-
 		/// <summary>
 		/// Player 0 walks to a lever and pulls it with the interact input, which pays currency and
 		/// opens a gate linked to it; pulls it back, closing the gate; strikes a crystal that
@@ -32,8 +29,6 @@ namespace ELLEDEX.Startup
 				Console.WriteLine("interactables: player 0 controls nothing");
 				return;
 			}
-			HeadlessWorld.AddInteractionComponent(player);
-			Player rePlayer = ReInput.players.GetPlayer(0);
 
 			UnityEventManager<PlayerEvent> playerEvents = UnityEventManager<PlayerEvent>.Instance;
 			playerEvents.AddListener<PlayerInteractableChangedEvent>(_event =>
@@ -61,10 +56,10 @@ namespace ELLEDEX.Startup
 			gate.OnInteractableStateChanged += (_entity, _bActive) => Console.WriteLine($"linked: {gate.name} " + (_bActive ? "activated" : "deactivated"));
 			EngineLoop.Step();
 
-			WalkUntil(rePlayer, "MoveHorizontal", -1f, () => EntityInteractionComponent.Player1Interactable == (IInteractable)lever);
-			PressInteract(rePlayer);
+			WalkUntil(-1f, 0f, () => EntityInteractionComponent.Player1Interactable == (IInteractable)lever);
+			PressInteract();
 			Console.WriteLine($"barrier shown: {goBarrier.activeSelf}");
-			PressInteract(rePlayer);
+			PressInteract();
 			Console.WriteLine($"barrier shown: {goBarrier.activeSelf}");
 
 			// A crystal that starts once damage is applied to it; the player strikes it.
@@ -84,7 +79,7 @@ namespace ELLEDEX.Startup
 				enemyDataSheet, 50, new[] { new Vector3(-1f, 0f, 5f), new Vector3(1f, 0f, 5f) }, out SingleEntitySpawner[] arSpawners);
 			EngineLoop.Step();
 
-			WalkUntil(rePlayer, "MoveHorizontal", 1f, () => encounter.eEncounterState != EncounterObject.EncounterState.Inactive);
+			WalkUntil(1f, 0f, () => encounter.eEncounterState != EncounterObject.EncounterState.Inactive);
 			EngineLoop.RunFrames(2);
 
 			// The player strikes each enemy with a damage effect group, as an attack applies it.
@@ -99,35 +94,6 @@ namespace ELLEDEX.Startup
 			}
 			EngineLoop.RunFrames(10);
 			Console.WriteLine($"encounter state: {encounter.eEncounterState}");
-		}
-
-		/// <summary>
-		/// Holds the axis until the condition holds (at most c_iMaxWalkFrames frames), then stands.
-		/// </summary>
-		private static void WalkUntil(Player _rePlayer, string _strAxis, float _fValue, Func<bool> _bDone)
-		{
-			for (int i = 0; i < c_iMaxWalkFrames && !_bDone(); i++)
-			{
-				_rePlayer.SetAxis(_strAxis, _fValue);
-				ReInput.Tick();
-				EngineLoop.Step();
-			}
-			_rePlayer.SetAxis(_strAxis, 0f);
-			ReInput.Tick();
-			EngineLoop.Step();
-		}
-
-		/// <summary>
-		/// Presses the interact button for one frame and releases it.
-		/// </summary>
-		private static void PressInteract(Player _rePlayer)
-		{
-			_rePlayer.SetButton("Interact", true);
-			ReInput.Tick();
-			EngineLoop.Step();
-			_rePlayer.SetButton("Interact", false);
-			ReInput.Tick();
-			EngineLoop.Step();
 		}
 	}
 }

@@ -1,8 +1,6 @@
 using System;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.PossessionSystem;
-using ELLEDEX.Entities.SubComponents;
-using Rewired;
 using UnityEngine;
 using WelroRix.Unity.EventManager;
 
@@ -11,7 +9,6 @@ namespace ELLEDEX.Startup
 	public static partial class Program
 	{
 		public const int c_iPossessionWalkFrames = 60;
-		public const int c_iMaxWaitFrames = 600;
 
 		/// <summary>
 		/// A familiar becomes player 0's companion; an entity strikes player 0 down and the spawner
@@ -24,18 +21,12 @@ namespace ELLEDEX.Startup
 			UnityEventManager<PlayerEntityEvent>.Instance.AddListener<PlayerOverridePossessionEvent>(_event =>
 				Console.WriteLine($"override possessed: {_event.m_entitySender.name} by player {_event.m_iRePlayer}"));
 			UnityEventManager<PlayerEvent>.Instance.AddListener<PlayerDefeatedEvent>(_event => Console.WriteLine($"player {_event.m_iPlayerId} defeated"));
-			HeadlessWorld.SetDefeatedEffectGroup();
-			HeadlessWorld.CreateRandomSeedManager();
 			HeadlessWorld.RespawnPlayersWhenAllDefeated();
-			HeadlessWorld.AddPlayerSubComponent<EntityInteractionComponent>();
-			HeadlessWorld.AddPlayerSubComponent<EntityArtifacts>();
 
 			Entity player = HeadlessWorld.GetPlayerEntity(0);
 			SingleEntitySpawner spawner = HeadlessWorld.CreateEntitySpawner(HeadlessWorld.CreatePossessableDataSheet("Thrall", 30f), player.transform.position + new Vector3(3f, 0f, 0f));
 			SingleEntitySpawner familiarSpawner = HeadlessWorld.CreateEntitySpawner(HeadlessWorld.CreatePossessableDataSheet("Familiar", 20f), player.transform.position + new Vector3(-3f, 0f, 0f));
 			EngineLoop.Step();
-			spawner.OnDependantSceneLoaded();
-			familiarSpawner.OnDependantSceneLoaded();
 			Entity thrall = spawner.SpawnedEntity;
 
 			// The familiar becomes player 0's companion.
@@ -54,13 +45,8 @@ namespace ELLEDEX.Startup
 			// by input while the effect lasts.
 			thrall.TryApplyEffectGroup(HeadlessWorld.CreatePossessionEffectGroup("Possession", 2f), player, player);
 			Console.WriteLine($"player 0 controls {HeadlessWorld.GetPlayerEntity(0)?.name}");
-			Player rePlayer = ReInput.players.GetPlayer(0);
-			for (int i = 0; i <= c_iPossessionWalkFrames; i++)
-			{
-				rePlayer.SetAxis("MoveHorizontal", i < c_iPossessionWalkFrames ? 1f : 0f);
-				ReInput.Tick();
-				EngineLoop.Step();
-			}
+			Walk(1f, 0f, c_iPossessionWalkFrames);
+			Walk(0f, 0f, 1);
 			Console.WriteLine($"after {c_iPossessionWalkFrames} frames of input {thrall.name} is at {thrall.transform.position}, {player.name} at {player.transform.position}");
 
 			RunUntil(() => HeadlessWorld.GetPlayerEntity(0) == player);
@@ -69,18 +55,6 @@ namespace ELLEDEX.Startup
 			// The player strikes the thrall down; destroyed, it goes back to the entity pool.
 			thrall.TryApplyEffectGroup(HeadlessWorld.CreateDamageEffectGroup("PlayerStrike", thrall.DataSheetInstance.fHealth), player, player);
 			RunUntil(() => !thrall.gameObject.activeInHierarchy);
-		}
-
-		/// <summary>
-		/// Runs frames until the condition holds, at most c_iMaxWaitFrames.
-		/// </summary>
-		private static void RunUntil(Func<bool> _condition)
-		{
-			for (int i = 0; i < c_iMaxWaitFrames && !_condition(); i++)
-			{
-				ReInput.Tick();
-				EngineLoop.Step();
-			}
 		}
 	}
 }

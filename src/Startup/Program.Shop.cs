@@ -8,7 +8,6 @@ using ELLEDEX.EntityAbilities;
 using ELLEDEX.Interactables;
 using ELLEDEX.PlayerProgression;
 using ELLEDEX.Shop;
-using Rewired;
 using UnityEngine;
 using WelroRix.Unity.EventManager;
 
@@ -33,8 +32,6 @@ namespace ELLEDEX.Startup
 				Console.WriteLine("shop: player 0 controls nothing");
 				return;
 			}
-			HeadlessWorld.AddInteractionComponent(player);
-			HeadlessWorld.SetUpHealthDrop(10);
 			HeadlessWorld.CreateShopManager();
 
 			Action<PlayerResourceModifiedEvent> onResource = _event =>
@@ -73,11 +70,10 @@ namespace ELLEDEX.Startup
 			// A reward event of the game brings the player's currency to c_iShopCurrency.
 			HeadlessWorld.CreateModifyResourceEvent(c_iShopCurrency - PlayerEntityController.StaticPlayerResources.iCurrency).OnActivation(player.gameObject);
 
-			Player rePlayer = ReInput.players.GetPlayer(0);
-			WalkUntil(rePlayer, "MoveVertical", -1f, () => EntityInteractionComponent.Player1Interactable == (IInteractable)shopObject);
-			PressInteract(rePlayer);
-			WalkUntil(rePlayer, "MoveVertical", -1f, () => EntityInteractionComponent.Player1Interactable == (IInteractable)shopKeeper);
-			PressInteract(rePlayer);
+			WalkUntil(0f, -1f, () => EntityInteractionComponent.Player1Interactable == (IInteractable)shopObject);
+			PressInteract();
+			WalkUntil(0f, -1f, () => EntityInteractionComponent.Player1Interactable == (IInteractable)shopKeeper);
+			PressInteract();
 
 			ShopAssortment shop = ShopManager.Instance.CurrentAssortmentInstance;
 			if (shop != null)
@@ -101,7 +97,7 @@ namespace ELLEDEX.Startup
 				UnityEventManager<DropEvent>.Instance.RemoveListener(onPickedUp);
 				Console.WriteLine($"{player.name} " + (bPickedUp ? "picked up the health bought" : "found no health drop") + $", health {fHealth} -> {player.DataSheetInstance.fHealth}");
 			}
-			WalkUntil(rePlayer, "MoveVertical", 1f, () => player.transform.position.z >= v3Start.z);
+			WalkUntil(0f, 1f, () => player.transform.position.z >= v3Start.z);
 			PlayerResources resources = PlayerEntityController.StaticPlayerResources;
 			Console.WriteLine($"{player.name} at {player.transform.position} holds {resources.iCurrency} Currency, {resources.iCredit} Credit");
 

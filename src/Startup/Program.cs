@@ -1,6 +1,5 @@
 using System;
 using ELLEDEX.Entities;
-using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.GameState;
 using Rewired;
 using UnityEngine;
@@ -16,6 +15,8 @@ namespace ELLEDEX.Startup
 	{
 		public const int c_iWalkFrames = 60;
 		public const int c_iFrames = 180;
+		public const int c_iMaxWalkFrames = 240;
+		public const int c_iMaxWaitFrames = 600;
 
 		public static int Main(string[] _arArgs)
 		{
@@ -36,13 +37,8 @@ namespace ELLEDEX.Startup
 			Console.WriteLine($"player 0 controls {player.name} at {player.transform.position}");
 
 			// Walks forward, towards the enemy, for a second, then stands.
-			Player rePlayer = ReInput.players.GetPlayer(0);
-			for (int i = 0; i < c_iFrames; i++)
-			{
-				rePlayer.SetAxis("MoveVertical", i < c_iWalkFrames ? 1f : 0f);
-				ReInput.Tick();
-				EngineLoop.Step();
-			}
+			Walk(0f, 1f, c_iWalkFrames);
+			Walk(0f, 0f, c_iFrames - c_iWalkFrames);
 
 			Console.WriteLine($"after {c_iFrames} frames {player.name} is at {player.transform.position} with {player.DataSheetInstance.fHealth} health");
 
@@ -64,6 +60,73 @@ namespace ELLEDEX.Startup
 		static partial void RunDropsAndArtifacts();
 		static partial void RunShop();
 		static partial void RunInteractablesAndEncounters();
+
+		#region Input
+
+		/// <summary>
+		/// Runs _iFrames frames with player 0's input ticked before each, or fewer once _bDone
+		/// holds.
+		/// </summary>
+		public static void RunInputFrames(int _iFrames, Func<bool> _bDone = null)
+		{
+			for (int i = 0; i < _iFrames && (_bDone == null || !_bDone()); i++)
+			{
+				ReInput.Tick();
+				EngineLoop.Step();
+			}
+		}
+
+		/// <summary>
+		/// Runs input frames until the condition holds, at most c_iMaxWaitFrames.
+		/// </summary>
+		public static void RunUntil(Func<bool> _bDone)
+		{
+			RunInputFrames(c_iMaxWaitFrames, _bDone);
+		}
+
+		/// <summary>
+		/// Holds player 0's move axes for _iFrames input frames, or fewer once _bDone holds; the
+		/// axes stay where they are set.
+		/// </summary>
+		public static void Walk(float _fMoveHorizontal, float _fMoveVertical, int _iFrames, Func<bool> _bDone = null)
+		{
+			Player rePlayer = ReInput.players.GetPlayer(0);
+			rePlayer.SetAxis("MoveHorizontal", _fMoveHorizontal);
+			rePlayer.SetAxis("MoveVertical", _fMoveVertical);
+			RunInputFrames(_iFrames, _bDone);
+		}
+
+		/// <summary>
+		/// Walks until the condition holds (at most c_iMaxWalkFrames frames), then stands for a
+		/// frame.
+		/// </summary>
+		public static void WalkUntil(float _fMoveHorizontal, float _fMoveVertical, Func<bool> _bDone)
+		{
+			Walk(_fMoveHorizontal, _fMoveVertical, c_iMaxWalkFrames, _bDone);
+			Walk(0f, 0f, 1);
+		}
+
+		/// <summary>
+		/// Holds player 0's button for _iFrames input frames, then releases it.
+		/// </summary>
+		public static void PressButton(string _strAction, int _iFrames = 1)
+		{
+			Player rePlayer = ReInput.players.GetPlayer(0);
+			rePlayer.SetButton(_strAction, true);
+			RunInputFrames(_iFrames);
+			rePlayer.SetButton(_strAction, false);
+		}
+
+		/// <summary>
+		/// Presses the interact button for one frame and lets a frame pass released.
+		/// </summary>
+		public static void PressInteract()
+		{
+			PressButton("Interact");
+			RunInputFrames(1);
+		}
+
+		#endregion
 
 		/// <summary>
 		/// One short line per game event.

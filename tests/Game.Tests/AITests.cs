@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;
@@ -16,7 +15,7 @@ namespace Game.Tests
     /// world: player 0 at the origin, a wall at x -2.75 (4 m long on z), the hunter at x -5.5
     /// facing the player.
     /// </summary>
-    public class AITests : GameTestBase, IDisposable
+    public class AITests : GameTestBase
     {
         private static readonly Vector3 s_v3Wall = new Vector3(-2.75f, 0f, 0f);
 
@@ -24,37 +23,16 @@ namespace Game.Tests
         private Entity m_hunter;
         private EntityAIAgent m_agent;
         private readonly List<(AIAgentStates eState, Vector3 v3Position)> m_liStates = new List<(AIAgentStates, Vector3)>();
-        private readonly List<string> m_liErrors = new List<string>();
 
-        /// <summary>
-        /// Builds the hunt; errors logged from then on are collected.
-        /// </summary>
         private void CreateHunt(Affiliation _eAffiliation = Affiliation.Enemy)
         {
-            HeadlessWorld.CreateWorld();
-            EngineLoop.RunFrames(2);
-            Application.logMessageReceived += OnLog;
-            m_player = HeadlessWorld.GetPlayerEntity(0);
+            m_player = StartWorld();
             HeadlessWorld.CreateWall(s_v3Wall, new Vector3(1f, 2f, 4f));
             EntityDataSheet dataSheet = HeadlessWorld.CreateHunterDataSheet("Hunter");
-            HeadlessWorld.Set(dataSheet, "m_eAffiliation", _eAffiliation);
+            SetField(dataSheet, "m_eAffiliation", _eAffiliation);
             m_hunter = HeadlessWorld.SpawnAgent(dataSheet, new Vector3(-5.5f, 0f, 0f), Vector3.right);
             m_agent = m_hunter.SubComponent<EntityAIAgent>();
             m_agent.OnAggroStateChanged += _eState => m_liStates.Add((_eState, m_hunter.transform.position));
-        }
-
-        private void OnLog(string _strCondition, string _strStackTrace, LogType _eType)
-        {
-            if (_eType == LogType.Exception || _eType == LogType.Error)
-            {
-                m_liErrors.Add(_strCondition);
-            }
-        }
-
-        void IDisposable.Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            Dispose();
         }
 
         /// <summary>
@@ -74,7 +52,7 @@ namespace Game.Tests
             Assert.Equal(new[] { AIAgentStates.Alert, AIAgentStates.Aggro }, m_liStates.ConvertAll(_state => _state.eState));
             Assert.True(Vector3.Distance(m_liStates[1].v3Position, new Vector3(-5.5f, 0f, 0f)) < 0.1f, "alert hunter walked");
             Assert.Same(m_player, m_agent.EntityTarget);
-            Assert.Empty(m_liErrors);
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         /// <summary>
@@ -97,7 +75,7 @@ namespace Game.Tests
 
             Assert.True(Vector3.Distance(m_hunter.transform.position, m_player.transform.position) < 1.2f, $"hunter at {m_hunter.transform.position}");
             Assert.Equal(95f, m_player.DataSheetInstance.fHealth);
-            Assert.Empty(m_liErrors);
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         /// <summary>
@@ -123,7 +101,7 @@ namespace Game.Tests
             EngineLoop.RunFrames(60);
             Assert.Equal(AIAgentStates.Idle, m_agent.AIAgentStateMachine.eCurrentState);
             Assert.Null(m_agent.EntityTarget);
-            Assert.Empty(m_liErrors);
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         /// <summary>

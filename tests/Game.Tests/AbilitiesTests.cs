@@ -4,7 +4,6 @@ using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.EntityAbilities;
 using ELLEDEX.EntityAbilities.Spells;
 using ELLEDEX.Startup;
-using Rewired;
 using UnityEngine;
 using WelroRix.Unity.EventManager;
 using Xunit;
@@ -12,7 +11,7 @@ using static ELLEDEX.Entities.EntityDataEnums;
 
 namespace Game.Tests
 {
-    public class AbilitiesTests : GameTestBase, System.IDisposable
+    public class AbilitiesTests : GameTestBase
     {
         private const float c_fCooldown = 1f;
 
@@ -21,29 +20,6 @@ namespace Game.Tests
         private SpellAbility m_bolt;
         private readonly List<(IAbilityGetter ability, float fTime)> m_liCasts = new List<(IAbilityGetter, float)>();
         private readonly List<(Entity target, float fDamage, Entity owner)> m_liDamage = new List<(Entity, float, Entity)>();
-        private readonly List<string> m_liExceptions = new List<string>();
-
-        public AbilitiesTests()
-        {
-            // Input delegates of an earlier test's player must not reach this one.
-            ReInput.Reset();
-            Application.logMessageReceived += OnLog;
-        }
-
-        public new void Dispose()
-        {
-            Application.logMessageReceived -= OnLog;
-            ReInput.Reset();
-            base.Dispose();
-        }
-
-        private void OnLog(string _strCondition, string _strStackTrace, LogType _eType)
-        {
-            if (_eType == LogType.Exception)
-            {
-                m_liExceptions.Add(_strCondition + "\n" + _strStackTrace);
-            }
-        }
 
         /// <summary>
         /// The start's world with the ability area and a one second ability cooldown, the enemy
@@ -53,18 +29,15 @@ namespace Game.Tests
         /// </summary>
         private void CreateWorld(params (Affiliation eAffiliation, Vector3 v3Position)[] _arExtra)
         {
-            SingleEntitySpawner enemySpawner = HeadlessWorld.CreateWorld();
-            List<SingleEntitySpawner> liSpawners = new List<SingleEntitySpawner> { enemySpawner };
+            m_player = StartWorld(out SingleEntitySpawner enemySpawner);
+            HeadlessWorld.AddAbilities(c_fCooldown);
+            enemySpawner.OnDependantSceneLoaded();
+            m_enemy = enemySpawner.SpawnedEntity;
             foreach ((Affiliation eAffiliation, Vector3 v3Position) in _arExtra)
             {
-                liSpawners.Add(HeadlessWorld.CreateEntitySpawner(HeadlessWorld.CreateDataSheet(eAffiliation + "Extra" + liSpawners.Count, eAffiliation, 50f, true), v3Position));
+                Spawn(HeadlessWorld.CreateDataSheet(eAffiliation + "Extra", eAffiliation, 50f, true), v3Position);
             }
-            EngineLoop.RunFrames(2);
-            HeadlessWorld.AddAbilities(c_fCooldown);
-            liSpawners.ForEach(_spawner => _spawner.OnDependantSceneLoaded());
 
-            m_player = HeadlessWorld.GetPlayerEntity(0);
-            m_enemy = enemySpawner.SpawnedEntity;
             m_bolt = HeadlessWorld.CreateProjectileSpell("Bolt", 10f, 1.5f, 0.25f);
             HeadlessWorld.EquipPlayerSpell(0, m_bolt, SpellSelectionPreset.SpellSlot.Slot1);
             m_player.SubComponent<EntityAbilityHandler>().OnActivatedAbility += _data => m_liCasts.Add((_data.IAbilityGetter, Time.time));
@@ -72,24 +45,7 @@ namespace Game.Tests
                 m_liDamage.Add((_event.m_entitySender, _event.m_fTotalActualDamage, _event.m_effectImplementation?.EntityOwner)));
 
             // Ability state machines start on cooldown.
-            Frames(65);
-        }
-
-        private static void Frames(int _iFrames)
-        {
-            for (int i = 0; i < _iFrames; i++)
-            {
-                ReInput.Tick();
-                EngineLoop.Step();
-            }
-        }
-
-        private static void PressSpell1(int _iFrames)
-        {
-            Player rePlayer = ReInput.players.GetPlayer(0);
-            rePlayer.SetButton("Spell1", true);
-            Frames(_iFrames);
-            rePlayer.SetButton("Spell1", false);
+            RunInputFrames(65);
         }
 
         /// <summary>
@@ -102,14 +58,14 @@ namespace Game.Tests
         {
             CreateWorld();
 
-            PressSpell1(1);
-            Frames(60);
+            Press("Spell1");
+            RunInputFrames(60);
 
             Assert.Same(m_bolt, Assert.Single(m_liCasts).ability);
             Assert.Equal((m_enemy, 10f, m_player), Assert.Single(m_liDamage));
             Assert.Equal(40f, m_enemy.DataSheetInstance.fHealth);
             Assert.Equal(100f, m_player.DataSheetInstance.fHealth);
-            Assert.Empty(m_liExceptions);
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         /// <summary>
@@ -122,17 +78,17 @@ namespace Game.Tests
         public void CooldownBlocksSecondCast(bool _bHoldPastCooldown)
         {
             CreateWorld();
-            PressSpell1(1);
-            Frames(20);
+            Press("Spell1");
+            RunInputFrames(19);
             Assert.Single(m_liCasts);
 
             // 0.35 s after the cast; held for 0.9 s the button is still down when the cooldown
             // ends.
-            PressSpell1(_bHoldPastCooldown ? 54 : 1);
+            Press("Spell1", _bHoldPastCooldown ? 53 : 1);
             if (!_bHoldPastCooldown)
             {
                 Assert.Single(m_liCasts);
-                Frames(60);
+                RunInputFrames(60);
             }
 
             Assert.Equal(_bHoldPastCooldown ? 2 : 1, m_liCasts.Count);
@@ -151,8 +107,8 @@ namespace Game.Tests
         {
             CreateWorld((Affiliation.PlayerAlly, new Vector3(0f, 0f, 2.5f)));
 
-            PressSpell1(1);
-            Frames(60);
+            Press("Spell1");
+            RunInputFrames(60);
 
             Assert.Same(m_enemy, Assert.Single(m_liDamage).target);
         }
@@ -167,13 +123,13 @@ namespace Game.Tests
         {
             CreateWorld((Affiliation.Enemy, new Vector3(1.5f, 0f, 5f)));
             m_player.transform.position = new Vector3(-1.5f, 0f, 5f);
-            Frames(2);
+            RunInputFrames(2);
             m_liDamage.Clear();
             AbilityBase nova = HeadlessWorld.CreateAreaAbility<AbilityBase>("Nova", AbilityBase.AbilityType.EntityAbility, 5f, 2.5f, 0.25f);
 
             Assert.True(HeadlessWorld.UseAbility(m_enemy, nova));
             Assert.False(HeadlessWorld.UseAbility(m_enemy, nova));
-            Frames(30);
+            RunInputFrames(30);
 
             Assert.Equal((m_player, 5f, m_enemy), Assert.Single(m_liDamage));
         }

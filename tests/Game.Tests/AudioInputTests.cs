@@ -19,24 +19,13 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class AudioInputTests : GameTestBase, IDisposable
+    public class AudioInputTests : GameTestBase
     {
-        private const int c_iInteract = 7;
-        private const int c_iSkipCutscene = 8;
-
         public AudioInputTests()
         {
-            // Rewired's players, their delegates and maps are static: start each test with fresh ones.
-            ReInput.Reset();
-            ReInput.DefineAction(c_iInteract, "Interact", "Gameplay");
-            ReInput.DefineAction(c_iSkipCutscene, "SkipCutscene", "Cutscene");
-        }
-
-        void IDisposable.Dispose()
-        {
-            Dispose();
-            // No later test finds the players' maps disabled by a rule set pushed here.
-            ReInput.Reset();
+            // One action of the gameplay maps and one of the cutscene maps.
+            ReInput.DefineAction(7, "Interact", "Gameplay");
+            ReInput.DefineAction(8, "SkipCutscene", "Cutscene");
         }
 
         #region Input rule sets
@@ -45,17 +34,17 @@ namespace Game.Tests
         {
             AddInputManagers();
             ActivateRuleSetEvent(ControllerMapRuleSet.Gameplay, 0, false);
-            Assert.True(bPressReaches(c_iInteract));
+            Assert.True(bPressReaches("Interact"));
 
             new StartCutsceneGameEvent().OnActivation(null);
             new StartCutsceneGameEvent().OnActivation(null);
-            Assert.False(bPressReaches(c_iInteract));
+            Assert.False(bPressReaches("Interact"));
 
             new StopCutsceneGameEvent().OnActivation(null);
-            Assert.False(bPressReaches(c_iInteract));
+            Assert.False(bPressReaches("Interact"));
 
             new StopCutsceneGameEvent().OnActivation(null);
-            Assert.True(bPressReaches(c_iInteract));
+            Assert.True(bPressReaches("Interact"));
         }
 
         [Theory]
@@ -68,12 +57,12 @@ namespace Game.Tests
             ActivateRuleSetEvent(ControllerMapRuleSet.Gameplay, 0, false);
 
             ActivateRuleSetEvent(_eRuleSet, _iPriority, false);
-            Assert.Equal(_bInteractReaches, bPressReaches(c_iInteract));
-            Assert.Equal(_bSkipReaches, bPressReaches(c_iSkipCutscene));
+            Assert.Equal(_bInteractReaches, bPressReaches("Interact"));
+            Assert.Equal(_bSkipReaches, bPressReaches("SkipCutscene"));
 
             ActivateRuleSetEvent(_eRuleSet, 0, true);
-            Assert.True(bPressReaches(c_iInteract));
-            Assert.False(bPressReaches(c_iSkipCutscene));
+            Assert.True(bPressReaches("Interact"));
+            Assert.False(bPressReaches("SkipCutscene"));
         }
 
         [Fact]
@@ -85,12 +74,12 @@ namespace Game.Tests
             SetField(block, "m_fDuration", 1f);
 
             block.OnActivation(new GameObject("Interactor"));
-            Assert.False(bPressReaches(c_iInteract));
+            Assert.False(bPressReaches("Interact"));
             EngineLoop.RunFrames(50);
-            Assert.False(bPressReaches(c_iInteract));
+            Assert.False(bPressReaches("Interact"));
 
             EngineLoop.RunFrames(10);
-            Assert.True(bPressReaches(c_iInteract));
+            Assert.True(bPressReaches("Interact"));
         }
 
         private static void AddInputManagers()
@@ -113,20 +102,13 @@ namespace Game.Tests
         /// Presses and releases the action of player 0 and tells whether the press reached a
         /// delegate registered as the game's input consumers register theirs.
         /// </summary>
-        private static bool bPressReaches(int _iActionId)
+        private static bool bPressReaches(string _strAction)
         {
             Player player = ReInput.players.GetPlayer(0);
             bool bReached = false;
             Action<InputActionEventData> onInput = _data => bReached |= _data.GetButtonDown();
-            player.AddInputEventDelegate(onInput, UpdateLoopType.Update, InputActionEventType.All, _iActionId);
-
-            player.SetButton(_iActionId, true);
-            ReInput.Tick();
-            EngineLoop.Step();
-            player.SetButton(_iActionId, false);
-            ReInput.Tick();
-            EngineLoop.Step();
-
+            player.AddInputEventDelegate(onInput, UpdateLoopType.Update, InputActionEventType.All, _strAction);
+            Press(_strAction);
             player.RemoveInputEventDelegate(onInput);
             return bReached;
         }

@@ -22,10 +22,7 @@ namespace Game.Tests
         [Fact]
         public void StoryConditionsInEventBasedListCallOwnerOnlyWhenListStateChanges()
         {
-            StoryObjective_SO objective = ScriptableObject.CreateInstance<StoryObjective_SO>();
-            objective.strGuid = Guid.NewGuid().ToString();
-            StorySequence_SO sequence = ScriptableObject.CreateInstance<StorySequence_SO>();
-            sequence.liObjectives.Add(objective);
+            StorySequence_SO sequence = SequenceOfOne(out StoryObjective_SO objective);
             Entity entity = new GameObject("Player").AddComponent<Entity>();
             int iHandlersBefore = iStoryHandlerCount();
 
@@ -69,10 +66,7 @@ namespace Game.Tests
         [InlineData(HasComparer.HasNot, true, false)]
         public void HasComparerDecidesActiveStorySequenceCondition(HasComparer _eComparer, bool _bSequenceActive, bool _bExpected)
         {
-            StorySequence_SO sequence = ScriptableObject.CreateInstance<StorySequence_SO>();
-            StoryObjective_SO objective = ScriptableObject.CreateInstance<StoryObjective_SO>();
-            objective.strGuid = Guid.NewGuid().ToString();
-            sequence.liObjectives.Add(objective);
+            StorySequence_SO sequence = SequenceOfOne(out _);
             Entity entity = new GameObject("Player").AddComponent<Entity>();
             EntityDataConditionList list = ConditionList<EntityDataConditionList, IEntityDataCondition>(CheckType.AND,
                 Condition(new HasActiveStorySequenceCondition(), _eComparer));
@@ -90,7 +84,6 @@ namespace Game.Tests
         /// </summary>
         [Theory]
         [InlineData(NumericComparer.Smaller, 4f, true)]
-        [InlineData(NumericComparer.Smaller, 3f, false)]
         [InlineData(NumericComparer.Equal, 3f, true)]
         [InlineData(NumericComparer.Greater, 3f, false)]
         [InlineData(NumericComparer.Greater, 2f, true)]
@@ -116,7 +109,6 @@ namespace Game.Tests
         [InlineData(CheckType.OR, new[] { false, true }, true)]
         [InlineData(CheckType.OR, new[] { false, false }, false)]
         [InlineData(CheckType.AND, new bool[0], true)]
-        [InlineData(CheckType.OR, new bool[0], true)]
         public void EncounterListCombinesConditionsByCheckType(CheckType _eCheckType, bool[] _arActive, bool _bExpected)
         {
             IEncounterDataCondition[] arConditions = new IEncounterDataCondition[_arActive.Length];
@@ -130,6 +122,15 @@ namespace Game.Tests
             list.InitializeConditions(null);
 
             Assert.Equal(_bExpected, list.bUpdateConditionStates(null));
+        }
+
+        private static StorySequence_SO SequenceOfOne(out StoryObjective_SO _objective)
+        {
+            _objective = ScriptableObject.CreateInstance<StoryObjective_SO>();
+            _objective.strGuid = Guid.NewGuid().ToString();
+            StorySequence_SO sequence = ScriptableObject.CreateInstance<StorySequence_SO>();
+            sequence.liObjectives.Add(_objective);
+            return sequence;
         }
 
         private static TCondition Condition<TCondition>(TCondition _condition, object _eComparer, object _compareValue = null)

@@ -8,7 +8,6 @@ using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.EntityAbilities;
 using ELLEDEX.GameConstants;
 using ELLEDEX.Startup;
-using Rewired;
 using UnityEngine;
 using WelroRix.Unity.EventManager;
 using Xunit;
@@ -17,12 +16,6 @@ namespace Game.Tests
 {
 	public class DropsTests : GameTestBase
 	{
-		public DropsTests()
-		{
-			// Input an earlier test left on the players must not move this test's player.
-			ReInput.Reset();
-		}
-
 		/// <summary>
 		/// An enemy with a drop table, struck down through the damage effect path, drops each
 		/// pool's entry through its drop component and the drop manager: the coins 16 splits
@@ -97,13 +90,8 @@ namespace Game.Tests
 			ArtifactData artifact = HeadlessWorld.CreateArtifact("Artifact", HeadlessWorld.CreateAbility("Bolt"), 25f);
 			ArtifactObject artifactObject = HeadlessWorld.CreateArtifactObject(artifact, player.transform.position + new Vector3(2f, 0.5f, 0f));
 
-			Player rePlayer = ReInput.players.GetPlayer(0);
-			for (int i = 0; i < 60; i++)
-			{
-				rePlayer.SetAxis("MoveHorizontal", i < 50 ? 1f : 0f);
-				ReInput.Tick();
-				EngineLoop.Step();
-			}
+			Walk("MoveHorizontal", 1f, 50);
+			RunInputFrames(10);
 
 			Assert.True(EntityPossessionManager.Instance.GetPlayerController(0).PlayerArtifactData.bHasArtifact(artifact));
 			Assert.True(artifactObject == null);
@@ -121,8 +109,8 @@ namespace Game.Tests
 		{
 			CreateWorld();
 			DropEntry entry = HeadlessWorld.CreateCurrencyEntry(5);
-			HeadlessWorld.Set(entry.DropBase, "m_bHasDropChance", _bHasChance);
-			HeadlessWorld.Set(entry.DropBase, "m_fDropChancePercentage", _fChance);
+			SetField(entry.DropBase, "m_bHasDropChance", _bHasChance);
+			SetField(entry.DropBase, "m_fDropChancePercentage", _fChance);
 
 			RuntimeDropDataCollection drops = DropManager.Instance.DetermineDrops(HeadlessWorld.CreateDropTable("Drops", new[] { entry }), new RandomSeedData(7));
 
@@ -194,15 +182,14 @@ namespace Game.Tests
 		/// </summary>
 		private static Entity CreateWorld(bool _bArtifacts = false)
 		{
-			HeadlessWorld.CreateWorld();
-			EngineLoop.RunFrames(2);
+			Entity player = StartWorld();
 			if (_bArtifacts)
 			{
 				HeadlessWorld.AddPlayerSubComponent<EntityArtifacts>();
 			}
 			HeadlessWorld.SetUpDropConstants();
 			HeadlessWorld.SetUpRandomSeed("DROP");
-			return HeadlessWorld.GetPlayerEntity(0);
+			return player;
 		}
 
 		private static ArtifactData CreateUnlockedArtifact()
@@ -217,9 +204,7 @@ namespace Game.Tests
 		/// </summary>
 		private static SingleEntitySpawner SpawnLooter(DropTable _dropTable)
 		{
-			SingleEntitySpawner spawner = HeadlessWorld.CreateEntitySpawner(HeadlessWorld.CreateLooterDataSheet("Looter", _dropTable), new Vector3(3f, 0f, 0f));
-			EngineLoop.RunFrames(2);
-			return spawner;
+			return Spawn(HeadlessWorld.CreateLooterDataSheet("Looter", _dropTable), new Vector3(3f, 0f, 0f));
 		}
 
 		/// <summary>

@@ -5,7 +5,6 @@ using ELLEDEX.Entities.Effects.EffectGroup;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.Keywords;
 using ELLEDEX.Startup;
-using Rewired;
 using UnityEngine;
 using WelroRix.Unity.EventManager;
 using Xunit;
@@ -17,40 +16,20 @@ namespace Game.Tests
 	/// Effect groups and the keywords they grant, applied through the entities' effect handlers in
 	/// the start's world: the player at the origin, the enemy five metres in front of it.
 	/// </summary>
-	public class EffectsTests : GameTestBase, System.IDisposable
+	public class EffectsTests : GameTestBase
 	{
 		private readonly Entity m_player;
 		private readonly Entity m_enemy;
-		private readonly List<string> m_liExceptions = new List<string>();
 		private readonly List<EntityTakeDamageEvent> m_liDamage = new List<EntityTakeDamageEvent>();
 
 		public EffectsTests()
 		{
-			Application.logMessageReceived += OnLog;
-			ReInput.Reset();
-			SingleEntitySpawner enemySpawner = HeadlessWorld.CreateWorld();
-			EngineLoop.RunFrames(2);
+			m_player = StartWorld(out SingleEntitySpawner enemySpawner);
 			// The enemy spawns frozen, as if its level were not loaded yet; told it is, it updates.
 			enemySpawner.OnDependantSceneLoaded();
 			HeadlessWorld.SetEffectTickRate();
-			m_player = HeadlessWorld.GetPlayerEntity(0);
 			m_enemy = enemySpawner.SpawnedEntity;
 			UnityEventManager<EntityEvent>.Instance.AddListener<EntityTakeDamageEvent>(m_liDamage.Add);
-		}
-
-		public new void Dispose()
-		{
-			Application.logMessageReceived -= OnLog;
-			ReInput.Reset();
-			base.Dispose();
-		}
-
-		private void OnLog(string _strCondition, string _strStackTrace, LogType _eType)
-		{
-			if (_eType == LogType.Exception)
-			{
-				m_liExceptions.Add(_strCondition + "\n" + _strStackTrace);
-			}
 		}
 
 		/// <summary>
@@ -73,7 +52,7 @@ namespace Game.Tests
 			Assert.Equal(new[] { 2.5f, 2.5f, 2.5f, 2.5f }, m_liDamage.Select(_damage => _damage.m_fTotalActualDamage));
 			Assert.All(m_liDamage, _damage => Assert.Equal(Damage.DamageType.Heat, _damage.m_eDamageType));
 			Assert.Equal(40f, m_enemy.DataSheetInstance.fHealth);
-			Assert.Empty(m_liExceptions);
+			Assert.Empty(m_liLoggedExceptions);
 		}
 
 		/// <summary>
@@ -126,7 +105,7 @@ namespace Game.Tests
 			effects.TryApplyEffectGroup(push, m_enemy, m_enemy);
 			EngineLoop.RunFrames(60);
 			Assert.True(m_player.transform.position.z < -0.5f);
-			Assert.Empty(m_liExceptions);
+			Assert.Empty(m_liLoggedExceptions);
 		}
 
 		/// <summary>
@@ -190,7 +169,7 @@ namespace Game.Tests
 			EngineLoop.RunFrames(75);
 			Assert.Equal(2, m_liDamage.Count);
 			Assert.Equal(45f, m_enemy.DataSheetInstance.fHealth);
-			Assert.Empty(m_liExceptions);
+			Assert.Empty(m_liLoggedExceptions);
 		}
 
 		/// <summary>
@@ -209,7 +188,7 @@ namespace Game.Tests
 			Assert.NotNull(m_player.SubComponent<EntityEffectHandler>().TryApplyEffectGroup(heal, m_player, m_player));
 			EngineLoop.RunFrames(70);
 			Assert.Equal(90f, m_player.DataSheetInstance.fHealth);
-			Assert.Empty(m_liExceptions);
+			Assert.Empty(m_liLoggedExceptions);
 		}
 
 		/// <summary>
@@ -217,13 +196,7 @@ namespace Game.Tests
 		/// </summary>
 		private float fWalkSpeed(int _iFrames)
 		{
-			Player rePlayer = ReInput.players.GetPlayer(0);
-			for (int i = 0; i < _iFrames; i++)
-			{
-				rePlayer.SetAxis("MoveHorizontal", 1f);
-				ReInput.Tick();
-				EngineLoop.Step();
-			}
+			Walk("MoveHorizontal", 1f, _iFrames);
 			return m_player.GetComponent<Rigidbody>().velocity.magnitude;
 		}
 	}

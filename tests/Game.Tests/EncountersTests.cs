@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using ELLEDEX.DataConditions;
 using ELLEDEX.Encounter;
@@ -9,7 +8,6 @@ using ELLEDEX.GenericGameEvents;
 using ELLEDEX.Interactables;
 using ELLEDEX.Interactables.DataConditions;
 using ELLEDEX.Startup;
-using Rewired;
 using UnityEngine;
 using WelroRix.Unity.EventManager;
 using Xunit;
@@ -18,60 +16,16 @@ using InteractionType = ELLEDEX.Interactables.Interactable.InteractionType;
 
 namespace Game.Tests
 {
-    public class EncountersTests : GameTestBase, IDisposable
+    public class EncountersTests : GameTestBase
     {
-        /// <summary>
-        /// The Rewired players outlive the engine's world: a fresh set before and after, so no
-        /// input delegates of another test's player remain.
-        /// </summary>
-        public EncountersTests()
-        {
-            ReInput.Reset();
-        }
-
-        void IDisposable.Dispose()
-        {
-            Dispose();
-            ReInput.Reset();
-        }
-
         /// <summary>
         /// The start's world after its first frames, player 0 given its interaction component.
         /// </summary>
         private static Entity CreateWorldWithPlayer()
         {
-            HeadlessWorld.CreateWorld();
-            EngineLoop.RunFrames(2);
-            Entity player = HeadlessWorld.GetPlayerEntity(0);
+            Entity player = StartWorld();
             HeadlessWorld.AddInteractionComponent(player);
             return player;
-        }
-
-        private static void Frames(int _iFrames, string _strAxis = null, float _fValue = 0f, string _strButton = null)
-        {
-            Player rePlayer = ReInput.players.GetPlayer(0);
-            for (int i = 0; i < _iFrames; i++)
-            {
-                if (_strAxis != null)
-                {
-                    rePlayer.SetAxis(_strAxis, _fValue);
-                }
-                if (_strButton != null)
-                {
-                    rePlayer.SetButton(_strButton, i == 0);
-                }
-                ReInput.Tick();
-                EngineLoop.Step();
-            }
-            if (_strAxis != null)
-            {
-                rePlayer.SetAxis(_strAxis, 0f);
-            }
-        }
-
-        private static void PressInteract()
-        {
-            Frames(2, _strButton: "Interact");
         }
 
         /// <summary>
@@ -85,12 +39,12 @@ namespace Game.Tests
             List<PlayerResourceModifiedEvent> liPaid = new List<PlayerResourceModifiedEvent>();
             UnityEventManager<PlayerEvent>.Instance.AddListener<PlayerResourceModifiedEvent>(_event => liPaid.Add(_event));
             Interactable lever = HeadlessWorld.CreateInteractable("Lever", new Vector3(-3f, 0f, 0f), InteractionType.DirectOnly, false, HeadlessWorld.CreateModifyResourceEvent(100));
-            Frames(1);
+            RunInputFrames(1);
 
-            Frames(40, "MoveHorizontal", -1f);
-            Frames(2);
+            Walk("MoveHorizontal", -1f, 40);
+            RunInputFrames(2);
             Assert.Same(lever, EntityInteractionComponent.Player1Interactable);
-            PressInteract();
+            Press("Interact");
 
             Assert.True(lever.bInteractableActive);
             Assert.Same(player, lever.InteractingEntity);
@@ -110,33 +64,31 @@ namespace Game.Tests
             Interactable lever = HeadlessWorld.CreateInteractable("Lever", new Vector3(-6f, 0f, 0f), InteractionType.DirectOnly, false);
             List<int> liFailed = new List<int>();
             EntityInteractionComponent.OnFailInteraction += liFailed.Add;
-            Frames(2);
+            RunInputFrames(2);
 
-            PressInteract();
+            Press("Interact");
 
             Assert.Equal(new[] { 0 }, liFailed);
             Assert.False(lever.bInteractableActive);
         }
 
         /// <summary>
-        /// An interactable with a deactivation state toggles with each press; a single interaction
-        /// one disables itself after the first and ignores the second.
+        /// A single interaction interactable disables itself after the first press and ignores
+        /// the second, though it has a deactivation state (toggling is in the remote test below).
         /// </summary>
-        [Theory]
-        [InlineData(false, false)]
-        [InlineData(true, true)]
-        public void SecondPressDeactivatesUnlessSingleInteraction(bool _bSingleInteraction, bool _bActiveAfterSecondPress)
+        [Fact]
+        public void SingleInteractionIgnoresSecondPress()
         {
             CreateWorldWithPlayer();
             Interactable lever = HeadlessWorld.CreateInteractable("Lever", Vector3.zero, InteractionType.DirectOnly, true);
-            HeadlessWorld.Set(lever, "m_bSingleInteraction", _bSingleInteraction);
-            Frames(3);
+            SetField(lever, "m_bSingleInteraction", true);
+            RunInputFrames(3);
 
-            PressInteract();
+            Press("Interact");
             Assert.True(lever.bInteractableActive);
-            PressInteract();
+            Press("Interact");
 
-            Assert.Equal(_bActiveAfterSecondPress, lever.bInteractableActive);
+            Assert.True(lever.bInteractableActive);
         }
 
         /// <summary>
@@ -148,12 +100,12 @@ namespace Game.Tests
         {
             CreateWorldWithPlayer();
             Interactable pad = HeadlessWorld.CreateInteractable("Pad", new Vector3(-3f, 0f, 0f), InteractionType.Trigger, true);
-            Frames(1);
+            RunInputFrames(1);
 
-            Frames(40, "MoveHorizontal", -1f);
+            Walk("MoveHorizontal", -1f, 40);
             Assert.True(pad.bInteractableActive);
 
-            Frames(60, "MoveHorizontal", 1f);
+            Walk("MoveHorizontal", 1f, 60);
             Assert.False(pad.bInteractableActive);
         }
 
@@ -169,13 +121,13 @@ namespace Game.Tests
             Interactable lever = HeadlessWorld.CreateInteractable("Lever", Vector3.zero, InteractionType.DirectOnly, true);
             Interactable gate = HeadlessWorld.CreateRemoteInteractable("Gate", new Vector3(0f, 0f, -4f), CheckType.AND, new[] { lever },
                 new GenericGameEventBase[] { HeadlessWorld.CreateSetActiveEvent(goBarrier, false) }, HeadlessWorld.CreateSetActiveEvent(goBarrier, true));
-            Frames(3);
+            RunInputFrames(3);
 
-            PressInteract();
+            Press("Interact");
             Assert.True(gate.bInteractableActive);
             Assert.False(goBarrier.activeSelf);
 
-            PressInteract();
+            Press("Interact");
             Assert.False(gate.bInteractableActive);
             Assert.True(goBarrier.activeSelf);
         }
@@ -194,10 +146,10 @@ namespace Game.Tests
             Interactable leverB = HeadlessWorld.CreateInteractable("LeverB", new Vector3(8f, 0f, 0f), InteractionType.DirectOnly, true);
             Interactable gate = HeadlessWorld.CreateRemoteInteractable("Gate", new Vector3(0f, 0f, -8f), _eCheckType, new[] { leverA, leverB },
                 new GenericGameEventBase[0]);
-            Frames(2);
+            RunInputFrames(2);
 
             leverA.StartInteraction(player);
-            Frames(1);
+            RunInputFrames(1);
 
             Assert.Equal(_bActive, gate.bInteractableActive);
         }
@@ -215,7 +167,7 @@ namespace Game.Tests
             Entity player = CreateWorldWithPlayer();
             Interactable crystal = HeadlessWorld.CreateInteractable("Crystal", new Vector3(0f, 0f, -4f), InteractionType.EffectBased, false);
             HeadlessWorld.AddEffectHandler(crystal, new AffectedByDamageCondition());
-            Frames(2);
+            RunInputFrames(2);
 
             ELLEDEX.Entities.Effects.EffectGroup.EntityEffectGroup strike = HeadlessWorld.CreateDamageEffectGroup("Strike", 10f);
             if (!_bDamage)
@@ -223,7 +175,7 @@ namespace Game.Tests
                 strike.liEffects.Clear();
             }
             crystal.InteractableEffectHandler.TryApplyEffectGroup(strike, player, player);
-            Frames(1);
+            RunInputFrames(1);
 
             Assert.Equal(_bDamage, crystal.bInteractableActive);
             Assert.Same(_bDamage ? player : null, crystal.InteractingEntity);
@@ -244,11 +196,11 @@ namespace Game.Tests
             EntityDataSheet enemyDataSheet = HeadlessWorld.CreateDataSheet("EncounterEnemy", EntityDataEnums.Affiliation.Enemy, 20f, true);
             EncounterObject encounter = HeadlessWorld.CreateCombatEncounter("Encounter", new Vector3(4f, 0f, 0f), new Vector3(2f, 2f, 4f), enemyDataSheet, 50,
                 new[] { new Vector3(0f, 0f, -5f), new Vector3(2f, 0f, -5f) }, out SingleEntitySpawner[] arSpawners);
-            Frames(5);
+            RunInputFrames(5);
             Assert.Equal(EncounterObject.EncounterState.Inactive, encounter.eEncounterState);
             Assert.All(arSpawners, _spawner => Assert.Null(_spawner.SpawnedEntity));
 
-            Frames(50, "MoveHorizontal", 1f);
+            Walk("MoveHorizontal", 1f, 50);
             Assert.Equal(EncounterObject.EncounterState.Active, encounter.eEncounterState);
             Assert.IsType<EncounterStartedEvent>(Assert.Single(liEvents));
             Entity[] arEnemies = { arSpawners[0].SpawnedEntity, arSpawners[1].SpawnedEntity };
@@ -256,13 +208,13 @@ namespace Game.Tests
 
             ELLEDEX.Entities.Effects.EffectGroup.EntityEffectGroup strike = HeadlessWorld.CreateDamageEffectGroup("Strike", 50f);
             arEnemies[0].TryApplyEffectGroup(strike, player, player);
-            Frames(5);
+            RunInputFrames(5);
             Assert.True(arSpawners[0].bEntityDefeated);
             Assert.Equal(EncounterObject.EncounterState.Active, encounter.eEncounterState);
 
             int iCurrency = PlayerEntityController.StaticPlayerResources.iCurrency;
             arEnemies[1].TryApplyEffectGroup(strike, player, player);
-            Frames(5);
+            RunInputFrames(5);
             Assert.Equal(EncounterObject.EncounterState.Completed, encounter.eEncounterState);
             Assert.Equal(2, liEvents.Count);
             Assert.True(Assert.IsType<EncounterCompletedEvent>(liEvents[1]).m_bSuccessful);

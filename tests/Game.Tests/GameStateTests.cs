@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using ELLEDEX.Encounter;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.AchievementListener;
@@ -27,31 +26,10 @@ namespace Game.Tests
 {
     /// <summary>
     /// Game state, saving, scenes, loading screen, story and stats as the game's own listeners,
-    /// game events and initializers use them. Each test saves into its own temp folder.
+    /// game events and initializers use them.
     /// </summary>
-    public class GameStateTests : GameTestBase, IDisposable
+    public class GameStateTests : GameTestBase
     {
-        private readonly string m_strSaveFolder;
-
-        public GameStateTests()
-        {
-            m_strSaveFolder = Path.Combine(Path.GetTempPath(), "GameStateTests_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(m_strSaveFolder);
-            Application.persistentDataPath = m_strSaveFolder;
-            GameStateManager.SetGameState(GameState.None);
-            EntityProgressionInitializer.ClearStatics();
-            // Progression of earlier tests is dropped by reading the empty save folder.
-            ProgressionSaveData.LoadFromStorage();
-        }
-
-        public new void Dispose()
-        {
-            base.Dispose();
-            GameStateManager.SetGameState(GameState.None);
-            Application.persistentDataPath = null;
-            Directory.Delete(m_strSaveFolder, true);
-        }
-
         [Fact]
         public void MilestoneUnlockedByAchievementListenerIsReadBackAfterRestart()
         {
@@ -139,9 +117,7 @@ namespace Game.Tests
         {
             ProgressionMilestoneBase_SO milestone = Milestone("gst-secrets-solved");
             AddConfigured<AchievementListenerSecretsSolved>(new GameObject("Listener"), _listener => SetField(_listener, "m_secretsSolvedMilestone", milestone));
-            GameObject goSecret = new GameObject("Secret");
-            goSecret.SetActive(false);
-            Encounter secret = goSecret.AddComponent<Encounter>();
+            Encounter secret = AddInactive<Encounter>("Secret");
             SetField(secret, "m_eEncounterType", Encounter.EncounterType.Secret);
             EngineLoop.Step();
             void SolveSecret() => UnityEventManager<EncounterEvent>.Instance.TriggerEvent(new EncounterCompletedEvent(secret, true));
@@ -265,9 +241,7 @@ namespace Game.Tests
             ForceStorySequenceGameEvent forceSequence = new ForceStorySequenceGameEvent();
             SetField(forceSequence, "m_storySequenceSO", sequence);
 
-            GameObject goTarget = new GameObject("Target");
-            goTarget.SetActive(false);
-            Entity target = goTarget.AddComponent<Entity>();
+            Entity target = AddInactive<Entity>("Target");
             StoryObjectiveCondition secondActive = new StoryObjectiveCondition();
             SetField(secondActive, "m_eTCompareValue", second);
             HasActiveStorySequenceCondition inSequence = new HasActiveStorySequenceCondition();

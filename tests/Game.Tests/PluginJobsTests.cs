@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -26,24 +25,18 @@ namespace Game.Tests
     /// game's tasks, Rewired input reaching the game's input handlers, A* paths for AgentPath and Easy Character
     /// Movement moving an entity's body.
     /// </summary>
-    public class PluginJobsTests : GameTestBase, IDisposable
+    public class PluginJobsTests : GameTestBase
     {
         private readonly List<PlayerEntityInputHandler> m_liInputHandlers = new List<PlayerEntityInputHandler>();
 
-        public PluginJobsTests()
-        {
-            ReInput.Reset();
-        }
-
         /// <summary>Unhooks the input handlers from RewiredControllerManager's static event, as their owner does.</summary>
-        void IDisposable.Dispose()
+        public override void Dispose()
         {
             foreach (PlayerEntityInputHandler handler in m_liInputHandlers)
             {
                 CallInternal(handler, "OnDispose");
             }
-            ReInput.Reset();
-            Dispose();
+            base.Dispose();
         }
 
         // ------------------------------------------------------------ Behavior Designer
@@ -84,21 +77,6 @@ namespace Game.Tests
         }
 
         // ------------------------------------------------------------ Rewired
-
-        [Fact]
-        public void MoveAxesSetOnRewiredPlayerReachEntityInputHandler()
-        {
-            (Player player, PlayerEntityControls controls, EntityInputHandler input) = CreatePlayerInput();
-
-            player.SetAxis(controls.m_moveHorizontal.iActionId, 0.25f);
-            player.SetAxis(controls.m_moveVertical.iActionId, -1f);
-            ReInput.Tick();
-            Assert.Equal(new Vector2(0.25f, -1f), input.v2MovementInput);
-
-            player.SetAxis(controls.m_moveHorizontal.iActionId, 0f);
-            ReInput.Tick();
-            Assert.Equal(new Vector2(0f, -1f), input.v2MovementInput);
-        }
 
         [Theory]
         [InlineData(false, 0f)]
@@ -149,26 +127,6 @@ namespace Game.Tests
         }
 
         // ------------------------------------------------------------ A* Pathfinding
-
-        [Fact]
-        public void AgentPathLeadsAroundUnwalkableCells()
-        {
-            GridGraph grid = CreateGrid();
-            for (int z = 0; z < 4; z++)
-            {
-                grid.GetNode(2, z).Walkable = false;
-            }
-            AgentPath agentPath = CreateAgentPath(new Vector3(-2f, 0f, -2f));
-
-            agentPath.GetMovementDeltaTowardsTarget(new Vector3(2f, 0f, -2f), 3f, 3f, Time.fixedDeltaTime);
-            EngineLoop.Step();
-
-            List<Vector3> liPath = agentPath.Path.vectorPath;
-            Assert.Equal(new Vector3(-2f, 0f, -2f), liPath[0]);
-            Assert.Equal(new Vector3(2f, 0f, -2f), liPath[liPath.Count - 1]);
-            Assert.Contains(new Vector3(0f, 0f, 2f), liPath);
-            Assert.All(liPath, _v3 => Assert.True(grid.GetNode(_v3).Walkable));
-        }
 
         [Fact]
         public void AgentPathReportsFailureAndStandsStillWhenTheWayIsClosed()

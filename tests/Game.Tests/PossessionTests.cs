@@ -4,7 +4,6 @@ using ELLEDEX.Entities.Effects.EffectGroup;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.Startup;
-using Rewired;
 using UnityEngine;
 using WelroRix.Unity.EventManager;
 using Xunit;
@@ -15,58 +14,16 @@ namespace Game.Tests
 {
     public class PossessionTests : GameTestBase
     {
-        private readonly List<string> m_liExceptions = new List<string>();
-
-        public PossessionTests()
-        {
-            Application.logMessageReceived += OnLog;
-        }
-
         /// <summary>
-        /// The game logs and swallows exceptions in many handlers; any logged during the test
-        /// fails it.
-        /// </summary>
-        private void OnLog(string _strCondition, string _strStackTrace, LogType _eType)
-        {
-            if (_eType == LogType.Exception)
-            {
-                m_liExceptions.Add(_strCondition + "\n" + _strStackTrace);
-            }
-        }
-
-        private void AssertNoExceptions()
-        {
-            Application.logMessageReceived -= OnLog;
-            Assert.Empty(m_liExceptions);
-        }
-
-        /// <summary>
-        /// The start's world with the player prefab's interaction and artifact parts, a thrall
-        /// 3 m to the player's right in a loaded room, and the frames until both stand.
+        /// The start's world with the player prefab's interaction and artifact parts and a thrall
+        /// 3 m to the player's right in a loaded room.
         /// </summary>
         private static (Entity player, Entity thrall) CreateWorldWithThrall()
         {
-            HeadlessWorld.CreateWorld();
+            Entity player = StartWorld();
             HeadlessWorld.AddPlayerSubComponent<EntityInteractionComponent>();
             HeadlessWorld.AddPlayerSubComponent<EntityArtifacts>();
-            SingleEntitySpawner spawner = HeadlessWorld.CreateEntitySpawner(HeadlessWorld.CreatePossessableDataSheet("Thrall", 30f), new Vector3(3f, 0f, 0f));
-            EngineLoop.RunFrames(2);
-            spawner.OnDependantSceneLoaded();
-            return (HeadlessWorld.GetPlayerEntity(0), spawner.SpawnedEntity);
-        }
-
-        private static void RunFrames(int _iFrames, string _strAxis = null, float _fValue = 0f)
-        {
-            Player rePlayer = ReInput.players.GetPlayer(0);
-            for (int i = 0; i < _iFrames; i++)
-            {
-                if (_strAxis != null)
-                {
-                    rePlayer.SetAxis(_strAxis, _fValue);
-                }
-                ReInput.Tick();
-                EngineLoop.Step();
-            }
+            return (player, Spawn(HeadlessWorld.CreatePossessableDataSheet("Thrall", 30f), new Vector3(3f, 0f, 0f)).SpawnedEntity);
         }
 
         /// <summary>
@@ -88,17 +45,17 @@ namespace Game.Tests
             Assert.Same(thrall, HeadlessWorld.GetPlayerEntity(0));
             Assert.Same(player.PlayerEntityController, thrall.PlayerEntityController);
             Assert.Equal(_bChangeAffiliation ? Affiliation.PlayerAlly : Affiliation.Enemy, thrall.eGetAffiliation());
-            RunFrames(60, "MoveHorizontal", 1f);
-            RunFrames(1, "MoveHorizontal", 0f);
+            Walk("MoveHorizontal", 1f, 60);
+            RunInputFrames(1);
             Assert.True(thrall.transform.position.x > 5f, $"thrall at {thrall.transform.position}");
             Assert.Equal(Vector3.zero, player.transform.position);
 
-            RunFrames(90);
+            RunInputFrames(90);
             Assert.Same(player, HeadlessWorld.GetPlayerEntity(0));
             Assert.False(player.PlayerEntityController.bOverridePossessingEntity);
             Assert.NotNull(thrall.AIEntityController);
             Assert.Equal(Affiliation.Enemy, thrall.eGetAffiliation());
-            AssertNoExceptions();
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         /// <summary>
@@ -117,10 +74,10 @@ namespace Game.Tests
             List<string> liEvents = RecordDefeatAndDestroy(thrall);
 
             thrall.TryApplyEffectGroup(HeadlessWorld.CreateDamageEffectGroup("Strike", 29f), player, player);
-            RunFrames(3);
+            RunInputFrames(3);
             Assert.Empty(liEvents);
             thrall.TryApplyEffectGroup(HeadlessWorld.CreateDamageEffectGroup("Strike2", 29f), player, player);
-            RunFrames(3);
+            RunInputFrames(3);
 
             // A destroyed entity goes back to the entity pool, inactive.
             Assert.Equal(_bDestroySelf ? new[] { "defeated", "destroyed" } : new[] { "defeated" }, liEvents);
@@ -131,7 +88,7 @@ namespace Game.Tests
                 Assert.Equal(0f, thrall.DataSheetInstance.fHealth);
                 Assert.True(thrall.bHasEffectGroup(Constants.Instance.EntityConstants.DefeatedEffectGroup));
             }
-            AssertNoExceptions();
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         /// <summary>
@@ -149,22 +106,22 @@ namespace Game.Tests
             UnityEventManager<PlayerEvent>.Instance.AddListener<PlayerDefeatedEvent>(_event => liDefeatedPlayers.Add(_event.m_iPlayerId));
 
             player.TryApplyEffectGroup(HeadlessWorld.CreateDamageEffectGroup("Strike", 100f), thrall, thrall);
-            RunFrames(2);
+            RunInputFrames(2);
             Assert.True(player.bDefeated);
             Assert.Equal(new[] { 0 }, liDefeatedPlayers);
             Assert.True(PlayerEntitySpawner.Instance.bAllPlayersDefeated);
             Assert.Same(player, HeadlessWorld.GetPlayerEntity(0));
 
-            RunFrames(170);
+            RunInputFrames(170);
             Assert.Same(player, HeadlessWorld.GetPlayerEntity(0));
-            RunFrames(15);
+            RunInputFrames(15);
             Entity newPlayer = HeadlessWorld.GetPlayerEntity(0);
             Assert.NotSame(player, newPlayer);
             Assert.True(player == null || player.bDestroyed);
             Assert.False(newPlayer.bDefeated);
             Assert.Equal(100f, newPlayer.DataSheetInstance.fHealth);
             Assert.False(PlayerEntitySpawner.Instance.bAllPlayersDefeated);
-            AssertNoExceptions();
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         /// <summary>
@@ -186,11 +143,11 @@ namespace Game.Tests
             Assert.Equal(60f, thrall.DataSheetInstance.fHealth);
 
             player.TryApplyEffectGroup(HeadlessWorld.CreateDamageEffectGroup("Strike", 100f), null, null);
-            RunFrames(200);
+            RunInputFrames(200);
             Assert.NotSame(player, HeadlessWorld.GetPlayerEntity(0));
             Assert.Equal(new[] { "destroyed" }, liEvents);
             Assert.Null(HeadlessWorld.GetPlayerEntity(0).PlayerEntityController.CompanionEntity);
-            AssertNoExceptions();
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         /// <summary>
@@ -206,13 +163,13 @@ namespace Game.Tests
             Assert.Same(thrall, HeadlessWorld.GetPlayerEntity(0));
 
             thrall.TryApplyEffectGroup(HeadlessWorld.CreateDamageEffectGroup("Strike", 30f), player, player);
-            RunFrames(3);
+            RunInputFrames(3);
 
             Assert.Equal(new[] { "defeated", "destroyed" }, liEvents);
             Assert.Same(player, HeadlessWorld.GetPlayerEntity(0));
             Assert.False(player.PlayerEntityController.bOverridePossessingEntity);
             Assert.False(player.bDefeated);
-            AssertNoExceptions();
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         private static List<string> RecordDefeatAndDestroy(Entity _entity)

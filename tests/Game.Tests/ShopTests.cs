@@ -4,7 +4,6 @@ using ELLEDEX.EntityAbilities;
 using ELLEDEX.PlayerProgression;
 using ELLEDEX.Shop;
 using ELLEDEX.Startup;
-using Rewired;
 using UnityEngine;
 using Xunit;
 using Constants = ELLEDEX.GameConstants.GameConstants;
@@ -15,21 +14,13 @@ namespace Game.Tests
     {
         private static PlayerResources Resources => PlayerEntityController.StaticPlayerResources;
 
-        public ShopTests()
-        {
-            // Input delegates of an earlier test's player are dropped with the players.
-            ReInput.Reset();
-        }
-
         /// <summary>
         /// The start's world with a shop manager, health drops and player 0 able to interact,
         /// paid _iCurrency through the game's reward event.
         /// </summary>
         private static Entity CreateShopWorld(int _iCurrency)
         {
-            HeadlessWorld.CreateWorld();
-            EngineLoop.RunFrames(2);
-            Entity player = HeadlessWorld.GetPlayerEntity(0);
+            Entity player = StartWorld();
             HeadlessWorld.AddInteractionComponent(player);
             HeadlessWorld.SetUpHealthDrop(10);
             HeadlessWorld.CreateShopManager();
@@ -37,26 +28,15 @@ namespace Game.Tests
             return player;
         }
 
-        private static void PressInteract()
-        {
-            Player rePlayer = ReInput.players.GetPlayer(0);
-            rePlayer.SetButton("Interact", true);
-            ReInput.Tick();
-            EngineLoop.Step();
-            rePlayer.SetButton("Interact", false);
-            ReInput.Tick();
-            EngineLoop.Step();
-        }
-
         /// <summary>
-        /// A shop keeper in reach of the player, which the player interacts with; returns the
-        /// open shop's first category.
+        /// A shop keeper selling the entry in reach of the player, which the player interacts
+        /// with; returns the open shop's first category.
         /// </summary>
-        private static ShopCategory OpenShop(Entity _player, ShopAssortment _assortment)
+        private static ShopCategory OpenShop(Entity _player, ShopItemEntry _entry)
         {
-            HeadlessWorld.CreateShopKeeper(_assortment, _player.transform.position + new Vector3(0f, 0f, -1f));
+            HeadlessWorld.CreateShopKeeper(HeadlessWorld.CreateShopAssortment("Shop", _entry), _player.transform.position + new Vector3(0f, 0f, -1f));
             EngineLoop.RunFrames(3);
-            PressInteract();
+            Press("Interact");
             Assert.NotNull(ShopManager.Instance.CurrentAssortmentInstance);
             return ShopManager.Instance.CurrentAssortmentInstance.liShopCategories[0];
         }
@@ -70,7 +50,7 @@ namespace Game.Tests
         {
             Entity player = CreateShopWorld(50);
             player.ModifyHealth(-10f);
-            ShopCategory category = OpenShop(player, HeadlessWorld.CreateShopAssortment("Shop", HeadlessWorld.CreateHealthShopItemEntry(30)));
+            ShopCategory category = OpenShop(player, HeadlessWorld.CreateHealthShopItemEntry(30));
 
             Assert.True(HeadlessWorld.bBuyShopItem(category, category.liShopItems[0], player));
             Assert.Equal(20, Resources.iCurrency);
@@ -91,7 +71,7 @@ namespace Game.Tests
         {
             Entity player = CreateShopWorld(20);
             player.ModifyHealth(-10f);
-            ShopCategory category = OpenShop(player, HeadlessWorld.CreateShopAssortment("Shop", HeadlessWorld.CreateHealthShopItemEntry(30)));
+            ShopCategory category = OpenShop(player, HeadlessWorld.CreateHealthShopItemEntry(30));
 
             Assert.False(HeadlessWorld.bBuyShopItem(category, category.liShopItems[0], player));
             ShopManager.Instance.CloseShop(null);
@@ -109,7 +89,7 @@ namespace Game.Tests
         {
             Entity player = CreateShopWorld(100);
             int iCredit = Resources.iCredit;
-            ShopCategory category = OpenShop(player, HeadlessWorld.CreateShopAssortment("Shop", HeadlessWorld.CreateCreditShopItemEntry(5, 10, 2)));
+            ShopCategory category = OpenShop(player, HeadlessWorld.CreateCreditShopItemEntry(5, 10, 2));
             ShopItemEntry entry = category.liShopItems[0];
 
             Assert.True(HeadlessWorld.bBuyShopItem(category, entry, player));
@@ -130,7 +110,7 @@ namespace Game.Tests
         {
             Entity player = CreateShopWorld(100);
             ProgressionMilestoneBase_SO milestone = HeadlessWorld.CreateMilestone("ShopMilestone");
-            ShopCategory category = OpenShop(player, HeadlessWorld.CreateShopAssortment("Shop", HeadlessWorld.CreateMilestoneShopItemEntry(milestone, 50)));
+            ShopCategory category = OpenShop(player, HeadlessWorld.CreateMilestoneShopItemEntry(milestone, 50));
             ShopItemEntry entry = category.liShopItems[0];
             Assert.False(entry.bIsSoldOut());
 
@@ -153,13 +133,13 @@ namespace Game.Tests
             ShopObject shopObject = HeadlessWorld.CreateAbilityShopObject(spell, 40, player.transform.position + new Vector3(0f, 0f, -1f));
             EngineLoop.RunFrames(3);
 
-            PressInteract();
+            Press("Interact");
             Assert.Equal(30, Resources.iCurrency);
             Assert.False(PlayerEntityController.bIsAbilityUnlocked(spell));
             Assert.True(shopObject != null);
 
             HeadlessWorld.CreateModifyResourceEvent(20).OnActivation(player.gameObject);
-            PressInteract();
+            Press("Interact");
             Assert.Equal(10, Resources.iCurrency);
             Assert.True(PlayerEntityController.bIsAbilityUnlocked(spell));
             Assert.True(shopObject == null);
@@ -173,10 +153,10 @@ namespace Game.Tests
         public void SaleItemCostsTheKeptShareRoundedUpInTheShopsCopy()
         {
             Entity player = CreateShopWorld(100);
-            HeadlessWorld.Set(Constants.Instance.ShopConstants, "m_iSaleDiscountRateInPercent", 70);
+            SetField(Constants.Instance.ShopConstants, "m_iSaleDiscountRateInPercent", 70);
             ShopItemEntry entry = HeadlessWorld.CreateHealthShopItemEntry(25);
-            HeadlessWorld.Set(entry, "m_bSaleItem", true);
-            ShopCategory category = OpenShop(player, HeadlessWorld.CreateShopAssortment("Shop", entry));
+            SetField(entry, "m_bSaleItem", true);
+            ShopCategory category = OpenShop(player, entry);
 
             Assert.Equal(18, category.liShopItems[0].ShopItemData.liItemCosts[0].m_iAmount);
             Assert.Equal(25, entry.ShopItemData.liItemCosts[0].m_iAmount);

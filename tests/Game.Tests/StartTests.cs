@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using ELLEDEX.Entities;
-using ELLEDEX.Startup;
-using Rewired;
-using UnityEngine;
 using WelroRix.Unity.EventManager;
 using Xunit;
 
@@ -18,48 +15,23 @@ namespace Game.Tests
         [Fact]
         public void StartSpawnsPossessedPlayerThatEnemyContactHurts()
         {
-            List<string> liExceptions = new List<string>();
-            Application.LogCallback onLog = (_strCondition, _strStackTrace, _eType) =>
-            {
-                if (_eType == LogType.Exception)
-                {
-                    liExceptions.Add(_strCondition + "\n" + _strStackTrace);
-                }
-            };
-            Application.logMessageReceived += onLog;
-            try
-            {
-                SingleEntitySpawner enemySpawner = HeadlessWorld.CreateWorld();
-                List<EntityTakeDamageEvent> liDamage = new List<EntityTakeDamageEvent>();
-                UnityEventManager<EntityEvent>.Instance.AddListener<EntityTakeDamageEvent>(liDamage.Add);
-                EngineLoop.RunFrames(2);
+            Entity player = StartWorld(out SingleEntitySpawner enemySpawner);
+            List<EntityTakeDamageEvent> liDamage = new List<EntityTakeDamageEvent>();
+            UnityEventManager<EntityEvent>.Instance.AddListener<EntityTakeDamageEvent>(liDamage.Add);
 
-                Entity player = HeadlessWorld.GetPlayerEntity(0);
-                Assert.NotNull(player);
-                Assert.True(player.bIsPossessed);
-                Assert.Equal(0, player.iPlayerId);
-                Assert.NotNull(enemySpawner.SpawnedEntity);
+            Assert.NotNull(player);
+            Assert.True(player.bIsPossessed);
+            Assert.Equal(0, player.iPlayerId);
+            Assert.NotNull(enemySpawner.SpawnedEntity);
 
-                Player rePlayer = ReInput.players.GetPlayer(0);
-                for (int i = 0; i < 90; i++)
-                {
-                    rePlayer.SetAxis("MoveVertical", i < 60 ? 1f : 0f);
-                    ReInput.Tick();
-                    EngineLoop.Step();
-                }
-                rePlayer.SetAxis("MoveVertical", 0f);
-                ReInput.Tick();
+            Walk("MoveVertical", 1f, 60);
+            RunInputFrames(30);
 
-                EntityTakeDamageEvent damage = Assert.Single(liDamage);
-                Assert.Same(player, damage.m_entitySender);
-                Assert.Equal(10f, damage.m_fTotalActualDamage);
-                Assert.Equal(90f, player.DataSheetInstance.fHealth);
-                Assert.Empty(liExceptions);
-            }
-            finally
-            {
-                Application.logMessageReceived -= onLog;
-            }
+            EntityTakeDamageEvent damage = Assert.Single(liDamage);
+            Assert.Same(player, damage.m_entitySender);
+            Assert.Equal(10f, damage.m_fTotalActualDamage);
+            Assert.Equal(90f, player.DataSheetInstance.fHealth);
+            Assert.Empty(m_liLoggedExceptions);
         }
     }
 }

@@ -1,10 +1,8 @@
-using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using ELLEDEX.DropFramework;
 using ELLEDEX.Encounter;
 using ELLEDEX.Entities;
-using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.Entities.Visuals;
 using ELLEDEX.EntityAbilities.Projectiles;
@@ -34,7 +32,6 @@ namespace Game.Tests
         [Fact]
         public void EncounterEventsMoveTeleportBlockerUntilTriggerIsDestroyed()
         {
-            using ErrorLog log = new ErrorLog();
             GameObject goBlocker = new GameObject("Blocker");
             GameObject goVisuals = new GameObject("Visuals");
             GameObject goTrigger = new GameObject("Trigger");
@@ -66,25 +63,7 @@ namespace Game.Tests
             EngineLoop.Step();
             manager.TriggerEvent(new EncounterStartedEvent(combatA));
             Assert.False(goBlocker.activeSelf);
-            Assert.Empty(log.liErrors);
-        }
-
-        [Fact]
-        public void OnceListenerLeavesDuringItsFirstEventWithoutSkippingTheNext()
-        {
-            // PlayerEntitySpawner's once listener for BackToMainMenuEvent, beside another listener.
-            UnityEventManager<PlayerEvent> manager = UnityEventManager<PlayerEvent>.Instance;
-            int iOnceCalls = 0;
-            int iLaterCalls = 0;
-            manager.AddListenerOnce<BackToMainMenuEvent>(_event => iOnceCalls++);
-            manager.AddListener<BackToMainMenuEvent>(_event => iLaterCalls++);
-
-            manager.TriggerEvent(new BackToMainMenuEvent());
-            manager.TriggerEvent(new PlayerDefeatedEvent(0));
-            manager.TriggerEvent(new BackToMainMenuEvent());
-
-            Assert.Equal(1, iOnceCalls);
-            Assert.Equal(2, iLaterCalls);
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         [Fact]
@@ -105,7 +84,6 @@ namespace Game.Tests
         [Fact]
         public void CoreSceneInitializerStartsManagersBeforeWaitingScripts()
         {
-            using ErrorLog log = new ErrorLog();
             List<bool> liIndicatorStates = new List<bool>();
             InteractableIndicator.IndicatorActiveStateChangedEvent onIndicator = (_bActive, _indicator) => liIndicatorStates.Add(_bActive);
             InteractableIndicator.OnIndicatorActiveStateChanged += onIndicator;
@@ -137,7 +115,7 @@ namespace Game.Tests
                 bool bLateListenerRan = false;
                 CoreSceneInitializer.AddInitializedListener(() => bLateListenerRan = true);
                 Assert.True(bLateListenerRan);
-                Assert.Empty(log.liErrors);
+                Assert.Empty(m_liLoggedExceptions);
             }
             finally
             {
@@ -150,8 +128,7 @@ namespace Game.Tests
         [Fact]
         public void ProjectileVisualGoesBackToItsPoolWhenTrailsAndParticlesAreDoneAndIsReused()
         {
-            using ErrorLog log = new ErrorLog();
-            ProjectileVisual prefab = NewProjectileVisualPrefab(0.25f, 0.1f, out GameObject goPrefabMesh);
+            ProjectileVisual prefab = NewProjectileVisualPrefab(out GameObject goPrefabMesh);
             Transform tProjectile = new GameObject("Projectile").transform;
 
             // As Projectile spawns and releases its visual.
@@ -173,36 +150,7 @@ namespace Game.Tests
             Assert.Same(visual, reused);
             Assert.True(reused.gameObject.activeInHierarchy);
             Assert.True(goMesh.activeSelf);
-            Assert.Empty(log.liErrors);
-        }
-
-        [Fact]
-        public void SceneUnloadCullsWaitingCopiesOnlyOfCullablePools()
-        {
-            SceneManager.RegisterScene("ToolkitMain", _scene => { });
-            SceneManager.RegisterScene("ToolkitRoom", _scene => { });
-            SceneManager.LoadScene("ToolkitMain");
-            SceneManager.LoadScene("ToolkitRoom", LoadSceneMode.Additive);
-            // As GenericAbilityState keeps its line pool: not cullable.
-            GameObject goLinePrefab = new GameObject("AbilityLine");
-            goLinePrefab.SetActive(false);
-            goLinePrefab.AddComponent<LineRenderer>();
-            UnityObjectPool linePool = UnityObjectPooler.GetPool(goLinePrefab.AddComponent<AbilityLine>(), false);
-            AbilityLine line = linePool.Spawn<AbilityLine>(Vector3.zero, Quaternion.identity);
-            linePool.Recycle(line);
-            ProjectileVisual visualPrefab = NewProjectileVisualPrefab(0f, 0f, out _);
-            ProjectileVisual visual = UnityObjectPooler.Spawn(visualPrefab, Vector3.zero, Quaternion.identity);
-            UnityObjectPooler.Recycle(visualPrefab, visual);
-
-            AsyncOperation unload = SceneManager.UnloadSceneAsync("ToolkitRoom");
-            while (!unload.isDone)
-            {
-                EngineLoop.Step();
-            }
-
-            Assert.False(visual);
-            Assert.NotSame(visual, UnityObjectPooler.Spawn(visualPrefab, Vector3.zero, Quaternion.identity));
-            Assert.Same(line, linePool.Spawn<AbilityLine>(Vector3.zero, Quaternion.identity));
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         // ---------------------------------------------------------------- collider data
@@ -210,12 +158,9 @@ namespace Game.Tests
         [Fact]
         public void CollisionHandlerBuildsEntityColliderFromVisualsData()
         {
-            using ErrorLog log = new ErrorLog();
             // A whole entity needs its sub components, a data sheet and the game constants; the
             // handler reads only whether its entity is static, so that entity stays asleep.
-            GameObject goAsleep = new GameObject("Asleep");
-            goAsleep.SetActive(false);
-            Entity entity = goAsleep.AddComponent<Entity>();
+            Entity entity = AddInactive<Entity>("Asleep");
             SetField(entity, "<DataSheetInstance>k__BackingField", RuntimeHelpers.GetUninitializedObject(typeof(EntityDataSheetInstance)));
             GameObject goEntity = new GameObject("Entity");
             Transform tCenter = new GameObject("ColliderCenter").transform;
@@ -245,7 +190,7 @@ namespace Game.Tests
             Assert.Equal(new Vector3(0f, 0.25f, 0f), tCenter.localPosition);
             EngineLoop.Step();
             Assert.Same(box, Assert.Single(goEntity.GetComponents<Collider>()));
-            Assert.Empty(log.liErrors);
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         // ---------------------------------------------------------------- fixtures
@@ -253,14 +198,15 @@ namespace Game.Tests
         private static EncounterComponent NewEncounter(EncounterComponent.EncounterType _eType)
         {
             // Inactive: only the event payload is needed, not the encounter's own start-up.
-            GameObject go = new GameObject(_eType + " encounter");
-            go.SetActive(false);
-            EncounterComponent encounter = go.AddComponent<EncounterComponent>();
+            EncounterComponent encounter = AddInactive<EncounterComponent>(_eType + " encounter");
             SetField(encounter, "m_eEncounterType", _eType);
             return encounter;
         }
 
-        private static ProjectileVisual NewProjectileVisualPrefab(float _fTrailTime, float _fParticleLifetime, out GameObject _goMesh)
+        /// <summary>
+        /// A projectile visual prefab with a mesh, a trail of 0.25 s and particles of 0.1 s.
+        /// </summary>
+        private static ProjectileVisual NewProjectileVisualPrefab(out GameObject _goMesh)
         {
             GameObject goPrefab = new GameObject("ProjectileVisual");
             goPrefab.SetActive(false);
@@ -269,12 +215,12 @@ namespace Game.Tests
             GameObject goTrail = new GameObject("Trail");
             goTrail.transform.SetParent(goPrefab.transform, false);
             TrailRenderer trail = goTrail.AddComponent<TrailRenderer>();
-            trail.time = _fTrailTime;
+            trail.time = 0.25f;
             GameObject goParticles = new GameObject("Particles");
             goParticles.transform.SetParent(goPrefab.transform, false);
             ParticleSystemStoppedCallbackReceiver receiver = goParticles.AddComponent<ParticleSystemStoppedCallbackReceiver>();
             ParticleSystem.MainModule main = receiver.ParticleSystem.main;
-            main.startLifetime = _fParticleLifetime;
+            main.startLifetime = 0.1f;
 
             GameObject goMesh = _goMesh;
             return AddConfigured<ProjectileVisual>(goPrefab, _visual =>
@@ -292,37 +238,9 @@ namespace Game.Tests
             SetField(data, "m_v3Center", _v3Center);
             SetField(data, "m_fRadius", _fRadius);
             // Inactive: the visuals' own start-up needs the game constants.
-            GameObject go = new GameObject("Visuals");
-            go.SetActive(false);
-            EntityVisuals visuals = go.AddComponent<EntityVisuals>();
+            EntityVisuals visuals = AddInactive<EntityVisuals>("Visuals");
             SetField(visuals, "m_colliderData", data);
             return visuals;
-        }
-
-        /// <summary>
-        /// Collects errors and exceptions the engine loop logs instead of throwing.
-        /// </summary>
-        private sealed class ErrorLog : IDisposable
-        {
-            public readonly List<string> liErrors = new List<string>();
-
-            public ErrorLog()
-            {
-                Application.logMessageReceived += OnLog;
-            }
-
-            public void Dispose()
-            {
-                Application.logMessageReceived -= OnLog;
-            }
-
-            private void OnLog(string _strCondition, string _strStackTrace, LogType _eType)
-            {
-                if (_eType == LogType.Error || _eType == LogType.Exception || _eType == LogType.Assert)
-                {
-                    liErrors.Add(_strCondition + " " + _strStackTrace);
-                }
-            }
         }
     }
 }

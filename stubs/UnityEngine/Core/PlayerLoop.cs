@@ -122,13 +122,16 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Destroys every object and scene (calling OnDisable/OnDestroy), and sets the clock, time scale and
-		/// step lengths back to their defaults. Registered scenes and layer names stay.</summary>
+		/// <summary>Destroys every object and scene (calling OnDisable/OnDestroy), newest root first, so what was
+		/// built on other objects goes while they still stand; then sets the clock, time scale and step lengths back
+		/// to their defaults. Registered scenes and layer names stay.</summary>
 		public static void Reset()
 		{
 			for (int iPass = 0; iPass < 3 && s_liGameObjects.Count > 0; iPass++)
 			{
-				foreach (GameObject go in s_liGameObjects.ToArray())
+				GameObject[] arGameObjects = s_liGameObjects.ToArray();
+				Array.Reverse(arGameObjects);
+				foreach (GameObject go in arGameObjects)
 				{
 					if (!go.m_bDestroyed && go.transform.m_parent == null)
 					{
