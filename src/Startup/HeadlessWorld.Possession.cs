@@ -21,8 +21,7 @@ namespace ELLEDEX.Startup
 
 		/// <summary>
 		/// The effect group that makes an entity the companion of the player whose entity applies
-		/// it (the spawner gives it to the companions it spawns): the Companion keyword, lasting
-		/// until it is removed. The world's effect constants hold it (CreateGameConstants).
+		/// it; the world's effect constants hold it (CreateGameConstants).
 		/// </summary>
 		public static EntityEffectGroup SetCompanionEffectGroup()
 		{

@@ -3,6 +3,7 @@ using ELLEDEX.Entities;
 using ELLEDEX.Entities.PossessionSystem;
 using UnityEngine;
 using WelroRix.Unity.EventManager;
+using Constants = ELLEDEX.GameConstants.GameConstants;
 
 namespace ELLEDEX.Startup
 {
@@ -29,9 +30,10 @@ namespace ELLEDEX.Startup
 			EngineLoop.Step();
 			Entity thrall = spawner.SpawnedEntity;
 
-			// The familiar becomes player 0's companion.
+			// The familiar becomes player 0's companion through the companion group of the effect
+			// constants.
 			Entity familiar = familiarSpawner.SpawnedEntity;
-			familiar.TryApplyEffectGroup(HeadlessWorld.SetCompanionEffectGroup(), player, player);
+			familiar.TryApplyEffectGroup(Constants.Instance.EffectConstants.CompanionEffectGroup, player, player);
 			Console.WriteLine($"companion of player 0: {player.PlayerEntityController.CompanionEntity?.name}, {familiar.eGetAffiliation()} with {familiar.DataSheetInstance.fHealth} health");
 
 			// The thrall strikes the player down; the spawner respawns player 0 after its delay,
