@@ -29,14 +29,6 @@ namespace ELLEDEX.Startup
 		}
 
 		/// <summary>
-		/// The drop constants of the running world, filled by CreateGameConstants.
-		/// </summary>
-		public static DropConstants SetUpDropConstants()
-		{
-			return Constants.Instance.DropConstants;
-		}
-
-		/// <summary>
 		/// Fills the drop constants: coins and experience orbs worth 1, 5, 10 and 50, health
 		/// drops healing 10, a drop object prefab for each kind, and the launch of dropped objects
 		/// (1-1.5 m/s sideways, 3-4 m/s up).

@@ -19,15 +19,6 @@ namespace ELLEDEX.Startup
 	public static partial class HeadlessWorld
 	{
 		/// <summary>
-		/// Sets the effect constants' tick rate of continuous effects back to the half second
-		/// the world starts with (CreateGameConstants).
-		/// </summary>
-		public static void SetEffectTickRate()
-		{
-			Set(Constants.Instance.EffectConstants, "m_fContinuousEffectTickRate", c_fContinuousEffectTickRate);
-		}
-
-		/// <summary>
 		/// A temporary group dealing _fDamage of the type spread over its duration, a share on
 		/// every tick.
 		/// </summary>

@@ -20,47 +20,12 @@ namespace ELLEDEX.Startup
 		}
 
 		/// <summary>
-		/// The effect group that makes an entity the companion of the player whose entity applies
-		/// it; the world's effect constants hold it (CreateGameConstants).
-		/// </summary>
-		public static EntityEffectGroup SetCompanionEffectGroup()
-		{
-			return Constants.Instance.EffectConstants.CompanionEffectGroup;
-		}
-
-		/// <summary>
 		/// The data sheet of an entity a player can take over: an enemy without contact damage
 		/// that is destroyed on defeat.
 		/// </summary>
 		public static EntityDataSheet CreatePossessableDataSheet(string _strName, float _fHealth)
 		{
 			return CreateDataSheet(_strName, Affiliation.Enemy, _fHealth, true);
-		}
-
-		/// <summary>
-		/// Player 0's sub component of type T (the player prefab carries the interaction and
-		/// artifact components the game's player prefab has), or null without a body.
-		/// </summary>
-		public static T AddPlayerSubComponent<T>() where T : EntitySubComponent
-		{
-			return GetPlayerEntity(0)?.GetComponent<T>();
-		}
-
-		/// <summary>
-		/// The effect group entities that stay after defeat receive; the world's entity constants
-		/// hold it (CreateGameConstants).
-		/// </summary>
-		public static void SetDefeatedEffectGroup()
-		{
-		}
-
-		/// <summary>
-		/// The random seed manager of the core scene, which drops draw from (a defeated player
-		/// drops what it carries).
-		/// </summary>
-		public static RandomSeedManager CreateRandomSeedManager()
-		{
-			return RandomSeedManager.Instance;
 		}
 
 		/// <summary>

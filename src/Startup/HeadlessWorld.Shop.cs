@@ -29,21 +29,6 @@ namespace ELLEDEX.Startup
 		}
 
 		/// <summary>
-		/// Makes the health drops of the running world: a drop object healing _iHealAmount when
-		/// picked up, unless the drop constants have one (CreateGameConstants gives them one).
-		/// </summary>
-		public static void SetUpHealthDrop(int _iHealAmount)
-		{
-			DropConstants.DropInformation health = Constants.Instance.DropConstants.Health;
-			if (health.DropObject == null)
-			{
-				Set(health, "m_eDropType", DropEntry.DropType.Health);
-				Set(health, "m_iAmount", _iHealAmount);
-				Set(health, "p_dropObject", CreateDropObjectPrefab("HealthDrop"));
-			}
-		}
-
-		/// <summary>
 		/// A progression milestone with a new guid: the save file keeps unlocked milestones over
 		/// runs, and a world built again starts with its milestone locked.
 		/// </summary>

@@ -57,12 +57,16 @@ namespace Game.Tests
 
         /// <summary>
         /// Aggro, the hunter walks the A* path round the wall (the grid's nodes by the wall are
-        /// unwalkable) to the player and bites it on contact.
+        /// unwalkable) to the player and bites it on contact. The player stands a little off the
+        /// origin: there it would be on the corner of four nodes, the hunter would pick one of them
+        /// at random every retargeting, and with the wall centred on z 0 north and south detours
+        /// are equally long, so it could turn back and forth at the wall's end for seconds.
         /// </summary>
         [Fact]
         public void HunterWalksPathRoundWallToPlayerAndBites()
         {
             CreateHunt();
+            m_player.SubComponent<EntityCharacterController>().CharacterMovement.Teleport(new Vector3(0.25f, 0f, 0.25f), Quaternion.identity);
             EngineLoop.RunFrames(90);
             Assert.Equal(AIAgentStates.Aggro, m_agent.AIAgentStateMachine.eCurrentState);
             EngineLoop.RunFrames(2);

@@ -31,7 +31,6 @@ namespace Game.Tests
         {
             m_player = StartWorld(out SingleEntitySpawner enemySpawner);
             HeadlessWorld.AddAbilities(c_fCooldown);
-            enemySpawner.OnDependantSceneLoaded();
             m_enemy = enemySpawner.SpawnedEntity;
             foreach ((Affiliation eAffiliation, Vector3 v3Position) in _arExtra)
             {

@@ -6,6 +6,7 @@ using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using ELLEDEX.Encounter.DataConditions;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.DataConditions;
+using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.World.Story;
 using UnityEngine;
 using Xunit;
@@ -23,7 +24,7 @@ namespace Game.Tests
         public void StoryConditionsInEventBasedListCallOwnerOnlyWhenListStateChanges()
         {
             StorySequence_SO sequence = SequenceOfOne(out StoryObjective_SO objective);
-            Entity entity = new GameObject("Player").AddComponent<Entity>();
+            Entity entity = NewEntity("Player");
             int iHandlersBefore = iStoryHandlerCount();
 
             EntityDataConditionList list = ConditionList<EntityDataConditionList, IEntityDataCondition>(CheckType.AND,
@@ -43,12 +44,13 @@ namespace Game.Tests
 
             list.Dispose();
             Assert.Equal(iHandlersBefore, iStoryHandlerCount());
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         [Fact]
         public void PolledConditionInEventBasedListIsEvaluatedWhenAsked()
         {
-            Entity entity = new GameObject("Agent").AddComponent<Entity>();
+            Entity entity = NewEntity("Agent");
             GameObject goDoor = new GameObject("Door");
             EntityDataConditionList list = ConditionList<EntityDataConditionList, IEntityDataCondition>(CheckType.AND,
                 Condition(new EntityGameObjectActiveCondition(), IsComparer.IsNot, goDoor));
@@ -58,6 +60,7 @@ namespace Game.Tests
             goDoor.SetActive(false);
 
             Assert.True(list.bUpdateConditionStates(entity, entity));
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         [Theory]
@@ -67,7 +70,7 @@ namespace Game.Tests
         public void HasComparerDecidesActiveStorySequenceCondition(HasComparer _eComparer, bool _bSequenceActive, bool _bExpected)
         {
             StorySequence_SO sequence = SequenceOfOne(out _);
-            Entity entity = new GameObject("Player").AddComponent<Entity>();
+            Entity entity = NewEntity("Player");
             EntityDataConditionList list = ConditionList<EntityDataConditionList, IEntityDataCondition>(CheckType.AND,
                 Condition(new HasActiveStorySequenceCondition(), _eComparer));
             list.InitializeConditions(entity);
@@ -77,6 +80,7 @@ namespace Game.Tests
             StoryStateHandler.SetActiveStorySequence(null);
 
             Assert.Equal(_bExpected, bMet);
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         /// <summary>
@@ -89,14 +93,15 @@ namespace Game.Tests
         [InlineData(NumericComparer.Greater, 2f, true)]
         public void NumericComparerDecidesRangeToCondition(NumericComparer _eComparer, float _fRange, bool _bExpected)
         {
-            Entity owner = new GameObject("Caster").AddComponent<Entity>();
-            Entity target = new GameObject("Target").AddComponent<Entity>();
+            Entity owner = NewEntity("Caster");
+            Entity target = NewEntity("Target");
             target.transform.position = new Vector3(3f, 0f, 0f);
             EntityDataConditionList list = ConditionList<EntityDataConditionList, IEntityDataCondition>(CheckType.AND,
                 Condition(new RangeToCondition(), _eComparer, _fRange));
             list.InitializeConditions(owner);
 
             Assert.Equal(_bExpected, list.bUpdateConditionStates(target, owner));
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         /// <summary>
@@ -122,6 +127,17 @@ namespace Game.Tests
             list.InitializeConditions(null);
 
             Assert.Equal(_bExpected, list.bUpdateConditionStates(null));
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// An entity as a prefab holds it: Entity.Awake reads its keyword handler.
+        /// </summary>
+        private static Entity NewEntity(string _strName)
+        {
+            GameObject go = new GameObject(_strName);
+            EntityKeywordHandler keywordHandler = go.AddComponent<EntityKeywordHandler>();
+            return AddConfigured<Entity>(go, _entity => SetField(_entity, "m_arSubComponents", new EntitySubComponent[] { keywordHandler }));
         }
 
         private static StorySequence_SO SequenceOfOne(out StoryObjective_SO _objective)

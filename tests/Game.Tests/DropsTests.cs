@@ -66,7 +66,7 @@ namespace Game.Tests
 		[Fact]
 		public void PickedUpArtifactReachesPlayerAndModifiesItsAbility()
 		{
-			Entity player = CreateWorld(true);
+			Entity player = CreateWorld();
 			ArtifactData artifact = CreateUnlockedArtifact();
 			PlayerEntityController controller = EntityPossessionManager.Instance.GetPlayerController(0);
 
@@ -177,17 +177,12 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The start's world with drop constants and a fixed seed; with _bArtifacts the player
-		/// and its prefab carry the artifact sub component player prefabs have.
+		/// The start's world (its drop constants, and the artifact sub component on the player)
+		/// with a fixed seed.
 		/// </summary>
-		private static Entity CreateWorld(bool _bArtifacts = false)
+		private static Entity CreateWorld()
 		{
 			Entity player = StartWorld();
-			if (_bArtifacts)
-			{
-				HeadlessWorld.AddPlayerSubComponent<EntityArtifacts>();
-			}
-			HeadlessWorld.SetUpDropConstants();
 			HeadlessWorld.SetUpRandomSeed("DROP");
 			return player;
 		}

@@ -25,9 +25,6 @@ namespace Game.Tests
 		public EffectsTests()
 		{
 			m_player = StartWorld(out SingleEntitySpawner enemySpawner);
-			// The enemy spawns frozen, as if its level were not loaded yet; told it is, it updates.
-			enemySpawner.OnDependantSceneLoaded();
-			HeadlessWorld.SetEffectTickRate();
 			m_enemy = enemySpawner.SpawnedEntity;
 			UnityEventManager<EntityEvent>.Instance.AddListener<EntityTakeDamageEvent>(m_liDamage.Add);
 		}

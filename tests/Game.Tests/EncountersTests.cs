@@ -23,9 +23,7 @@ namespace Game.Tests
         /// </summary>
         private static Entity CreateWorldWithPlayer()
         {
-            Entity player = StartWorld();
-            HeadlessWorld.AddInteractionComponent(player);
-            return player;
+            return StartWorld();
         }
 
         /// <summary>

@@ -21,8 +21,6 @@ namespace Game.Tests
         private static (Entity player, Entity thrall) CreateWorldWithThrall()
         {
             Entity player = StartWorld();
-            HeadlessWorld.AddPlayerSubComponent<EntityInteractionComponent>();
-            HeadlessWorld.AddPlayerSubComponent<EntityArtifacts>();
             return (player, Spawn(HeadlessWorld.CreatePossessableDataSheet("Thrall", 30f), new Vector3(3f, 0f, 0f)).SpawnedEntity);
         }
 
@@ -69,7 +67,6 @@ namespace Game.Tests
         public void DefeatAtZeroHealthDestroysPerDataSheet(bool _bDestroySelf)
         {
             (Entity player, Entity thrall) = CreateWorldWithThrall();
-            HeadlessWorld.SetDefeatedEffectGroup();
             SetField(thrall.DataSheet, "m_bDestroySelf", _bDestroySelf);
             List<string> liEvents = RecordDefeatAndDestroy(thrall);
 
@@ -99,8 +96,6 @@ namespace Game.Tests
         public void PlayerDefeatRespawnsPossessedBodyAfterDelay()
         {
             (Entity player, Entity thrall) = CreateWorldWithThrall();
-            HeadlessWorld.SetDefeatedEffectGroup();
-            HeadlessWorld.CreateRandomSeedManager();
             HeadlessWorld.RespawnPlayersWhenAllDefeated();
             List<int> liDefeatedPlayers = new List<int>();
             UnityEventManager<PlayerEvent>.Instance.AddListener<PlayerDefeatedEvent>(_event => liDefeatedPlayers.Add(_event.m_iPlayerId));
@@ -132,12 +127,10 @@ namespace Game.Tests
         public void CompanionIsDestroyedWithPlayerBodyOnRespawn()
         {
             (Entity player, Entity thrall) = CreateWorldWithThrall();
-            HeadlessWorld.SetDefeatedEffectGroup();
-            HeadlessWorld.CreateRandomSeedManager();
             HeadlessWorld.RespawnPlayersWhenAllDefeated();
             List<string> liEvents = RecordDefeatAndDestroy(thrall);
 
-            thrall.TryApplyEffectGroup(HeadlessWorld.SetCompanionEffectGroup(), player, player);
+            thrall.TryApplyEffectGroup(Constants.Instance.EffectConstants.CompanionEffectGroup, player, player);
             Assert.Same(thrall, player.PlayerEntityController.CompanionEntity);
             Assert.Equal(Affiliation.PlayerAlly, thrall.eGetAffiliation());
             Assert.Equal(60f, thrall.DataSheetInstance.fHealth);

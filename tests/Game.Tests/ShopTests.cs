@@ -21,8 +21,6 @@ namespace Game.Tests
         private static Entity CreateShopWorld(int _iCurrency)
         {
             Entity player = StartWorld();
-            HeadlessWorld.AddInteractionComponent(player);
-            HeadlessWorld.SetUpHealthDrop(10);
             HeadlessWorld.CreateShopManager();
             HeadlessWorld.CreateModifyResourceEvent(_iCurrency - Resources.iCurrency).OnActivation(player.gameObject);
             return player;
