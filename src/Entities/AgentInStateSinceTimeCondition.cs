@@ -29,7 +29,7 @@ namespace ELLEDEX.Entities
 
             if (m_aiAgent != null && m_eTCompareValue.HasFlag(m_aiAgent.AIAgentStateMachine.CurrentState.eGetStateType()))
             {
-                // GreaterThan is inclusive; at exactly m_fTimeInState it is met.
+                // Greater is inclusive; at exactly m_fTimeInState it is met.
                 if (m_eTComparer == NumericComparer.Greater)
                     return Time.time - m_aiAgent.fStateEnterTime >= m_fTimeInState;
 

@@ -40,8 +40,8 @@ namespace ELLEDEX.Entities
             switch (m_eTComparer)
             {
                 case NumericComparer.Smaller:
-                    // The comparisons are strict. With a value of 100, LessThan passes at 99 and
-                    // GreaterThan passes at 101, but neither passes at 100.
+                    // The comparisons are strict. With a value of 100, Smaller passes at 99 and
+                    // Greater passes at 101, but neither passes at 100.
                     return iGetPlayerResourceAmount(_playerController) < m_eTCompareValue;
                 case NumericComparer.Equal:
                     return iGetPlayerResourceAmount(_playerController) == m_eTCompareValue;

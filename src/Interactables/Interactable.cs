@@ -771,7 +771,7 @@ namespace ELLEDEX.Interactables
             // against the list size, so a remote that fires twice in the same direction skews it.
             m_iRemoteCount += _bState ? 1 : -1;
 
-            // CheckType.One: the first remote to become active (count goes above 0) starts this
+            // CheckType.OR: the first remote to become active (count goes above 0) starts this
             // one if it is inactive; the last to deactivate (count back to 0) starts it again
             // while active, which the state machine takes as the toggle back.
             if (m_eCheckType == CheckType.OR) //if any interactable is set to active, this one should be active

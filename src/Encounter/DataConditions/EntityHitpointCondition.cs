@@ -32,7 +32,7 @@ namespace ELLEDEX.Encounter.DataConditions
                     if ( m_eTComparer == NumericComparer.Smaller )
                     {
                         // Relative health is scaled to 0 to 100, so 0.25 relative health with a
-                        // compare value of 30 passes LessThan.
+                        // compare value of 30 passes Smaller.
                         return _entity.fGetRelativeHealth() * 100 < m_fCompareValue;
                     }
 

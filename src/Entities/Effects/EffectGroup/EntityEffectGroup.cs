@@ -686,7 +686,7 @@ namespace ELLEDEX.Entities.Effects.EffectGroup
         }
 
         /// <summary>
-        /// Only Timed groups expire on their own. Instant and Infinite groups never report expiry
+        /// Only Temporary groups expire on their own. Instant and Persistent groups never report expiry
         /// here, and any other value reports expiry at once.
         /// </summary>
         public bool bShouldExpire()
