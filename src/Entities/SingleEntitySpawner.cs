@@ -116,6 +116,8 @@ namespace ELLEDEX.Entities
         /// is true.
         /// </summary>
         private bool m_bBlockSpawnOnStart = false;
+
+        private Coroutine m_respawnCoroutine;
         #endregion
 
         #region Unity Methods
@@ -452,7 +454,10 @@ namespace ELLEDEX.Entities
                 m_bRespawnEntity = false;
             }
 
-            StopCoroutine(RespawnEntityAfterDelay());
+            if (m_respawnCoroutine != null)
+            {
+                StopCoroutine(m_respawnCoroutine);
+            }
         }
         #endregion
 
@@ -498,7 +503,7 @@ namespace ELLEDEX.Entities
 
                     if (m_bRespawnEntity)
                     {
-                        StartCoroutine(RespawnEntityAfterDelay());
+                        m_respawnCoroutine = StartCoroutine(RespawnEntityAfterDelay());
                     }
                 }
             }

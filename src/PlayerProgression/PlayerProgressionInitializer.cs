@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ELLEDEX.Entities.PossessionSystem;
 using UnityEngine;
 
 namespace ELLEDEX.PlayerProgression
@@ -7,7 +8,8 @@ namespace ELLEDEX.PlayerProgression
 	/// <summary>
 	/// Loads the player's progression when the scene starts. Listeners of
 	/// OnBeforeLoadProgressionMilestones put in what the milestones build on, e.g. the default
-	/// spells and the stat mods; then the unlocked milestones unlock again what they hold.
+	/// spells and the stat mods; once player 0's controller exists, the unlocked milestones
+	/// unlock again what they hold.
 	/// </summary>
 	public class PlayerProgressionInitializer : MonoBehaviour
 	{
@@ -33,6 +35,15 @@ namespace ELLEDEX.PlayerProgression
 
 			OnBeforeLoadProgressionMilestones?.Invoke();
 
+			EntityPossessionManager.AddInstanceCreatedListener(() => EntityPossessionManager.Instance.OnPlayerEntityControllerCreated += OnPlayerEntityControllerCreated);
+		}
+
+		/// <summary>
+		/// The milestones unlock into player 0's controller, the first one created.
+		/// </summary>
+		private void OnPlayerEntityControllerCreated(PlayerEntityController _playerEntityController)
+		{
+			EntityPossessionManager.Instance.OnPlayerEntityControllerCreated -= OnPlayerEntityControllerCreated;
 			ProgressionSaveData.ApplyUnlockedProgressionMilestones(m_liProgressionMilestones);
 			bProgressionLoaded = true;
 		}

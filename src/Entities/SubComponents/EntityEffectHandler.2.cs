@@ -952,9 +952,11 @@ namespace ELLEDEX.Entities.SubComponents
 				m_liEffectGroupRemovalTimeline.Add(new EffectGroupRemovalTimelineEntry(_effectGroupSO, _effectGroupInstance?.EntityOwner, _effectGroupInstance?.AbilityUsageData.IOriginalAbility, Time.time));
 			}
 
-			_effectGroupInstance.RemoveFromTarget(_removalData);
+			// Taken out of the list before it ends: ending it can defeat the entity, which removes
+			// every group still listed.
 			m_hashActiveEffectGroupSO.Remove(_effectGroupSO);
 			m_liActiveEffectGroupInstances.RemoveAt(iGroupIndex);
+			_effectGroupInstance.RemoveFromTarget(_removalData);
 
 			OnActiveEffectGroupsChangedInternal(_effectGroupSO, _effectGroupInstance, false);
 			_effectGroupInstance.Dispose();
