@@ -1,8 +1,14 @@
 using System.Collections.Generic;
+using System.Reflection;
 using ELLEDEX.Entities;
+using ELLEDEX.Entities.Effects;
+using ELLEDEX.Entities.Effects.EffectGroup;
+using ELLEDEX.Entities.Effects.SpecialEffects;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.EntityAbilities;
+using ELLEDEX.EntityAbilities.Projectiles;
 using ELLEDEX.EntityAbilities.Spells;
+using ELLEDEX.EntityAbilities.Trajectory;
 using ELLEDEX.Startup;
 using UnityEngine;
 using WelroRix.Unity.EventManager;
@@ -131,6 +137,101 @@ namespace Game.Tests
             RunInputFrames(30);
 
             Assert.Equal((m_player, 5f, m_enemy), Assert.Single(m_liDamage));
+        }
+
+        /// <summary>
+        /// Job: an enemy aiming at the player lobs a trajectory ability; it lands after its one
+        /// second of travel and the area it opens there, five metres from the enemy, hurts the
+        /// player.
+        /// </summary>
+        [Fact]
+        public void LobbedTrajectoryOpensItsAreaWhereItLands()
+        {
+            CreateWorld();
+            AbilityBase lob = HeadlessWorld.CreateAreaAbility<AbilityBase>("Lob", AbilityBase.AbilityType.EntityAbility, 10f, 1.5f, 0.25f);
+            lob.TargetingData.m_eTargetingType = AbilityBase.TargetingType.Target;
+            lob.TargetingData.m_eTravelType = AbilityBase.TravelType.Trajectory;
+            lob.TargetingData.m_trajectoryData = HeadlessWorld.CreateAsset<TrajectoryData>("LobTrajectory");
+            SetField(lob.TargetingData.m_trajectoryData, "p_visual", HeadlessWorld.Add<ProjectileVisual>(HeadlessWorld.CreatePrefab("LobVisual")));
+            m_enemy.SubComponent<EntityAIAgent>().SetEntityTarget(m_player);
+
+            Assert.True(HeadlessWorld.UseAbility(m_enemy, lob));
+            RunInputFrames(50);
+            Assert.Empty(m_liDamage);
+            RunInputFrames(20);
+
+            Assert.Equal((m_player, 10f, m_enemy), Assert.Single(m_liDamage));
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// Job: the special effects, each applied in an effect group through the effect handler:
+        /// switch swaps owner and target, teleport moves the owner to a walkable point within its
+        /// range, spawn adds an entity at the target's offset, time warp slows time while its
+        /// group lasts, gain resource fills the owner's mana, and removal by damage type takes off
+        /// only the groups dealing that type.
+        /// </summary>
+        [Fact]
+        public void SpecialEffectsActOnOwnerAndTarget()
+        {
+            CreateWorld();
+            m_enemy.TryApplyEffectGroup(Special(new SwitchEntityEffectData()), m_player, m_player);
+            Assert.Equal((new Vector3(0f, 0f, 5f), Vector3.zero), (m_player.transform.position, m_enemy.transform.position));
+
+            TeleportEntityEffectData teleport = new TeleportEntityEffectData();
+            SetField(teleport, "m_bUseRoomTarget", true);
+            SetField(teleport, "m_bGeneratePointForRoomTarget", true);
+            SetField(teleport, "m_v2Range", new Vector2(3f, 4f));
+            m_player.TryApplyEffectGroup(Special(teleport), m_player, m_player);
+            Assert.InRange(Vector3.Distance(m_player.transform.position, new Vector3(0f, 0f, 5f)), 2.2f, 4.8f);
+
+            SpawnEntityEffectData spawn = new SpawnEntityEffectData();
+            EntityDataSheet spawned = HeadlessWorld.CreateDataSheet("Spawned", Affiliation.Enemy, 10f, true);
+            SetField(spawn, "m_entityToSpawn", spawned);
+            SetField(spawn, "m_v3SpawnOffset", new Vector3(2f, 0f, 0f));
+            m_enemy.TryApplyEffectGroup(Special(spawn), m_player, m_player);
+            Assert.Equal(new Vector3(2f, 0f, 0f), EntityManager.Instance.liActiveEntities.Find(_entity => _entity.DataSheet == spawned).transform.position);
+
+            // Without mixer groups, as the inspector leaves the lists empty.
+            TimeWarpEntityEffectData warp = new TimeWarpEntityEffectData();
+            foreach (string strField in new[] { "m_arTargetPitchMixerGroups", "m_arInversePitchMixerGroups" })
+            {
+                SetField(warp, strField, System.Array.CreateInstance(typeof(TimeWarpEntityEffectData).GetNestedType("AudioMixerGroupPitchData", BindingFlags.NonPublic), 0));
+            }
+            m_player.TryApplyEffectGroup(Special(warp, 0.5f), m_player, m_player);
+            RunInputFrames(15);
+            Assert.Equal(0.2f, Time.timeScale, 3);
+            RunInputFrames(150);
+            Assert.Equal(1f, Time.timeScale, 3);
+
+            int iMana = m_player.SubComponent<EntityAbilityResource>().iCurrentMana;
+            m_player.TryApplyEffectGroup(Special(new GainAbilityResourceEffectData()), m_player, m_player);
+            Assert.Equal(iMana + 10, m_player.SubComponent<EntityAbilityResource>().iCurrentMana);
+
+            EntityEffectGroup burn = HeadlessWorld.CreateDamageOverTimeEffectGroup("Burn", 10f, Damage.DamageType.Heat, 2f);
+            EntityEffectGroup frost = HeadlessWorld.CreateDamageOverTimeEffectGroup("Frost", 10f, Damage.DamageType.Cold, 2f);
+            m_enemy.TryApplyEffectGroup(burn, m_player, m_player);
+            m_enemy.TryApplyEffectGroup(frost, m_player, m_player);
+            // A group is known by the damage type it has dealt: the removal waits for a tick.
+            RunInputFrames(35);
+            RemoveEffectGroupEffectData remove = new RemoveEffectGroupEffectData();
+            remove.liRemoveEffectGroupsThatApplyDamageOfDamageType.Add(Damage.DamageType.Heat);
+            m_enemy.TryApplyEffectGroup(Special(remove), m_player, m_player);
+            RunInputFrames(2);
+            Assert.Equal((false, true), (m_enemy.bHasEffectGroup(burn), m_enemy.bHasEffectGroup(frost)));
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// A group holding one special effect that acts when the group starts; given a duration,
+        /// the effect is continuous, so it lasts until the group ends.
+        /// </summary>
+        private static EntityEffectGroup Special(EntitySpecialEffectData _effect, float _fDuration = 0f)
+        {
+            SpecialEffectGroupEntry entry = HeadlessWorld.CreateEffectEntry<SpecialEffectGroupEntry, EntitySpecialEffectData>(EntityEffectDataEnums.EffectType.Special,
+                _fDuration > 0f ? EntityEffectDataEnums.EffectTiming.Continuous : EntityEffectDataEnums.EffectTiming.OnStart);
+            SetField(entry, "m_effect", _effect);
+            return HeadlessWorld.CreateEffectGroup(_effect.GetType().Name, EntityEffectDataEnums.DurationType.Temporary, _fDuration, entry);
         }
     }
 }
