@@ -1,9 +1,13 @@
 using System.Collections.Generic;
+using BehaviorDesigner.Runtime;
+using ELLEDEX.AI.BehaviorTree;
+using ELLEDEX.Consumables;
 using ELLEDEX.DataConditions;
 using ELLEDEX.Encounter;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.SubComponents;
+using ELLEDEX.EntityAbilities;
 using ELLEDEX.GenericGameEvents;
 using ELLEDEX.Interactables;
 using ELLEDEX.Interactables.DataConditions;
@@ -217,6 +221,95 @@ namespace Game.Tests
             Assert.Equal(2, liEvents.Count);
             Assert.True(Assert.IsType<EncounterCompletedEvent>(liEvents[1]).m_bSuccessful);
             Assert.Equal(iCurrency + 50, PlayerEntityController.StaticPlayerResources.iCurrency);
+        }
+
+        /// <summary>
+        /// Final boss phase 2: the encounter's tree (InitializeFinalBossPhase2, SetDestinationPoint,
+        /// UpdateFollowPoint, UpdateBossReachedDestination) leads the follow point round the arena
+        /// from point to point, and the boss, whose own tree walks to the follow point, goes after
+        /// it; the encounter completes when the boss is defeated, and its tree stops.
+        /// </summary>
+        [Fact]
+        public void FinalBossPhase2MovesBossAlongArenaPointsUntilDefeated()
+        {
+            Entity player = CreateWorldWithPlayer();
+            Vector3 v3Center = new Vector3(0f, 0f, -8f);
+            EntityDataSheet bossDataSheet = HeadlessWorld.CreateDataSheet("Boss", EntityDataEnums.Affiliation.Enemy, 50f, true);
+            SharedEntity Boss() => new SharedEntity { Name = "m_entity" };
+            HeadlessWorld.Get<EntityAIData>(bossDataSheet, "m_entityAIData").ExternalBehaviorTree.SetTasks(new InitializeTreeVariables(),
+                HeadlessWorld.Set(new SetScriptedTargetPosition(), "m_bossEntity", Boss()), HeadlessWorld.Set(new MoveTowardsScriptedTarget(), "m_bossEntity", Boss()));
+            EncounterObject encounter = HeadlessWorld.CreateCombatEncounter("BossEncounter", Vector3.zero, new Vector3(2f, 2f, 2f), bossDataSheet, 0,
+                new[] { v3Center + new Vector3(3f, 0f, 0f) }, out SingleEntitySpawner[] arSpawners);
+
+            Transform Point(Vector3 _v3Position)
+            {
+                GameObject go = new GameObject("Point");
+                go.transform.position = _v3Position;
+                return go.transform;
+            }
+            Transform[] arPoints = { Point(v3Center + new Vector3(3f, 0f, 0f)), Point(v3Center + new Vector3(0f, 0f, 3f)), Point(v3Center + new Vector3(-3f, 0f, 0f)), Point(v3Center + new Vector3(0f, 0f, -3f)) };
+            FinalBossPhase2SceneData sceneData = new FinalBossPhase2SceneData();
+            SetField(sceneData, "m_tArenaCenter", Point(v3Center));
+            SetField(sceneData, "m_tDestinationPoint", Point(v3Center));
+            SetField(sceneData, "m_tFollowPoint", Point(v3Center));
+            SetField(sceneData, "m_arBossMovementPoints", arPoints);
+            ExternalBehavior phase2 = HeadlessWorld.CreateAsset<ExternalBehavior>("Phase2");
+            SetDestinationPoint setDestination = new SetDestinationPoint();
+            SetField(setDestination, "m_iMinDestinationPointGenerationOffset", 1);
+            SetField(setDestination, "m_iMaxDestinationPointGenerationOffset", 2);
+            phase2.SetTasks(new InitializeFinalBossPhase2(), setDestination, new UpdateFollowPoint(), new UpdateBossReachedDestination());
+            object behaviour = HeadlessWorld.Get<object>(encounter, "m_encounterBehaviour");
+            BehaviorTree tree = encounter.gameObject.AddComponent<BehaviorTree>();
+            SetField(behaviour, "m_behaviorTree", tree);
+            SetField(behaviour, "m_encounterBehavior", phase2);
+            SetField(behaviour, "m_bossEntitySpawner", arSpawners[0]);
+            SetField(behaviour, "m_encounterSceneData", sceneData);
+
+            HashSet<Transform> hashReached = new HashSet<Transform>();
+            for (int i = 0; i < 400; i++)
+            {
+                RunInputFrames(1);
+                Entity boss = arSpawners[0].SpawnedEntity;
+                hashReached.UnionWith(System.Array.FindAll(arPoints, _tPoint => boss != null && Vector3.Distance(boss.transform.position, _tPoint.position) < 0.3f));
+            }
+            Assert.True(tree.IsRunning);
+            Assert.True(hashReached.Count >= 3, $"boss reached {hashReached.Count} arena points");
+
+            arSpawners[0].SpawnedEntity.TryApplyEffectGroup(HeadlessWorld.CreateDamageEffectGroup("Strike", 50f), player, player);
+            RunInputFrames(5);
+            Assert.Equal(EncounterObject.EncounterState.Completed, encounter.eEncounterState);
+            Assert.False(tree.IsRunning);
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// A consumable given to player 0 is used by its input once; used up, further presses cast
+        /// nothing until a combat encounter completes, which refills it.
+        /// </summary>
+        [Fact]
+        public void ConsumableIsUsedOnceAndRefilledWhenAnEncounterCompletes()
+        {
+            Entity player = CreateWorldWithPlayer();
+            HeadlessWorld.AddAbilities(0f);
+            Consumable potion = HeadlessWorld.CreateAsset<Consumable>("Potion");
+            SetField(potion, "m_consumableAbility", HeadlessWorld.CreateAreaAbility<AbilityBase>("PotionBlast", AbilityBase.AbilityType.UtilitySpell, 5f, 2f, 0.25f));
+            Assert.True(potion.bAddUnlockable());
+            int iCasts = 0;
+            player.SubComponent<EntityAbilityHandler>().OnActivatedAbility += _data => iCasts++;
+            EncounterObject encounter = HeadlessWorld.CreateCombatEncounter("Encounter", new Vector3(-3f, 0f, 0f), new Vector3(2f, 2f, 2f), null, 0, new Vector3[0], out _);
+
+            Press("UseConsumable");
+            RunInputFrames(30);
+            Press("UseConsumable");
+            RunInputFrames(30);
+            Assert.Equal(1, iCasts);
+
+            Walk("MoveHorizontal", -1f, 40);
+            Assert.Equal(EncounterObject.EncounterState.Completed, encounter.eEncounterState);
+            Press("UseConsumable");
+            RunInputFrames(30);
+            Assert.Equal(2, iCasts);
+            Assert.Empty(m_liLoggedExceptions);
         }
     }
 }
