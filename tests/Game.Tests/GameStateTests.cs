@@ -5,14 +5,18 @@ using ELLEDEX.Encounter;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.AchievementListener;
 using ELLEDEX.Entities.Props;
+using ELLEDEX.Entities.Tasks;
 using ELLEDEX.EntityAbilities;
 using ELLEDEX.EntityAbilities.Spells;
+using ELLEDEX.EntityStatSystem;
 using ELLEDEX.GameState;
 using ELLEDEX.GenericGameEvents;
 using ELLEDEX.LoadingScreenSystem;
 using ELLEDEX.PlayerProgression;
 using ELLEDEX.SaveLoad;
 using ELLEDEX.SceneManagement;
+using ELLEDEX.Shop;
+using ELLEDEX.Startup;
 using ELLEDEX.StatTrackingSystem;
 using ELLEDEX.World.Story;
 using UnityEngine;
@@ -264,6 +268,88 @@ namespace Game.Tests
             Assert.Equal(StoryStateHandler.StoryState.Cutscene_Progress_01To02, StoryStateHandler.ActiveStoryState.eStoryState);
             secondActive.Dispose();
             inSequence.Dispose();
+        }
+
+        /// <summary>
+        /// A stat upgrade bought in the shop raises player 0's maximum health by its amount; the
+        /// save applies it again to the player of a new start.
+        /// </summary>
+        [Fact]
+        public void BoughtStatUpgradeRaisesHealthAndIsAppliedAgainAfterRestart()
+        {
+            Entity player = StartWorld();
+            HeadlessWorld.CreateShopManager();
+            HeadlessWorld.CreateModifyResourceEvent(50).OnActivation(player.gameObject);
+            EntityStatMod_SO vigour = HeadlessWorld.CreateAsset<EntityStatMod_SO>("Vigour");
+            vigour.strGuid = "gst-vigour";
+            vigour.StatModificationList.Add(new EntityStatModification("Vigour", EntityStatModification.StatModificationType.Health, 20f, false));
+            Addressables.RegisterAsset(vigour.strGuid, vigour);
+            HeadlessWorld.CreateShopKeeper(HeadlessWorld.CreateShopAssortment("Shop", HeadlessWorld.CreateShopItemEntry(vigour, 30)), new Vector3(0f, 0f, -1f));
+            EngineLoop.RunFrames(3);
+            Press("Interact");
+            ShopCategory category = ShopManager.Instance.CurrentAssortmentInstance.liShopCategories[0];
+
+            Assert.True(HeadlessWorld.bBuyShopItem(category, category.liShopItems[0], player));
+            Assert.Equal(120f, player.DataSheetInstance.fMaxHealth);
+
+            EngineLoop.Reset();
+            Assert.Equal(120f, StartWorld().DataSheetInstance.fMaxHealth);
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// A started defeat task restricted to the player counts the enemies the player's damage
+        /// defeats, not one another enemy defeats, and completes at its count.
+        /// </summary>
+        [Fact]
+        public void DefeatTaskCountsOnlyKillsByThePlayerAndCompletesAtItsCount()
+        {
+            Entity player = StartWorld(out SingleEntitySpawner enemySpawner);
+            Entity enemy = enemySpawner.SpawnedEntity;
+            DefeatEntityTask_SO task = ScriptableObject.CreateInstance<DefeatEntityTask_SO>();
+            SetField(task, "m_eDefeatRestriction", DefeatEntityTask_SO.DefeatRestriction.CausedByPlayer);
+            SetField(task, "m_iRequiredAmount", 2);
+            int iCompleted = 0;
+            task.OnTaskCompleted += _task => iCompleted++;
+            task.StartTask();
+            EntityDataSheet prey = HeadlessWorld.CreateDataSheet("Prey", EntityDataEnums.Affiliation.Enemy, 10f, true);
+            Entity[] arPrey = { Spawn(prey, new Vector3(3f, 0f, 0f)).SpawnedEntity, Spawn(prey, new Vector3(-3f, 0f, 0f)).SpawnedEntity, Spawn(prey, new Vector3(0f, 0f, -3f)).SpawnedEntity };
+
+            arPrey[0].TryApplyEffectGroup(HeadlessWorld.CreateDamageEffectGroup("EnemyStrike", 10f), enemy, enemy);
+            arPrey[1].TryApplyEffectGroup(HeadlessWorld.CreateDamageEffectGroup("Strike", 10f), player, player);
+            EngineLoop.RunFrames(3);
+            Assert.Equal((1, 0), (task.iCurrentAmount, iCompleted));
+
+            arPrey[2].TryApplyEffectGroup(HeadlessWorld.CreateDamageEffectGroup("Strike", 10f), player, player);
+            EngineLoop.RunFrames(3);
+            Assert.Equal((2, 1), (task.iCurrentAmount, iCompleted));
+            Assert.False(task.bRunning);
+        }
+
+        /// <summary>
+        /// The run data a floor switch saves (player health copied, marked a successive floor) is
+        /// loaded back in a new start and sets the new player's health.
+        /// </summary>
+        [Fact]
+        public void RunSaveDataSetsSavedHealthOnThePlayerOfANewStart()
+        {
+            Entity player = StartWorld();
+            player.ModifyHealth(-35f);
+            DungeonRunSaveData runData = new DungeonRunSaveData();
+            runData.SetSuccessiveFloor(true);
+            runData.CreateDataCopies();
+            SaveLoadManager.Instance.SaveProgressionToStorage();
+            runData.Dispose();
+
+            EngineLoop.Reset();
+            Entity newPlayer = StartWorld();
+            Assert.Equal(100f, newPlayer.DataSheetInstance.fHealth);
+            bool bLoaded = false;
+            SaveLoadManager.Instance.LoadProgressionDataWithKey<DungeonRunSaveData>("DungeonRunSaveData", null).OnDungeonRunSaveDataLoaded(() => bLoaded = true);
+
+            Assert.True(bLoaded);
+            Assert.Equal(65f, newPlayer.DataSheetInstance.fHealth);
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         private static void RunSeconds(float _fSeconds)
