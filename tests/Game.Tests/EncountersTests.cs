@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using BehaviorDesigner.Runtime;
 using ELLEDEX.AI.BehaviorTree;
 using ELLEDEX.Consumables;
@@ -9,6 +10,7 @@ using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.EntityAbilities;
 using ELLEDEX.GenericGameEvents;
+using ELLEDEX.GenericSceneObjects;
 using ELLEDEX.Interactables;
 using ELLEDEX.Interactables.DataConditions;
 using ELLEDEX.Startup;
@@ -181,6 +183,46 @@ namespace Game.Tests
 
             Assert.Equal(_bDamage, crystal.bInteractableActive);
             Assert.Same(_bDamage ? player : null, crystal.InteractingEntity);
+        }
+
+        /// <summary>
+        /// A player entering a trigger starts its game event timeline: each entry's event runs at
+        /// its time, once; leaving and entering again does not start it anew.
+        /// </summary>
+        [Fact]
+        public void TriggerEnteredByPlayerRunsTimelineEntriesAtTheirTimesOnce()
+        {
+            CreateWorldWithPlayer();
+            List<(int iAmount, float fTime)> liPaid = new List<(int, float)>();
+            UnityEventManager<PlayerEvent>.Instance.AddListener<PlayerResourceModifiedEvent>(_event => liPaid.Add((_event.m_iAmountChanged, Time.time)));
+            System.Type entryType = typeof(GameEventTimeline).GetNestedType("GameEventEntry", BindingFlags.NonPublic);
+            System.Array arTimeline = System.Array.CreateInstance(entryType, 2);
+            for (int i = 0; i < 2; i++)
+            {
+                object entry = System.Activator.CreateInstance(entryType, true);
+                SetField(entry, "m_fInvokeTime", i * 1f);
+                SetField(entry, "m_gameEvent", HeadlessWorld.CreateModifyResourceEvent(10 + i * 10));
+                arTimeline.SetValue(entry, i);
+            }
+            GenericTrigger trigger = HeadlessWorld.CreatePlayerTrigger("TimelineTrigger", null, new Vector3(2f, 2f, 2f));
+            trigger.transform.position = new Vector3(-3f, 0f, 0f);
+            GameEventTimeline timeline = AddConfigured<GameEventTimeline>(trigger.gameObject, _timeline => SetField(_timeline, "m_arTimeline", arTimeline));
+            AddConfigured<GameEventTimelineTrigger>(trigger.gameObject, _timelineTrigger =>
+            {
+                SetField(_timelineTrigger, "m_trigger", trigger);
+                SetField(_timelineTrigger, "m_timeline", timeline);
+            });
+
+            Walk("MoveHorizontal", -1f, 40);
+            RunInputFrames(80);
+            Walk("MoveHorizontal", 1f, 60);
+            Walk("MoveHorizontal", -1f, 60);
+            RunInputFrames(80);
+
+            Assert.Equal(new[] { 10, 20 }, liPaid.ConvertAll(_paid => _paid.iAmount));
+            Assert.InRange(liPaid[1].fTime - liPaid[0].fTime, 0.98f, 1.04f);
+            Assert.False(timeline.bIsPlaying);
+            Assert.Empty(m_liLoggedExceptions);
         }
 
         /// <summary>

@@ -3,7 +3,11 @@ using ELLEDEX.Entities;
 using ELLEDEX.Entities.Effects.EffectGroup;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.SubComponents;
+using ELLEDEX.GameState;
+using ELLEDEX.LoadingScreenSystem;
 using ELLEDEX.Startup;
+using ELLEDEX.World;
+using Rewired;
 using UnityEngine;
 using WelroRix.Unity.EventManager;
 using Xunit;
@@ -162,6 +166,63 @@ namespace Game.Tests
             Assert.Same(player, HeadlessWorld.GetPlayerEntity(0));
             Assert.False(player.PlayerEntityController.bOverridePossessingEntity);
             Assert.False(player.bDefeated);
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// Co-op: a second player joining gets an entity from the spawner that player 1's stick
+        /// moves, while player 0's entity stands.
+        /// </summary>
+        [Fact]
+        public void CoopPlayerEntityMovesByItsOwnStick()
+        {
+            Entity player = StartWorld();
+            GameStateManager.OnCoopPlayerJoined();
+            PlayerEntitySpawner.Instance.SpawnCoopPlayerEntity(new Vector3(-3f, 0f, 0f));
+            RunInputFrames(2);
+            Entity coopPlayer = HeadlessWorld.GetPlayerEntity(1);
+            Assert.NotSame(player, coopPlayer);
+            Assert.Equal(1, coopPlayer.iPlayerId);
+
+            ReInput.players.GetPlayer(1).SetAxis("MoveHorizontal", -1f);
+            RunInputFrames(60);
+
+            Assert.True(coopPlayer.transform.position.x < -6f, $"player 1 at {coopPlayer.transform.position}");
+            Assert.Equal(Vector3.zero, player.transform.position);
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// Walking into a teleportation trigger covers the screen; once covered the player is moved
+        /// to the trigger's target, and input is back once the screen is uncovered.
+        /// </summary>
+        [Fact]
+        public void TeleportationTriggerMovesPlayerToItsTargetAfterTheTransition()
+        {
+            // The enemy goes: a player in combat is not to enter a portal.
+            Entity player = StartWorld(out SingleEntitySpawner enemySpawner);
+            enemySpawner.SpawnedEntity.DestroyEntity(new EntityDestroyData(EntityDestroyData.DestroyReason.Despawn));
+            GameObject goTrigger = HeadlessWorld.CreateSceneObject("Teleporter", new Vector3(-3f, 0f, 0f));
+            BoxCollider box = goTrigger.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.center = Vector3.up;
+            box.size = new Vector3(2f, 2f, 2f);
+            Transform tTarget = new GameObject("Target").transform;
+            tTarget.position = new Vector3(8f, 0f, 8f);
+            PlayerTeleportationTrigger teleporter = HeadlessWorld.Add<PlayerTeleportationTrigger>(goTrigger);
+            teleporter.SetConnection(new WorldRoomSpawnData(tTarget, tTarget, tTarget, tTarget));
+            HeadlessWorld.Wire(goTrigger);
+            goTrigger.SetActive(true);
+
+            Walk("MoveHorizontal", -1f, 30);
+            Assert.True(LoadingScreen.bLoadingScreenVisible);
+            Assert.True(player.transform.position.x < -1f);
+            RunInputFrames(120);
+
+            Assert.False(LoadingScreen.bLoadingScreenVisible);
+            Assert.Equal(tTarget.position, player.transform.position);
+            Walk("MoveVertical", 1f, 30);
+            Assert.True(player.transform.position.z > 9f, $"player at {player.transform.position}");
             Assert.Empty(m_liLoggedExceptions);
         }
 
