@@ -109,6 +109,31 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Combat state: the start's enemy in front of player 0, on screen and in the player's
+        /// sight, puts the player in combat; a wall between them ends it, and so does the enemy
+        /// leaving the screen.
+        /// </summary>
+        [Fact]
+        public void EnemyInPlayerSightMeansCombatUntilAWallOrTheScreenEdgeHidesIt()
+        {
+            StartWorld(out SingleEntitySpawner enemySpawner);
+            Assert.True(EntityManager.Instance.bPlayerInCombat);
+
+            GameObject goWall = HeadlessWorld.CreateWall(new Vector3(0f, 0f, 2.5f), new Vector3(4f, 2f, 1f));
+            goWall.layer = LayerMask.NameToLayer("Wall");
+            EngineLoop.RunFrames(2);
+            Assert.False(EntityManager.Instance.bPlayerInCombat);
+
+            Object.Destroy(goWall);
+            EngineLoop.RunFrames(2);
+            Assert.True(EntityManager.Instance.bPlayerInCombat);
+            enemySpawner.SpawnedEntity.SubComponent<EntityCharacterController>().CharacterMovement.Teleport(new Vector3(30f, 0f, 5f), Quaternion.identity);
+            EngineLoop.RunFrames(2);
+            Assert.False(EntityManager.Instance.bPlayerInCombat);
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
         /// The sight conditions count only hostiles: a hunter on the player's side sees the player
         /// and stays idle without a target.
         /// </summary>
