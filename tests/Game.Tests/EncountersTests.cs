@@ -277,6 +277,7 @@ namespace Game.Tests
             Entity player = CreateWorldWithPlayer();
             Vector3 v3Center = new Vector3(0f, 0f, -8f);
             EntityDataSheet bossDataSheet = HeadlessWorld.CreateDataSheet("Boss", EntityDataEnums.Affiliation.Enemy, 50f, true);
+            // The boss's own tree: its tasks know the boss by the variable InitializeTreeVariables fills.
             SharedEntity Boss() => new SharedEntity { Name = "m_entity" };
             HeadlessWorld.Get<EntityAIData>(bossDataSheet, "m_entityAIData").ExternalBehaviorTree.SetTasks(new InitializeTreeVariables(),
                 HeadlessWorld.Set(new SetScriptedTargetPosition(), "m_bossEntity", Boss()), HeadlessWorld.Set(new MoveTowardsScriptedTarget(), "m_bossEntity", Boss()));
@@ -289,7 +290,7 @@ namespace Game.Tests
                 go.transform.position = _v3Position;
                 return go.transform;
             }
-            Transform[] arPoints = { Point(v3Center + new Vector3(3f, 0f, 0f)), Point(v3Center + new Vector3(0f, 0f, 3f)), Point(v3Center + new Vector3(-3f, 0f, 0f)), Point(v3Center + new Vector3(0f, 0f, -3f)) };
+            Transform[] arPoints = System.Array.ConvertAll(new[] { Vector3.right, Vector3.forward, Vector3.left, Vector3.back }, _v3 => Point(v3Center + 3f * _v3));
             FinalBossPhase2SceneData sceneData = new FinalBossPhase2SceneData();
             SetField(sceneData, "m_tArenaCenter", Point(v3Center));
             SetField(sceneData, "m_tDestinationPoint", Point(v3Center));

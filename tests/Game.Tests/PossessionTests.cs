@@ -177,6 +177,7 @@ namespace Game.Tests
         public void CoopPlayerEntityMovesByItsOwnStick()
         {
             Entity player = StartWorld();
+            // What the co-op join screen calls when a second player joins.
             GameStateManager.OnCoopPlayerJoined();
             PlayerEntitySpawner.Instance.SpawnCoopPlayerEntity(new Vector3(-3f, 0f, 0f));
             RunInputFrames(2);
