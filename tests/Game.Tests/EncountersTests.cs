@@ -1,10 +1,16 @@
 using System.Collections.Generic;
+using System.Reflection;
+using BehaviorDesigner.Runtime;
+using ELLEDEX.AI.BehaviorTree;
+using ELLEDEX.Consumables;
 using ELLEDEX.DataConditions;
 using ELLEDEX.Encounter;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.SubComponents;
+using ELLEDEX.EntityAbilities;
 using ELLEDEX.GenericGameEvents;
+using ELLEDEX.GenericSceneObjects;
 using ELLEDEX.Interactables;
 using ELLEDEX.Interactables.DataConditions;
 using ELLEDEX.Startup;
@@ -180,6 +186,46 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// A player entering a trigger starts its game event timeline: each entry's event runs at
+        /// its time, once; leaving and entering again does not start it anew.
+        /// </summary>
+        [Fact]
+        public void TriggerEnteredByPlayerRunsTimelineEntriesAtTheirTimesOnce()
+        {
+            CreateWorldWithPlayer();
+            List<(int iAmount, float fTime)> liPaid = new List<(int, float)>();
+            UnityEventManager<PlayerEvent>.Instance.AddListener<PlayerResourceModifiedEvent>(_event => liPaid.Add((_event.m_iAmountChanged, Time.time)));
+            System.Type entryType = typeof(GameEventTimeline).GetNestedType("GameEventEntry", BindingFlags.NonPublic);
+            System.Array arTimeline = System.Array.CreateInstance(entryType, 2);
+            for (int i = 0; i < 2; i++)
+            {
+                object entry = System.Activator.CreateInstance(entryType, true);
+                SetField(entry, "m_fInvokeTime", i * 1f);
+                SetField(entry, "m_gameEvent", HeadlessWorld.CreateModifyResourceEvent(10 + i * 10));
+                arTimeline.SetValue(entry, i);
+            }
+            GenericTrigger trigger = HeadlessWorld.CreatePlayerTrigger("TimelineTrigger", null, new Vector3(2f, 2f, 2f));
+            trigger.transform.position = new Vector3(-3f, 0f, 0f);
+            GameEventTimeline timeline = AddConfigured<GameEventTimeline>(trigger.gameObject, _timeline => SetField(_timeline, "m_arTimeline", arTimeline));
+            AddConfigured<GameEventTimelineTrigger>(trigger.gameObject, _timelineTrigger =>
+            {
+                SetField(_timelineTrigger, "m_trigger", trigger);
+                SetField(_timelineTrigger, "m_timeline", timeline);
+            });
+
+            Walk("MoveHorizontal", -1f, 40);
+            RunInputFrames(80);
+            Walk("MoveHorizontal", 1f, 60);
+            Walk("MoveHorizontal", -1f, 60);
+            RunInputFrames(80);
+
+            Assert.Equal(new[] { 10, 20 }, liPaid.ConvertAll(_paid => _paid.iAmount));
+            Assert.InRange(liPaid[1].fTime - liPaid[0].fTime, 0.98f, 1.04f);
+            Assert.False(timeline.bIsPlaying);
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
         /// A combat encounter stays inactive until a player enters its trigger; then it starts,
         /// its start events spawn its enemies, and it completes, paying its reward, only once the
         /// damage the player deals has defeated every one of them.
@@ -217,6 +263,96 @@ namespace Game.Tests
             Assert.Equal(2, liEvents.Count);
             Assert.True(Assert.IsType<EncounterCompletedEvent>(liEvents[1]).m_bSuccessful);
             Assert.Equal(iCurrency + 50, PlayerEntityController.StaticPlayerResources.iCurrency);
+        }
+
+        /// <summary>
+        /// Final boss phase 2: the encounter's tree (InitializeFinalBossPhase2, SetDestinationPoint,
+        /// UpdateFollowPoint, UpdateBossReachedDestination) leads the follow point round the arena
+        /// from point to point, and the boss, whose own tree walks to the follow point, goes after
+        /// it; the encounter completes when the boss is defeated, and its tree stops.
+        /// </summary>
+        [Fact]
+        public void FinalBossPhase2MovesBossAlongArenaPointsUntilDefeated()
+        {
+            Entity player = CreateWorldWithPlayer();
+            Vector3 v3Center = new Vector3(0f, 0f, -8f);
+            EntityDataSheet bossDataSheet = HeadlessWorld.CreateDataSheet("Boss", EntityDataEnums.Affiliation.Enemy, 50f, true);
+            // The boss's own tree: its tasks know the boss by the variable InitializeTreeVariables fills.
+            SharedEntity Boss() => new SharedEntity { Name = "m_entity" };
+            HeadlessWorld.Get<EntityAIData>(bossDataSheet, "m_entityAIData").ExternalBehaviorTree.SetTasks(new InitializeTreeVariables(),
+                HeadlessWorld.Set(new SetScriptedTargetPosition(), "m_bossEntity", Boss()), HeadlessWorld.Set(new MoveTowardsScriptedTarget(), "m_bossEntity", Boss()));
+            EncounterObject encounter = HeadlessWorld.CreateCombatEncounter("BossEncounter", Vector3.zero, new Vector3(2f, 2f, 2f), bossDataSheet, 0,
+                new[] { v3Center + new Vector3(3f, 0f, 0f) }, out SingleEntitySpawner[] arSpawners);
+
+            Transform Point(Vector3 _v3Position)
+            {
+                GameObject go = new GameObject("Point");
+                go.transform.position = _v3Position;
+                return go.transform;
+            }
+            Transform[] arPoints = System.Array.ConvertAll(new[] { Vector3.right, Vector3.forward, Vector3.left, Vector3.back }, _v3 => Point(v3Center + 3f * _v3));
+            FinalBossPhase2SceneData sceneData = new FinalBossPhase2SceneData();
+            SetField(sceneData, "m_tArenaCenter", Point(v3Center));
+            SetField(sceneData, "m_tDestinationPoint", Point(v3Center));
+            SetField(sceneData, "m_tFollowPoint", Point(v3Center));
+            SetField(sceneData, "m_arBossMovementPoints", arPoints);
+            ExternalBehavior phase2 = HeadlessWorld.CreateAsset<ExternalBehavior>("Phase2");
+            SetDestinationPoint setDestination = new SetDestinationPoint();
+            SetField(setDestination, "m_iMinDestinationPointGenerationOffset", 1);
+            SetField(setDestination, "m_iMaxDestinationPointGenerationOffset", 2);
+            phase2.SetTasks(new InitializeFinalBossPhase2(), setDestination, new UpdateFollowPoint(), new UpdateBossReachedDestination());
+            object behaviour = HeadlessWorld.Get<object>(encounter, "m_encounterBehaviour");
+            BehaviorTree tree = encounter.gameObject.AddComponent<BehaviorTree>();
+            SetField(behaviour, "m_behaviorTree", tree);
+            SetField(behaviour, "m_encounterBehavior", phase2);
+            SetField(behaviour, "m_bossEntitySpawner", arSpawners[0]);
+            SetField(behaviour, "m_encounterSceneData", sceneData);
+
+            HashSet<Transform> hashReached = new HashSet<Transform>();
+            for (int i = 0; i < 400; i++)
+            {
+                RunInputFrames(1);
+                Entity boss = arSpawners[0].SpawnedEntity;
+                hashReached.UnionWith(System.Array.FindAll(arPoints, _tPoint => boss != null && Vector3.Distance(boss.transform.position, _tPoint.position) < 0.3f));
+            }
+            Assert.True(tree.IsRunning);
+            Assert.True(hashReached.Count >= 3, $"boss reached {hashReached.Count} arena points");
+
+            arSpawners[0].SpawnedEntity.TryApplyEffectGroup(HeadlessWorld.CreateDamageEffectGroup("Strike", 50f), player, player);
+            RunInputFrames(5);
+            Assert.Equal(EncounterObject.EncounterState.Completed, encounter.eEncounterState);
+            Assert.False(tree.IsRunning);
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// A consumable given to player 0 is used by its input once; used up, further presses cast
+        /// nothing until a combat encounter completes, which refills it.
+        /// </summary>
+        [Fact]
+        public void ConsumableIsUsedOnceAndRefilledWhenAnEncounterCompletes()
+        {
+            Entity player = CreateWorldWithPlayer();
+            HeadlessWorld.AddAbilities(0f);
+            Consumable potion = HeadlessWorld.CreateAsset<Consumable>("Potion");
+            SetField(potion, "m_consumableAbility", HeadlessWorld.CreateAreaAbility<AbilityBase>("PotionBlast", AbilityBase.AbilityType.UtilitySpell, 5f, 2f, 0.25f));
+            Assert.True(potion.bAddUnlockable());
+            int iCasts = 0;
+            player.SubComponent<EntityAbilityHandler>().OnActivatedAbility += _data => iCasts++;
+            EncounterObject encounter = HeadlessWorld.CreateCombatEncounter("Encounter", new Vector3(-3f, 0f, 0f), new Vector3(2f, 2f, 2f), null, 0, new Vector3[0], out _);
+
+            Press("UseConsumable");
+            RunInputFrames(30);
+            Press("UseConsumable");
+            RunInputFrames(30);
+            Assert.Equal(1, iCasts);
+
+            Walk("MoveHorizontal", -1f, 40);
+            Assert.Equal(EncounterObject.EncounterState.Completed, encounter.eEncounterState);
+            Press("UseConsumable");
+            RunInputFrames(30);
+            Assert.Equal(2, iCasts);
+            Assert.Empty(m_liLoggedExceptions);
         }
     }
 }
