@@ -134,7 +134,15 @@ namespace ELLEDEX.Startup
 		public static void ListenToGameEvents()
 		{
 			GameStateManager.OnGameStateChanged += _eState => Console.WriteLine($"game state: {_eState}");
+			UnityEventManager<PlayerEntityEvent>.Instance.AddListener<PlayerPossessionEvent>(_event =>
+				Console.WriteLine($"possessed: {_event.m_entitySender.name} by player {_event.m_iRePlayer}"));
+			// The core scene's entity event manager becomes the channel's instance as the world is
+			// built; the entity events are listened to there.
+			UnityEventManager<EntityEvent>.AddInstanceCreatedListener(ListenToEntityEvents);
+		}
 
+		private static void ListenToEntityEvents()
+		{
 			UnityEventManager<EntityEvent> entityEvents = UnityEventManager<EntityEvent>.Instance;
 			entityEvents.AddListener<EntitySpawnedEvent>(_event =>
 			{
@@ -148,9 +156,6 @@ namespace ELLEDEX.Startup
 				Console.WriteLine($"damaged: {_event.m_entitySender.name} took {_event.m_fTotalActualDamage} {_event.m_eDamageType}, health {_event.m_entitySender.DataSheetInstance.fHealth}"));
 			entityEvents.AddListener<EntityDefeatedEvent>(_event => Console.WriteLine($"defeated: {_event.m_entitySender.name}"));
 			entityEvents.AddListener<EntityDestroyedEvent>(_event => Console.WriteLine($"destroyed: {_event.m_entitySender.name}"));
-
-			UnityEventManager<PlayerEntityEvent>.Instance.AddListener<PlayerPossessionEvent>(_event =>
-				Console.WriteLine($"possessed: {_event.m_entitySender.name} by player {_event.m_iRePlayer}"));
 		}
 	}
 }
