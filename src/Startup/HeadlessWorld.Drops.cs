@@ -30,8 +30,8 @@ namespace ELLEDEX.Startup
 
 		/// <summary>
 		/// Fills the drop constants: coins and experience orbs worth 1, 5, 10 and 50, health
-		/// drops healing 10, a drop object prefab for each kind, and the launch of dropped objects
-		/// (1-1.5 m/s sideways, 3-4 m/s up).
+		/// drops healing 10, shield drops worth a shield point, a drop object prefab for each
+		/// kind, and the launch of dropped objects (1-1.5 m/s sideways, 3-4 m/s up).
 		/// </summary>
 		private static void FillDropConstants(DropConstants _dropConstants)
 		{
@@ -48,6 +48,18 @@ namespace ELLEDEX.Startup
 			SetDropInformation(_dropConstants, "m_genericArtifact", DropEntry.DropType.Artifact, 1);
 			SetDropInformation(_dropConstants, "m_uniqueArtifact", DropEntry.DropType.Artifact, 1);
 			SetDropInformation(_dropConstants, "m_health", DropEntry.DropType.Health, 10);
+			SetDropInformation(_dropConstants, "m_shieldHealth", DropEntry.DropType.ShieldHealth, 1);
+			SetDropInformation(_dropConstants, "m_consumable", DropEntry.DropType.Consumable, 1);
+			SetDropInformation(_dropConstants, "m_spell", DropEntry.DropType.Spell, 1);
+
+			// The spell drop unlocks its spell through an unlock object showing it, on a 1 m
+			// trigger a player touches before the drop is handed over.
+			GameObject goUnlock = CreateChild("UnlockAbility", _dropConstants.Spell.DropObject.transform);
+			SphereCollider unlockTrigger = goUnlock.AddComponent<SphereCollider>();
+			unlockTrigger.isTrigger = true;
+			unlockTrigger.radius = 1f;
+			Add<UnlockAbilityObject>(goUnlock);
+			Wire(goUnlock);
 		}
 
 		private static void SetDropInformation(DropConstants _dropConstants, string _strField, DropEntry.DropType _eDropType, int _iAmount)
