@@ -4,6 +4,7 @@ using ELLEDEX.Entities;
 using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Entities.Effects;
 using ELLEDEX.Entities.Effects.EffectGroup;
+using ELLEDEX.Entities.Effects.SpecialEffects;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.Keywords;
 using static ELLEDEX.Entities.EntityDataEnums;
@@ -73,6 +74,20 @@ namespace ELLEDEX.Startup
 			PhysicsEffectGroupEntry entry = CreateEffectEntry<PhysicsEffectGroupEntry, EntityPhysicsEffectData>(EffectType.Physics, EffectTiming.OnStart);
 			Set(entry.Effect, "m_fExplosionForce", System.Math.Abs(_fForce));
 			Set(entry.Effect, "m_bInvertDirection", _fForce < 0f);
+			return CreateEffectGroup(_strName, DurationType.Temporary, 0f, entry);
+		}
+
+		/// <summary>
+		/// A group bringing a defeated entity back with _fPercentage of its health (it lasts no
+		/// time, so it can revive again).
+		/// </summary>
+		public static EntityEffectGroup CreateReviveEffectGroup(string _strName, float _fPercentage)
+		{
+			SpecialEffectGroupEntry entry = CreateEffectEntry<SpecialEffectGroupEntry, EntitySpecialEffectData>(EffectType.Special, EffectTiming.OnStart);
+			RestoreEntityEffectData restoreData = new RestoreEntityEffectData();
+			Set(restoreData, "m_eEffectType", EffectType.Special);
+			Set(restoreData, "m_bRelativeHealth", true);
+			Set(entry, "m_effect", Set(restoreData, "m_fRestoreHitpointPercentage", _fPercentage));
 			return CreateEffectGroup(_strName, DurationType.Temporary, 0f, entry);
 		}
 
