@@ -20,15 +20,18 @@ namespace ELLEDEX.Startup
 	public static partial class HeadlessWorld
 	{
 		public const int c_iProjectileLayer = 12;
+		public const int c_iAbilityAreaLayer = 13;
 
 		/// <summary>
 		/// Gives the ability constants the ability area prefab and the time that must pass
 		/// between the starts of two cast sequences. Projectiles get a layer of their own that
-		/// passes the entities' sight and range triggers on the default layer.
+		/// passes the entities' sight and range triggers on the default layer; areas have a layer
+		/// that meets them.
 		/// </summary>
 		public static AbilityAreaObject AddAbilities(float _fAbilityCooldown)
 		{
 			LayerMask.SetLayerName(c_iProjectileLayer, "Projectile");
+			LayerMask.SetLayerName(c_iAbilityAreaLayer, "AbilityArea");
 			Physics.IgnoreLayerCollision(c_iProjectileLayer, 0);
 
 			AbilityAreaObject abilityAreaPrefab = CreateAbilityAreaPrefab();
@@ -39,11 +42,16 @@ namespace ELLEDEX.Startup
 
 		/// <summary>
 		/// The ability area: its collision with a trigger of each shape (the fan collider also
-		/// serves as the mesh collider) and its movement, all on the root.
+		/// serves as the mesh collider) and its movement, all on the root, with a kinematic body so
+		/// it meets projectiles and interactables too.
 		/// </summary>
 		public static AbilityAreaObject CreateAbilityAreaPrefab()
 		{
 			GameObject go = CreatePrefab("AbilityArea");
+			go.layer = c_iAbilityAreaLayer;
+			Rigidbody body = go.AddComponent<Rigidbody>();
+			body.isKinematic = true;
+			body.useGravity = false;
 			go.AddComponent<SphereCollider>().isTrigger = true;
 			go.AddComponent<BoxCollider>().isTrigger = true;
 			go.AddComponent<FanCylinderCollider>().isTrigger = true;

@@ -7,6 +7,7 @@ using ELLEDEX.Entities.Effects.EffectGroup;
 using ELLEDEX.Entities.Effects.SpecialEffects;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.Keywords;
+using UnityEngine;
 using static ELLEDEX.Entities.EntityDataEnums;
 using static ELLEDEX.Entities.Effects.EntityEffectDataEnums;
 using Constants = ELLEDEX.GameConstants.GameConstants;
@@ -89,6 +90,21 @@ namespace ELLEDEX.Startup
 			Set(restoreData, "m_bRelativeHealth", true);
 			Set(entry, "m_effect", Set(restoreData, "m_fRestoreHitpointPercentage", _fPercentage));
 			return CreateEffectGroup(_strName, DurationType.Temporary, 0f, entry);
+		}
+
+		/// <summary>
+		/// A Magnetic keyword: its carrier gets a trigger of _fRadius pulling the magnetic
+		/// entities in it with _fForce.
+		/// </summary>
+		public static MagneticKeyword CreateMagneticKeyword(float _fRadius, float _fForce)
+		{
+			GameObject go = CreatePrefab("MagneticTrigger");
+			SphereCollider trigger = go.AddComponent<SphereCollider>();
+			trigger.isTrigger = true;
+			trigger.radius = _fRadius;
+			MagneticKeyword keyword = CreateAsset<MagneticKeyword>("MagneticKeyword");
+			keyword.p_goMagneticTrigger = Set(Add<MagneticTrigger>(go), "m_fAttractionForce", _fForce);
+			return keyword;
 		}
 
 		/// <summary>

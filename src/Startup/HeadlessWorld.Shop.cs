@@ -17,15 +17,38 @@ namespace ELLEDEX.Startup
 {
 	public static partial class HeadlessWorld
 	{
+		public const int c_iSellArtifactPayment = 20;
+
 		/// <summary>
-		/// The level's shop manager; its shop seeds come from the core scene's seed manager.
+		/// The level's shop manager; its shop seeds come from the core scene's seed manager. The
+		/// shop screen opens with each shop it opens, and the shop constants pay
+		/// c_iSellArtifactPayment currency for a sold artifact (a negative cost is paid out).
 		/// </summary>
 		public static ShopManager CreateShopManager()
 		{
+			Set(Constants.Instance.ShopConstants, "m_playerSellArtifactCost", new ShopItemCost(ResourceType.Currency, -c_iSellArtifactPayment));
 			GameObject go = CreateSceneObject("ShopManager", Vector3.zero);
 			ShopManager shopManager = Add<ShopManager>(go);
 			go.SetActive(true);
+			ShopManager.s_shopOpenedEvent += OnShopScreenOpened;
 			return shopManager;
+		}
+
+		/// <summary>
+		/// What the shop screen does as it opens: it tells each category, then each item, that
+		/// the shop opened (the sell category lists the player's artifacts then).
+		/// </summary>
+		private static void OnShopScreenOpened(GameObject _goEntity, GameObject _goShop, ShopAssortment _assortment)
+		{
+			Entity entity = _goEntity.GetComponent<Entity>();
+			foreach (ShopCategory category in _assortment.liShopCategories)
+			{
+				category.OnCategoryOpened(entity);
+				foreach (ShopItemEntry entry in category.liShopItems)
+				{
+					entry.ShopItemData.IShopItem.OnShopOpened(entry.ShopItemData, entity);
+				}
+			}
 		}
 
 		/// <summary>
@@ -104,6 +127,17 @@ namespace ELLEDEX.Startup
 			ShopAssortment assortment = CreateAsset<ShopAssortment>(_strName);
 			assortment.liShopCategories.Add(category);
 			return assortment;
+		}
+
+		/// <summary>
+		/// Adds a category buying the player's artifacts, filled when the shop opens.
+		/// </summary>
+		public static ShopAssortment AddSellArtifactCategory(ShopAssortment _assortment)
+		{
+			PlayerSellArtifactShopCategory category = new PlayerSellArtifactShopCategory();
+			FillSerializedDefaults(category);
+			_assortment.liShopCategories.Add(category);
+			return _assortment;
 		}
 
 		/// <summary>

@@ -21,8 +21,8 @@ namespace ELLEDEX.Startup
 		/// Player 0 is paid up to c_iShopCurrency, walks back to a shop object selling a spell and
 		/// buys it with the interact input, walks on to a shop keeper and opens its shop the same
 		/// way, buys health, a milestone and credit until the milestone and the credit are sold
-		/// out and the money runs short, closes the shop, which drops the health bought, and
-		/// walks back.
+		/// out and the money runs short, sells an artifact it holds in the shop's sell category,
+		/// closes the shop, which drops the health bought, and walks back.
 		/// </summary>
 		static partial void RunShop()
 		{
@@ -60,10 +60,10 @@ namespace ELLEDEX.Startup
 			// Behind the player a shop object, and a shop keeper further back.
 			Vector3 v3Start = player.transform.position;
 			ShopObject shopObject = HeadlessWorld.CreateAbilityShopObject(HeadlessWorld.CreateAbility("ShopSpell"), 40, v3Start + new Vector3(0f, 0f, -3f));
-			ShopAssortment assortment = HeadlessWorld.CreateShopAssortment("Shop",
+			ShopAssortment assortment = HeadlessWorld.AddSellArtifactCategory(HeadlessWorld.CreateShopAssortment("Shop",
 				HeadlessWorld.CreateHealthShopItemEntry(30),
 				HeadlessWorld.CreateMilestoneShopItemEntry(HeadlessWorld.CreateMilestone("ShopMilestone"), 50),
-				HeadlessWorld.CreateCreditShopItemEntry(5, 10, 2));
+				HeadlessWorld.CreateCreditShopItemEntry(5, 10, 2)));
 			Interactable shopKeeper = HeadlessWorld.CreateShopKeeper(assortment, v3Start + new Vector3(0f, 0f, -7f));
 			EngineLoop.Step();
 
@@ -85,6 +85,15 @@ namespace ELLEDEX.Startup
 					ShopItemEntry entry = category.liShopItems[i];
 					Console.WriteLine(HeadlessWorld.bBuyShopItem(category, entry, player) ? $"bought: {strItemName(entry)}"
 						: $"refused: {strItemName(entry)} ({(entry.bIsSoldOut() ? "sold out" : "can't afford")}, {PlayerEntityController.StaticPlayerResources.iCurrency} Currency)");
+				}
+
+				// The sell category lists the player's artifacts; one sold pays currency, dropped
+				// at the shop keeper.
+				ShopCategory sellCategory = shop.liShopCategories[1];
+				if (sellCategory.liShopItems.Count > 0)
+				{
+					ShopItemEntry entry = sellCategory.liShopItems[0];
+					Console.WriteLine(HeadlessWorld.bBuyShopItem(sellCategory, entry, player) ? $"sold: {strItemName(entry)}" : $"not sold: {strItemName(entry)}");
 				}
 
 				// Closing drops the health bought at the player, who picks it up.
