@@ -4,8 +4,10 @@ using ELLEDEX.Entities;
 using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Entities.Effects;
 using ELLEDEX.Entities.Effects.EffectGroup;
+using ELLEDEX.Entities.Effects.SpecialEffects;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.Keywords;
+using UnityEngine;
 using static ELLEDEX.Entities.EntityDataEnums;
 using static ELLEDEX.Entities.Effects.EntityEffectDataEnums;
 using Constants = ELLEDEX.GameConstants.GameConstants;
@@ -74,6 +76,35 @@ namespace ELLEDEX.Startup
 			Set(entry.Effect, "m_fExplosionForce", System.Math.Abs(_fForce));
 			Set(entry.Effect, "m_bInvertDirection", _fForce < 0f);
 			return CreateEffectGroup(_strName, DurationType.Temporary, 0f, entry);
+		}
+
+		/// <summary>
+		/// A group bringing a defeated entity back with _fPercentage of its health (it lasts no
+		/// time, so it can revive again).
+		/// </summary>
+		public static EntityEffectGroup CreateReviveEffectGroup(string _strName, float _fPercentage)
+		{
+			SpecialEffectGroupEntry entry = CreateEffectEntry<SpecialEffectGroupEntry, EntitySpecialEffectData>(EffectType.Special, EffectTiming.OnStart);
+			RestoreEntityEffectData restoreData = new RestoreEntityEffectData();
+			Set(restoreData, "m_eEffectType", EffectType.Special);
+			Set(restoreData, "m_bRelativeHealth", true);
+			Set(entry, "m_effect", Set(restoreData, "m_fRestoreHitpointPercentage", _fPercentage));
+			return CreateEffectGroup(_strName, DurationType.Temporary, 0f, entry);
+		}
+
+		/// <summary>
+		/// A Magnetic keyword: its carrier gets a trigger of _fRadius pulling the magnetic
+		/// entities in it with _fForce.
+		/// </summary>
+		public static MagneticKeyword CreateMagneticKeyword(float _fRadius, float _fForce)
+		{
+			GameObject go = CreatePrefab("MagneticTrigger");
+			SphereCollider trigger = go.AddComponent<SphereCollider>();
+			trigger.isTrigger = true;
+			trigger.radius = _fRadius;
+			MagneticKeyword keyword = CreateAsset<MagneticKeyword>("MagneticKeyword");
+			keyword.p_goMagneticTrigger = Set(Add<MagneticTrigger>(go), "m_fAttractionForce", _fForce);
+			return keyword;
 		}
 
 		/// <summary>
