@@ -204,6 +204,8 @@ namespace Game.Tests
             RunInputFrames(150);
             Assert.Equal(1f, Time.timeScale, 3);
 
+            // Spent first, as mana refills to its maximum while nothing is cast.
+            m_player.SubComponent<EntityAbilityResource>().ModifyResource(-100);
             int iMana = m_player.SubComponent<EntityAbilityResource>().iCurrentMana;
             m_player.TryApplyEffectGroup(Special(new GainAbilityResourceEffectData()), m_player, m_player);
             Assert.Equal(iMana + 10, m_player.SubComponent<EntityAbilityResource>().iCurrentMana);
