@@ -120,7 +120,7 @@ namespace Game.Tests
             Assert.True(EntityManager.Instance.bPlayerInCombat);
 
             GameObject goWall = HeadlessWorld.CreateWall(new Vector3(0f, 0f, 2.5f), new Vector3(4f, 2f, 1f));
-            goWall.layer = LayerMask.NameToLayer("Wall");
+            goWall.layer = HeadlessWorld.c_iWallLayer;
             EngineLoop.RunFrames(2);
             Assert.False(EntityManager.Instance.bPlayerInCombat);
 
