@@ -32,10 +32,10 @@ public class AstarPath : MonoBehaviour
 		}
 	}
 
-	/// <summary>Rebuilds every graph from its settings.</summary>
-	public void Scan()
+	/// <summary>Rebuilds the graphs (all of them when null) from their settings.</summary>
+	public void Scan(NavGraph[] _arGraphs = null)
 	{
-		foreach (NavGraph graph in data.graphs)
+		foreach (NavGraph graph in _arGraphs ?? data.graphs)
 		{
 			graph.Scan();
 		}

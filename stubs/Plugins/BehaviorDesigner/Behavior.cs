@@ -1,4 +1,4 @@
-// Stand-in for the Behavior Designer plug-in: the tree component, running a plain list of tasks in order.
+// Stand-in for the Behavior Designer plug-in: the tree component, running a list of tasks (and their children) in order.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -12,7 +12,8 @@ namespace BehaviorDesigner.Runtime
 	/// order: a task that succeeds ends and the next one runs, a task still running ends the frame's pass (it goes
 	/// on next frame without a new OnStart), a failing task ends the pass. The next frame starts over at the top, so
 	/// the tasks before a running one are checked again each frame; when one of them fails or runs, the tasks after
-	/// it that were running are aborted (OnConditionalAbort, OnEnd).
+	/// it that were running are aborted (OnConditionalAbort, OnEnd). A composite in the list runs its children as
+	/// Behavior Designer does (see Composite).
 	/// A task's SharedVariable field is one of the tree's variables, found by name: by the variable's Name when it
 	/// has one, by the field's name when the field is empty; a variable given without a name stays the task's own.
 	/// </summary>
@@ -95,7 +96,7 @@ namespace BehaviorDesigner.Runtime
 
 		public T FindTask<T>() where T : Task
 		{
-			foreach (Task task in m_liTasks)
+			foreach (Task task in AllTasks(m_liTasks))
 			{
 				if (task is T found)
 				{
@@ -108,7 +109,7 @@ namespace BehaviorDesigner.Runtime
 		public List<T> FindTasks<T>() where T : Task
 		{
 			List<T> liFound = new List<T>();
-			foreach (Task task in m_liTasks)
+			foreach (Task task in AllTasks(m_liTasks))
 			{
 				if (task is T found)
 				{
@@ -133,25 +134,13 @@ namespace BehaviorDesigner.Runtime
 			for (int i = 0; i < m_liTasks.Count; i++)
 			{
 				Task task = m_liTasks[i];
-				if (!task.m_bStarted)
-				{
-					task.m_bStarted = true;
-					task.OnStart();
-				}
-				TaskStatus eStatus = task.OnUpdate();
+				TaskStatus eStatus = task.Run();
 				if (!m_bRunning || i >= m_liTasks.Count || m_liTasks[i] != task)
 				{
 					// A task disabled the tree or replaced its tasks.
 					return;
 				}
-				if (eStatus == TaskStatus.Running)
-				{
-					EndTasksFrom(i + 1, true);
-					return;
-				}
-				task.m_bStarted = false;
-				task.OnEnd();
-				if (eStatus == TaskStatus.Failure)
+				if (eStatus == TaskStatus.Running || eStatus == TaskStatus.Failure)
 				{
 					EndTasksFrom(i + 1, true);
 					return;
@@ -161,7 +150,7 @@ namespace BehaviorDesigner.Runtime
 
 		private void AwakeTasks()
 		{
-			foreach (Task task in m_liTasks.ToArray())
+			foreach (Task task in new List<Task>(AllTasks(m_liTasks)))
 			{
 				if (!task.m_bAwoken)
 				{
@@ -175,15 +164,22 @@ namespace BehaviorDesigner.Runtime
 		{
 			for (int i = _iFirst; i < m_liTasks.Count; i++)
 			{
-				Task task = m_liTasks[i];
-				if (task.m_bStarted)
+				m_liTasks[i].End(_bAbort);
+			}
+		}
+
+		/// <summary>The tasks and, after each composite, its children, in the order they run.</summary>
+		private static IEnumerable<Task> AllTasks(IEnumerable<Task> _tasks)
+		{
+			foreach (Task task in _tasks)
+			{
+				yield return task;
+				if (task is ParentTask parent)
 				{
-					task.m_bStarted = false;
-					if (_bAbort)
+					foreach (Task child in AllTasks(parent.Children))
 					{
-						task.OnConditionalAbort();
+						yield return child;
 					}
-					task.OnEnd();
 				}
 			}
 		}
@@ -200,14 +196,15 @@ namespace BehaviorDesigner.Runtime
 					SetVariableValue(pair.Key, pair.Value);
 				}
 			}
-			foreach (Task task in _liTasks)
+			foreach (Task task in AllTasks(_liTasks))
 			{
 				task.Owner = this;
 				task.m_bAwoken = false;
 				task.m_bStarted = false;
+				task.m_eStatus = TaskStatus.Inactive;
 				BindVariables(task);
-				m_liTasks.Add(task);
 			}
+			m_liTasks.AddRange(_liTasks);
 		}
 
 		/// <summary>Points the task's empty or named SharedVariable fields at the tree's variables of those names.</summary>
@@ -288,6 +285,13 @@ namespace BehaviorDesigner.Runtime
 						value = Activator.CreateInstance(value.GetType(), value);
 					}
 					field.SetValue(copy, value);
+				}
+			}
+			if (copy is ParentTask parent)
+			{
+				for (int i = 0; i < parent.Children.Count; i++)
+				{
+					parent.Children[i] = CopyTask(parent.Children[i]);
 				}
 			}
 			return copy;

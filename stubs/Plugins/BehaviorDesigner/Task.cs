@@ -22,6 +22,8 @@ namespace BehaviorDesigner.Runtime.Tasks
 	{
 		internal bool m_bAwoken;
 		internal bool m_bStarted;
+		/// <summary>What OnUpdate returned last.</summary>
+		internal TaskStatus m_eStatus;
 
 		/// <summary>The tree that runs this task.</summary>
 		public Behavior Owner { get; internal set; }
@@ -53,6 +55,38 @@ namespace BehaviorDesigner.Runtime.Tasks
 
 		public virtual void OnDrawGizmos()
 		{
+		}
+
+		/// <summary>One update as its tree makes it: OnStart when the task begins, OnUpdate, OnEnd unless it runs on (or
+		/// was ended meanwhile, by its tree being stopped or given other tasks).</summary>
+		internal TaskStatus Run()
+		{
+			if (!m_bStarted)
+			{
+				m_bStarted = true;
+				OnStart();
+			}
+			m_eStatus = OnUpdate();
+			if (m_eStatus != TaskStatus.Running && m_bStarted)
+			{
+				m_bStarted = false;
+				OnEnd();
+			}
+			return m_eStatus;
+		}
+
+		/// <summary>Ends the task if it has begun, with OnConditionalAbort first when _bAbort.</summary>
+		internal void End(bool _bAbort)
+		{
+			if (m_bStarted)
+			{
+				m_bStarted = false;
+				if (_bAbort)
+				{
+					OnConditionalAbort();
+				}
+				OnEnd();
+			}
 		}
 
 		public T GetComponent<T>()

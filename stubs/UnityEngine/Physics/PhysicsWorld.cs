@@ -39,6 +39,7 @@ namespace UnityEngine
 		private const float c_fHitEpsilon = 1e-4f;
 		private const float c_fSkin = 0.005f;
 		private const float c_fContactOffset = 0.01f;
+		private const float c_fContactProbe = 0.05f;
 		private const int c_iMaxSteps = 256;
 
 		private static readonly List<Collider> s_liColliders = new List<Collider>();
@@ -290,69 +291,96 @@ namespace UnityEngine
 		}
 
 		/// <summary>Moves a dynamic body, stopping its solid colliders at the first solid collider in the way and taking the
-		/// velocity into that surface away. Colliders it already overlaps don't stop it.</summary>
+		/// velocity into that surface away; the rest of the move goes on along that surface, so a body slides along what it
+		/// touches. A collider it already overlaps stops only a move deeper into it.</summary>
 		private static void Move(Rigidbody _body, Vector3 _v3Displacement)
 		{
-			float fLength = _v3Displacement.magnitude;
-			if (fLength <= 0f)
+			for (int iPass = 0; iPass < 3; iPass++)
 			{
-				return;
-			}
-			Vector3 v3Direction = _v3Displacement / fLength;
-			float fAllowed = fLength;
-			Vector3 v3Normal = Vector3.zero;
-			foreach (Collider own in s_liColliders)
-			{
-				if (own.isTrigger || !own.IsLive || own.attachedRigidbody != _body)
+				float fLength = _v3Displacement.magnitude;
+				if (fLength <= 0f)
 				{
-					continue;
+					return;
 				}
-				Bounds swept = own.bounds;
-				swept.Encapsulate(new Bounds(swept.center + _v3Displacement, swept.size));
-				foreach (Collider other in s_liColliders)
+				Vector3 v3Direction = _v3Displacement / fLength;
+				float fAllowed = fLength;
+				Vector3 v3Normal = Vector3.zero;
+				float fFriction = 0f;
+				foreach (Collider own in s_liColliders)
 				{
-					if (other.isTrigger || !other.IsLive || other.attachedRigidbody == _body || !swept.Intersects(other.bounds)
-						|| bIgnoresLayerCollision(own.gameObject.layer, other.gameObject.layer))
+					if (own.isTrigger || !own.IsLive || own.attachedRigidbody != _body)
 					{
 						continue;
 					}
-					if (SweepCollider(own, other, v3Direction, fAllowed, out float fHit, out Vector3 v3HitNormal))
+					Bounds swept = own.bounds;
+					swept.Encapsulate(new Bounds(swept.center + _v3Displacement, swept.size));
+					foreach (Collider other in s_liColliders)
 					{
-						fAllowed = fHit;
-						v3Normal = v3HitNormal;
+						if (other.isTrigger || !other.IsLive || other.attachedRigidbody == _body || !swept.Intersects(other.bounds)
+							|| bIgnoresLayerCollision(own.gameObject.layer, other.gameObject.layer))
+						{
+							continue;
+						}
+						if (SweepCollider(own, other, v3Direction, fAllowed, out float fHit, out Vector3 v3HitNormal))
+						{
+							fAllowed = fHit;
+							v3Normal = v3HitNormal;
+							fFriction = (fDynamicFriction(own) + fDynamicFriction(other)) * 0.5f;
+						}
 					}
 				}
-			}
-			_body.transform.position += v3Direction * fAllowed;
-			if (v3Normal != Vector3.zero)
-			{
+				_body.transform.position += v3Direction * fAllowed;
+				if (v3Normal == Vector3.zero)
+				{
+					return;
+				}
 				float fInto = Vector3.Dot(_body.velocity, v3Normal);
 				if (fInto < 0f)
 				{
-					_body.velocity -= v3Normal * fInto;
+					// Friction takes from the speed along the surface the speed into it times the friction (averaged).
+					_body.velocity = Vector3.MoveTowards(_body.velocity - v3Normal * fInto, Vector3.zero, -fInto * fFriction);
 				}
+				_v3Displacement = Vector3.ProjectOnPlane(v3Direction * (fLength - fAllowed), v3Normal);
 			}
 		}
 
+		private static float fDynamicFriction(Collider _c) => _c.sharedMaterial != null ? _c.sharedMaterial.dynamicFriction : 0.6f;
+
+		/// <summary>Where along the unit _v3Direction (up to _fMax) _own comes to rest against _other, and the normal of
+		/// _other's surface there. Only a move into the surface is stopped, one into a collider it overlaps at once.</summary>
 		private static bool SweepCollider(Collider _own, Collider _other, Vector3 _v3Direction, float _fMax, out float _fHit, out Vector3 _v3Normal)
 		{
 			_fHit = 0f;
 			_v3Normal = Vector3.zero;
 			float fGap = Distance(_own, Vector3.zero, _other, out Vector3 v3OnOwn, out Vector3 v3OnOther);
-			if (fGap <= c_fHitEpsilon)
-			{
-				return false;
-			}
 			float fT = 0f;
 			for (int i = 0; i < 64; i++)
 			{
 				if (fGap <= c_fSkin)
 				{
 					Vector3 v3Normal = v3OnOwn - v3OnOther;
-					_v3Normal = v3Normal.sqrMagnitude > 0f ? v3Normal.normalized : -_v3Direction;
+					if (fGap <= c_fHitEpsilon)
+					{
+						// Overlapping: the way out is from _other's surface to the centre; with the centre inside, none is known.
+						Vector3 v3Center = _own.bounds.center + _v3Direction * fT;
+						v3Normal = v3Center - _other.ClosestPoint(v3Center);
+						if (v3Normal.sqrMagnitude < 1e-10f)
+						{
+							return false;
+						}
+					}
+					else
+					{
+						// The closest points of two faces this near differ by little more than rounding, so the normal is
+						// taken from a point a few centimetres out: off a face it is the face's normal.
+						Vector3 v3Probe = v3OnOther + v3Normal.normalized * c_fContactProbe;
+						Vector3 v3FaceNormal = v3Probe - _other.ClosestPoint(v3Probe);
+						v3Normal = v3FaceNormal.sqrMagnitude > 1e-10f ? v3FaceNormal : v3Normal;
+					}
+					_v3Normal = v3Normal.normalized;
 					_fHit = Math.Max(0f, fT - (c_fSkin - fGap));
 					// A surface the shape rests on stops only a move into it, not one along or away from it.
-					return Vector3.Dot(_v3Direction, _v3Normal) < 0f;
+					return Vector3.Dot(_v3Direction, _v3Normal) < -c_fHitEpsilon;
 				}
 				fT += (fGap - c_fSkin * 0.5f) * 0.9f;
 				if (fT >= _fMax)
