@@ -4,7 +4,9 @@ using ELLEDEX.AI.BehaviorTree;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.DataConditions;
 using ELLEDEX.Entities.EntityMovement;
+using ELLEDEX.EntityAbilities;
 using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
 using Pathfinding;
 using UnityEngine;
 using static ELLEDEX.Entities.EntityDataEnums;
@@ -30,8 +32,10 @@ namespace ELLEDEX.Startup
 
 		/// <summary>
 		/// The behaviour tree of a hunting agent, from the game's own tasks run in order: while AI
-		/// is on and the entity can act, pick a target, and while it has one, work out where to go
-		/// and walk there over the grid.
+		/// is on and the entity can act, pick a target, and while it has one, work out where to go,
+		/// then cast its first AI action at the target when that is ready, usable in its state,
+		/// its conditions met and no ability in use, else walk there over the grid. The cast
+		/// branch aborts the walk as soon as one of its conditionals changes.
 		/// </summary>
 		public static ExternalBehavior CreateHuntTree(string _strName)
 		{
@@ -43,18 +47,71 @@ namespace ELLEDEX.Startup
 				new GetTarget(),
 				new BehaviorConditionalTasks.HasValidTarget { m_targetEntity = new SharedEntity { Name = "m_abilityTargetEntity" } },
 				new CalculateAgentTargetPosition(),
-				new MoveTowardsEntityTargetPosition());
+				new Selector
+				{
+					Children =
+					{
+						new Sequence
+						{
+							abortType = AbortType.LowerPriority,
+							Children =
+							{
+								new BehaviorConditionalTasks.IsAbilityReady(),
+								new BehaviorConditionalTasks.IsAbilityUsableInAgentState(),
+								new BehaviorConditionalTasks.IsAbilityConditionOfIndexMet(),
+								new BehaviorConditionalTasks.IsAllowedToCast(),
+								new UseEntityAbility(),
+							},
+						},
+						new MoveTowardsEntityTargetPosition(),
+					},
+				});
 			return tree;
+		}
+
+		/// <summary>
+		/// An AI action casting the ability when aggro, once a hostile was in the agent's own
+		/// sight for half a second, every _fCooldown seconds (the first a second after each change
+		/// of the agent's state).
+		/// </summary>
+		public static AIAction CreateSightAction(IAbilityGetter _ability, float _fCooldown)
+		{
+			DispositionInLineOfSightForDurationCondition condition = CreateDispositionCondition<DispositionInLineOfSightForDurationCondition>(0.5f);
+			Set(condition, "m_eTargetCheck", TargetCheck.Owner);
+			AIAction action = new AIAction();
+			SetAIConditions(action.ConditionList, condition);
+			Set(action, "p_ability", _ability);
+			Set(action, "m_fMinAbilityCooldown", _fCooldown);
+			Set(action, "m_fMaxAbilityCooldown", _fCooldown);
+			Set(action, "m_fMinInitialAbilityCooldown", 1f);
+			return Set(action, "m_fMaxInitialAbilityCooldown", 1f);
+		}
+
+		/// <summary>
+		/// An entity ability an agent casts where it faces: CreateProjectileSpell's projectile,
+		/// whose area hits for _fDamage.
+		/// </summary>
+		public static AbilityBase CreateSpitAbility(string _strName, float _fDamage)
+		{
+			AbilityBase ability = CreateAreaAbility<AbilityBase>(_strName, AbilityBase.AbilityType.EntityAbility, _fDamage, 1f, 0.25f);
+			ability.TargetingData.m_eTravelType = AbilityBase.TravelType.Missile;
+			ability.TargetingData.m_projectileData = CreateProjectileData(_strName + "Projectile", 10f, 1f);
+			return ability;
 		}
 
 		/// <summary>
 		/// AI data of a hunter: idle, it targets nothing; a hostile in sight for a moment makes it
 		/// alert (it faces the hostile), a second more in sight or aggro range makes it aggro (it
-		/// chases); no hostile in sight for 1.5 s makes it idle again.
+		/// chases); no hostile in sight for 1.5 s makes it idle again. Its four action slots, as
+		/// the asset holds them, are empty.
 		/// </summary>
 		public static EntityAIData CreateHunterAIData(string _strName)
 		{
 			EntityAIData aiData = CreateAsset<EntityAIData>(_strName);
+			for (int i = 0; i < 4; i++)
+			{
+				aiData.liAIActions.Add(new AIAction());
+			}
 			Set(aiData, "m_externalBehaviorTree", CreateHuntTree(_strName + "Tree"));
 			Set(aiData, "m_idleBehaviourPreset", CreateBehaviourPreset(_strName + "Idle", AITargeting.TargetingBehavior.NoTarget, 0f));
 			Set(aiData, "m_alertBehaviourPreset", CreateBehaviourPreset(_strName + "Alert", AITargeting.TargetingBehavior.ClosestInLoS, 0f));
@@ -69,12 +126,17 @@ namespace ELLEDEX.Startup
 
 		/// <summary>
 		/// An enemy with the hunter's AI, slower than the player (2.5 m/s), that bites (5 damage)
-		/// what hostile it touches.
+		/// what hostile it touches; _action, when given, fills its first action slot.
 		/// </summary>
-		public static EntityDataSheet CreateHunterDataSheet(string _strName)
+		public static EntityDataSheet CreateHunterDataSheet(string _strName, AIAction _action = null)
 		{
 			EntityDataSheet dataSheet = CreateDataSheet(_strName, Affiliation.Enemy, 30f, true);
-			Set(dataSheet, "m_entityAIData", CreateHunterAIData(_strName + "AIData"));
+			EntityAIData aiData = CreateHunterAIData(_strName + "AIData");
+			if (_action != null)
+			{
+				aiData.liAIActions[0] = _action;
+			}
+			Set(dataSheet, "m_entityAIData", aiData);
 			Set(Get<EntityMovementPattern>(dataSheet, "p_movementPattern"), "m_fMovementSpeed", 2.5f);
 			dataSheet.liContactEffectGroupData.Add(CreateContactEffect(CreateDamageEffectGroup(_strName + "Bite", 5f)));
 			return dataSheet;
@@ -90,6 +152,23 @@ namespace ELLEDEX.Startup
 			spawner.transform.rotation = Quaternion.LookRotation(_v3Forward);
 			EngineLoop.Step();
 			return spawner.SpawnedEntity;
+		}
+
+		/// <summary>
+		/// A room's pathfinding trigger: a box trigger of _v3Size standing on the floor around
+		/// _v3Center. Player 0's entity entering it centres the grid graphs on _v3Center, sizes
+		/// them to the box and scans them again.
+		/// </summary>
+		public static TriggerAdjustPathfindingGrid CreatePathfindingTrigger(Vector3 _v3Center, Vector3 _v3Size)
+		{
+			GameObject go = CreateSceneObject("PathfindingTrigger", _v3Center);
+			BoxCollider collider = go.AddComponent<BoxCollider>();
+			collider.isTrigger = true;
+			collider.size = _v3Size;
+			collider.center = Vector3.up * (_v3Size.y * 0.5f);
+			TriggerAdjustPathfindingGrid trigger = Add<TriggerAdjustPathfindingGrid>(go);
+			go.SetActive(true);
+			return trigger;
 		}
 
 		/// <summary>
