@@ -8,11 +8,8 @@ namespace BehaviorDesigner.Runtime.Tasks
 	public enum AbortType
 	{
 		None,
-		/// <summary>Its own conditional children, while one of its later children runs.</summary>
-		Self,
 		/// <summary>Its conditional children that ran, while a later sibling of the composite runs.</summary>
-		LowerPriority,
-		Both
+		LowerPriority
 	}
 
 	/// <summary>A task with child tasks.</summary>
@@ -27,7 +24,7 @@ namespace BehaviorDesigner.Runtime.Tasks
 	/// Runs its children in order, each to its end: a child still running is updated again on the next update of the
 	/// composite (without a new OnStart), the children before it are not run again. When a conditional its abort type
 	/// watches returns another status than it did, the running child is aborted (OnConditionalAbort, OnEnd) and the
-	/// composite goes on from that conditional (for LowerPriority, the watching composite starts at its conditional).
+	/// composite goes on from the watching composite, which starts at that conditional.
 	/// </summary>
 	public abstract class Composite : ParentTask
 	{
@@ -80,23 +77,13 @@ namespace BehaviorDesigner.Runtime.Tasks
 			}
 		}
 
-		/// <summary>Before the running child goes on: this composite's conditionals (Self), then those of the earlier
-		/// composite children (LowerPriority).</summary>
+		/// <summary>Before the running child goes on: the conditionals of the earlier composite children that watch
+		/// lower priorities.</summary>
 		private void CheckConditionalAborts()
 		{
-			if (abortType == AbortType.Self || abortType == AbortType.Both)
-			{
-				int iChanged = iChangedConditional(m_iChild - 1);
-				if (iChanged >= 0)
-				{
-					EndChild(true);
-					m_iChild = iChanged;
-					return;
-				}
-			}
 			for (int i = 0; i < m_iChild; i++)
 			{
-				if (Children[i] is Composite composite && (composite.abortType == AbortType.LowerPriority || composite.abortType == AbortType.Both))
+				if (Children[i] is Composite composite && composite.abortType == AbortType.LowerPriority)
 				{
 					int iChanged = composite.iChangedConditional(composite.m_iChild);
 					if (iChanged >= 0)
