@@ -66,10 +66,10 @@ namespace ELLEDEX.AI.BehaviorTree
             }
 
             int iIndex = m_iCurrentDestinationIndex.Value;
-            if(m_bUseClosestPoint)
+            if(m_bUseClosestPoint && m_agent.EntityTarget != null)
             {
-                // Picks the point nearest the target; this path reads EntityTarget without a null
-                // check, so it needs a target to be set.
+                // Picks the point nearest the target; without a target the offset step below is
+                // used instead.
                 iIndex = IGetClosestDestinationPoint(m_agent.EntityTarget.transform.position, -1);
             }
             else
@@ -470,11 +470,10 @@ namespace ELLEDEX.AI.BehaviorTree
                 v3Destination.y = 0;
 
                 Vector3 v3DirectionToDestination = (v3Destination - v3EntityPos).normalized;
-                // The XZ direction is passed as a Vector2 into a Vector3 parameter, so z becomes 0
-                // and its x and y are read as world x and y.
-                Vector2 v2Input = new Vector2(v3DirectionToDestination.x, v3DirectionToDestination.z);
+                // The XZ direction is passed as a world-space Vector3 with its height cleared.
+                Vector3 v3Input = new Vector3(v3DirectionToDestination.x, 0, v3DirectionToDestination.z);
 
-                SetMovementInput(v2Input);
+                SetMovementInput(v3Input);
             }
             return TaskStatus.Success;
         }
