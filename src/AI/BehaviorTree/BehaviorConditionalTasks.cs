@@ -85,9 +85,8 @@ namespace ELLEDEX.AI.BehaviorTree
                 m_fCachedMagDistanceToTarget = Vector3.Magnitude(m_tTargetTransform.Value.position - m_sharedEntity.Value.transform.position);
                 m_fCachedMagDistanceToTarget = Vector3.Magnitude(m_tTargetTransform.Value.position - m_sharedEntity.Value.transform.position);
 
-                // Success needs the distance to be below the minimum and above the maximum, so it
-                // can only pass when m_fMaxMoveRange is less than m_fMinMoveRange.
-                if (m_fCachedMagDistanceToTarget < m_fMinMoveRange.Value && m_fCachedMagDistanceToTarget > m_fMaxMoveRange.Value)
+                // Success needs the distance to be above the minimum and below the maximum.
+                if (m_fCachedMagDistanceToTarget > m_fMinMoveRange.Value && m_fCachedMagDistanceToTarget < m_fMaxMoveRange.Value)
                 {
                     return TaskStatus.Success;
                 }
@@ -203,9 +202,9 @@ namespace ELLEDEX.AI.BehaviorTree
 			
 			public override TaskStatus OnUpdate()
 			{
-				// Only null entries fail; an index past the end of the list throws instead of
-				// returning Failure.
-				return m_entity.Value.SubComponent<EntityAIAgent>().AIData.liAIActions[m_iIndex] == null 
+				// Null entries and an index past the end of the list return Failure.
+				return m_iIndex >= m_entity.Value.SubComponent<EntityAIAgent>().AIData.liAIActions.Count
+				       || m_entity.Value.SubComponent<EntityAIAgent>().AIData.liAIActions[m_iIndex] == null 
 					? TaskStatus.Failure 
 					: TaskStatus.Success;
 			}
@@ -221,6 +220,11 @@ namespace ELLEDEX.AI.BehaviorTree
 			
 			public override TaskStatus OnUpdate()
 			{
+				if (m_iIndex >= m_entity.Value.SubComponent<EntityAIAgent>().AIData.liAIActions.Count)
+				{
+					return TaskStatus.Failure;
+				}
+
 				AIAction currentAction = m_entity.Value.SubComponent<EntityAIAgent>().AIData.liAIActions[m_iIndex];
 				
 				if(currentAction == null)
@@ -293,9 +297,10 @@ namespace ELLEDEX.AI.BehaviorTree
 
 			public override TaskStatus OnUpdate()
 			{
-				// Fails unless the current state type's flag is set in the action's StateUsability
-				// mask.
-				return !EnumHelper.bHasFlag((int)m_agent.AIData.liAIActions[m_iAbilityIndex].StateUsability, (int)m_agent.AIAgentStateMachine.CurrentState.eGetStateType()) 
+				// Fails for an index past the end of the list, or unless the current state type's
+				// flag is set in the action's StateUsability mask.
+				return m_iAbilityIndex >= m_agent.AIData.liAIActions.Count
+				       || !EnumHelper.bHasFlag((int)m_agent.AIData.liAIActions[m_iAbilityIndex].StateUsability, (int)m_agent.AIAgentStateMachine.CurrentState.eGetStateType()) 
 						? TaskStatus.Failure
 						: TaskStatus.Success;
 			}
