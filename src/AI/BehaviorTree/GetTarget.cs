@@ -232,9 +232,8 @@ namespace ELLEDEX.AI.BehaviorTree
 
             for (var i = 0; i < m_liEntities.Count; i++)
             {
-                // The mode is read from the preset's ability targeting, even when this call is
-                // choosing the movement target.
-                if (m_aiAgent.CurrentBehaviourPreset.BehaviourPresetData.AITargeting
+                // The mode is read from the targeting passed to this call.
+                if (_aiTargeting
                         .eTargetingBehavior ==
                     AITargeting.TargetingBehavior.MostDamagedAbsolute)
                 {
@@ -277,7 +276,7 @@ namespace ELLEDEX.AI.BehaviorTree
                 return m_liEntities[0];
             }
 
-            var conditionList = m_aiAgent.CurrentBehaviourPreset.BehaviourPresetData.AITargeting.TargetingConditions;
+            var conditionList = _aiTargeting.TargetingConditions;
             var indices = new List<int>();
 
             for (var i = 0; i < m_liEntities.Count; i++)
@@ -427,7 +426,7 @@ namespace ELLEDEX.AI.BehaviorTree
         {
             // When bTargetThroughWalls is true, obstruction is ignored. The line of sight is still
             // queried for every candidate.
-            var bCheckLoS = m_aiAgent.CurrentBehaviourPreset.BehaviourPresetData.AITargeting.bTargetThroughWalls;
+            var bCheckLoS = _aiTargeting.bTargetThroughWalls;
 
             for (var i = 0; i < _liTargetableEntities.Count; i++)
             {
@@ -472,7 +471,7 @@ namespace ELLEDEX.AI.BehaviorTree
             List<EntityCollisionHandler> _liTargetableEntities,
             EntityDataEnums.DispositionPreset _aiTargetingDispositionPreset, bool _bUseTargetExclusion = true)
         {
-            var bCheckLoS = m_aiAgent.CurrentBehaviourPreset.BehaviourPresetData.AITargeting.bTargetThroughWalls;
+            var bCheckLoS = _aiTargeting.bTargetThroughWalls;
 
             for (var i = 0; i < _liTargetableEntities.Count; i++)
             {
