@@ -40,13 +40,14 @@ namespace ELLEDEX.AI.BehaviorTree
             {
                 m_sharedEntity = (SharedEntity)gameObject.GetComponent<EntityAIAgent>().Entity;
             }
+            m_bDoneHiding = false;
         }
 
         public override TaskStatus OnUpdate()
         {
-            // An empty obstacle array from the previous scan, or reaching the hide limit, fails
-            // the task before any new scan is made.
-            if (m_arObstacles.Length == 0 || m_iHideAmount >= m_iMaxHideAmount)
+            // Reaching the hide limit fails the task before any new scan is made; an empty scan
+            // fails below.
+            if (m_iHideAmount >= m_iMaxHideAmount)
             {
                 return TaskStatus.Failure;
             }
