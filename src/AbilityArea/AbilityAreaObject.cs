@@ -575,6 +575,11 @@ namespace ELLEDEX.AbilityArea
             m_movement.Initialize(m_abilityUsageData.TargetingData.m_eTargetingType, m_areaData, m_vfxWhileActive);
             ApplyEffectGroupsOnStart();
 
+            if (!m_bStarted)
+            {
+                return;
+            }
+
             m_bInStartingProcess = false;
             // A continuous ability that finished while the two-frame start was still pending only
             // set a flag in OnContinuousAbilityFinished; the stop is done here, after the start
@@ -680,6 +685,11 @@ namespace ELLEDEX.AbilityArea
             {
                 m_ownerEntity.RemoveDestroyDependency(this);
                 m_bAddedOwnerDestroyDependency = false;
+            }
+
+            if (m_bIsContinuous && m_ownerAbilityHandler != null)
+            {
+                m_ownerAbilityHandler.OnFinishedAbility -= OnContinuousAbilityFinished;
             }
 
             Dispose();
@@ -866,17 +876,17 @@ namespace ELLEDEX.AbilityArea
                 {
                     // Lists are walked backward because applying effects can stop the area, which
                     // changes these lists.
-                    for (int i = m_liAffectedEntities.Count - 1; i >= 0; --i)
+                    for (int i = m_liAffectedEntities.Count - 1; i >= 0 && m_bStarted; --i)
                     {
                         OnAffectableTargetEnteredAreaGroup(m_liAffectedEntities[i].SubComponent<EntityEffectHandler>(), false);
                     }
 
-                    for (int i = m_liAffectedMicroProps.Count - 1; i >= 0; --i)
+                    for (int i = m_liAffectedMicroProps.Count - 1; i >= 0 && m_bStarted; --i)
                     {
                         OnAffectableTargetEnteredAreaGroup(m_liAffectedMicroProps[i], false);
                     }
 
-                    for (int i = m_liAffectedInteractables.Count - 1; i >= 0; --i)
+                    for (int i = m_liAffectedInteractables.Count - 1; i >= 0 && m_bStarted; --i)
                     {
                         OnAffectableTargetEnteredAreaGroup(m_liAffectedInteractables[i], false);
                     }
@@ -1095,8 +1105,8 @@ namespace ELLEDEX.AbilityArea
             (float, int)[] hits = new (float, int)[iHits];
             for (int i = 0; i < iHits; ++i)
             {
-                // Sorting uses the distance to each hit object's transform, not the hit point.
-                hits[i] = ((s_arBlockingMaskHits[i].transform.position - m_collision.transform.position).sqrMagnitude, i);
+                // Sorting uses the distance along the ray to each hit point.
+                hits[i] = (s_arBlockingMaskHits[i].distance, i);
             }
 
             System.Array.Sort(hits, (x, y) => x.Item1.CompareTo(y.Item1));
