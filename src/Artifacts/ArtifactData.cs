@@ -607,7 +607,44 @@ namespace ELLEDEX.Artifacts
 			// preset is not null.
 			if (abilityAreaPreset != null)
 			{
-				r_abilityArea = abilityAreaPreset.AreaData;
+				AbilityAreaData presetAreaData = abilityAreaPreset.AreaData;
+				r_abilityArea.eAreaType = presetAreaData.eAreaType;
+				r_abilityArea.AreaShape = presetAreaData.AreaShape?.GetCopy();
+				r_abilityArea.eDuration = presetAreaData.eDuration;
+				r_abilityArea.fLingerDuration = presetAreaData.fLingerDuration;
+				r_abilityArea.bStopAfterFirstActivation = presetAreaData.bStopAfterFirstActivation;
+				r_abilityArea.fActivationDelay = presetAreaData.fActivationDelay;
+				r_abilityArea.bApplyEffectsWithinSameGroup = presetAreaData.bApplyEffectsWithinSameGroup;
+				r_abilityArea.bCanApplyWithoutTargetOnTick = presetAreaData.bCanApplyWithoutTargetOnTick;
+				r_abilityArea.bHasCustomTickRate = presetAreaData.bHasCustomTickRate;
+				r_abilityArea.fCustomTickRate = presetAreaData.fCustomTickRate;
+				r_abilityArea.bIgnoreTargets = presetAreaData.bIgnoreTargets;
+				r_abilityArea.bDontApplyEffectGroupsOnEnter = presetAreaData.bDontApplyEffectGroupsOnEnter;
+				r_abilityArea.eMovementType = presetAreaData.eMovementType;
+				r_abilityArea.bOverrideDispositionMask = presetAreaData.bOverrideDispositionMask;
+				r_abilityArea.DispositionMaskOverride = presetAreaData.DispositionMaskOverride;
+				r_abilityArea.bStickyCopyTargetRotation = presetAreaData.bStickyCopyTargetRotation;
+				r_abilityArea.bClampCursorToTarget = presetAreaData.bClampCursorToTarget;
+				r_abilityArea.bOverrideGroundHeightCheckDistance = presetAreaData.bOverrideGroundHeightCheckDistance;
+				r_abilityArea.fGroundHeightCheckDistanceOverride = presetAreaData.fGroundHeightCheckDistanceOverride;
+				r_abilityArea.fMovementSpeed = presetAreaData.fMovementSpeed;
+				r_abilityArea.fRotationSpeed = presetAreaData.fRotationSpeed;
+				r_abilityArea.VfxAreaPreview = presetAreaData.VfxAreaPreview;
+				r_abilityArea.VfxAreaPreviewDuringDelay = presetAreaData.VfxAreaPreviewDuringDelay;
+				r_abilityArea.VfxOnStart = presetAreaData.VfxOnStart;
+				r_abilityArea.VfxWhileActive = presetAreaData.VfxWhileActive;
+				r_abilityArea.VfxOnEnd = presetAreaData.VfxOnEnd;
+				r_abilityArea.VfxWhileAtEndRadius = presetAreaData.VfxWhileAtEndRadius;
+				r_abilityArea.AreaAbilityLine = presetAreaData.AreaAbilityLine;
+				r_abilityArea.Audio3dSettings = presetAreaData.Audio3dSettings;
+				r_abilityArea.SfxOnStart = presetAreaData.SfxOnStart;
+				r_abilityArea.SfxWhileActive = presetAreaData.SfxWhileActive;
+				r_abilityArea.SfxOnEnd = presetAreaData.SfxOnEnd;
+				r_abilityArea.bHitThroughObstacles = presetAreaData.bHitThroughObstacles;
+				r_abilityArea.bHitThroughWalls = presetAreaData.bHitThroughWalls;
+				r_abilityArea.bHitThroughEntities = presetAreaData.bHitThroughEntities;
+				r_abilityArea.bReflective = presetAreaData.bReflective;
+				r_abilityArea.bDestructive = presetAreaData.bDestructive;
 				return;
 			}
 
