@@ -45,12 +45,12 @@ namespace ELLEDEX.Artifacts
         }
 
         /// <summary>
-        /// OnArtifactPickUp also fires here, so after OnPickUp listeners are invoked a second time
-        /// when the object is actually destroyed.
+        /// OnArtifactPickUp fires only from OnPickUp; listeners are released here when the object
+        /// is destroyed.
         /// </summary>
         private void OnDestroy()
         {
-            OnArtifactPickUp?.Invoke(this);
+            OnArtifactPickUp = null;
         }
 
         /// <summary>
