@@ -112,7 +112,7 @@ namespace ELLEDEX.DropFramework
         public override int iGetDropAmountAndDropObjects(System.Collections.Generic.List<DropBase> _liDropBases, System.Collections.Generic.List<DropObject> _liDropObjects, RandomSeedData _seed = null)
         {
             // If nothing can be selected, the previous selection is kept and one drop is still
-            // added.
+            // added. With no previous selection, nothing is added.
             Consumable consumableSO = SelectConsumable(_seed);
             if (consumableSO != null)
             {
@@ -120,6 +120,10 @@ namespace ELLEDEX.DropFramework
                 
                 //Create an instance of the consumable we selected
                 m_selectedConsumableInstance = UnityEngine.Object.Instantiate(consumableSO);
+            }
+            else if (m_selectedConsumableInstance == null)
+            {
+                return 0;
             }
             // The copy is taken after the instance is assigned, so it carries this roll's
             // instance. A later roll replaces the fields on this entry, not on the copy.
