@@ -148,6 +148,7 @@ namespace ELLEDEX.DropFramework
         {
             if (m_bShouldRegisterLoS)
             {
+                LineOfSightManager.OnInstanceCreated -= IRegisterLineOfSightObject;
                 IUnregisterLineOfSightObject();
             }
         }
@@ -684,6 +685,7 @@ namespace ELLEDEX.DropFramework
             for (int iInteractionComponentIndex = 0; iInteractionComponentIndex < m_liCachedInteractionComponents.Count; iInteractionComponentIndex++)
             {
                 m_liCachedInteractionComponents[iInteractionComponentIndex].RegisterInteractable(this);
+                m_liRegisteredInteractionComponents.Add(m_liCachedInteractionComponents[iInteractionComponentIndex]);
             }
 
             m_liCachedInteractionComponents = null;
@@ -691,12 +693,13 @@ namespace ELLEDEX.DropFramework
 
         private void UnregisterActiveInteractionComponentsOnLineOfSightStateChanged()
         {
-            // This loop removes from the list it walks forward over, so the entry after each
-            // removed one is skipped this pass.
-            for (int iInteractionComponentIndex = 0; iInteractionComponentIndex < m_liRegisteredInteractionComponents.Count; iInteractionComponentIndex++)
+            // Backwards because UnregisterInteractable removes entries from this list.
+            for (int iInteractionComponentIndex = m_liRegisteredInteractionComponents.Count - 1; iInteractionComponentIndex >= 0; iInteractionComponentIndex--)
             {
                 if (!bIsInLineOfSightOfPlayer(m_liRegisteredInteractionComponents[iInteractionComponentIndex].Entity.iPlayerId))
                 {
+                    m_liCachedInteractionComponents ??= new List<EntityInteractionComponent>();
+                    m_liCachedInteractionComponents.Add(m_liRegisteredInteractionComponents[iInteractionComponentIndex]);
                     UnregisterInteractable(m_liRegisteredInteractionComponents[iInteractionComponentIndex]);
                 }
             }
