@@ -66,7 +66,7 @@ namespace ELLEDEX.Encounter
             Vector3 v3GeneratedPosition = default;
             // The point is searched around the encounter position within the range's x to y
             // bounds, not around the target.
-            Pathfinding.PathfindingHelper.bCalculateRoomPointAroundTarget(Pathfinding.PathfindingHelper.GetGridGraphByGraphType(_currentAbilityUsageData.TargetingData.m_validGraphType),
+            bool bFoundPoint = Pathfinding.PathfindingHelper.bCalculateRoomPointAroundTarget(Pathfinding.PathfindingHelper.GetGridGraphByGraphType(_currentAbilityUsageData.TargetingData.m_validGraphType),
                                                                             s_iMaxRoomTargetNodeSearchIterations,
                                                                             _currentAbilityUsageData.TargetingData.m_v2Range.x,
                                                                             _currentAbilityUsageData.TargetingData.m_v2Range.y,
@@ -78,7 +78,7 @@ namespace ELLEDEX.Encounter
             // Cleared so the next point is generated only when a new one is requested.
             m_bGenerateRoomPoint = false;
             _v3TargetPosition = v3GeneratedPosition;
-            return true;
+            return bFoundPoint;
         }
     }
 
