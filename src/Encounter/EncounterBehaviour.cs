@@ -88,11 +88,11 @@ namespace ELLEDEX.Encounter
 
             m_behaviorTree.ExternalBehavior = m_encounterBehavior;
 
-            // The scene data is cast to the phase 2 type whenever a boss exists, so other data
-            // types fail here.
-            if (m_bossEntitySpawner.SpawnedEntity != null)
+            // The scripted target is set only when a boss exists and the scene data is of the
+            // phase 2 type.
+            if (m_bossEntitySpawner.SpawnedEntity != null && m_encounterSceneData is FinalBossPhase2SceneData phase2SceneData)
             {
-                m_bossEntitySpawner.SpawnedEntity.SubComponent<EntityAIAgent>().SetBehaviourTreeVariable(c_strScriptedTarget, ((FinalBossPhase2SceneData)m_encounterSceneData).TFollowPoint);
+                m_bossEntitySpawner.SpawnedEntity.SubComponent<EntityAIAgent>().SetBehaviourTreeVariable(c_strScriptedTarget, phase2SceneData.TFollowPoint);
             }
 
             // Variable names must match those defined in the behaviour tree.
