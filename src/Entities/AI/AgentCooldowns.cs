@@ -76,9 +76,9 @@ namespace ELLEDEX.Entities.AI
 
             for (int i = 0; i < m_aiAgent.AIData.liAIActions.Count; i++)
             {
-                // Timers are assumed to exist for every action up to the first null ability,
-                // because initialization skips null actions and does not add a slot for them.
-                if (m_aiAgent.AIData.liAIActions[i].Ability != null)
+                // Timers exist for every action, because initialization adds a never-ready slot
+                // for null actions.
+                if (m_aiAgent.AIData.liAIActions[i] != null && m_aiAgent.AIData.liAIActions[i].Ability != null)
                 {
                     bool bWasReady = bIsAbilityReady(i);
 
@@ -115,6 +115,8 @@ namespace ELLEDEX.Entities.AI
 
             if (aiAction == null || aiAction.Ability == null)
             {
+                // Keep a never-ready slot so later indices stay aligned with the action list.
+                SetAbilityCooldown(_iAbilityIndex, float.PositiveInfinity);
                 return;
             }
 
