@@ -209,10 +209,9 @@ namespace ELLEDEX.Entities.AI
                 // re-tests the current waypoint before moving on.
                 m_iCurrentWaypoint--;
 
-                // fCurrentDistance is used directly as the lerp factor, so only steps with a value
-                // of 0 or 1 land on the start-to-agent segment. With a step of 1 and a gap of 2.5,
-                // the points fall at factors 0, 1 and 2.
-                Vector3 v3CurrentPointOnVector = pathStartPoint + (v3AgentPosition - pathStartPoint) * fCurrentDistance;
+                // The sample point lies fCurrentDistance along the start-to-agent segment. With a
+                // step of 1 and a gap of 2.5, the points fall at distances 0, 1 and 2.
+                Vector3 v3CurrentPointOnVector = Vector3.MoveTowards(pathStartPoint, v3AgentPosition, fCurrentDistance);
                 v3CurrentPointOnVector.y = 0;
 
                 Vector2 offset2D;
@@ -335,6 +334,7 @@ namespace ELLEDEX.Entities.AI
         public void SetWalkableGraph(int _iShiftValue)
         {
             m_seeker.graphMask = 1 << _iShiftValue;
+            iActiveGraphIndex = _iShiftValue;
             if (AstarPath.active != null)
             {
                 ActiveGraph = (GridGraph)AstarPath.active.data.graphs[_iShiftValue];
