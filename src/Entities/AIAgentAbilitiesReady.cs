@@ -22,7 +22,7 @@ namespace ELLEDEX.Entities
 
         protected override bool bGetConditionMetStateInternal(Entity _checkTarget, Entity _checkSource = null)
         {
-            if (m_aiAgent == null && !_checkTarget.bTryGetSubComponent<EntityAIAgent>(out m_aiAgent))
+            if (!_checkTarget.bTryGetSubComponent<EntityAIAgent>(out m_aiAgent))
             {
                 return false;
             }
@@ -58,12 +58,12 @@ namespace ELLEDEX.Entities
 
         protected override void StopEventListener()
         {
-            if(m_aiAgent == null)
+            if(m_eventListenerTarget == null || !m_eventListenerTarget.bTryGetSubComponent<EntityAIAgent>(out EntityAIAgent aiAgent))
             {
                 return;
             }
 
-            m_aiAgent.m_onAbilityFinishedCooldownEvent -= OnAbilityFinishedCooldown;
+            aiAgent.m_onAbilityFinishedCooldownEvent -= OnAbilityFinishedCooldown;
         }
         #endregion
     }
