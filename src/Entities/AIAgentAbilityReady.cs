@@ -22,14 +22,13 @@ namespace ELLEDEX.Entities
 
         protected override bool bGetConditionMetStateInternal(Entity _checkTarget, Entity _checkSource = null)
         {
-            // The agent is cached on first success and reused for later targets, even if a
-            // different entity is checked.
-            if (m_aiAgent == null && !_checkTarget.bTryGetSubComponent<EntityAIAgent>(out m_aiAgent))
+            // The agent is looked up on each check, so every target uses its own agent.
+            if (!_checkTarget.bTryGetSubComponent<EntityAIAgent>(out EntityAIAgent aiAgent))
             {
                 return false;
             }
 
-            bool bAbilityReady = m_aiAgent.AgentCooldowns.bIsAbilityReady(m_eTCompareValue);
+            bool bAbilityReady = aiAgent.AgentCooldowns.bIsAbilityReady(m_eTCompareValue);
 
             if (m_eTComparer == IsComparer.Is)
             {
@@ -47,10 +46,10 @@ namespace ELLEDEX.Entities
         #region Event Listener Handling
         protected override void StartEventListener()
         {
-            if (!m_eventListenerTarget.bTryGetSubComponent<EntityAIAgent>(out EntityAIAgent aiAgent)) return;
+            if (!m_eventListenerTarget.bTryGetSubComponent<EntityAIAgent>(out m_aiAgent)) return;
             // Only cooldown completion triggers re-evaluation; an ability entering cooldown does
             // not.
-            aiAgent.m_onAbilityFinishedCooldownEvent += OnAbilityFinishedCooldown;
+            m_aiAgent.m_onAbilityFinishedCooldownEvent += OnAbilityFinishedCooldown;
         }
 
         void OnAbilityFinishedCooldown(int _iAbilityIndex) {
@@ -65,14 +64,14 @@ namespace ELLEDEX.Entities
 
         protected override void StopEventListener()
         {
-            // Unsubscribes from the cached agent, which may not be the one subscribed to in the
-            // start method.
+            // Unsubscribes from the agent that was subscribed to in the start method.
             if(m_aiAgent == null)
             {
                 return;
             }
 
             m_aiAgent.m_onAbilityFinishedCooldownEvent -= OnAbilityFinishedCooldown;
+            m_aiAgent = null;
         }
         #endregion
     }
