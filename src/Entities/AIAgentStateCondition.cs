@@ -14,6 +14,7 @@ namespace ELLEDEX.Entities
     public class AIAgentStateCondition : EntityDataConditionBase<IsComparer, AIAgentStates>
     {
         EntityAIAgent m_aiAgent;
+        EntityAIAgent m_listenedAIAgent;
         #region Evaluate Condition
         public override EffectBlockMessageData GetScrollingErrorTextData(EffectApplicationCondition _eApplicationCondition)
         {
@@ -24,8 +25,7 @@ namespace ELLEDEX.Entities
 
         protected override bool bGetConditionMetStateInternal(Entity _checkTarget, Entity _checkSource = null)
         {
-            // Looks up the agent on every check and overwrites the cache, unlike the cooldown
-            // conditions.
+            // Looks up the agent on every check.
             if(!_checkTarget.bTryGetSubComponent<EntityAIAgent>(out m_aiAgent))
             {
                 return false;
@@ -56,6 +56,7 @@ namespace ELLEDEX.Entities
             if (!m_eventListenerTarget.bTryGetSubComponent<EntityAIAgent>(out EntityAIAgent aiAgent)) return;
             // Re-evaluation follows aggro state changes only.
             aiAgent.OnAggroStateChanged += OnAggroStateChanged;
+            m_listenedAIAgent = aiAgent;
         }
 
         void OnAggroStateChanged(AIAgentStates _eState)
@@ -65,11 +66,12 @@ namespace ELLEDEX.Entities
 
         protected override void StopEventListener()
         {
-            if(m_aiAgent == null)
+            if(m_listenedAIAgent == null)
             {
                 return;
             }
-            m_aiAgent.OnAggroStateChanged -= OnAggroStateChanged;
+            m_listenedAIAgent.OnAggroStateChanged -= OnAggroStateChanged;
+            m_listenedAIAgent = null;
         }
         #endregion
     }
