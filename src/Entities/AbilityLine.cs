@@ -78,11 +78,11 @@ namespace ELLEDEX.Entities
 
             m_v3TargetDirection = v3Target - v3Origin;
 
-            Vector3 v3Delta = m_v3TargetDirection / m_iLineRendererPositionCount;
+            Vector3 v3Delta = m_v3TargetDirection / Mathf.Max(1, m_iLineRendererPositionCount - 1);
 
-            // Each of the n points sits i/n of the way from origin toward the target, for i from 0
-            // to n-1. With n = 4 and a direction of (8,0,0), the step is (2,0,0) and the points
-            // are at x = 0, 2, 4 and 6 past the origin.
+            // Each of the n points sits i/(n-1) of the way from origin to the target, for i from 0
+            // to n-1. With n = 5 and a direction of (8,0,0), the step is (2,0,0) and the points
+            // are at x = 0, 2, 4, 6 and 8 past the origin.
             for (int i = 0; i < m_iLineRendererPositionCount; ++i)
             {
                 Vector3 v3ArcPosition = v3Origin + i * v3Delta;
