@@ -34,7 +34,7 @@ namespace ELLEDEX.Entities
                     return Time.time - m_aiAgent.fStateEnterTime >= m_fTimeInState;
 
                 else if (m_eTComparer == NumericComparer.Equal)
-                    return Time.time - m_aiAgent.fStateEnterTime == m_fTimeInState;
+                    return Time.time - m_aiAgent.fStateEnterTime >= m_fTimeInState && Time.time - Time.deltaTime - m_aiAgent.fStateEnterTime < m_fTimeInState;
 
                 else if(m_eTComparer == NumericComparer.Smaller)
                     return Time.time - m_aiAgent.fStateEnterTime <= m_fTimeInState;
