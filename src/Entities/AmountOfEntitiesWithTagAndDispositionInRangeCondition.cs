@@ -34,14 +34,13 @@ namespace ELLEDEX.Entities
             }
 
             if (m_entityTag == null) return false;
-            // The cached range component belongs to whichever entity was checked first. It is not
-            // refreshed for later targets.
-            if (m_rangeComponent == null && !_entityTarget.bTryGetSubComponent(out m_rangeComponent)) return false;
+            // The range component is looked up on the current target each time.
+            if (!_entityTarget.bTryGetSubComponent(out EntityRangeComponent rangeComponent)) return false;
 
             var iAmountOfTags = 0;
-            for (var i = 0; i < m_rangeComponent.liEntitiesInRange.Count; i++)
+            for (var i = 0; i < rangeComponent.liEntitiesInRange.Count; i++)
             {
-                var otherEntity = m_rangeComponent.liEntitiesInRange[i].Entity;
+                var otherEntity = rangeComponent.liEntitiesInRange[i].Entity;
 
                 if (!otherEntity.bDataSheetInstanceHasTag(m_entityTag)) continue;
                 // The tag is checked before the disposition, so the singleton lookup runs only for
