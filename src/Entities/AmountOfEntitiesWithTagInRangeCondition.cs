@@ -18,16 +18,15 @@ namespace ELLEDEX.Entities
         protected override bool bGetConditionMetStateInternal(Entity _entityTarget, Entity _entityOwner = null)
         {
             if (m_entityTag == null) return false;
-            // The range component is cached on first use. Later calls reuse it even when a
-            // different target is passed in.
-            if (m_rangeComponent == null && !_entityTarget.bTryGetSubComponent(out m_rangeComponent)) return false;
+            // The range component is looked up on the target passed in for every call.
+            if (!_entityTarget.bTryGetSubComponent(out EntityRangeComponent rangeComponent)) return false;
 
             var iAmountOfTags = 0;
-            for (var i = 0; i < m_rangeComponent.liEntitiesInRange.Count; i++)
+            for (var i = 0; i < rangeComponent.liEntitiesInRange.Count; i++)
             {
                 // Only the data sheet instance's tags are checked. Each list entry counts once, so
                 // an entity listed twice counts twice.
-                if (!m_rangeComponent.liEntitiesInRange[i].Entity.bDataSheetInstanceHasTag(m_entityTag)) continue;
+                if (!rangeComponent.liEntitiesInRange[i].Entity.bDataSheetInstanceHasTag(m_entityTag)) continue;
                 iAmountOfTags++;
             }
 
