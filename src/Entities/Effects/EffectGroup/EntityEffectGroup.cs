@@ -275,7 +275,9 @@ namespace ELLEDEX.Entities.Effects.EffectGroup
             // Let effects that are continuous reapply themselves if the blocking effect is removed
             for (int i = m_liBlockedContinuousEffects.Count - 1; i >= 0; i--)
             {
-                if (bTryApplyEffect(m_liBlockedContinuousEffects[i], EntityEffectDataEnums.EffectTiming.Continuous))
+                int iBlockedCount = m_liBlockedContinuousEffects.Count;
+                if (bTryApplyEffect(m_liBlockedContinuousEffects[i], EntityEffectDataEnums.EffectTiming.Continuous)
+                    || m_liBlockedContinuousEffects.Count > iBlockedCount)
                 {
                     m_liBlockedContinuousEffects.RemoveAt(i);
                 }
@@ -924,6 +926,10 @@ namespace ELLEDEX.Entities.Effects.EffectGroup
             }
 
             Transform t = tGetSfxTarget();
+            if (t == null)
+            {
+                return;
+            }
             m_continuousSfxAudioSource = MonoBehaviourSingleton<GameplaySFXHelper>.Instance.PlayLoop(
                 m_sfxWhileActive, t.position, t.rotation, t, m_audio3DSettings, m_effectGroupSO);
         }
