@@ -76,13 +76,14 @@ namespace ELLEDEX.Entities.Effects
 
 			v3Force = v3TryApplyPhysicsEffectMultiplier(v3Force);
 
-			// This check needs Continuous alone; a combined flag value takes the one-shot branch
-			// even while OnUpdate also drives it.
-			if (m_implementationData.m_effectDataBase.eTiming == EntityEffectDataEnums.EffectTiming.Continuous)
+			// The timing this instance was applied for decides: applied for Continuous, it pushes
+			// per frame from OnUpdate; applied for another timing, it pushes once, also when the
+			// data's timing includes Continuous.
+			if (bIsContinuous())
 			{
 				if (_fTickRate > 0)
 				{
-					if (m_implementationData.m_effectDataBase.eTiming == EntityEffectDataEnums.EffectTiming.Continuous)
+					if (m_implementationData.m_effectDataBase.eTiming.HasFlag(EntityEffectDataEnums.EffectTiming.Continuous))
 					{
 						// Scales up the per-frame force so that, multiplied by a small delta, it
 						// stays comparable to a one-shot push: 2 × 100 × 0.016 ≈ 3.2 per frame.
@@ -225,7 +226,7 @@ namespace ELLEDEX.Entities.Effects
 
 		private void ApplyTorque(float _fTickRate)
 		{
-			if (m_implementationData.m_effectDataBase.eTiming == EntityEffectDataEnums.EffectTiming.Continuous)
+			if (bIsContinuous())
 			{
 				if (_fTickRate > 0)
 				{
