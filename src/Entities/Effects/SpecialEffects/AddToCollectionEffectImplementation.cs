@@ -80,9 +80,9 @@ namespace ELLEDEX.Entities.Effects.SpecialEffects
 		}
 		private void UnlockCollectionMilestone()
 		{
-			if (EntityTarget.DataSheet.CollectionMilestone != null)
+			if (m_entityTarget.DataSheet.CollectionMilestone != null)
 			{
-				ProgressionSaveData.bUnlockProgressionMilestone(EntityTarget.DataSheet.CollectionMilestone);
+				ProgressionSaveData.bUnlockProgressionMilestone(m_entityTarget.DataSheet.CollectionMilestone);
 			}
 		}
 
