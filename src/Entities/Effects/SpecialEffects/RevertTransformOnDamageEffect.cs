@@ -74,6 +74,9 @@ namespace ELLEDEX.Entities.Effects.SpecialEffects
         {
             Entity applicationTarget = effectData.bUseOnTarget ? EntityTarget : EntityOwner;
             
+            if (applicationTarget == null)
+                return;
+            
             // Unsubscribes as well when the group ends for another reason, so the handler does not
             // outlive the effect.
             applicationTarget.SubComponent<EntityHealth>().OnAfterTakeDamage -= OnAfterTakeDamage;
