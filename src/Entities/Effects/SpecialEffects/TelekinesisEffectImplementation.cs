@@ -99,8 +99,8 @@ namespace ELLEDEX.Entities.Effects.SpecialEffects
             m_effectImplementationData = _effectImplementationData;
             m_bHandleTicks = false;
             
-            // Null when the owner is not player controlled; OnUpdate dereferences it once rotation
-            // starts.
+            // Null when the owner is not player controlled; OnUpdate then skips moving the cursor
+            // when rotation starts.
             m_playerEntityController = _effectImplementationData.m_applicationData.EntityOwner.EntityController as PlayerEntityController;
         }
 
@@ -155,7 +155,7 @@ namespace ELLEDEX.Entities.Effects.SpecialEffects
 
         protected override void OnUpdate(float _fDeltaTime, float _fTimeSinceApplied)
         {
-            if (EntityTarget == null || EntityTarget.bHasKeyword<StaticKeyword>())
+            if (EntityTarget == null || EntityTarget.bHasKeyword<StaticKeyword>() || m_targetRigidbody == null)
                 return;
             
             // Signed angle between this frame's and last frame's look vector; a zero look vector
@@ -194,7 +194,8 @@ namespace ELLEDEX.Entities.Effects.SpecialEffects
                 if( !m_bRotating )
                 {
                     m_bRotating = true;
-                    m_playerEntityController.CursorController.MoveCursorToTarget(_fDeltaTime);
+                    if (m_playerEntityController != null)
+                        m_playerEntityController.CursorController.MoveCursorToTarget(_fDeltaTime);
                 }
             }
             else
