@@ -410,11 +410,11 @@ namespace ELLEDEX.Entities
                     if (effectGroupData.fApplicationDelay > 0f)
                     {
                         effectHandler.QueueDelayedEffectGroup(this, effectGroupData, 
-                            delegate { effectHandler.TryApplyEffectGroup(effectGroupData.EffectGroup, this, this, null, true, false, effectGroupData.fDurationOverride,
+                            delegate { effectHandler.TryApplyEffectGroup(effectGroupData.EffectGroup, this, this, null, true, false, effectGroupData.bOverrideDuration ? effectGroupData.fDurationOverride : 0,
                                 effectGroupData.liChildEffectGroups, effectGroupData.bOverrideDurationType, effectGroupData.eDurationTypeOverride); });
                     }
                     else
-                        effectHandler.TryApplyEffectGroup(effectGroupData.EffectGroup, this, this, null, true, false, effectGroupData.fDurationOverride, 
+                        effectHandler.TryApplyEffectGroup(effectGroupData.EffectGroup, this, this, null, true, false, effectGroupData.bOverrideDuration ? effectGroupData.fDurationOverride : 0, 
                             effectGroupData.liChildEffectGroups, effectGroupData.bOverrideDurationType, effectGroupData.eDurationTypeOverride);
                 }
             }
@@ -516,7 +516,7 @@ namespace ELLEDEX.Entities
         internal void SetNestedPositionAndRotation(Vector3 _v3Position, Quaternion _qRotation)
         {
             transform.SetPositionAndRotation(_v3Position, _qRotation);
-            m_visualComponent.Visuals.SetPositionAndRotation(_v3Position, _qRotation);
+            m_visualComponent.Visuals?.SetPositionAndRotation(_v3Position, _qRotation);
         }
 
         public void DefeatEntity(EntityDestroyData _destroyData)
@@ -920,10 +920,12 @@ namespace ELLEDEX.Entities
                 return;
 
             // The list is sorted by priority, highest first. The new entry goes before the first
-            // entry of equal or lower priority, so the newest wins a tie; if none is found,
-            // FindIndex returns -1 and Max puts it at 0. Example: with priorities [5, 2], adding 3
-            // inserts at 1 and the active pattern stays the same.
-            int iNewActiveMovementPatternIndex = Mathf.Max(0, m_liMovementPatternOverrides.FindIndex(0, entry => entry.Item2 <= _iPriority));
+            // entry of equal or lower priority, so the newest wins a tie; if none is found, it
+            // goes at the end. Example: with priorities [5, 2], adding 3 inserts at 1 and the
+            // active pattern stays the same.
+            int iNewActiveMovementPatternIndex = m_liMovementPatternOverrides.FindIndex(0, entry => entry.Item2 <= _iPriority);
+            if (iNewActiveMovementPatternIndex < 0)
+                iNewActiveMovementPatternIndex = m_liMovementPatternOverrides.Count;
             m_liMovementPatternOverrides.Insert(iNewActiveMovementPatternIndex, (_movementPattern, _iPriority));
 
             if (iNewActiveMovementPatternIndex == 0)
@@ -1824,9 +1826,9 @@ namespace ELLEDEX.Entities
             else
             {
                 SetCollisionLayer(bIsAirborne ? m_entityConstants.AirborneLayer : m_entityConstants.GroundedLayer);
-                // Leaving the immaterial state always sets walkable graph 1, even for a grounded
-                // entity, unlike OnAirborneStateChanged.
-                SetWalkableGraph(1);
+                // Leaving the immaterial state sets the walkable graph for the current airborne
+                // state, like OnAirborneStateChanged.
+                SetWalkableGraph(bIsAirborne ? 1 : 0);
             }
         }
 
