@@ -223,6 +223,7 @@ namespace ELLEDEX.Entities
         {
             yield return new WaitForEndOfFrame();
             m_fHealedAmount = 0;
+            UpdateEventBasedConditionMetState();
         }
 
         protected override void StopEventListener()
@@ -325,6 +326,8 @@ namespace ELLEDEX.Entities
 
         private float m_fTimer;
 
+        private Coroutine m_coroKeywordUpdate;
+
         /// <summary>
         /// Subscribes only when not already event based, so the base class does not add a second
         /// subscription.
@@ -366,9 +369,9 @@ namespace ELLEDEX.Entities
 
         private void OnKeywordsChanged(KeywordImplementationBase _keywordChanged, bool _bApplied)
         {
-            // Each keyword change starts another coroutine, and they all add to the same timer.
-            // Several changes at once make the timer advance several times per frame.
-            m_eventListenerTarget.StartCoroutine(coroUpdateKeyword());
+            // Each keyword change replaces the running coroutine, so only one adds to the timer.
+            if (m_coroKeywordUpdate != null) m_eventListenerTarget.StopCoroutine(m_coroKeywordUpdate);
+            m_coroKeywordUpdate = m_eventListenerTarget.StartCoroutine(coroUpdateKeyword());
         }
 
         protected override void StopEventListener()
@@ -458,23 +461,19 @@ namespace ELLEDEX.Entities
         private EntityRangeComponent m_entityRangeComponent;
 
         /// <summary>
-        /// The range component is cached from the first target checked and is reused for later
-        /// targets.
+        /// The range component is looked up on the current target each time.
         /// </summary>
         protected override bool bGetConditionMetStateInternal(Entity _entityTarget, Entity _entityOwner = null)
         {
-            if (m_entityRangeComponent == null)
-            {
-                if (!_entityTarget.bTryGetSubComponent(out m_entityRangeComponent)) return false;
-            }
+            if (!_entityTarget.bTryGetSubComponent(out EntityRangeComponent rangeComponent)) return false;
 
             bool bEntityTagInRange = false;
             // Tested against the target's position with an inclusive squared radius; a radius of 5
             // accepts distance 5 exactly. The loop continues after a match but the result is the
             // same.
-            for (int i = 0; i < m_entityRangeComponent.liEntitiesInRange.Count; i++)
+            for (int i = 0; i < rangeComponent.liEntitiesInRange.Count; i++)
             {
-                var entity = m_entityRangeComponent.liEntitiesInRange[i].Entity;
+                var entity = rangeComponent.liEntitiesInRange[i].Entity;
                 if (entity.bDataSheetInstanceHasTag(m_entityTag))
                 {
                     if ((entity.transform.position - _entityTarget.transform.position).sqrMagnitude <=
@@ -518,7 +517,8 @@ namespace ELLEDEX.Entities
 
         protected override void StopEventListener()
         {
-            // Assumes Start found a component; if it did not, the cached field is null here.
+            // If Start found no component, the cached field is null here and nothing was subscribed.
+            if (m_entityRangeComponent == null) return;
             m_entityRangeComponent.OnRangeComponentUpdate -= OnRangeComponentUpdate;
         }
     }
