@@ -340,7 +340,7 @@ namespace ELLEDEX.Entities
         }
 
         /// <summary>
-        /// Returns the burst duration value from the current entity movement pattern.
+        /// Returns the burst cooldown value from the current entity movement pattern.
         /// </summary>
         public float fGetBurstMovementCooldown(EntityMovementPattern _movementPattern)
         {
@@ -349,9 +349,9 @@ namespace ELLEDEX.Entities
                 return 0;
             }
 
-            // This passes the modifier to fGetBurstMovementDuration, so it returns the same value
-            // as fGetBurstMovementDuration.
-            return _movementPattern.fGetBurstMovementDuration(m_EntityAIDataInstance && m_EntityAIDataInstance.CurrentBehaviourPreset != null ? m_EntityAIDataInstance.CurrentBehaviourPreset.BehaviourPresetData.fMovementModifier : 1);
+            // This passes the same modifier as fGetBurstMovementDuration to the pattern's cooldown
+            // getter.
+            return _movementPattern.fGetBurstMovementCooldown(m_EntityAIDataInstance && m_EntityAIDataInstance.CurrentBehaviourPreset != null ? m_EntityAIDataInstance.CurrentBehaviourPreset.BehaviourPresetData.fMovementModifier : 1);
         }
         
 
