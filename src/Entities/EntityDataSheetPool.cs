@@ -70,24 +70,22 @@ namespace ELLEDEX.Entities
 
 
         /// <summary>
-        /// Draws a number from 0 to the total weight, inclusive. Walking the entries from heaviest
+        /// Draws a number from 0 to the total weight, exclusive. Walking the entries from heaviest
         /// down, it returns the first entry whose weight covers what is left. If the stored total
         /// is larger than the real sum, the result can be null.
         /// </summary>
         public EntityDataSheet SelectFromWeightedPool(System.Random _instance = null)
         {
-            // Next's upper bound is exclusive, so the +1 makes the total weight itself a possible
-            // roll.
-            int       randomNumber = (_instance != null ? _instance : new System.Random()).Next(0, m_iTotalWeight + 1);
+            // Next's upper bound is exclusive, so the total weight itself is never rolled.
+            int       randomNumber = (_instance != null ? _instance : new System.Random()).Next(0, m_iTotalWeight);
 
             //reordering by descending weight to increase bias toward the weighted entries we have in eventpools, entries with high weight value will most probably spawn.
             List<CountedDataSheetPoolEntry> liReorderByWeigth = liDataSheetPoolEntries.OrderByDescending(x => x.iEntryWeight).ToList();
             
             for (int j = 0; j < liReorderByWeigth.Count; j++)
             {
-                // Using <= means a weight-0 entry can still be picked when the leftover value is
-                // exactly 0.
-                if (randomNumber <= liReorderByWeigth[j].iEntryWeight)
+                // Using < means a weight-0 entry is never picked.
+                if (randomNumber < liReorderByWeigth[j].iEntryWeight)
                 {
                     return liReorderByWeigth[j].EntityDataSheet;
                 }
