@@ -414,6 +414,7 @@ namespace ELLEDEX.Entities
 
         private bool m_bTakingDamageOfType;
         private bool m_bDisableNextFrame;
+        private Coroutine m_coroDisableEventBasedBool;
 
         #region Protected Methods
         public override EffectBlockMessageData GetScrollingErrorTextData(AbilityEffects.EffectApplicationCondition _eApplicationCondition)
@@ -487,8 +488,11 @@ namespace ELLEDEX.Entities
             // clears it one frame later instead.
             if (m_bEventBased)
             {
-                m_eventListenerTarget.StopCoroutine(coroDisableEventBasedBool());
-                m_eventListenerTarget.StartCoroutine(coroDisableEventBasedBool());
+                if (m_coroDisableEventBasedBool != null)
+                {
+                    m_eventListenerTarget.StopCoroutine(m_coroDisableEventBasedBool);
+                }
+                m_coroDisableEventBasedBool = m_eventListenerTarget.StartCoroutine(coroDisableEventBasedBool());
             }
         }
         /// <summary>
@@ -561,6 +565,7 @@ namespace ELLEDEX.Entities
         /// enqueue and dequeue.
         /// </summary>
         private float m_fDamageSum;
+        private Coroutine m_coroUpdateDamageSum;
 
         #region Protected Methods
         protected override void InitializeInternal(Entity _checkSource)
@@ -585,10 +590,11 @@ namespace ELLEDEX.Entities
         protected override void StartEventListener()
         {
             // Starting the listener again begins with an empty queue, so earlier hits no longer
-            // count. The sum is not reset here.
+            // count. The sum is reset with it.
             m_queueDamage = new Queue<(float, float)>();
+            m_fDamageSum = 0;
             m_eventListenerTarget.SubComponent<EntityHealth>().OnBeforeTakeDamage += OnBeforeTakeDamage;
-            m_eventListenerTarget.StartCoroutine(coroUpdateDamageSum());
+            m_coroUpdateDamageSum = m_eventListenerTarget.StartCoroutine(coroUpdateDamageSum());
         }
         #endregion
         #region Private Methods
@@ -656,7 +662,10 @@ namespace ELLEDEX.Entities
         {
             if (m_eventListenerTarget != null)
             {
-                m_eventListenerTarget.StopCoroutine(coroUpdateDamageSum());
+                if (m_coroUpdateDamageSum != null)
+                {
+                    m_eventListenerTarget.StopCoroutine(m_coroUpdateDamageSum);
+                }
                 m_eventListenerTarget.SubComponent<EntityHealth>().OnBeforeTakeDamage -= OnBeforeTakeDamage;
             }
         }
@@ -684,6 +693,7 @@ namespace ELLEDEX.Entities
         /// </summary>
         private bool m_bHasTakenDamage;
         private float m_fTimer;
+        private Coroutine m_coroUpdateLastDamageTakenTime;
 
         #region Protected Methods
         protected override void InitializeInternal(Entity _checkSource)
@@ -705,7 +715,7 @@ namespace ELLEDEX.Entities
         protected override void StartEventListener()
         {
             m_eventListenerTarget.SubComponent<EntityHealth>().OnBeforeTakeDamage += OnBeforeTakeDamage;
-            m_eventListenerTarget.StartCoroutine(coroUpdateLastDamageTakenTime());
+            m_coroUpdateLastDamageTakenTime = m_eventListenerTarget.StartCoroutine(coroUpdateLastDamageTakenTime());
         }
         #endregion
         #region Cleanup
@@ -714,7 +724,10 @@ namespace ELLEDEX.Entities
             if (m_eventListenerTarget != null)
             {
                 m_eventListenerTarget.SubComponent<EntityHealth>().OnBeforeTakeDamage -= OnBeforeTakeDamage;
-                m_eventListenerTarget.StopCoroutine(coroUpdateLastDamageTakenTime());
+                if (m_coroUpdateLastDamageTakenTime != null)
+                {
+                    m_eventListenerTarget.StopCoroutine(m_coroUpdateLastDamageTakenTime);
+                }
             }
         }
         #endregion
@@ -728,7 +741,12 @@ namespace ELLEDEX.Entities
             // A hit restarts the countdown from zero, so only time since the latest hit counts.
             m_fTimer = 0;
             m_bHasTakenDamage = true;
-            m_eventListenerTarget.StartCoroutine(coroUpdateLastDamageTakenTime());
+            if (m_coroUpdateLastDamageTakenTime != null)
+            {
+                m_eventListenerTarget.StopCoroutine(m_coroUpdateLastDamageTakenTime);
+            }
+            m_coroUpdateLastDamageTakenTime = m_eventListenerTarget.StartCoroutine(coroUpdateLastDamageTakenTime());
+            UpdateEventBasedConditionMetState();
         }
         private bool bHasHealthTypeFlags(EntityTakeDamageEvent _takeDamageEvent)
         {
