@@ -22,20 +22,19 @@ namespace ELLEDEX.Entities
 
         protected override bool bGetConditionMetStateInternal(Entity _checkTarget, Entity _checkSource = null)
         {
-            // The controller is cached after the first successful lookup and reused until the
-            // listener stops.
-            if(m_characterController == null && !_checkTarget.bTryGetSubComponent<EntityCharacterController>(out m_characterController))
+            // The controller is looked up from the target being checked on every evaluation.
+            if(!_checkTarget.bTryGetSubComponent<EntityCharacterController>(out EntityCharacterController characterController))
             {
                 return false;
             }
 
             if(m_eTComparer == IsComparer.Is)
             {
-                return m_characterController.CharacterMovement.isGrounded;
+                return characterController.CharacterMovement.isGrounded;
             }
             else if(m_eTComparer == IsComparer.IsNot)
             {
-                return !m_characterController.CharacterMovement.isGrounded;
+                return !characterController.CharacterMovement.isGrounded;
             }
 
             return false;
@@ -45,7 +44,7 @@ namespace ELLEDEX.Entities
         #region Event Listener Handling
         protected override void StartEventListener()
         {
-            // Stores the controller from the listener target, which later checks will reuse.
+            // Stores the controller from the listener target for unsubscribing later.
             if (!m_eventListenerTarget.bTryGetSubComponent(out m_characterController)) return;
             m_characterController.CharacterMovement.OnIsGroundedChanged += OnIsGroundedStateChanged;
         }
@@ -61,7 +60,6 @@ namespace ELLEDEX.Entities
                 return;
             }
             m_characterController.CharacterMovement.OnIsGroundedChanged -= OnIsGroundedStateChanged;
-            // Clearing the cache forces a fresh lookup after a restart.
             m_characterController = null;
         }
         #endregion
