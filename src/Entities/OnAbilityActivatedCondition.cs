@@ -83,6 +83,7 @@ namespace ELLEDEX.Entities
             // Waiting one frame keeps the flag true for checks made later in the same frame.
             yield return null;
             m_bActivatedAbility = false;
+            UpdateEventBasedConditionMetState();
         }
 
         public override void ResetData()
