@@ -69,6 +69,7 @@ namespace ELLEDEX.Entities
             // Resetting at end of frame lets checks later in the same frame still see true.
             yield return new WaitForEndOfFrame();
             m_bFinishedAbility = false;
+            UpdateEventBasedConditionMetState();
         }
         
         protected override void DisposeInternal()
