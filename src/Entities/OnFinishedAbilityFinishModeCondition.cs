@@ -56,15 +56,16 @@ namespace ELLEDEX.Entities
                 }
             }
 
-            // IsNot is true if the mode differs from any single entry. For example, with the list
-            // [A, B] and mode A, the result is true because A differs from B.
+            // IsNot is true only if the mode differs from every entry. For example, with the list
+            // [A, B] and mode A, the result is false because A is in the list.
             if(m_eTComparer == IsComparer.IsNot)
             {
+                _bMetState = m_eTCompareValue.Length > 0;
                 for (int i = 0; i < m_eTCompareValue.Length; i++)
                 {
-                    if(m_eFinishUsingAbilityMode != m_eTCompareValue[i])
+                    if(m_eFinishUsingAbilityMode == m_eTCompareValue[i])
                     {
-                        _bMetState = true;
+                        _bMetState = false;
                         break;
                     }
                 }
