@@ -157,8 +157,11 @@ namespace ELLEDEX.Entities
             {
                 if (m_bEnableDuringEncounter)
                 {
-                    MonoBehaviourSingleton<UnityEventManager<EncounterEvent>>.Instance.RemoveListener<EncounterStartedEvent>(OnEncounterStarted);
-                    LeaveActiveEncounter();
+                    if (m_hashPlayersInTrigger.Count == 0)
+                    {
+                        MonoBehaviourSingleton<UnityEventManager<EncounterEvent>>.Instance.RemoveListener<EncounterStartedEvent>(OnEncounterStarted);
+                        LeaveActiveEncounter();
+                    }
                 }
                 else
                 {
