@@ -22,6 +22,8 @@ namespace ELLEDEX.Entities
 
         private bool m_bPlayerInTrigger = false;
 
+        private int m_iPlayerCollidersInTrigger = 0;
+
         /// <summary>
         /// Releases this trigger's count when disabled, because no exit event fires then.
         /// </summary>
@@ -35,9 +37,7 @@ namespace ELLEDEX.Entities
 
         private void OnTriggerEnter(Collider other)
         {
-            // The per-trigger flag stops a second collider of the same player adding to the count
-            // twice.
-            if (m_snapshot == null || m_bPlayerInTrigger || other.gameObject.TryGetComponent(out EntityCollisionHandler collisionHandler) == false)
+            if (m_snapshot == null || other.gameObject.TryGetComponent(out EntityCollisionHandler collisionHandler) == false)
             {
                 return;
             }
@@ -45,7 +45,13 @@ namespace ELLEDEX.Entities
             // Only player one's entity changes the mix.
             if (collisionHandler.Entity.bIsPlayerEntity && collisionHandler.Entity.iPlayerId == 0)
             {
-                OnPlayerEnteredTrigger();
+                // Each of the player's colliders is counted, but only the first adds to the
+                // snapshot's count.
+                m_iPlayerCollidersInTrigger++;
+                if (m_bPlayerInTrigger == false)
+                {
+                    OnPlayerEnteredTrigger();
+                }
             }
         }
 
@@ -74,13 +80,18 @@ namespace ELLEDEX.Entities
 
             if (collisionHandler.Entity.bIsPlayerEntity && collisionHandler.Entity.iPlayerId == 0)
             {
-                OnPlayerExitedTrigger();
+                m_iPlayerCollidersInTrigger--;
+                if (m_iPlayerCollidersInTrigger == 0)
+                {
+                    OnPlayerExitedTrigger();
+                }
             }
         }
 
         private void OnPlayerExitedTrigger()
         {
             m_bPlayerInTrigger = false;
+            m_iPlayerCollidersInTrigger = 0;
 
             s_dictPlayerInTriggersPerSnapshot.TryGetValue(m_snapshot, out int iPlayersInTrigger);
             iPlayersInTrigger--;
