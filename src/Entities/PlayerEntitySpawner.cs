@@ -119,7 +119,7 @@ namespace ELLEDEX.Entities
 
         private void DestroyAll()
         {
-            for (int i = 0; i < m_liPlayerEntitiesSorted.Count; i++)
+            for (int i = m_liPlayerEntitiesSorted.Count - 1; i >= 0; i--)
             {
                 // Destroying entities raises EntityDestroyedEvent, which removes them from this
                 // list during the loop.
