@@ -493,11 +493,12 @@ namespace ELLEDEX.Entities
                 return;
             }
 
-            // Precise mode sets a target first. The static soft lock or weighted pass below still
-            // runs after it and can replace that result.
+            // Precise mode sets a target first. Only the static soft lock check below still runs
+            // after it; otherwise the precise result is final.
             if (s_bEnablePreciseTargeting)
             {
                 UpdateBestTargetPreciseMode();
+                if (!m_bStaticSoftLock) { return; }
             }
 
             // Static soft lock keeps the current target. It only drops it when the line-of-sight
