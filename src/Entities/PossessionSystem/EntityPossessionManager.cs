@@ -404,7 +404,7 @@ namespace ELLEDEX.Entities.PossessionSystem
         public void OnPlayerEnteredSceneLoadTrigger(Action _loadScenesCallback, bool _bResetPlayerPosition)
         {
             // Teleport target built for a scene-load trigger. When the position is not reset,
-            // player 1 is re-placed at its current position; player 2 stays at the origin unless a
+            // player 1 is re-placed at its current position; player 2 stays at the origin unless no
             // reset is requested and a second player exists. Companion positions stay at their
             // defaults.
             WorldTeleportationData teleportationData = default(WorldTeleportationData);
@@ -414,7 +414,7 @@ namespace ELLEDEX.Entities.PossessionSystem
             teleportationData.m_v3TeleportPosP2 = Vector3.zero;
             teleportationData.m_qTeleportRotationP2 = Quaternion.identity;
 
-            if (_bResetPlayerPosition)
+            if (!_bResetPlayerPosition)
             {
                 PlayerEntityController playerTwoController = GetPlayerController(1);
                 if (playerTwoController != null && playerTwoController.CurrentPossessedEntity != null)
