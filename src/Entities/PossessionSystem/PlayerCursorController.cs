@@ -115,6 +115,11 @@ namespace ELLEDEX.Entities.PossessionSystem {
         private void OnDestroy() {
             MonoBehaviourSingleton<RewiredControllerManager>.Instance?.RemoveActiveRuleSetChangedListener(m_rePlayer.id, OnActiveRuleSetChanged);
             MonoBehaviourSingleton<UnityEventManager<PlayerEntityEvent>>.Instance?.RemoveListener<PlayerToggleWandEvent>(OnToggleWand);
+            if (m_abilityHandler != null) {
+                m_abilityHandler.OnStartedAbility -= OnStartedAbility;
+                m_abilityHandler.OnFinishedAbility -= OnFinishedAbility;
+                m_abilityHandler.OnBeforeCastSequenceFinished -= OnBeforeCastSequenceFinished;
+            }
             m_targetingData.Dispose();
             m_targetingData = null;
             m_targetLockChangedEvent = null;
@@ -639,7 +644,7 @@ namespace ELLEDEX.Entities.PossessionSystem {
         }
         private void TryDoTargetSwitchHighlight() {
             if (m_entityCursor.CurrentSnapTargetEntity != null && bTargetLock) {
-                m_entityCursor.CurrentSnapTargetEntity.SubComponent<EntityVisualComponent>().Visuals.StartPlayerHardLockFlash(
+                m_entityCursor.CurrentSnapTargetEntity.SubComponent<EntityVisualComponent>().Visuals?.StartPlayerHardLockFlash(
                     MonoBehaviourSingleton<GameConstants.GameConstants>.Instance.EntityVisualConstants.GetPlayerTargetLockFlashColor(m_entity.iPlayerId));
             }
         }
