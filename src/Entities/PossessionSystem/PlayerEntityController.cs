@@ -1347,7 +1347,7 @@ namespace ELLEDEX.Entities.PossessionSystem
         {
             // Wand events before the first possession are ignored because no character controller
             // is set yet.
-            if (!m_bFirstPossessionDone)
+            if (!m_bFirstPossessionDone || CurrentControlledEntity == null)
             {
                 return;
             }
