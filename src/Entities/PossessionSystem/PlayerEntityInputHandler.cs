@@ -27,6 +27,7 @@ namespace ELLEDEX.Entities.PossessionSystem
         internal void OnDispose()
         {
             RewiredControllerManager.OnControllerRuleSetPushed -= this.OnRuleSetPushed;
+            RewiredControllerManager.Instance.OnJoystickInputActiveChanged -= this.OnInputDeviceChanged;
         }
 
         private void OnInputDeviceChanged(ControllerType _eLastActiveControllerType, int _iPlayerId)
@@ -142,6 +143,9 @@ namespace ELLEDEX.Entities.PossessionSystem
         internal void ClearEntityInputHandler()
         {
             DisableAllInputs();
+            DisableAutoWalk();
+            m_bTimedAutoWalkEnabled = false;
+            m_fInitialDirectionalMovementTimer = 0.0f;
             m_entityInputHandler = null;
         }
 
