@@ -196,6 +196,7 @@ namespace ELLEDEX.Entities.PossessionSystem
                 UnityEventManager<PlayerEntityEvent>.Instance.AddListener<PlayerTargetingDataChangedEvent>(OnTargetingDataChanged);
                 UnityEventManager<WorldEvent>.Instance.AddListener<PortalEnteredEvent>(OnEnteredPortal);
                 UnityEventManager<EncounterEvent>.Instance.AddListener<EncounterCompletedEvent>(OnEncounterCompleted);
+                GameStateManager.OnGameStateChanged -= OnGameStateChanged;
                 GameStateManager.OnGameStateChanged += OnGameStateChanged;
                 UnityEventManager<DropEvent>.Instance.AddListener<DropPickUpInitiatedEvent>(OnDropPickUpInitiated);
             }
@@ -466,6 +467,11 @@ namespace ELLEDEX.Entities.PossessionSystem
         private void OnPlayerCombatStateChanged(bool _bInCombat)
         {
             m_bInCombat = _bInCombat;
+            if (m_entity == null)
+            {
+                return;
+            }
+
             TryDrawWand();
         }
 
