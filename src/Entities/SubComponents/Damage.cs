@@ -66,7 +66,7 @@ namespace ELLEDEX.Entities.SubComponents
             {
                 m_fDamage = 0;
                 m_eDamageType = DamageType.Physical;
-                m_eHealthType = HealthType.All;
+                m_eHealthType = _eHealthType;
             }
         }
     }
