@@ -478,7 +478,7 @@ namespace ELLEDEX.Entities.SubComponents
 				// Consumable abilities remove their held visual when cut short.
 				if (AbilityDataInUse.IAbilityGetter.bIsConsumable)
 				{
-					m_entity.SubComponent<EntityVisualComponent>().Visuals.DespawnConsumableVisual();
+					m_entity.SubComponent<EntityVisualComponent>().Visuals?.DespawnConsumableVisual();
 				}
 				m_abilityStateMachine.FinishUsingAbility(_eFinishMode, 0f);
 			}
@@ -801,7 +801,7 @@ namespace ELLEDEX.Entities.SubComponents
 					}
 					else
 					{
-						m_abilityResource.ModifyResource(-_iDrainAmount, true);
+						m_abilityResource?.ModifyResource(-_iDrainAmount, true);
 					}
 				}
 				return true;
