@@ -108,8 +108,8 @@ namespace ELLEDEX.Entities.SubComponents
             // instead of asking the line-of-sight manager again.
             if (_event.m_bOnScreen)
                 TryAddEntityToTargetableList(_event.m_entitySender, false);
-            else
-                m_liTargetableEntities.Remove(_event.m_entitySender);
+            else if (_event.m_entitySender.bIsPlayerEntity == false && m_liTargetableEntities.Remove(_event.m_entitySender))
+                OnTargetableEntityLost?.Invoke(_event.m_entitySender);
         }
 
         private bool bCanTargetEntity(Entity _entity, bool _bCheckIfOnScreen = true)
