@@ -88,6 +88,7 @@ namespace ELLEDEX.Entities.SubComponents
 
         [SerializeField]
         private float m_fGetUpDuration = 0.5f;
+        private Coroutine m_getUpCoroutine = null;
 
         private float m_fTemporaryMovementSpeedModifier = 1f;
         private float m_fKeywordMovementSpeedModifier = 1f;
@@ -101,6 +102,7 @@ namespace ELLEDEX.Entities.SubComponents
         private bool m_bIsSwift = false;
         private bool m_bIsSlowed = false;
         private bool m_bLerpingMovementSpeedModifier = false;
+        private bool m_bTemporaryCollisionEffectsLayersActive = false;
         private float m_fSpeedModifierPerSecond = 0f;
 
         [DebugWatch]
@@ -326,13 +328,18 @@ namespace ELLEDEX.Entities.SubComponents
         {
             // Movement is enabled only while possessed, whatever the caller asks for.
             _bEnabled &= m_entity.bIsPossessed;
+            if (!_bEnabled && m_getUpCoroutine != null)
+            {
+                StopCoroutine(m_getUpCoroutine);
+                m_getUpCoroutine = null;
+            }
             if (enabled != _bEnabled)
             {
                 Vector3 v3CurrentRotation = m_entity.transform.rotation.eulerAngles;
                 // If we re-enable check if the rigidbody is up straight again. If not, lerp it back
                 if (_bEnabled && (v3CurrentRotation.x != 0f || v3CurrentRotation.z != 0f))
                 {
-                    StartCoroutine(coroGetUpOnEnable(v3CurrentRotation));
+                    m_getUpCoroutine = StartCoroutine(coroGetUpOnEnable(v3CurrentRotation));
                     return;
                 }
                 SetEnabled(_bEnabled);
@@ -692,10 +699,9 @@ namespace ELLEDEX.Entities.SubComponents
         {
             if (m_tLookAtTarget != null)
             {
-                // The y component is set to the entity's height instead of a difference. Rotation
-                // only uses the lateral part of this vector.
+                // The y component is set to 0 so only the lateral part of this vector is used.
                 m_v3LookAtDirection = m_tLookAtTarget.position - transform.position;
-                m_v3LookAtDirection.y = transform.position.y;
+                m_v3LookAtDirection.y = 0f;
             }
             else if (m_bMovementIndependentLookDirection)
             {
@@ -945,7 +951,7 @@ namespace ELLEDEX.Entities.SubComponents
             // speed. Fixed max mode uses a flat cap of 10. The last argument keeps motion on the
             // ground plane unless vertical movement is allowed.
             CharacterMovement.Move(m_v3ActualVelocity, bUseFixedMaxMovementSpeed ? 10f : fMaxMovementSpeed + v3ExternalMoveForce.magnitude, fAccelerationSpeed, fDecelerationTime, fFriction, fFriction, !bAllowVerticalMovement);
-            m_entity.SubComponent<EntityVisualComponent>().Visuals.SetLookAtMovingState(m_v3ActualVelocity != Vector3.zero);
+            m_entity.SubComponent<EntityVisualComponent>().Visuals?.SetLookAtMovingState(m_v3ActualVelocity != Vector3.zero);
         }
 
         private void HandleAirborneVelocity()
@@ -1122,6 +1128,7 @@ namespace ELLEDEX.Entities.SubComponents
         {
             if (_bEnableTemporaryCollisionEffectsLayers)
             {
+                m_bTemporaryCollisionEffectsLayersActive = true;
                 bDisableFriction = true;
                 bDisableDeceleration = true;
                 bAllowVerticalMovement = true;
@@ -1159,8 +1166,9 @@ namespace ELLEDEX.Entities.SubComponents
             m_fTemporaryMovementSpeedModifier = 1f;
 
             // skip this step if this method has been called to reset the speed after some seconds in case collision effect layers were updated
-            if (_bEnableTemporaryCollisionEffectsLayers)
+            if (_bEnableTemporaryCollisionEffectsLayers || m_bTemporaryCollisionEffectsLayersActive)
             {
+                m_bTemporaryCollisionEffectsLayersActive = false;
                 bDisableFriction = false;
                 bDisableDeceleration = false;
                 bAllowVerticalMovement = false;
