@@ -436,6 +436,11 @@ namespace ELLEDEX.Entities.SubComponents
         /// </summary>
         private void UpdateRigidbodyDrag()
         {
+            if (m_rigidbody == null)
+            {
+                return;
+            }
+
             switch (m_eFrictionMode)
             {
                 case EntityCharacterController.FrictionMode.GroundFriction:
@@ -480,8 +485,8 @@ namespace ELLEDEX.Entities.SubComponents
         /// <summary>
         /// A request to enable gravity is ignored while any blocker remains. The rigidbody never
         /// uses its own gravity while the entity is possessed; only the controller's flag follows
-        /// the request then. This needs m_rigidbody to be set, which TryInitRigidbody does not do
-        /// for static entities.
+        /// the request then. Without m_rigidbody, which TryInitRigidbody does not set for static
+        /// entities, only the controller's flag is changed.
         /// </summary>
         internal void EnableGravity(bool _bEnable)
         {
@@ -493,7 +498,10 @@ namespace ELLEDEX.Entities.SubComponents
             {
                 m_characterController.bUseGravity = _bEnable;
             }
-            m_rigidbody.useGravity = _bEnable && !m_entity.bIsPossessed;
+            if (m_rigidbody != null)
+            {
+                m_rigidbody.useGravity = _bEnable && !m_entity.bIsPossessed;
+            }
         }
 
         /// <summary>
@@ -915,12 +923,12 @@ namespace ELLEDEX.Entities.SubComponents
             {
                 effectHandler.QueueDelayedEffectGroup(this, _effectGroupData, () =>
                 {
-                    effectHandler.TryApplyEffectGroup(_effectGroupData.EffectGroup, _entityOwner, _entityOwner, null, _bIsInnate: false, _bIsContact: false, _effectGroupData.fDurationOverride, _effectGroupData.liChildEffectGroups, _effectGroupData.bOverrideDurationType, _effectGroupData.eDurationTypeOverride);
+                    effectHandler.TryApplyEffectGroup(_effectGroupData.EffectGroup, _entityOwner, _entityOwner, null, _bIsInnate: false, _bIsContact: false, _effectGroupData.bOverrideDuration ? _effectGroupData.fDurationOverride : 0, _effectGroupData.liChildEffectGroups, _effectGroupData.bOverrideDurationType, _effectGroupData.eDurationTypeOverride);
                 });
             }
             else
             {
-                effectHandler.TryApplyEffectGroup(_effectGroupData.EffectGroup, _entityOwner, _entityOwner, null, _bIsInnate: false, _bIsContact: false, _effectGroupData.fDurationOverride, _effectGroupData.liChildEffectGroups, _effectGroupData.bOverrideDurationType, _effectGroupData.eDurationTypeOverride);
+                effectHandler.TryApplyEffectGroup(_effectGroupData.EffectGroup, _entityOwner, _entityOwner, null, _bIsInnate: false, _bIsContact: false, _effectGroupData.bOverrideDuration ? _effectGroupData.fDurationOverride : 0, _effectGroupData.liChildEffectGroups, _effectGroupData.bOverrideDurationType, _effectGroupData.eDurationTypeOverride);
             }
 
             return true;
