@@ -77,6 +77,11 @@ namespace ELLEDEX.Entities.SubComponents
 
         private void AddExperienceToPlayerResources()
         {
+            if (m_entity.DataSheetInstance == null)
+            {
+                return;
+            }
+
             // These are the same two gates as the dropped experience, so kill-zone deaths never
             // grant more than a normal death.
             if (!m_entity.DataSheetInstance.bCanDropExperience || !m_entity.DataSheetInstance.bAllowExperienceDrop)
