@@ -402,7 +402,7 @@ namespace ELLEDEX.Entities.SubComponents
 												() =>
 												{
 													TryApplyEffectGroup(effectGroupData.EffectGroup, m_entity, m_entity,
-																		_fDurationOverride: effectGroupData.fDurationOverride,
+																		_fDurationOverride: effectGroupData.bOverrideDuration ? effectGroupData.fDurationOverride : 0,
 																		_liChildEffectGroups: effectGroupData.liChildEffectGroups,
 																		_bOverrideDurationType: effectGroupData.bOverrideDurationType,
 																		_eDurationTypeOverride: effectGroupData.eDurationTypeOverride);
@@ -411,7 +411,7 @@ namespace ELLEDEX.Entities.SubComponents
 					else
 					{
 						TryApplyEffectGroup(effectGroupData.EffectGroup, m_entity, m_entity, 
-											_fDurationOverride: effectGroupData.fDurationOverride,
+											_fDurationOverride: effectGroupData.bOverrideDuration ? effectGroupData.fDurationOverride : 0,
 											_liChildEffectGroups: effectGroupData.liChildEffectGroups,
 											_bOverrideDurationType: effectGroupData.bOverrideDurationType,
 											_eDurationTypeOverride: effectGroupData.eDurationTypeOverride);
@@ -737,14 +737,14 @@ namespace ELLEDEX.Entities.SubComponents
 			if (bCanApplyEffectGroup(_effectGroupSO, _groupOwner))
 			{
 				// A group re-applied in the same frame it was queued for removal survives: every
-				// pending removal entry for this same effect group asset has its removal data
-				// flagged to ignore, so ProcessRemovalQueue skips it and the refresh below keeps
+				// pending removal entry for this same effect group asset is dropped from the
+				// queue, so ProcessRemovalQueue never sees it and the refresh below keeps
 				// the existing instance alive.
-				for (int i = 0; i < m_liRemoveEffectGroupQueue.Count; i++)
+				for (int i = m_liRemoveEffectGroupQueue.Count - 1; i >= 0; i--)
 				{
 					if (m_liRemoveEffectGroupQueue[i].Item1.m_effectGroupSO == _effectGroupSO)
 					{
-						m_liRemoveEffectGroupQueue[i].Item2.SetIgnoreRemoval(true);
+						m_liRemoveEffectGroupQueue.RemoveAt(i);
 					}
 				}
 
@@ -954,8 +954,11 @@ namespace ELLEDEX.Entities.SubComponents
 
 			// Taken out of the list before it ends: ending it can defeat the entity, which removes
 			// every group still listed.
-			m_hashActiveEffectGroupSO.Remove(_effectGroupSO);
 			m_liActiveEffectGroupInstances.RemoveAt(iGroupIndex);
+			if (!bHasEffectGroup(_effectGroupSO, out _))
+			{
+				m_hashActiveEffectGroupSO.Remove(_effectGroupSO);
+			}
 			_effectGroupInstance.RemoveFromTarget(_removalData);
 
 			OnActiveEffectGroupsChangedInternal(_effectGroupSO, _effectGroupInstance, false);
