@@ -270,9 +270,9 @@ namespace ELLEDEX.Entities.SubComponents
             
             public void OnInteract(InputActionEventData _input)
             {
-                // Any blocker, such as the one added on defeat, silently drops both press and
-                // release.
-                if (m_hashInputBlockers.Count > 0 || bInteractionEnabled == false)
+                // Any blocker, such as the one added on defeat, silently drops presses, and
+                // releases unless a hold is active.
+                if ((m_hashInputBlockers.Count > 0 || bInteractionEnabled == false) && (m_bInteracting == false || _input.GetButtonUp() == false))
                     return;
                 
                 if (_input.GetButtonDown())
@@ -332,7 +332,7 @@ namespace ELLEDEX.Entities.SubComponents
 
             private void StopActiveInteraction()
             {
-                if (m_bestInteractable != null)
+                if (m_bestInteractable != null && m_bInteracting)
                 {
                     StopInteractionRumble();
                     SetIsInteracting(false);
