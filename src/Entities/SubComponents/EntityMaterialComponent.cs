@@ -46,11 +46,11 @@ namespace ELLEDEX.Entities.SubComponents
 
 		public void SetMaterialData(EntityMaterialData _entityMaterialData)
 		{
+			m_materialData = _entityMaterialData;
+			
 			TryRemoveMagneticSource(_entityMaterialData);
 			
 			m_entity.DataSheetInstance.SetEntityMaterialData(_entityMaterialData);
-
-			m_materialData = _entityMaterialData;
 			
 			if(m_materialData != null)
 			{
@@ -69,9 +69,7 @@ namespace ELLEDEX.Entities.SubComponents
 
 		public void AddMagneticSource(object _magneticSource)
 		{
-			m_hashMagneticSources.Add(_magneticSource);
-			
-			if(!m_sphereCollider.enabled)	// only set true once when first magnetic source is added
+			if(m_hashMagneticSources.Add(_magneticSource) && m_hashMagneticSources.Count == 1)	// only set true once when first magnetic source is added
 			{
 				SetMaterialTriggerState(true);
 				OnMagneticStateChanged?.Invoke(m_entity);
@@ -84,7 +82,10 @@ namespace ELLEDEX.Entities.SubComponents
 			
 			if(m_hashMagneticSources.Count == 0)
 			{
-				SetMaterialTriggerState(false);
+				if(m_materialData == null || !m_materialData.bUseMaterialTrigger)
+				{
+					SetMaterialTriggerState(false);
+				}
 				OnMagneticStateChanged?.Invoke(m_entity);
 			}
 		}
