@@ -201,8 +201,9 @@ namespace ELLEDEX.Entities.SubComponents
       for (var slotIndex = 0; slotIndex < m_liNestedEntitySlots.Count; ++slotIndex)
       {
         var nestedEntitySlot = m_liNestedEntitySlots[slotIndex];
-        // Only the first free slot marked for dynamic nesting is taken.
-        if (nestedEntitySlot != null && !nestedEntitySlot.bOccupied && nestedEntitySlot.bDynamicallyNestedEntity)
+        // Only the first free slot with a socket marked for dynamic nesting is taken.
+        if (nestedEntitySlot != null && !nestedEntitySlot.bOccupied && nestedEntitySlot.bDynamicallyNestedEntity &&
+            slotIndex < m_visualComponent.Visuals.arNestingSockets.Length)
         {
           nestedEntitySlot.m_entityInstance = _entity;
           var socket = m_visualComponent.Visuals.arNestingSockets[slotIndex];
@@ -343,6 +344,8 @@ namespace ELLEDEX.Entities.SubComponents
       _slot.m_detachConditionList.bEnableEventBasedConditionStateChange(m_entity);
       _slot.m_entityInstance = _entity;
       _slot.m_entityInstance.SetSleepState(_eEntitSleepMode);
+      _slot.m_entityInstance.SubComponent<EntityCollisionHandler>().AddGravityBlocker(this);
+      m_onNestingSlotStateChangedEvent?.Invoke();
     }
 
     internal override void OnUpdate(float _fDeltaTime)
@@ -357,9 +360,10 @@ namespace ELLEDEX.Entities.SubComponents
       for (var index = 0; index < m_liNestedEntitySlots.Count; ++index)
       {
         var nestedEntitySlot = m_liNestedEntitySlots[index];
-        if (!((UnityEngine.Object)nestedEntitySlot.m_entityInstance == (UnityEngine.Object)null))
+        if (!((UnityEngine.Object)nestedEntitySlot.m_entityInstance == (UnityEngine.Object)null) &&
+            index < m_visualComponent.Visuals.arNestingSockets.Length)
         {
-          // Occupied slots are expected to have a matching socket; positions are applied every
+          // Occupied slots without a matching socket are skipped; positions are applied every
           // update so held entities follow the sockets.
           var socket = m_visualComponent.Visuals.arNestingSockets[index];
           nestedEntitySlot.m_entityInstance.SetNestedPositionAndRotation(socket.position,
