@@ -87,7 +87,8 @@ namespace ELLEDEX.Entities.SubComponents
       // Factor is measured from the new sheet's base size to the current size, then applied to the
       // original scale, not the current one.
       m_fScaleFactor = m_entity.fGetSizeFactor(m_eSize, _newDataSheet.eSize);
-      m_tVisual.localScale = m_v3OriginalVisualScale * m_fScaleFactor;
+      if (m_tVisual != (UnityEngine.Object) null)
+        m_tVisual.localScale = m_v3OriginalVisualScale * m_fScaleFactor;
       // The collider is reset first so the factor is not applied on top of an earlier scale.
       m_collisionHandler.ResetColliderScale();
       m_collisionHandler.ScaleCollider(m_fScaleFactor);
