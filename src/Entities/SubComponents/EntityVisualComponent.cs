@@ -126,8 +126,9 @@ namespace ELLEDEX.Entities.SubComponents
 
         internal override void OnEntitySeedDataSet()
         {
-            // Assumes a visual already exists when seed data arrives.
-            Visuals.OnEntitySeedDataSet(Entity.SeedData);
+            // Without a visual there is nothing to pass the seed data to.
+            if (m_visualInstance != null)
+                m_visualInstance.OnEntitySeedDataSet(Entity.SeedData);
         }
 
         public override void OnBeforeDestroyEntity(EntityDestroyData _entityDestroyData)
@@ -145,7 +146,7 @@ namespace ELLEDEX.Entities.SubComponents
         {
             // Only the hostile flash is shown, and never for the player's own entity or one it
             // controls.
-            if(!m_entity.bIsPlayerEntityOrControlledByPlayer)
+            if(!m_entity.bIsPlayerEntityOrControlledByPlayer && m_visualInstance != null)
                 m_entity.SubComponent<EntityVisualComponent>().Visuals.StartHostileAttackFlash();
         }
 
@@ -160,7 +161,8 @@ namespace ELLEDEX.Entities.SubComponents
                 SpawnAndInitializeVisualByRef(_bRevertedTransform);
                 // Affiliation is pushed right after spawning, since it may affect how the model
                 // looks.
-                m_visualInstance.OnEntityAffiliationChanged(m_entity.DataSheetInstance.eAffiliation);
+                if (m_visualInstance != null)
+                    m_visualInstance.OnEntityAffiliationChanged(m_entity.DataSheetInstance.eAffiliation);
             }
         }
 
@@ -192,7 +194,16 @@ namespace ELLEDEX.Entities.SubComponents
 
             //recycle old visual if necessary
             if (cachedObjectPool != null && cachedInstance != null)
+            {
                 cachedObjectPool.Recycle(cachedInstance);
+
+                if (m_visualInstance == cachedInstance)
+                {
+                    m_visualInstance = null;
+                    m_visualObjectPool = null;
+                    OnEntityVisualsChanged?.Invoke(m_visualInstance);
+                }
+            }
         }
 
         private void RecycleVisualInstance()
@@ -215,7 +226,8 @@ namespace ELLEDEX.Entities.SubComponents
 
             ReparentActiveUseAbilityFXToVisual();
 
-            m_entity.SubComponent<EntityCollisionHandler>().OnEntityVisualsChanged(m_visualInstance);
+            if (m_visualInstance != null)
+                m_entity.SubComponent<EntityCollisionHandler>().OnEntityVisualsChanged(m_visualInstance);
 
             TryApplyOverrideMaterialToVisual();
         }
@@ -266,7 +278,7 @@ namespace ELLEDEX.Entities.SubComponents
         private void OnBeforeTakeDamage(EntityTakeDamageEvent _takeDamageEvent)
         {
             // Only a hit that deals positive total damage flashes; zero-damage hits don't.
-            if(_takeDamageEvent.fGetTotalDamageToAllHealthTypes() > 0f)
+            if(_takeDamageEvent.fGetTotalDamageToAllHealthTypes() > 0f && m_visualInstance != null)
                 m_visualInstance.StartDamageFlash();
         }
 
