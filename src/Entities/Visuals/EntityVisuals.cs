@@ -140,13 +140,15 @@ namespace ELLEDEX.Entities.Visuals
             OwnerEntity = null;
             m_entityFX = null;
 
-            // The avatar is cleared before the animator reference is dropped, so teardown needs
-            // m_animator to be set.
-            m_animator.avatar = null;
+            // The avatar is cleared before the animator reference is dropped, when an animator is
+            // set.
+            if (m_animator != null)
+                m_animator.avatar = null;
             m_animator = null;
             m_copyParamsAnimator = null;
 
-            m_highlightEffect.InvokeOnDestroy();
+            if (m_highlightEffect != null)
+                m_highlightEffect.InvokeOnDestroy();
             m_highlightEffect = null;
 
             // Each renderer is destroyed and its data disposed before the slots are cleared;
