@@ -1333,6 +1333,7 @@ namespace ELLEDEX.EntityAbilities
                 m_fCustomContinuousMoveSpeed = _copy.m_fCustomContinuousMoveSpeed;
                 m_eRecoveryMoveSpeedModifier = _copy.m_eRecoveryMoveSpeedModifier;
                 m_fCustomRecoveryMoveSpeed = _copy.m_fCustomRecoveryMoveSpeed;
+                m_bIgnoreStationaryCastingSetting = _copy.m_bIgnoreStationaryCastingSetting;
             }
         }
 
