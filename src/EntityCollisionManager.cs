@@ -174,9 +174,9 @@ public class EntityCollisionManager : MonoBehaviourSingleton<EntityCollisionMana
         public bool bIsSameCollision(EntityCollisionData _collisionData)
         {
             // A collision counts as the same if the receivers match directly or with A and B
-            // swapped. The comparison uses exact vector equality.
-            return (_collisionData.m_receiverA == m_receiverA && _collisionData.m_v3VelocityReceiverB == m_v3VelocityReceiverB)
-                || (_collisionData.m_v3VelocityReceiverB == m_v3VelocityReceiverA && _collisionData.m_v3VelocityReceiverA == m_v3VelocityReceiverB);
+            // swapped. Velocities are not compared.
+            return (_collisionData.m_receiverA == m_receiverA && _collisionData.m_receiverB == m_receiverB)
+                || (_collisionData.m_receiverB == m_receiverA && _collisionData.m_receiverA == m_receiverB);
         }
 
         public void SetSettings(EntityCollisionSettings _settings)
