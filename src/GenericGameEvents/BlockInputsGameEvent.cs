@@ -21,6 +21,7 @@ namespace ELLEDEX.GenericGameEvents
         [SerializeField] bool m_bCancelBlock = false;
 
         private IEnumerator coroCache = null;
+        private bool m_bTimerRunning = false;
         
         public override void OnActivation(GameObject _goInteractor, GameObject _goEventOwner = null)
         {
@@ -40,6 +41,12 @@ namespace ELLEDEX.GenericGameEvents
 
         void BlockInputs(GameObject _goInteractor)
         {
+            if (m_bTimerRunning)
+            {
+                Coroutiner.StartCoroutineRef(ref coroCache, coroWaitForDuration(_goInteractor, m_fDuration));
+                return;
+            }
+
             // Pushes onto a rule-set stack, so each block must be paired with exactly one pop in
             // UnblockInputs.
             EntityPossessionManager.Instance.PushControllerMapRuleSetAllPlayers(ControllerMapRuleSet.AllInputsDisabled, false);
@@ -55,6 +62,7 @@ namespace ELLEDEX.GenericGameEvents
             {
                 // Passing the coroutine by ref keeps one handle per event instance, so a
                 // re-activation goes through the cached handle.
+                m_bTimerRunning = true;
                 Coroutiner.StartCoroutineRef(ref coroCache, coroWaitForDuration(_goInteractor, m_fDuration));
             }
         }
@@ -62,6 +70,7 @@ namespace ELLEDEX.GenericGameEvents
         IEnumerator coroWaitForDuration(GameObject _goInteractor, float _fDuration)
         {
             yield return new WaitForSeconds(_fDuration);
+            m_bTimerRunning = false;
             
             UnblockInputs(_goInteractor);
         }
