@@ -64,6 +64,7 @@ namespace ELLEDEX.GenericGameEvents
                         if(m_iEventsInvoked == iLength)
                         {
                             FinishPlayback();
+                            yield break;
                         }
                     }
                 }
