@@ -41,6 +41,17 @@ namespace ELLEDEX.GenericGameEvents
 
         public void Dispose()
         {
+            // Stop listening to initializers that have not finished yet
+            if (m_arWaitForInitializers != null)
+            {
+                for (int i = 0; i < m_arWaitForInitializers.Length; i++)
+                {
+                    if (m_arWaitForInitializers[i] != null)
+                        m_arWaitForInitializers[i].OnWaitForInitializeDone -= Initializer_OnWaitForInitializeDone;
+                }
+            }
+            m_iWaitForInitializers = 0;
+
             // Disable event states if necessary
             if (m_conditionList != null)
             {
