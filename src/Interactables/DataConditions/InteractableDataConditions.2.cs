@@ -23,6 +23,11 @@ namespace ELLEDEX.Interactables.DataConditions
         {
             bool bResult = false;
 
+            if (m_eventListenerTarget.InteractableEffectHandler == null)
+            {
+                return m_eTComparer == IsComparer.IsNot;
+            }
+
             if (m_eTComparer == IsComparer.Is)
             {
                 bResult = m_eventListenerTarget.InteractableEffectHandler.bIsAnyEffectOfTypeActive(m_eTCompareValue, m_bIgnoreExploitEffects);
@@ -92,6 +97,11 @@ namespace ELLEDEX.Interactables.DataConditions
         {
             bool bResult = false;
 
+            if (m_eventListenerTarget.InteractableEffectHandler == null)
+            {
+                return m_eTComparer == IsComparer.IsNot;
+            }
+
             if (m_eTComparer == IsComparer.Is)
             {
                 bResult = m_eventListenerTarget.InteractableEffectHandler.bIsAnyEffectOfTypeActive(EntityEffectDataEnums.EffectType.Damage, m_bIgnoreExploitEffects);
@@ -146,6 +156,11 @@ namespace ELLEDEX.Interactables.DataConditions
         protected override bool bGetConditionMetStateInternal(Interactable _checkTarget, Interactable _checkSource = null)
         {
             bool bResult = false;
+
+            if (m_eventListenerTarget.InteractableEffectHandler == null)
+            {
+                return m_eTComparer == IsComparer.IsNot;
+            }
 
             if (m_eTComparer == IsComparer.Is)
             {
@@ -206,6 +221,11 @@ namespace ELLEDEX.Interactables.DataConditions
             bool bResult = false;
 
             int _iIndex;
+
+            if (m_eventListenerTarget.InteractableEffectHandler == null)
+            {
+                return m_eTComparer == HasComparer.HasNot;
+            }
 
             if (m_eTComparer == HasComparer.Has)
             {
