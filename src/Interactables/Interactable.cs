@@ -569,6 +569,7 @@ namespace ELLEDEX.Interactables
             ShopManager.s_beforeShopOpenedEvent -= OnBeforeShopOpened;
             ShopManager.s_beforeShopClosedEvent -= OnBeforeShopClosed;
 
+            LineOfSightManager.OnInstanceCreated -= IRegisterLineOfSightObject;
             IUnregisterLineOfSightObject();
 
             // Entities inside are dropped on disable because trigger exit events are not received
@@ -1070,6 +1071,7 @@ namespace ELLEDEX.Interactables
 
         public void RemoveValidEntity(Entity _entity)
         {
+            bWasEntityValid(_entity);
             OnValidEntityExitedTrigger(_entity);
         }
         
