@@ -185,10 +185,11 @@ namespace ELLEDEX.Interactables
         #endregion
 
         /// <summary>
-        /// Releasing the input does not cancel the charge coroutine.
+        /// Releasing the input cancels the charge coroutine.
         /// </summary>
         public virtual void IOnInteractionUp()
         {
+            this.StopCoroutine(ref m_coroDelayedInteraction);
         }
 
         public Vector3 v3GetInteractionHintPosition()
