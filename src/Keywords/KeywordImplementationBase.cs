@@ -60,6 +60,8 @@ namespace ELLEDEX.Keywords
         protected virtual bool bAddParameterToDictionary(KeywordParameter _parameter)
         {
             int iParameterCount;
+            if (m_dictKeywordParameters == null)
+                m_dictKeywordParameters = new Dictionary<KeywordParameter, int>();
             bool bOldParameterExisted = m_dictKeywordParameters.TryGetValue(_parameter, out iParameterCount);
             iParameterCount++;
             m_dictKeywordParameters[_parameter] = iParameterCount;
@@ -119,8 +121,10 @@ namespace ELLEDEX.Keywords
 
         void AddAndApplyKeywordParameter(Entity _entityTarget, KeywordParameter _parameter, bool _bKeywordIsBlocked)
         {
-            if (_parameter != null && bAddParameterToDictionary(_parameter))
+            if (_parameter != null && !bAddParameterToDictionary(_parameter))
             {
+                if (m_implementationData.m_liKeywordParameters == null)
+                    m_implementationData.m_liKeywordParameters = new List<KeywordParameter>();
                 m_implementationData.m_liKeywordParameters.Add(_parameter);
 
                 if (!_bKeywordIsBlocked)
@@ -167,7 +171,7 @@ namespace ELLEDEX.Keywords
         {
             for (int i = 0; i < _liRemoveParameters.Count; i++)
             {
-                if (m_dictKeywordParameters.ContainsKey(_liRemoveParameters[i]) && m_dictKeywordParameters[_liRemoveParameters[i]] > 0)
+                if (m_dictKeywordParameters != null && m_dictKeywordParameters.ContainsKey(_liRemoveParameters[i]) && m_dictKeywordParameters[_liRemoveParameters[i]] > 0)
                 {
                     m_dictKeywordParameters[_liRemoveParameters[i]]--;
 
