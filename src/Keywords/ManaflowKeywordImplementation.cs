@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.EntityAbilities;
@@ -10,13 +11,8 @@ namespace ELLEDEX.Keywords
     /// </summary>
     public class ManaflowKeywordImplementation : KeywordImplementation<ManaflowKeyword>
     {
-        private AbilityUsageData m_usageData;
-
-        // Cache
-        private int m_iActivationCostCache;
-        private int m_iChannelingCostCache;
-        private int m_iMediumActivationCostCache;
-        private int m_iMaxActivationCostCache;
+        // Cache: a copy of each activation data's costs from before it was first zeroed
+        private Dictionary<AbilityBase.AbilityActivationData, AbilityBase.AbilityActivationData> m_dictActivationDataCache = new Dictionary<AbilityBase.AbilityActivationData, AbilityBase.AbilityActivationData>();
 
         public ManaflowKeywordImplementation(ManaflowKeyword _keywordBase, KeywordImplementationData _implementationData) : base(_keywordBase, _implementationData)
         {
@@ -38,18 +34,16 @@ namespace ELLEDEX.Keywords
         }
 
         /// <summary>
-        /// Each new ability overwrites the cache, so only the most recent ability's costs are
-        /// restored on removal; earlier ones stay at zero.
+        /// Each activation data's costs are cached only the first time it starts, so all of them
+        /// are restored with their original costs on removal.
         /// </summary>
         private void CacheAndModifyUsageData(AbilityUsageData _usageData)
         {
-            m_usageData = _usageData;
-
             // Cache
-            m_iActivationCostCache = m_usageData.ActivationData.m_iActivationCost;
-            m_iMediumActivationCostCache = m_usageData.ActivationData.m_iMediumActivationCost;
-            m_iMaxActivationCostCache = m_usageData.ActivationData.m_iMaxActivationCost;
-            m_iChannelingCostCache = m_usageData.ActivationData.m_iChannelingCost;
+            if (!m_dictActivationDataCache.ContainsKey(_usageData.ActivationData))
+            {
+                m_dictActivationDataCache.Add(_usageData.ActivationData, _usageData.ActivationData.ShallowCopy());
+            }
 
             // Set Costs to 0
             _usageData.ActivationData.m_iActivationCost = 0;
@@ -60,19 +54,18 @@ namespace ELLEDEX.Keywords
 
         protected override void RemoveKeywordImplementation(Entity _entityTarget, KeywordParameter _parameter, KeywordRemovalData _keywordRemovalData)
         {
-            // Nothing to restore if no ability started while the keyword was active.
-            if (m_usageData != null && m_usageData.ActivationData != null)
+            // Reset
+            foreach (var kvp in m_dictActivationDataCache)
             {
-                // Reset
-                m_usageData.ActivationData.m_iActivationCost = m_iActivationCostCache;
-                m_usageData.ActivationData.m_iChannelingCost = m_iChannelingCostCache;
-                m_usageData.ActivationData.m_iMediumActivationCost = m_iMediumActivationCostCache;
-                m_usageData.ActivationData.m_iMaxActivationCost = m_iMaxActivationCostCache;
+                kvp.Key.m_iActivationCost = kvp.Value.m_iActivationCost;
+                kvp.Key.m_iChannelingCost = kvp.Value.m_iChannelingCost;
+                kvp.Key.m_iMediumActivationCost = kvp.Value.m_iMediumActivationCost;
+                kvp.Key.m_iMaxActivationCost = kvp.Value.m_iMaxActivationCost;
             }
 
             _entityTarget.SubComponent<EntityAbilityHandler>().OnStartedAbility -= CacheAndModifyUsageData;
             // Cleared so a later removal does not restore stale values.
-            m_usageData = null;
+            m_dictActivationDataCache.Clear();
         }
     }
 }
