@@ -97,16 +97,15 @@ namespace ELLEDEX.Keywords
             if (m_entityControllerCache != null && !_entityTarget.bHasKeyword<InanimateKeyword>())
                 m_entityControllerCache.PossessEntity(_entityTarget);
 
-            // Reads DataSheet here, while ApplyPossession added the pattern from
-            // DataSheetInstance.
-            if (_entityTarget.DataSheet.PlayerMovementPattern != null)
-                _entityTarget.RemoveMovementPatternOverride(_entityTarget.DataSheet.PlayerMovementPattern);
+            // Reads DataSheetInstance here, matching where ApplyPossession added the pattern from.
+            if (_entityTarget.DataSheetInstance.PlayerMovementPattern != null)
+                _entityTarget.RemoveMovementPatternOverride(_entityTarget.DataSheetInstance.PlayerMovementPattern);
             
             if(_entityTarget.bTryGetSubComponent<EntityAIAgent>(out EntityAIAgent entityAIAgent))
                 entityAIAgent.SetIsOverridePossessed(false);
 
             // Restores the affiliation cached in ApplyPossession.
-            if (Keyword.bChangeAffiliation)
+            if (Keyword.bChangeAffiliation && m_bPossessionApplied)
                 _entityTarget.SetEntityAffiliation(m_affiliationCache);
             
             UnityEventManager<EntityEvent>.Instance?.RemoveListener<EntityRuntimeDataSheetChangedEvent>(OnRuntimeDataSheetChanges);
