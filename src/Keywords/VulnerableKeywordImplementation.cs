@@ -74,6 +74,8 @@ namespace ELLEDEX.Keywords
         /// </summary>
         public VulnerableKeywordImplementation(VulnerableKeyword _keywordBase, KeywordImplementationData _implementationData) 
             : base(_keywordBase, _implementationData) { }
+
+        private float m_fAppliedMultiplier;
         
         /// <summary>
         /// Handles Keyword application logic.
@@ -88,11 +90,11 @@ namespace ELLEDEX.Keywords
             // Sets the flag before the multiplier is added.
             _entityTarget.SetVulnerableState(true);
             
-            // The multiplier is recomputed at removal, so it must give the same value then.
-            _entityTarget.AddDamageMultiplierAllDamageTypes(
-                Keyword.fGetDamageMultiplier(
+            // The multiplier is stored so removal takes off the same value.
+            m_fAppliedMultiplier = Keyword.fGetDamageMultiplier(
                     isPlayerEntity, 
-                    _entityTarget.bDataSheetInstanceHasTag(Keyword.BossTag)));
+                    _entityTarget.bDataSheetInstanceHasTag(Keyword.BossTag));
+            _entityTarget.AddDamageMultiplierAllDamageTypes(m_fAppliedMultiplier);
         }
 
         /// <summary>
@@ -100,17 +102,9 @@ namespace ELLEDEX.Keywords
         /// </summary>
         protected override void RemoveKeywordImplementation(Entity _entityTarget, KeywordParameter _parameter, KeywordRemovalData _keywordRemovalData) 
         {
-            // If control or the boss tag changed since application, this finds another multiplier
-            // than the one added.
-            bool isPlayerEntity = Keyword.bTreatPlayerControlledEntitiesAsPlayer
-                ? _entityTarget.bIsPlayerEntityOrControlledByPlayer
-                : _entityTarget.bIsPlayerEntity;
-            
-            // Removes the multiplier for all types, mirroring application.
-            _entityTarget.RemoveDamageMultiplierAllDamageTypes(
-                Keyword.fGetDamageMultiplier(
-                    isPlayerEntity, 
-                    _entityTarget.bDataSheetInstanceHasTag(Keyword.BossTag)));
+            // Removes the multiplier added on application, even if control or the boss tag changed
+            // since then.
+            _entityTarget.RemoveDamageMultiplierAllDamageTypes(m_fAppliedMultiplier);
             
             // Cleared only after the multiplier is removed.
             _entityTarget.SetVulnerableState(false);
