@@ -55,6 +55,7 @@ namespace ELLEDEX.LineOfSight
 
         private void OnDisable()
         {
+            MonoBehaviourSingleton<LineOfSightManager>.OnInstanceCreated -= IRegisterLineOfSightObject;
             IUnregisterLineOfSightObject();
         }
 
