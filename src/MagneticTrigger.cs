@@ -52,6 +52,8 @@ public class MagneticTrigger : MonoBehaviour, IDisposable
 	{
 		if (other.TryGetComponent(out ELLEDEX.Entities.SubComponents.EntityMaterialComponent entityMaterialComponent))
 		{
+			m_hashTemporarilyUnaffectedEntities.Remove(entityMaterialComponent.Entity);
+
 			// Entities that were never added are skipped, since RemoveAffectedEntity would find
 			// nothing to undo.
 			if (!bCanAffectEntity(entityMaterialComponent)) return;
