@@ -491,7 +491,7 @@ namespace ELLEDEX.Shop
                             PlayerEntityController.ModifyResource(itemCost.m_eResourceType, -itemCost.m_iAmount);
                             continue;
                         }
-                        AddResourcePaymentDrop<CurrencyResourceDrop>(ref liDropEntries, DropEntry.DropType.Experience, itemCost);
+                        AddResourcePaymentDrop<CurrencyResourceDrop>(ref liDropEntries, DropEntry.DropType.Currency, itemCost);
                         break;
                     case ResourceType.Credits:
                         // Credits are always deducted directly and never turn into a drop.
