@@ -196,7 +196,16 @@ namespace ELLEDEX.Shop
         }
         private void OnDisable()
         {
+            MonoBehaviourSingleton<LineOfSightManager>.OnInstanceCreated -= IRegisterLineOfSightObject;
             IUnregisterLineOfSightObject();
+        }
+        private void OnDestroy()
+        {
+            if (MonoBehaviourSingleton<UnityEventManager<PlayerEntityEvent>>.Instance != null)
+            {
+                MonoBehaviourSingleton<UnityEventManager<PlayerEntityEvent>>.Instance.RemoveListener<PlayerUnlockedSpellEvent>(OnSpellUnlocked);
+                MonoBehaviourSingleton<UnityEventManager<PlayerEntityEvent>>.Instance.RemoveListener<PlayerPossessionEvent>(OnEntityPossessed);
+            }
         }
 
         private void Start()
