@@ -81,6 +81,7 @@ namespace ELLEDEX.Entities
         {
             yield return null;
             m_bFlexSpellChange = false;
+            UpdateEventBasedConditionMetState();
         }
 
         /// <summary>
