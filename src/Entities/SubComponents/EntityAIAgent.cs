@@ -318,7 +318,7 @@ namespace ELLEDEX.Entities.SubComponents
 
         private void AdjustRvoControllerColliderSize()
         {
-            if (!m_entity.bTryGetSubComponent<EntityCollisionHandler>(out EntityCollisionHandler collisionHandler))
+            if (!m_entity.bTryGetSubComponent<EntityCollisionHandler>(out EntityCollisionHandler collisionHandler) || collisionHandler.Collider == null)
             {
                 return;
             }
