@@ -36,6 +36,10 @@ namespace ELLEDEX.Interactables.DataConditions
         protected override bool bGetConditionMetStateInternal(Interactable _checkTarget, Interactable _checkSource = null)
         {
             bool bConditionMet = false;
+            if (m_eventListenerTarget.InteractableEffectHandler == null)
+            {
+                return m_eTComparer == IsComparer.IsNot;
+            }
             if (m_eTComparer == IsComparer.Is)
             {
                 bConditionMet = m_eventListenerTarget.InteractableEffectHandler
