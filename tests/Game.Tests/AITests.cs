@@ -148,5 +148,46 @@ namespace Game.Tests
             Assert.Null(m_agent.EntityTarget);
             Assert.True(Vector3.Distance(m_hunter.transform.position, new Vector3(-5.5f, 0f, 0f)) < 0.1f);
         }
+
+        /// <summary>
+        /// The hunter's spit in its last action slot, the slots before it left empty: the spit
+        /// cools down and gets ready as it would in the first slot, and an empty slot never does.
+        /// </summary>
+        [Fact]
+        public void AbilityAfterEmptyActionSlotsCoolsDownAndGetsReady()
+        {
+            StartWorld();
+            EntityDataSheet dataSheet = HeadlessWorld.CreateHunterDataSheet("Hunter");
+            dataSheet.EntityAIData.liAIActions[3] = HeadlessWorld.CreateSightAction(HeadlessWorld.CreateSpitAbility("HunterSpit", 3f), 1.5f);
+            // Facing away from the player, it stays idle, so its cooldowns are not reset.
+            EntityAIAgent agent = HeadlessWorld.SpawnAgent(dataSheet, new Vector3(-5.5f, 0f, 0f), Vector3.left).SubComponent<EntityAIAgent>();
+
+            EngineLoop.RunFrames(90);
+
+            Assert.Equal(AIAgentStates.Idle, agent.AIAgentStateMachine.eCurrentState);
+            Assert.True(agent.AgentCooldowns.bIsAbilityReady(3));
+            Assert.False(agent.AgentCooldowns.bIsAbilityReady(0));
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// One ability-ready condition checked for two idle hunters answers for each: the hunter
+        /// whose spit cooldown was just reset is not ready, the other is.
+        /// </summary>
+        [Fact]
+        public void AbilityReadyConditionAnswersForEachHunterChecked()
+        {
+            StartWorld();
+            EntityDataSheet dataSheet = HeadlessWorld.CreateHunterDataSheet("Hunter", HeadlessWorld.CreateSightAction(HeadlessWorld.CreateSpitAbility("HunterSpit", 3f), 1.5f));
+            Entity ready = HeadlessWorld.SpawnAgent(dataSheet, new Vector3(-5.5f, 0f, 0f), Vector3.left);
+            Entity cooling = HeadlessWorld.SpawnAgent(dataSheet, new Vector3(-5.5f, 0f, 3f), Vector3.left);
+            EngineLoop.RunFrames(90);
+            cooling.SubComponent<EntityAIAgent>().AgentCooldowns.ResetAbilityCooldown(0);
+            AIAgentAbilityReady condition = new AIAgentAbilityReady();
+
+            Assert.True(condition.bUpdateConditionMetState(ready));
+            Assert.False(condition.bUpdateConditionMetState(cooling));
+            Assert.Empty(m_liLoggedExceptions);
+        }
     }
 }

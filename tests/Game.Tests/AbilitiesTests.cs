@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
+using ELLEDEX.AbilityArea;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.Effects;
 using ELLEDEX.Entities.Effects.EffectGroup;
@@ -234,6 +235,53 @@ namespace Game.Tests
                 _fDuration > 0f ? EntityEffectDataEnums.EffectTiming.Continuous : EntityEffectDataEnums.EffectTiming.OnStart);
             SetField(entry, "m_effect", _effect);
             return HeadlessWorld.CreateEffectGroup(_effect.GetType().Name, EntityEffectDataEnums.DurationType.Temporary, _fDuration, entry);
+        }
+
+        /// <summary>
+        /// An area that stops after its first activation, started with two hostiles inside,
+        /// hurts one of them and stops cleanly.
+        /// </summary>
+        [Fact]
+        public void AreaStoppingAfterFirstActivationHurtsOneOfTwoHostilesInside()
+        {
+            CreateWorld((Affiliation.PlayerAlly, new Vector3(1.5f, 0f, 5f)));
+            m_player.transform.position = new Vector3(-1.5f, 0f, 5f);
+            RunInputFrames(2);
+            m_liDamage.Clear();
+            AbilityBase nova = HeadlessWorld.CreateAreaAbility<AbilityBase>("Nova", AbilityBase.AbilityType.EntityAbility, 5f, 2.5f, 0.25f);
+            HeadlessWorld.Get<AbilityAreaData>(HeadlessWorld.Get<object>(nova, "m_areaData"), "m_areaData").bStopAfterFirstActivation = true;
+
+            Assert.True(HeadlessWorld.UseAbility(m_enemy, nova));
+            RunInputFrames(30);
+
+            Assert.Single(m_liDamage);
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// A channelled ability whose continuous area stops after its first activation
+        /// finishes its channel cleanly; the stopped area no longer hears the ability finish.
+        /// </summary>
+        [Fact]
+        public void ContinuousAreaStoppedEarlyIgnoresLaterAbilityFinish()
+        {
+            CreateWorld();
+            m_player.transform.position = new Vector3(-1.5f, 0f, 5f);
+            RunInputFrames(2);
+            m_liDamage.Clear();
+            AbilityBase beam = HeadlessWorld.CreateAreaAbility<AbilityBase>("Beam", AbilityBase.AbilityType.EntityAbility, 5f, 2.5f, 0.25f);
+            beam.ActivationData.m_eActivationType = AbilityBase.ActivationType.InstantContinuous;
+            beam.ActivationData.m_bIsChanneled = true;
+            beam.ActivationData.m_fChannelTime = 0.5f;
+            AbilityAreaData area = HeadlessWorld.Get<AbilityAreaData>(HeadlessWorld.Get<object>(beam, "m_areaData"), "m_areaData");
+            area.eDuration = AbilityAreaData.Duration.Continuous;
+            area.bStopAfterFirstActivation = true;
+
+            Assert.True(HeadlessWorld.UseAbility(m_enemy, beam));
+            RunInputFrames(60);
+
+            Assert.Equal((m_player, 5f, m_enemy), Assert.Single(m_liDamage));
+            Assert.Empty(m_liLoggedExceptions);
         }
     }
 }

@@ -82,6 +82,25 @@ namespace Game.Tests
             Assert.True(bPressReaches("Interact"));
         }
 
+        [Fact]
+        public void TimedInputBlockActivatedAgainLiftsAfterItsDuration()
+        {
+            AddInputManagers();
+            ActivateRuleSetEvent(ControllerMapRuleSet.Gameplay, 0, false);
+            BlockInputsGameEvent block = new BlockInputsGameEvent();
+            SetField(block, "m_fDuration", 1f);
+            GameObject goInteractor = new GameObject("Interactor");
+
+            block.OnActivation(goInteractor);
+            EngineLoop.RunFrames(30);
+            block.OnActivation(goInteractor);
+            EngineLoop.RunFrames(50);
+            Assert.False(bPressReaches("Interact"));
+
+            EngineLoop.RunFrames(10);
+            Assert.True(bPressReaches("Interact"));
+        }
+
         private static void AddInputManagers()
         {
             new GameObject("Input").AddComponent<RewiredControllerManager>();

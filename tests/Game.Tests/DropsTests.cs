@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using ELLEDEX.AbilityArea;
 using ELLEDEX.Artifacts;
 using ELLEDEX.DropFramework;
 using ELLEDEX.Entities;
@@ -211,6 +212,46 @@ namespace Game.Tests
 			UnityEventManager<DropEvent>.Instance.AddListener<DropDataCreatedEvent>(_event => liDropped.AddRange(_event.m_liDropData.Select(_data =>
 				(_data.Drop.eDropType, _data.m_iDropAmount, (_data.m_liDropBases.FirstOrDefault() as ArtifactDrop)?.SelectedArtifactData))));
 			return liDropped;
+		}
+
+		/// <summary>
+		/// An artifact with an area preset for the ability's minimum power level gives the
+		/// player's use of the ability the preset's area; the ability asset keeps its own.
+		/// </summary>
+		[Fact]
+		public void ArtifactAreaPresetReplacesTheAbilityArea()
+		{
+			Entity player = CreateWorld();
+			ArtifactData artifact = CreateUnlockedArtifact();
+			AbilityAreaPreset preset = ScriptableObject.CreateInstance<AbilityAreaPreset>();
+			SetField(preset, "m_areaData", new AbilityAreaData { eAreaType = AbilityAreaData.AreaType.Box, AreaShape = new BoxAbilityArea(), eDuration = AbilityAreaData.Duration.Lingering, fLingerDuration = 3f });
+			SetField(artifact, "m_minArtifactAreaPreset", preset);
+			EntityPossessionManager.Instance.GetPlayerController(0).AddArtifact(artifact, ArtifactChangeSource.Pickup);
+
+			AbilityUsageData usageData = new AbilityUsageData();
+			usageData.SetAbilityGetter(artifact.ModifyAbility, player.SubComponent<EntityArtifacts>());
+
+			Assert.Equal(AbilityAreaData.AreaType.Box, usageData.AreaData.eAreaType);
+			Assert.Equal(AbilityAreaData.Duration.Lingering, usageData.AreaData.eDuration);
+			Assert.Equal(3f, usageData.AreaData.fLingerDuration);
+			Assert.Equal(AbilityAreaData.AreaType.Sphere, artifact.ModifyAbility.AreaData.eAreaType);
+		}
+
+		/// <summary>
+		/// A consumable entry with no consumable and an empty pool drops nothing, and spawning it
+		/// raises no exception.
+		/// </summary>
+		[Fact]
+		public void ConsumableEntryWithNothingToGiveDropsNothing()
+		{
+			Entity player = CreateWorld();
+			DropEntry entry = new DropEntry(new ConsumableDrop(), DropEntry.DropType.Consumable);
+
+			DropManager.Instance.DetermineAndSpawnDrops(new List<DropEntry> { entry }, player.transform.position + Vector3.right);
+			EngineLoop.RunFrames(2);
+
+			Assert.Empty(m_liLoggedExceptions);
+			Assert.Empty(Object.FindObjectsOfType<DropObject>());
 		}
 	}
 }

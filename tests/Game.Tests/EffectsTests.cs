@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.Effects.EffectGroup;
+using ELLEDEX.Entities.EntityMovement;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.Keywords;
 using ELLEDEX.Startup;
@@ -195,6 +196,105 @@ namespace Game.Tests
 		{
 			Walk("MoveHorizontal", 1f, _iFrames);
 			return m_player.GetComponent<Rigidbody>().velocity.magnitude;
+		}
+
+		/// <summary>
+		/// With a burn from each of two owners on the enemy, the group is still found on it after
+		/// the shorter burn has ended.
+		/// </summary>
+		[Fact]
+		public void GroupIsStillFoundWhileAnotherOwnersInstanceLasts()
+		{
+			EntityEffectGroup burn = HeadlessWorld.CreateDamageOverTimeEffectGroup("Burn", 10f, Damage.DamageType.Heat, 2f);
+			EntityEffectHandler effects = m_enemy.SubComponent<EntityEffectHandler>();
+			effects.TryApplyEffectGroup(burn, m_player, m_player, _fDurationOverride: 0.5f);
+			effects.TryApplyEffectGroup(burn, m_enemy, m_enemy);
+			EngineLoop.RunFrames(60);
+
+			Assert.Single(effects.liActiveEffectGroupInstances, _group => _group.m_effectGroupSO == burn);
+			Assert.True(effects.bHasEffectGroup(burn));
+		}
+
+		/// <summary>
+		/// A movement pattern override of lower priority waits behind the active one, and takes
+		/// over once that one is removed.
+		/// </summary>
+		[Fact]
+		public void LowerPriorityMovementPatternOverrideWaitsBehindActiveOne()
+		{
+			EntityMovementPattern immobilized = HeadlessWorld.CreateMovementPattern("Immobilized");
+			EntityMovementPattern hastened = HeadlessWorld.CreateMovementPattern("Hastened");
+
+			m_player.AddMovementPatternOverride(immobilized, 10);
+			m_player.AddMovementPatternOverride(hastened, 2);
+			Assert.Same(immobilized, m_player.DataSheetInstance.MovementPattern);
+
+			m_player.RemoveMovementPatternOverride(immobilized, 10);
+			Assert.Same(hastened, m_player.DataSheetInstance.MovementPattern);
+		}
+
+		/// <summary>
+		/// A second group granting a keyword the enemy already has, with another parameter,
+		/// applies its own parameter: the enemy takes the second transmute's material.
+		/// </summary>
+		[Fact]
+		public void SecondTransmuteGroupAppliesItsOwnMaterial()
+		{
+			EntityEffectHandler effects = m_enemy.SubComponent<EntityEffectHandler>();
+			TransmuteKeyword transmute = HeadlessWorld.CreateAsset<TransmuteKeyword>("TransmuteKeyword");
+			EntityMaterialData stone = HeadlessWorld.CreateAsset<EntityMaterialData>("Stone");
+			EntityMaterialData metal = HeadlessWorld.CreateAsset<EntityMaterialData>("Metal");
+			EntityEffectGroup toStone = HeadlessWorld.CreateKeywordEffectGroup("ToStone", 1f, transmute);
+			((KeywordEffectGroupEntry)toStone.liEffects[0]).Effect.liApplyKeywords[0].m_liParameters.Add(new KeywordParameter(stone));
+			EntityEffectGroup toMetal = HeadlessWorld.CreateKeywordEffectGroup("ToMetal", 1f, transmute);
+			((KeywordEffectGroupEntry)toMetal.liEffects[0]).Effect.liApplyKeywords[0].m_liParameters.Add(new KeywordParameter(metal));
+
+			effects.TryApplyEffectGroup(toStone, m_enemy, m_enemy);
+			EngineLoop.RunFrames(1);
+			Assert.Same(stone, m_enemy.DataSheetInstance.MaterialData);
+
+			effects.TryApplyEffectGroup(toMetal, m_enemy, m_enemy);
+			EngineLoop.RunFrames(1);
+			Assert.Same(metal, m_enemy.DataSheetInstance.MaterialData);
+			Assert.Empty(m_liLoggedExceptions);
+		}
+
+		/// <summary>
+		/// A temporary movement modifier that lifts friction, asked for while an earlier one without
+		/// it is still running, gives friction and deceleration back once the speed has recovered.
+		/// </summary>
+		[Fact]
+		public void TemporaryModifierAskedForMidwayRestoresFrictionWhenOver()
+		{
+			EntityCharacterController controller = m_player.SubComponent<EntityCharacterController>();
+
+			controller.SetTemporaryMovementModifier(1f, false);
+			EngineLoop.RunFrames(10);
+			controller.SetTemporaryMovementModifier(1f, true);
+			Assert.True(controller.bDisableFriction);
+
+			EngineLoop.RunFrames(120);
+			Assert.False(controller.bDisableFriction);
+			Assert.False(controller.bDisableDeceleration);
+		}
+
+		/// <summary>
+		/// A look without a visual, as a mimic of such a data sheet gives, takes the enemy's visual
+		/// away; going back to its own look gives it a live visual again.
+		/// </summary>
+		[Fact]
+		public void VisualOverrideWithoutVisualThenRevertLeavesLiveVisual()
+		{
+			EntityVisualComponent visualComponent = m_enemy.SubComponent<EntityVisualComponent>();
+
+			m_enemy.OverrideVisual(null, false);
+			EngineLoop.RunFrames(2);
+			Assert.Null(visualComponent.Visuals);
+
+			m_enemy.OverrideVisual(m_enemy.DataSheet.VisualDataSO, true);
+			EngineLoop.RunFrames(2);
+			Assert.True(visualComponent.Visuals.gameObject.activeInHierarchy);
+			Assert.Empty(m_liLoggedExceptions);
 		}
 	}
 }

@@ -186,6 +186,26 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// An interactable with a charge time completes only if the interact input is held for
+        /// that long: released earlier, the charge is cancelled.
+        /// </summary>
+        [Fact]
+        public void SimpleInteractableReleasedBeforeChargeTimeDoesNotComplete()
+        {
+            Entity player = CreateWorldWithPlayer();
+            SimpleInteractable interactable = AddConfigured<SimpleInteractable>(new GameObject("Shrine"), _interactable => SetField(_interactable, "m_fInteractionChargeTime", 1f));
+            bool bFinished = false;
+
+            interactable.IOnInteractionDown(player, () => bFinished = true);
+            RunInputFrames(20);
+            interactable.IOnInteractionUp();
+            RunInputFrames(80);
+
+            Assert.False(bFinished);
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
         /// A player entering a trigger starts its game event timeline: each entry's event runs at
         /// its time, once; leaving and entering again does not start it anew.
         /// </summary>

@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using ELLEDEX.Entities;
+using ELLEDEX.Entities.Effects;
 using ELLEDEX.Entities.Effects.EffectGroup;
 using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.GameState;
+using ELLEDEX.Keywords;
 using ELLEDEX.LoadingScreenSystem;
 using ELLEDEX.Startup;
 using ELLEDEX.World;
@@ -224,6 +226,82 @@ namespace Game.Tests
             Assert.Equal(tTarget.position, player.transform.position);
             Walk("MoveVertical", 1f, 30);
             Assert.True(player.transform.position.z > 9f, $"player at {player.transform.position}");
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// Co-op: a scene load trigger that keeps the players' positions leaves player 1's entity
+        /// where it stood once the screen is uncovered.
+        /// </summary>
+        [Fact]
+        public void SceneLoadTriggerKeepsCoopPlayerPositionWithoutReset()
+        {
+            Entity player = StartWorld(out SingleEntitySpawner enemySpawner);
+            enemySpawner.SpawnedEntity.DestroyEntity(new EntityDestroyData(EntityDestroyData.DestroyReason.Despawn));
+            GameStateManager.OnCoopPlayerJoined();
+            PlayerEntitySpawner.Instance.SpawnCoopPlayerEntity(new Vector3(3f, 0f, 0f));
+            RunInputFrames(2);
+            Entity coopPlayer = HeadlessWorld.GetPlayerEntity(1);
+            GameObject goTrigger = HeadlessWorld.CreateSceneObject("SceneLoad", new Vector3(-3f, 0f, 0f));
+            BoxCollider box = goTrigger.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.center = Vector3.up;
+            box.size = new Vector3(2f, 2f, 2f);
+            HeadlessWorld.Add<SceneLoadTrigger>(goTrigger);
+            HeadlessWorld.Wire(goTrigger);
+            goTrigger.SetActive(true);
+
+            Walk("MoveHorizontal", -1f, 30);
+            Assert.True(LoadingScreen.bLoadingScreenVisible);
+            Vector3 v3CoopPosition = coopPlayer.transform.position;
+            RunInputFrames(120);
+
+            Assert.False(LoadingScreen.bLoadingScreenVisible);
+            Assert.Equal(v3CoopPosition, coopPlayer.transform.position);
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// Co-op: out of combat, player 0's wand stows itself once unused for the auto-stow time
+        /// (6 s) while player 1 has no entity; player 1's controller takes the wand event without
+        /// an exception.
+        /// </summary>
+        [Fact]
+        public void WandStowsWhileCoopPlayerHasNoEntity()
+        {
+            Entity player = StartWorld(out SingleEntitySpawner enemySpawner);
+            enemySpawner.SpawnedEntity.DestroyEntity(new EntityDestroyData(EntityDestroyData.DestroyReason.Despawn));
+            GameStateManager.OnCoopPlayerJoined();
+            PlayerEntitySpawner.Instance.SpawnCoopPlayerEntity(new Vector3(-3f, 0f, 0f));
+            RunInputFrames(2);
+            HeadlessWorld.GetPlayerEntity(1).DestroyEntity(new EntityDestroyData(EntityDestroyData.DestroyReason.KillZone));
+            Assert.True(player.PlayerEntityController.SpellHandler.bWandActive);
+
+            RunInputFrames(400);
+
+            Assert.False(player.PlayerEntityController.SpellHandler.bWandActive);
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// A possession that ends while its target is still transformed never took hold, so the
+        /// player keeps its body and the target keeps its affiliation.
+        /// </summary>
+        [Fact]
+        public void PossessionEndingDuringTransformKeepsAffiliation()
+        {
+            (Entity player, Entity thrall) = CreateWorldWithThrall();
+            KeywordEffectGroupEntry transform = HeadlessWorld.CreateKeywordEntry(HeadlessWorld.CreateAsset<TransformKeyword>("TransformKeyword"));
+            transform.Effect.liApplyKeywords[0].m_liParameters.Add(new KeywordParameter(HeadlessWorld.CreateDataSheet("Frog", Affiliation.Enemy, 20f, true)));
+            thrall.TryApplyEffectGroup(HeadlessWorld.CreateEffectGroup("Transform", EntityEffectDataEnums.DurationType.Temporary, 3f, transform), thrall, thrall);
+            EntityEffectGroup possession = HeadlessWorld.CreatePossessionEffectGroup("Possession", 0.5f);
+            SetField(((KeywordEffectGroupEntry)possession.liEffects[0]).Effect.liApplyKeywords[0].m_keyword, "m_bChangeAffiliation", true);
+            thrall.TryApplyEffectGroup(possession, player, player);
+
+            RunInputFrames(60);
+            Assert.Equal("Frog", thrall.DataSheetInstance.strDebugName);
+            Assert.Same(player, HeadlessWorld.GetPlayerEntity(0));
+            Assert.Equal(Affiliation.Enemy, thrall.eGetAffiliation());
             Assert.Empty(m_liLoggedExceptions);
         }
 
