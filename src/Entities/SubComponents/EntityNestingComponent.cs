@@ -79,10 +79,9 @@ namespace ELLEDEX.Entities.SubComponents
       for (var index = 0; index < m_liNestedEntitySlots.Count; ++index)
       {
         var nestedEntitySlot = m_liNestedEntitySlots[index];
-        // The cast to UnityEngine.Object makes the comparison use Unity's overloaded equality, so
-        // destroyed entities count as null.
-        if (!((UnityEngine.Object)nestedEntitySlot.m_entityInstance == (UnityEngine.Object)null) &&
-            (UnityEngine.Object)nestedEntitySlot.m_entityInstance == (UnityEngine.Object)_entity)
+        // Unity's overloaded equality counts destroyed entities as null.
+        if (nestedEntitySlot.m_entityInstance != null &&
+            nestedEntitySlot.m_entityInstance == _entity)
           return true;
       }
 
@@ -95,7 +94,7 @@ namespace ELLEDEX.Entities.SubComponents
         return false;
       for (var index = 0; index < m_liNestedEntitySlots.Count; ++index)
       {
-        if ((UnityEngine.Object)m_liNestedEntitySlots[index].m_entityInstance == (UnityEngine.Object)null)
+        if (m_liNestedEntitySlots[index].m_entityInstance == null)
           return true;
       }
 
@@ -108,7 +107,7 @@ namespace ELLEDEX.Entities.SubComponents
         return false;
       for (var index = 0; index < m_liNestedEntitySlots.Count; ++index)
       {
-        if ((UnityEngine.Object)m_liNestedEntitySlots[index].m_entityInstance == (UnityEngine.Object)null &&
+        if (m_liNestedEntitySlots[index].m_entityInstance == null &&
             m_liNestedEntitySlots[index].bDynamicallyNestedEntity)
           return true;
       }
@@ -122,7 +121,7 @@ namespace ELLEDEX.Entities.SubComponents
         return false;
       for (var index = 0; index < m_liNestedEntitySlots.Count; ++index)
       {
-        if ((UnityEngine.Object)m_liNestedEntitySlots[index].m_entityInstance != (UnityEngine.Object)null)
+        if (m_liNestedEntitySlots[index].m_entityInstance != null)
           return true;
       }
 
@@ -136,7 +135,7 @@ namespace ELLEDEX.Entities.SubComponents
     {
       for (var index = 0; index < m_liNestedEntitySlots.Count; ++index)
       {
-        if ((UnityEngine.Object)m_liNestedEntitySlots[index].m_entityInstance == (UnityEngine.Object)null)
+        if (m_liNestedEntitySlots[index].m_entityInstance == null)
           return (m_liNestedEntitySlots[index], index);
       }
 
@@ -159,7 +158,7 @@ namespace ELLEDEX.Entities.SubComponents
       // back into a disposed slot.
       if (_slot.m_detachConditionList != null)
         _slot.m_detachConditionList.DisableEventBasedConditionStateChange();
-      if (_bDespawnEntity && (UnityEngine.Object)_slot.m_entityInstance != (UnityEngine.Object)null)
+      if (_bDespawnEntity && _slot.m_entityInstance != null)
       {
         _slot.m_detachConditionList.Dispose();
         _slot.m_detachConditionList = null;
@@ -195,7 +194,7 @@ namespace ELLEDEX.Entities.SubComponents
     public void AttachDynamicEntity(Entity _entity, EntitySleepMode _eEntitySleepMode)
     {
       // Without visuals or sockets nothing is attached, and the caller gets no signal of that.
-      if (m_liNestedEntitySlots == null || (UnityEngine.Object)m_visualComponent.Visuals == (UnityEngine.Object)null ||
+      if (m_liNestedEntitySlots == null || m_visualComponent.Visuals == null ||
           m_visualComponent.Visuals.arNestingSockets == null)
         return;
       for (var slotIndex = 0; slotIndex < m_liNestedEntitySlots.Count; ++slotIndex)
@@ -219,7 +218,7 @@ namespace ELLEDEX.Entities.SubComponents
 
     private void TrySpawnNestedEntities(bool _bDontSpawnIfOriginalDetached)
     {
-      if (m_liNestedEntitySlots == null || (UnityEngine.Object)m_visualComponent.Visuals == (UnityEngine.Object)null ||
+      if (m_liNestedEntitySlots == null || m_visualComponent.Visuals == null ||
           m_visualComponent.Visuals.arNestingSockets == null)
         return;
       // Slots beyond the number of sockets are never spawned; e.g. 4 slots and 3 sockets spawn
@@ -231,7 +230,7 @@ namespace ELLEDEX.Entities.SubComponents
         {
           var nestedEntitySlot = m_liNestedEntitySlots[index];
           if (nestedEntitySlot != null &&
-              !((UnityEngine.Object)nestedEntitySlot.DataSheet == (UnityEngine.Object)null) &&
+              nestedEntitySlot.DataSheet != null &&
               !nestedEntitySlot.bDynamicallyNestedEntity)
           {
             var socket = m_visualComponent.Visuals.arNestingSockets[index];
@@ -272,8 +271,8 @@ namespace ELLEDEX.Entities.SubComponents
       for (var index = 0; index < m_liNestedEntitySlots.Count; ++index)
       {
         NestedEntitySlot nestedEntitySlot = m_liNestedEntitySlots[index];
-        if ((UnityEngine.Object)nestedEntitySlot.m_entityInstance != (UnityEngine.Object)null &&
-            (UnityEngine.Object)nestedEntitySlot.m_entityInstance.DataSheet == (UnityEngine.Object)_entityDataSheet)
+        if (nestedEntitySlot.m_entityInstance != null &&
+            nestedEntitySlot.m_entityInstance.DataSheet == _entityDataSheet)
           DetachNestedEntity(m_liNestedEntitySlots[index], index);
       }
     }
@@ -290,7 +289,7 @@ namespace ELLEDEX.Entities.SubComponents
       {
         var nestedEntitySlot = m_liNestedEntitySlots[index];
         if (nestedEntitySlot.bDynamicallyNestedEntity &&
-            (UnityEngine.Object)nestedEntitySlot.m_entityInstance != (UnityEngine.Object)null)
+            nestedEntitySlot.m_entityInstance != null)
         {
           if (entityList == null)
             entityList = new List<Entity>();
@@ -304,7 +303,7 @@ namespace ELLEDEX.Entities.SubComponents
 
     private void DetachNestedEntity(NestedEntitySlot _slot, int _iIndex)
     {
-      if ((UnityEngine.Object)_slot.m_entityInstance != (UnityEngine.Object)null)
+      if (_slot.m_entityInstance != null)
       {
         // Velocity is cleared so the released entity does not keep motion from riding on the
         // socket.
@@ -334,7 +333,7 @@ namespace ELLEDEX.Entities.SubComponents
     private void ReattachNestedEntity(NestedEntitySlot _slot, int _iIndex,
       EntitySleepMode _eEntitSleepMode, Entity _entity = null)
     {
-      if (_slot != null && (UnityEngine.Object)_slot.m_entityInstance != (UnityEngine.Object)null)
+      if (_slot != null && _slot.m_entityInstance != null)
         return;
       if (!m_bTransformed)
         m_arBOriginalDetachedStates[_iIndex] = false;
@@ -360,7 +359,7 @@ namespace ELLEDEX.Entities.SubComponents
       for (var index = 0; index < m_liNestedEntitySlots.Count; ++index)
       {
         var nestedEntitySlot = m_liNestedEntitySlots[index];
-        if (!((UnityEngine.Object)nestedEntitySlot.m_entityInstance == (UnityEngine.Object)null) &&
+        if (nestedEntitySlot.m_entityInstance != null &&
             index < m_visualComponent.Visuals.arNestingSockets.Length)
         {
           // Occupied slots without a matching socket are skipped; positions are applied every

@@ -20,9 +20,9 @@ namespace ELLEDEX.Entities.SubComponents
     private EntityDataEnums.Size m_eSize;
     private Vector3 m_v3OriginalVisualScale;
 
-    public bool bIsScaled => (double) m_fScaleFactor != 1.0;
+    public bool bIsScaled => m_fScaleFactor != 1f;
 
-    public event EntitySizeComponent.EntitySizeChangedEvent OnEntitySizeChanged;
+    public event EntitySizeChangedEvent OnEntitySizeChanged;
 
     /// <summary>
     /// A scaled entity is not valid for recycling until ResetScaling brings the factor back to 1.
@@ -69,7 +69,7 @@ namespace ELLEDEX.Entities.SubComponents
     {
       m_eSize = m_entity.DataSheet.eSize;
       m_fScaleFactor = 1f;
-      if (m_tVisual != (UnityEngine.Object) null)
+      if (m_tVisual != null)
         m_tVisual.localScale = m_v3OriginalVisualScale;
       m_collisionHandler.ResetColliderScale();
     }
@@ -87,15 +87,12 @@ namespace ELLEDEX.Entities.SubComponents
       // Factor is measured from the new sheet's base size to the current size, then applied to the
       // original scale, not the current one.
       m_fScaleFactor = m_entity.fGetSizeFactor(m_eSize, _newDataSheet.eSize);
-      if (m_tVisual != (UnityEngine.Object) null)
+      if (m_tVisual != null)
         m_tVisual.localScale = m_v3OriginalVisualScale * m_fScaleFactor;
       // The collider is reset first so the factor is not applied on top of an earlier scale.
       m_collisionHandler.ResetColliderScale();
       m_collisionHandler.ScaleCollider(m_fScaleFactor);
-      EntitySizeChangedEvent entitySizeChanged = OnEntitySizeChanged;
-      if (entitySizeChanged == null)
-        return;
-      entitySizeChanged(m_entity, m_eSize);
+      OnEntitySizeChanged?.Invoke(m_entity, m_eSize);
     }
 
     public void ScaleToSizeFromCurrent(EntityDataEnums.Size _eNewSize)
@@ -105,16 +102,13 @@ namespace ELLEDEX.Entities.SubComponents
       // Scaling is relative to the current size; the factor multiplies into the stored total.
       ScaleObjects(m_entity.fGetSizeFactor(_eNewSize, m_eSize));
       m_eSize = _eNewSize;
-      EntitySizeChangedEvent entitySizeChanged = OnEntitySizeChanged;
-      if (entitySizeChanged == null)
-        return;
-      entitySizeChanged(m_entity, m_eSize);
+      OnEntitySizeChanged?.Invoke(m_entity, m_eSize);
     }
 
     private void ScaleObjects(float _fScaleFactor)
     {
       m_fScaleFactor *= _fScaleFactor;
-      if (m_tVisual != (UnityEngine.Object) null)
+      if (m_tVisual != null)
         m_tVisual.localScale *= _fScaleFactor;
       m_collisionHandler.ScaleCollider(_fScaleFactor);
     }
