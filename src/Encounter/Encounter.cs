@@ -104,7 +104,7 @@ namespace ELLEDEX.Encounter
         [Watch]
         public EncounterState eEncounterState { get; private set; }
         /// <summary>
-        /// Gets the <see cref="MM.Entities.EntityDataEnums.Affiliation"/> of entites that will be activated with abilities / used on this encounter.
+        /// Gets the <see cref="ELLEDEX.Entities.EntityDataEnums.Affiliation"/> of entites that will be activated with abilities / used on this encounter.
         /// </summary>
         public EntityDataEnums.Affiliation EncounterAffiliation => m_encounterAffiliation;
 

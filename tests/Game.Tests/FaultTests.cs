@@ -11,7 +11,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Faults seen in runs (issue 15): milestone load order, Invincible ending at zero health,
+    /// Faults seen in runs: milestone load order, Invincible ending at zero health,
     /// blocked respawn.
     /// </summary>
     public class FaultTests : GameTestBase
