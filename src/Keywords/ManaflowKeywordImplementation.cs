@@ -55,12 +55,12 @@ namespace ELLEDEX.Keywords
         protected override void RemoveKeywordImplementation(Entity _entityTarget, KeywordParameter _parameter, KeywordRemovalData _keywordRemovalData)
         {
             // Reset
-            foreach (var kvp in m_dictActivationDataCache)
+            foreach (var cachedActivationData in m_dictActivationDataCache)
             {
-                kvp.Key.m_iActivationCost = kvp.Value.m_iActivationCost;
-                kvp.Key.m_iChannelingCost = kvp.Value.m_iChannelingCost;
-                kvp.Key.m_iMediumActivationCost = kvp.Value.m_iMediumActivationCost;
-                kvp.Key.m_iMaxActivationCost = kvp.Value.m_iMaxActivationCost;
+                cachedActivationData.Key.m_iActivationCost = cachedActivationData.Value.m_iActivationCost;
+                cachedActivationData.Key.m_iChannelingCost = cachedActivationData.Value.m_iChannelingCost;
+                cachedActivationData.Key.m_iMediumActivationCost = cachedActivationData.Value.m_iMediumActivationCost;
+                cachedActivationData.Key.m_iMaxActivationCost = cachedActivationData.Value.m_iMaxActivationCost;
             }
 
             _entityTarget.SubComponent<EntityAbilityHandler>().OnStartedAbility -= CacheAndModifyUsageData;
