@@ -236,11 +236,7 @@ namespace Game.Tests
         [Fact]
         public void SceneLoadTriggerKeepsCoopPlayerPositionWithoutReset()
         {
-            Entity player = StartWorld(out SingleEntitySpawner enemySpawner);
-            enemySpawner.SpawnedEntity.DestroyEntity(new EntityDestroyData(EntityDestroyData.DestroyReason.Despawn));
-            GameStateManager.OnCoopPlayerJoined();
-            PlayerEntitySpawner.Instance.SpawnCoopPlayerEntity(new Vector3(3f, 0f, 0f));
-            RunInputFrames(2);
+            StartCoopWorldWithoutEnemy(new Vector3(3f, 0f, 0f));
             Entity coopPlayer = HeadlessWorld.GetPlayerEntity(1);
             GameObject goTrigger = HeadlessWorld.CreateSceneObject("SceneLoad", new Vector3(-3f, 0f, 0f));
             BoxCollider box = goTrigger.AddComponent<BoxCollider>();
@@ -269,11 +265,7 @@ namespace Game.Tests
         [Fact]
         public void WandStowsWhileCoopPlayerHasNoEntity()
         {
-            Entity player = StartWorld(out SingleEntitySpawner enemySpawner);
-            enemySpawner.SpawnedEntity.DestroyEntity(new EntityDestroyData(EntityDestroyData.DestroyReason.Despawn));
-            GameStateManager.OnCoopPlayerJoined();
-            PlayerEntitySpawner.Instance.SpawnCoopPlayerEntity(new Vector3(-3f, 0f, 0f));
-            RunInputFrames(2);
+            Entity player = StartCoopWorldWithoutEnemy(new Vector3(-3f, 0f, 0f));
             HeadlessWorld.GetPlayerEntity(1).DestroyEntity(new EntityDestroyData(EntityDestroyData.DestroyReason.KillZone));
             Assert.True(player.PlayerEntityController.SpellHandler.bWandActive);
 
@@ -303,6 +295,20 @@ namespace Game.Tests
             Assert.Same(player, HeadlessWorld.GetPlayerEntity(0));
             Assert.Equal(Affiliation.Enemy, thrall.eGetAffiliation());
             Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// Starts the world with its enemy despawned, and a second player joined whose entity
+        /// stands at the given position; returns player 0's entity.
+        /// </summary>
+        private Entity StartCoopWorldWithoutEnemy(Vector3 _v3CoopPosition)
+        {
+            Entity player = StartWorld(out SingleEntitySpawner enemySpawner);
+            enemySpawner.SpawnedEntity.DestroyEntity(new EntityDestroyData(EntityDestroyData.DestroyReason.Despawn));
+            GameStateManager.OnCoopPlayerJoined();
+            PlayerEntitySpawner.Instance.SpawnCoopPlayerEntity(_v3CoopPosition);
+            RunInputFrames(2);
+            return player;
         }
 
         private static List<string> RecordDefeatAndDestroy(Entity _entity)
