@@ -28,10 +28,6 @@ namespace ELLEDEX.AbilityEffects
 
                     if (AbilityEffect.bInvertDirection)
                         v3Force *= -1;
-
-                    // Local force is applied here and again below, so it hits twice per
-                    // application.
-                    EntityTarget.ApplyRbMovementForce(v3Force, AbilityEffect.eForceMode);
                 }
                 else
                 {
@@ -60,7 +56,8 @@ namespace ELLEDEX.AbilityEffects
                     }
                 }
 
-                EntityTarget.ApplyRbMovementForce(v3Force, AbilityEffect.eForceMode);
+                // A tick pushes with the force per second times the time it covers.
+                EntityTarget.ApplyRbMovementForce(_fTickRate > 0f ? v3Force * _fTickRate : v3Force, AbilityEffect.eForceMode);
             }
         }
 
@@ -70,15 +67,15 @@ namespace ELLEDEX.AbilityEffects
         }
 
         /// <summary>
-        /// Pushes every frame instead of on tick intervals, so continued force scales with frame
-        /// rate.
+        /// Pushes every frame instead of on tick intervals, scaled by the frame's delta time so
+        /// the push over a duration does not depend on frame rate.
         /// </summary>
         protected override void HandleTick(float _fDeltaTime)
         {
             if (!m_bHandleTicks || AbilityEffectBase.eDurationType == AbilityEffectBase.DurationType.Instant)
                 return;
 
-            OnApplyToTarget();
+            OnApplyToTarget(_fDeltaTime);
         }
     }
 }
