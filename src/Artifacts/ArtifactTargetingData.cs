@@ -36,10 +36,11 @@ namespace ELLEDEX.Artifacts
 		[SerializeField, HideInInspector] private AbilityBase m_ability;
 
 		/// <summary>
-		/// Used only to decide whether powered projectile and trajectory data are shown; nothing in
-		/// this class assigns it, so it keeps its default until set elsewhere.
+		/// Used only to decide whether powered projectile and trajectory data are shown: the
+		/// ability's activation type, or the default when no ability is assigned.
 		/// </summary>
-		private AbilityBase.ActivationType m_eActualActivationType;
+		private AbilityBase.ActivationType eActualActivationType =>
+			m_ability != null ? m_ability.ActivationData.m_eActivationType : default;
 
 		/// <summary>
 		/// One checkbox per overridable setting. When a checkbox is off, the inherited field is
@@ -315,9 +316,9 @@ namespace ELLEDEX.Artifacts
 
 		/// <summary>
 		/// Powered variants additionally require a Powercharged activation type, taken from the
-		/// cached activation field rather than from the ability.
+		/// ability.
 		/// </summary>
-		protected override bool v_bShowPoweredProjectileData => eActualTravelType == AbilityBase.TravelType.Missile && m_eActualActivationType == AbilityBase.ActivationType.Powercharged;
+		protected override bool v_bShowPoweredProjectileData => eActualTravelType == AbilityBase.TravelType.Missile && eActualActivationType == AbilityBase.ActivationType.Powercharged;
 
 		private bool bShowUnmodifiedProjectileData =>
 			v_bShowProjectileData && !m_bModifyProjectileData;
@@ -345,7 +346,7 @@ namespace ELLEDEX.Artifacts
 
 		protected override bool v_bHideTrajectoryData => !m_bModifyTrajectoryData;
 
-		protected override bool v_bShowPoweredTrajectoryData => eActualTravelType == AbilityBase.TravelType.Trajectory && m_eActualActivationType == AbilityBase.ActivationType.Powercharged;
+		protected override bool v_bShowPoweredTrajectoryData => eActualTravelType == AbilityBase.TravelType.Trajectory && eActualActivationType == AbilityBase.ActivationType.Powercharged;
 
 		private bool bShowUnmodifiedTrajectoryData =>
 			v_bShowTrajectoryData && !m_bModifyTrajectoryData;
