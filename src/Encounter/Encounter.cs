@@ -225,6 +225,7 @@ namespace ELLEDEX.Encounter
             m_runtimeEntityCompletionConditions.Dispose();
             m_startEncounterCondition.Dispose();
             m_completionEncounterCondition.Dispose();
+            DisposeAbilityHandler();
 
             // Only an active combat encounter still holds a teleport blocker; the null check
             // covers the manager being destroyed first.
@@ -359,10 +360,14 @@ namespace ELLEDEX.Encounter
             // None.
             if (eLastMapMarker == MapMarkerType.None && eNewMapMarker != MapMarkerType.None)
             {
-                // The early return also skips the marker update and ability steps below, so those
-                // do not run for a hidden secret encounter.
+                // A hidden secret encounter skips the marker registration and update, but not the
+                // ability steps.
                 if (m_eEncounterType == EncounterType.Secret && !MonoBehaviourSingleton<GameConstants.GameConstants>.Instance.MapMarkerConstants.SecretMapMarkerActive)
+                {
+                    TryInterruptAbilityHandler();
+                    TryInvokeEncounterAbility();
                     return;
+                }
 
                 MapMarkerConstants.s_MapMarkerObjectInitialized?.Invoke(this, false);
                 eLastMapMarker = eNewMapMarker;
@@ -433,9 +438,9 @@ namespace ELLEDEX.Encounter
             TryStopEncounterBehaviour();
             TriggerEncounterEvent(new EncounterCompletedEvent(this, true));
             // Runtime entity conditions are disposed here and again in OnDestroy, so their Dispose
-            // runs twice.
+            // runs twice. The ability handler lives on until OnDestroy, so an ability invoked on
+            // completion still runs.
             m_runtimeEntityCompletionConditions.Dispose();
-            DisposeAbilityHandler();
         }
 
         private void ActivateGameEvents(List<GenericGameEventBase> _liGameEvents)
