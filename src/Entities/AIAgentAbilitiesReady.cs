@@ -6,7 +6,8 @@ using ELLEDEX.Entities.SubComponents;
 namespace ELLEDEX.Entities
 {
     /// <summary>
-    /// True when at least one of the listed ability indices is ready; an empty list gives false.
+    /// With Is, true when at least one of the listed ability indices is ready (an empty list gives
+    /// false); IsNot gives the opposite.
     /// </summary>
     public class AIAgentAbilitiesReady : EntityDataConditionBase<IsComparer, int[]>
     {
@@ -27,7 +28,6 @@ namespace ELLEDEX.Entities
                 return false;
             }
 
-            // The comparer is not read, so IsNot behaves the same as Is.
             bool bAbilityReady = false;
 
             // Loop over all abilities that we want to check
@@ -40,7 +40,7 @@ namespace ELLEDEX.Entities
                 }
             }
 
-            return bAbilityReady;
+            return m_eTComparer == IsComparer.IsNot ? !bAbilityReady : bAbilityReady;
         }
         #endregion
 
