@@ -192,7 +192,7 @@ namespace ELLEDEX.Entities.PossessionSystem
             }
 
             // The list returned may be the stored lookup list itself; with the imprinted artifact
-            // included, that stored list is changed as well.
+            // included, it is a copy, so the stored list is left unchanged.
             bTryGetArtifactsForAbility(_ability, out List<IAbilityArtifact> _artifacts, _bIncludeImprintedArtifact);
             if (_artifacts == null)
             {
@@ -226,7 +226,8 @@ namespace ELLEDEX.Entities.PossessionSystem
                 }
                 else if (!_liArtifacts.Contains(m_imprintedArtifact))
                 {
-                    _liArtifacts.Add(m_imprintedArtifact);
+                    // A copy, so the imprinted artifact is not stored in the lookup either.
+                    _liArtifacts = new List<IAbilityArtifact>(_liArtifacts) { m_imprintedArtifact };
                 }
             }
 
