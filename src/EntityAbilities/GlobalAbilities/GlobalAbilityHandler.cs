@@ -553,8 +553,8 @@ namespace ELLEDEX.EntityAbilities.GlobalAbilities
                     {
                         // Only when the owner's cursor snaps to no entity does this set a
                         // flattened fallback direction. Players aim from the VFX anchor toward the
-                        // cursor; others use the owner's forward. The returned snap target is
-                        // therefore null here.
+                        // cursor; others use the owner's forward. With a snap target, its anchor
+                        // is returned.
                         if (ownerEntity.EntityCursor.CurrentSnapTargetEntity == null)
                         {
                             if (ownerEntity.bIsPlayerEntityOrControlledByPlayer)
@@ -567,8 +567,8 @@ namespace ELLEDEX.EntityAbilities.GlobalAbilities
                                 r_v3NoTargetDirection = ownerEntity.transform.forward;
                                 r_v3NoTargetDirection.y = 0.0f;
                             }
-                            return AbilityRegistrationData.EntityOwner.EntityCursor.CurrentSnapTargetEntity?.tVisualCenterAnchor;
                         }
+                        return AbilityRegistrationData.EntityOwner.EntityCursor.CurrentSnapTargetEntity?.tVisualCenterAnchor;
                     }
                     else
                     {
@@ -576,9 +576,6 @@ namespace ELLEDEX.EntityAbilities.GlobalAbilities
                         r_v3NoTargetDirection.y = 0.0f;
                         return AbilityRegistrationData.EntityOwner.tVisualCenterAnchor;
                     }
-                    // With a snap target present, control falls through to return the cursor
-                    // transform, as it does for unhandled targeting types.
-                    break;
                 case AbilityBase.TargetingType.Room:
                 case AbilityBase.TargetingType.Scripted:
                     return tRoomTarget;
