@@ -1,6 +1,7 @@
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.Effects;
 using ELLEDEX.Entities.Effects.EffectGroup;
+using ELLEDEX.Entities.SubComponents;
 using UnityEngine;
 
 namespace ELLEDEX.Keywords
@@ -24,7 +25,7 @@ namespace ELLEDEX.Keywords
     /// <summary>
     /// Applies and removes the timeless keyword implementation.
     /// </summary>
-    public class TimelessKeywordImplementation : KeywordImplementation<TimelessKeyword>
+    public class TimelessKeywordImplementation : KeywordImplementation<TimelessKeyword>, AbilityEffects.IEffectBlocker
     {
         //Constructors
         #region
@@ -50,7 +51,7 @@ namespace ELLEDEX.Keywords
             if (_effectType == EntityEffectDataEnums.EffectType.Damage || _effectType == EntityEffectDataEnums.EffectType.Special)
                 return true;
             
-            // Not an IEffectBlocker here, so these methods only run if called directly.
+            // Every other effect type is blocked while the entity is timeless.
             return false;
         }
         
@@ -79,9 +80,11 @@ namespace ELLEDEX.Keywords
         /// </summary>
         protected override void ApplyKeywordImplementation(Entity _entityTarget, KeywordParameter _parameter) 
         {
+            // This instance is the blocker, so removal must pass the same instance.
+            _entityTarget.SubComponent<EntityEffectHandler>().AddEffectBlocker(this);
             // Inverse of the game scale cancels it: at 0.5 the entity gets 2, so it moves at
-            // normal speed; a time scale of 0 gives infinity.
-            _entityTarget.SetTimeScale(1f / Time.timeScale);
+            // normal speed; a paused game (scale 0) leaves the entity at 1.
+            _entityTarget.SetTimeScale(Time.timeScale > 0f ? 1f / Time.timeScale : 1f);
             // Follows later game speed changes until removal.
             World.GameTime.OnTimeScaleChanged += OnGameTimeScaleChanged;
         }
@@ -92,7 +95,7 @@ namespace ELLEDEX.Keywords
         private void OnGameTimeScaleChanged(float _fTimeScale)
         {
             // Uses the stored target, since the event carries only the scale.
-            m_implementationData.m_entityTarget.SetTimeScale(1f / _fTimeScale);
+            m_implementationData.m_entityTarget.SetTimeScale(_fTimeScale > 0f ? 1f / _fTimeScale : 1f);
         }
 
         /// <summary>
@@ -103,6 +106,7 @@ namespace ELLEDEX.Keywords
             // Unsubscribed before reverting so a scale change cannot reapply the inverse
             // afterwards.
             World.GameTime.OnTimeScaleChanged -= OnGameTimeScaleChanged;
+            _entityTarget.SubComponent<EntityEffectHandler>().RemoveEffectBlocker(this);
             // Returns to default rather than a saved value.
             _entityTarget.RevertTimeScaleToDefault();
         }
