@@ -123,8 +123,8 @@ namespace ELLEDEX.Entities
         #region Unity Methods
 
         /// <summary>
-        /// In play mode this drops listeners and the entity, and in the editor it only removes the
-        /// fixed update hook that Awake added.
+        /// In play mode this drops listeners and the entity; in both modes it removes the fixed
+        /// update hook that Awake added.
         /// </summary>
         void OnDestroy()
         {
@@ -136,12 +136,10 @@ namespace ELLEDEX.Entities
                     DisposeSpawnedEntity();
                 }
             }
-            else
+
+            if (m_bCopySpawnerPositionAndRotation)
             {
-                if (m_bCopySpawnerPositionAndRotation)
-                {
-                    EntityCollisionManager.OnFixedUpdate -= TeleportEntityOnFixedUpdate;
-                }
+                EntityCollisionManager.OnFixedUpdate -= TeleportEntityOnFixedUpdate;
             }
             
         }
