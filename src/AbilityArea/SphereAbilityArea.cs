@@ -16,9 +16,16 @@ namespace ELLEDEX.AbilityArea
 		private UnityEngine.SphereCollider m_sphereCollider;
 		private float fEndRadiusReachedInPercentage;
 
+		/// <summary>
+		/// With radius change over time the real radius is the collider's current one, once the
+		/// shape has a collider.
+		/// </summary>
 		public override float fGetRadius()
 		{
-			return m_fRadius;
+			if (m_bChangeRadiusOverTime && m_sphereCollider != null)
+				return m_sphereCollider.radius;
+			else
+				return m_fRadius;
 		}
 		/// <summary>
 		/// The collider is kept so later updates can grow or shrink its radius.
