@@ -340,9 +340,18 @@ namespace ELLEDEX.Entities
 
         internal void OnCoopModeStopped()
         {
-            // When co-op ends the second player no longer counts, so at most one player remains
-            // alive. With 2 alive the count becomes 1; with 0 it stays 0.
-            m_iPlayersAlive = Mathf.Min(m_iPlayersAlive, 1);
+            // When co-op ends the second player no longer counts: a living player two leaves the
+            // alive count, so with 2 alive it becomes 1, and with player one defeated it drops to
+            // 0 and all players are defeated.
+            foreach (KeyValuePair<Entity, int> playerEntry in m_dictActiveEntityPlayers)
+            {
+                if (playerEntry.Value != 1 || playerEntry.Key.bDefeated)
+                    continue;
+
+                m_iPlayersAlive--;
+                if (m_iPlayersAlive == 0)
+                    OnAllPlayersDefeated();
+            }
             m_playerTwoCharacterConfig = null;
         }
 
