@@ -67,12 +67,21 @@ namespace ELLEDEX.AI.BehaviorTree
             {
                 // The hide position counts as reached within 2 units, so a point the path cannot
                 // reach exactly still ends the walk.
+                EntityAIAgent aiAgent = m_sharedEntity.Value.SubComponent<EntityAIAgent>();
                 if (Vector3.Magnitude(m_v3HidePosition - m_sharedEntity.Value.transform.position) < 2)
                 {
+                    aiAgent.SetMovementInput(Vector2.zero);
                     m_bIsMovingToHidePosition = false;
                     m_bIsInHiding = true;
                     // Real-time wait, so the hiding time ignores Time.timeScale.
                     StartCoroutine(HideForSeconds(m_iHidingTimeInSec));
+                }
+                else
+                {
+                    // Walks along the path as camera-relative input, the form a player's stick
+                    // would give, as MoveTowardsEntityTargetPosition does.
+                    Vector3 v3MovementDelta = aiAgent.GetMovementDeltaTowardsTarget(m_v3HidePosition, m_sharedEntity.Value.fDeltaTime);
+                    aiAgent.SetMovementInput(((Vector2)Camera.main.transform.InverseTransformDirection(v3MovementDelta)).normalized);
                 }
             }
             else if(!m_bIsInHiding)
