@@ -69,8 +69,8 @@ namespace ELLEDEX.Keywords
         }
 
         /// <summary>
-        /// Counts the listed parameters again and then applies every listed parameter, whatever its
-        /// count.
+        /// Counts the listed parameters again and then applies every listed parameter, an equal one
+        /// listed twice once.
         /// </summary>
         public void ReApplyToEntity(Entity _entityTarget)
         {
@@ -80,7 +80,7 @@ namespace ELLEDEX.Keywords
             {
                 for (int i = 0; i < m_implementationData.m_liKeywordParameters.Count; i++)
                 {
-                    ApplyKeywordImplementation(_entityTarget, m_implementationData.m_liKeywordParameters[i]);
+                    TryApplyKeywordParameter(_entityTarget, m_implementationData.m_liKeywordParameters[i]);
                 }
             }
             else
@@ -90,8 +90,8 @@ namespace ELLEDEX.Keywords
         }
 
         /// <summary>
-        /// Applies only parameters whose count is exactly 1. With no parameters, the keyword is
-        /// applied once with a null parameter.
+        /// Applies each listed parameter once, an equal one listed twice at its first entry. With
+        /// no parameters, the keyword is applied once with a null parameter.
         /// </summary>
         public void ApplyToEntity(Entity _entityTarget)
         {
@@ -136,7 +136,9 @@ namespace ELLEDEX.Keywords
 
         void TryApplyKeywordParameter(Entity _entityTarget, KeywordParameter _parameter)
         {
-            if (m_dictKeywordParameters[_parameter] == 1)
+            // An equal parameter listed twice is counted twice but applied once, at its first
+            // entry, as RemoveFromEntity removes it once.
+            if (ReferenceEquals(m_implementationData.m_liKeywordParameters.Find(_parameter.Equals), _parameter))
             {
                 ApplyKeywordImplementation(_entityTarget, _parameter);
             }
