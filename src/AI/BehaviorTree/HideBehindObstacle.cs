@@ -65,9 +65,9 @@ namespace ELLEDEX.AI.BehaviorTree
             }
             if (m_bIsMovingToHidePosition)
             {
+                EntityAIAgent aiAgent = m_sharedEntity.Value.SubComponent<EntityAIAgent>();
                 // The hide position counts as reached within 2 units, so a point the path cannot
                 // reach exactly still ends the walk.
-                EntityAIAgent aiAgent = m_sharedEntity.Value.SubComponent<EntityAIAgent>();
                 if (Vector3.Magnitude(m_v3HidePosition - m_sharedEntity.Value.transform.position) < 2)
                 {
                     aiAgent.SetMovementInput(Vector2.zero);
