@@ -196,6 +196,34 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Co-op: player 0 defeated while player 1 still stands is not all players down; when
+        /// player 1 then leaves co-op, no player is left alive, so all players are defeated and
+        /// player 0 gets a new body after the respawn time.
+        /// </summary>
+        [Fact]
+        public void LeavingCoopWithPlayerOneDefeatedDefeatsAllPlayersAndRespawns()
+        {
+            Entity player = StartCoopWorldWithoutEnemy(new Vector3(-3f, 0f, 0f));
+            HeadlessWorld.RespawnPlayersWhenAllDefeated();
+            player.TryApplyEffectGroup(HeadlessWorld.CreateDamageEffectGroup("Strike", 100f), null, null);
+            RunInputFrames(2);
+            Assert.True(player.bDefeated);
+            Assert.False(PlayerEntitySpawner.Instance.bAllPlayersDefeated);
+
+            // The game's entry for player 2 leaving co-op.
+            EntityPossessionManager.Instance.LeaveCoopMode();
+            RunInputFrames(2);
+            Assert.True(PlayerEntitySpawner.Instance.bAllPlayersDefeated);
+
+            RunInputFrames(200);
+            Entity newPlayer = HeadlessWorld.GetPlayerEntity(0);
+            Assert.NotSame(player, newPlayer);
+            Assert.False(newPlayer.bDefeated);
+            Assert.False(PlayerEntitySpawner.Instance.bAllPlayersDefeated);
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
         /// Walking into a teleportation trigger covers the screen; once covered the player is moved
         /// to the trigger's target, and input is back once the screen is uncovered.
         /// </summary>
