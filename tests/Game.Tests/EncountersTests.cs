@@ -374,5 +374,69 @@ namespace Game.Tests
             Assert.Equal(2, iCasts);
             Assert.Empty(m_liLoggedExceptions);
         }
+    
+
+        /// <summary>
+        /// An empty combat encounter a step left of player 0 whose ability handler casts a sphere
+        /// area hurting players for 10 around the encounter when it reaches _eStateToInvokeAbility;
+        /// with _fChargeTime above zero the ability charges that long first.
+        /// </summary>
+        private static EncounterObject CreateEncounterWithAbility(EncounterObject.EncounterState _eStateToInvokeAbility, float _fChargeTime)
+        {
+            HeadlessWorld.AddAbilities(0f);
+            AbilityBase blast = HeadlessWorld.CreateAreaAbility<AbilityBase>("EncounterBlast", AbilityBase.AbilityType.EntityAbility, 10f, 2.5f, 0.25f);
+            if (_fChargeTime > 0f)
+            {
+                blast.ActivationData.m_eActivationType = AbilityBase.ActivationType.ChargedActivation;
+                blast.ActivationData.m_fChargeTime = _fChargeTime;
+            }
+            EncounterObject encounter = HeadlessWorld.CreateCombatEncounter("Encounter", new Vector3(-3f, 0f, 0f), new Vector3(2f, 2f, 2f), null, 0, new Vector3[0], out _);
+            SetField(encounter, "m_bHasAbilityHandler", true);
+            SetField(encounter, "m_abilityToCast", blast);
+            SetField(encounter, "m_tTargetTransform", encounter.transform);
+            SetField(encounter, "m_encounterAffiliation", EntityDataEnums.Affiliation.Enemy);
+            SetField(encounter, "m_eStateToInvokeAbility", _eStateToInvokeAbility);
+            return encounter;
+        }
+
+        /// <summary>
+        /// An encounter set to cast its ability on completion keeps its ability handler after it
+        /// completes, so the charged ability finishes charging and its area hurts the player
+        /// standing in the encounter.
+        /// </summary>
+        [Fact]
+        public void EncounterAbilityInvokedOnCompletionIsCast()
+        {
+            Entity player = CreateWorldWithPlayer();
+            EncounterObject encounter = CreateEncounterWithAbility(EncounterObject.EncounterState.Completed, 0.5f);
+
+            Walk("MoveHorizontal", -1f, 40);
+            Assert.Equal(EncounterObject.EncounterState.Completed, encounter.eEncounterState);
+            RunInputFrames(60);
+
+            Assert.Equal(90f, player.DataSheetInstance.fHealth);
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// A secret encounter while secret map markers are hidden skips its map marker when it
+        /// starts, but still casts the ability set for its active state.
+        /// </summary>
+        [Fact]
+        public void HiddenSecretEncounterStillCastsAbilityWhenItStarts()
+        {
+            Entity player = CreateWorldWithPlayer();
+            EncounterObject encounter = CreateEncounterWithAbility(EncounterObject.EncounterState.Active, 0f);
+            SetField(encounter, "m_eEncounterType", EncounterObject.EncounterType.Secret);
+            SetField(encounter, "m_eActiveMapMarker", ELLEDEX.World.MapMarkerType.Undiscovered);
+            Assert.False(ELLEDEX.GameConstants.GameConstants.Instance.MapMarkerConstants.SecretMapMarkerActive);
+
+            Walk("MoveHorizontal", -1f, 40);
+            RunInputFrames(30);
+
+            Assert.Equal(EncounterObject.EncounterState.Completed, encounter.eEncounterState);
+            Assert.Equal(90f, player.DataSheetInstance.fHealth);
+            Assert.Empty(m_liLoggedExceptions);
+        }
     }
 }
