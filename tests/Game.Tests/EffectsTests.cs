@@ -6,6 +6,7 @@ using ELLEDEX.Entities.EntityMovement;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.Keywords;
 using ELLEDEX.Startup;
+using ELLEDEX.World;
 using UnityEngine;
 using WelroRix.Unity.EventManager;
 using Xunit;
@@ -186,6 +187,102 @@ namespace Game.Tests
 			Assert.NotNull(m_player.SubComponent<EntityEffectHandler>().TryApplyEffectGroup(heal, m_player, m_player));
 			EngineLoop.RunFrames(70);
 			Assert.Equal(90f, m_player.DataSheetInstance.fHealth);
+			Assert.Empty(m_liLoggedExceptions);
+		}
+
+		/// <summary>
+		/// A timeless enemy cancels the game's slow motion, but when the game is paused (time
+		/// scale 0) it stays at its normal time scale of 1 rather than an endless one.
+		/// </summary>
+		[Fact]
+		public void TimelessEnemyKeepsNormalTimeScaleWhenGameIsPaused()
+		{
+			EntityEffectHandler effects = m_enemy.SubComponent<EntityEffectHandler>();
+			effects.TryApplyEffectGroup(HeadlessWorld.CreateKeywordEffectGroup("Timeless", 0.5f, HeadlessWorld.CreateAsset<TimelessKeyword>("TimelessKeyword")), m_enemy, m_enemy);
+			EngineLoop.RunFrames(1);
+			Assert.True(m_enemy.bHasKeyword<TimelessKeyword>());
+
+			GameTime.SetGameTimeScale(0.5f, 0f);
+			Assert.Equal(2f, m_enemy.fTimeScale);
+			GameTime.SetGameTimeScale(0f, 0f);
+			Assert.Equal(1f, m_enemy.fTimeScale);
+
+			GameTime.SetGameTimeScale(1f, 0f);
+			EngineLoop.RunFrames(40);
+			Assert.False(m_enemy.bHasKeyword<TimelessKeyword>());
+			Assert.Empty(m_liLoggedExceptions);
+		}
+
+		/// <summary>
+		/// Timeless lets only damage and special effects through: a push does not move the
+		/// timeless player, and pushes it again once timeless has ended.
+		/// </summary>
+		[Fact]
+		public void TimelessBlocksPushUntilItEnds()
+		{
+			EntityEffectHandler effects = m_player.SubComponent<EntityEffectHandler>();
+			EntityEffectGroup push = HeadlessWorld.CreatePushEffectGroup("Push", 6f);
+			effects.TryApplyEffectGroup(HeadlessWorld.CreateKeywordEffectGroup("Timeless", 0.5f, HeadlessWorld.CreateAsset<TimelessKeyword>("TimelessKeyword")), m_player, m_player);
+
+			effects.TryApplyEffectGroup(push, m_enemy, m_enemy);
+			EngineLoop.RunFrames(10);
+			Assert.True(m_player.bHasKeyword<TimelessKeyword>());
+			Assert.Equal(0f, m_player.transform.position.z, 3);
+
+			EngineLoop.RunFrames(30);
+			Assert.False(m_player.bHasKeyword<TimelessKeyword>());
+			effects.TryApplyEffectGroup(push, m_enemy, m_enemy);
+			EngineLoop.RunFrames(60);
+			Assert.True(m_player.transform.position.z < -0.5f);
+			Assert.Empty(m_liLoggedExceptions);
+		}
+
+		/// <summary>
+		/// A transmute group listing the same material twice turns the enemy into that material.
+		/// </summary>
+		[Fact]
+		public void TransmuteListingSameMaterialTwiceAppliesIt()
+		{
+			EntityMaterialData stone = HeadlessWorld.CreateAsset<EntityMaterialData>("Stone");
+			EntityEffectGroup toStone = HeadlessWorld.CreateKeywordEffectGroup("ToStone", 1f, HeadlessWorld.CreateAsset<TransmuteKeyword>("TransmuteKeyword"));
+			List<KeywordParameter> liParameters = ((KeywordEffectGroupEntry)toStone.liEffects[0]).Effect.liApplyKeywords[0].m_liParameters;
+			liParameters.Add(new KeywordParameter(stone));
+			liParameters.Add(new KeywordParameter(stone));
+
+			m_enemy.SubComponent<EntityEffectHandler>().TryApplyEffectGroup(toStone, m_enemy, m_enemy);
+			EngineLoop.RunFrames(1);
+			Assert.Same(stone, m_enemy.DataSheetInstance.MaterialData);
+			Assert.Empty(m_liLoggedExceptions);
+		}
+
+		/// <summary>
+		/// A heat resistance listing the same parameter twice, granted while a ward blocks it,
+		/// halves the burn's heat damage once when the ward ends, not twice.
+		/// </summary>
+		[Fact]
+		public void BlockedResistanceListingSameParameterTwiceAppliesOnceWhenUnblocked()
+		{
+			EntityEffectHandler effects = m_enemy.SubComponent<EntityEffectHandler>();
+			HeatResistantKeyword heatResistant = HeadlessWorld.CreateAsset<HeatResistantKeyword>("HeatResistantKeyword");
+			SetField(heatResistant, "m_fDamageMultiplier", 0.5f);
+			SetField(heatResistant, "m_eDamageType", Damage.DamageType.Heat);
+			EntityEffectGroup ward = HeadlessWorld.CreateKeywordEffectGroup("Ward", 0.5f);
+			((KeywordEffectGroupEntry)ward.liEffects[0]).Effect.liBlockKeywords.Add(heatResistant);
+			EntityEffectGroup resistance = HeadlessWorld.CreateKeywordEffectGroup("Resistance", 5f, heatResistant);
+			List<KeywordParameter> liParameters = ((KeywordEffectGroupEntry)resistance.liEffects[0]).Effect.liApplyKeywords[0].m_liParameters;
+			liParameters.Add(new KeywordParameter(Damage.DamageType.Heat));
+			liParameters.Add(new KeywordParameter(Damage.DamageType.Heat));
+
+			effects.TryApplyEffectGroup(ward, m_enemy, m_enemy);
+			EngineLoop.RunFrames(1);
+			effects.TryApplyEffectGroup(resistance, m_enemy, m_enemy);
+			EngineLoop.RunFrames(40);
+			Assert.False(effects.bHasEffectGroup(ward));
+			Assert.True(m_enemy.bHasKeyword<HeatResistantKeyword>());
+
+			effects.TryApplyEffectGroup(HeadlessWorld.CreateDamageOverTimeEffectGroup("Burn", 10f, Damage.DamageType.Heat, 2f), m_player, m_player);
+			EngineLoop.RunFrames(40);
+			Assert.Equal(1.25f, m_liDamage[0].m_fTotalActualDamage, 3);
 			Assert.Empty(m_liLoggedExceptions);
 		}
 
