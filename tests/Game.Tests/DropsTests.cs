@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using ELLEDEX.AbilityArea;
 using ELLEDEX.Artifacts;
 using ELLEDEX.DropFramework;
@@ -252,6 +253,57 @@ namespace Game.Tests
 
 			Assert.Empty(m_liLoggedExceptions);
 			Assert.Empty(Object.FindObjectsOfType<DropObject>());
+		}
+
+		/// <summary>
+		/// Counting a player's artifacts for an ability with the imprinted artifact included
+		/// leaves the held artifacts as they are: counted without it afterwards, only the one
+		/// normal artifact is left.
+		/// </summary>
+		[Fact]
+		public void CountingWithImprintedArtifactLeavesHeldArtifactsUnchanged()
+		{
+			CreateWorld();
+			ArtifactData artifact = CreateUnlockedArtifact();
+			ArtifactData imprinted = HeadlessWorld.CreateArtifact("Imprinted", artifact.ModifyAbility, 30f);
+			PlayerEntityController controller = EntityPossessionManager.Instance.GetPlayerController(0);
+			controller.AddArtifact(artifact, ArtifactChangeSource.Pickup);
+			controller.PlayerArtifactData.ImprintArtifact(imprinted, 0);
+
+			Assert.Equal(2, controller.PlayerArtifactData.iGetArtifactAmountForAbility(artifact.ModifyAbility, true));
+			Assert.Equal(1, controller.PlayerArtifactData.iGetArtifactAmountForAbility(artifact.ModifyAbility, false));
+		}
+
+		/// <summary>
+		/// A spawner that pins its entity to its own pose hooks into the collision manager's
+		/// fixed update when it wakes, and leaves it again when it is destroyed in play.
+		/// </summary>
+		[Fact]
+		public void DestroyedPinningSpawnerLeavesTheFixedUpdate()
+		{
+			CreateWorld();
+			GameObject go = HeadlessWorld.CreateSceneObject("PinningSpawner", new Vector3(3f, 0f, 0f));
+			SingleEntitySpawner spawner = HeadlessWorld.Add<SingleEntitySpawner>(go);
+			SetField(spawner, "m_dataSheet", HeadlessWorld.CreateLooterDataSheet("Looter", HeadlessWorld.CreateDropTable("Drops", new[] { HeadlessWorld.CreateCurrencyEntry(1) })));
+			SetField(spawner, "m_bCopySpawnerPositionAndRotation", true);
+			go.SetActive(true);
+			EngineLoop.RunFrames(2);
+			Assert.NotNull(spawner.SpawnedEntity);
+			Assert.Contains(spawner, FixedUpdateListeners());
+
+			Object.Destroy(go);
+			EngineLoop.RunFrames(2);
+
+			Assert.DoesNotContain(spawner, FixedUpdateListeners());
+		}
+
+		/// <summary>
+		/// The objects whose handlers the collision manager's static fixed update event calls.
+		/// </summary>
+		private static IEnumerable<object> FixedUpdateListeners()
+		{
+			System.Action onFixedUpdate = (System.Action)typeof(EntityCollisionManager).GetField("OnFixedUpdate", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			return onFixedUpdate == null ? Enumerable.Empty<object>() : onFixedUpdate.GetInvocationList().Select(_handler => _handler.Target).ToList();
 		}
 	}
 }
