@@ -166,6 +166,41 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// Job: a sphere area that grows over time, cast by the player, reports the radius its
+        /// collider has grown to, so its push reaches an enemy stepping in beyond the radius it
+        /// started with.
+        /// </summary>
+        [Fact]
+        public void GrowingSphereAreaPushesWithinItsCurrentRadius()
+        {
+            CreateWorld();
+            SpellAbility nova = HeadlessWorld.CreateAreaAbility<SpellAbility>("Nova", AbilityBase.AbilityType.OffensiveSpell, 5f, 1f, 0.25f);
+            nova.liAbilityEffectGroups[0].SetEffectGroup(HeadlessWorld.CreatePushEffectGroup("Push", 20f));
+            AbilityAreaData area = HeadlessWorld.Get<AbilityAreaData>(HeadlessWorld.Get<object>(nova, "m_areaData"), "m_areaData");
+            area.eDuration = AbilityAreaData.Duration.Lingering;
+            area.fLingerDuration = 2f;
+            SphereAbilityArea sphere = (SphereAbilityArea)area.AreaShape;
+            sphere.m_bChangeRadiusOverTime = true;
+            sphere.m_fEndRadius = 3f;
+            sphere.m_fRadiusChangeDuration = 1f;
+            HeadlessWorld.EquipPlayerSpell(0, nova, SpellSelectionPreset.SpellSlot.Slot1);
+            AbilityUsageData usage = null;
+            m_player.SubComponent<EntityAbilityHandler>().OnActivatedAbility += _data => usage = _data;
+
+            Press("Spell1");
+            RunInputFrames(40);
+            AbilityAreaShape shape = usage.GetAreaDataByPowerlevel().AreaShape;
+            Assert.InRange(shape.fGetRadius(), 2f, 2.9f);
+            Assert.Equal(usage.AbiltiyAreaObject.GetComponent<SphereCollider>().radius, shape.fGetRadius());
+
+            // 1.8 m from the area's centre: past the start radius, within the grown one.
+            m_enemy.Teleport(new Vector3(0f, 0f, 1.5f), Quaternion.identity);
+            RunInputFrames(30);
+            Assert.True(m_enemy.transform.position.z > 1.8f, $"enemy left at {m_enemy.transform.position}");
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
         /// Job: the special effects, each applied in an effect group through the effect handler:
         /// switch swaps owner and target, teleport moves the owner to a walkable point within its
         /// range, spawn adds an entity at the target's offset, time warp slows time while its

@@ -8,10 +8,12 @@ using ELLEDEX.Entities.PossessionSystem;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.EntityAbilities;
 using ELLEDEX.EntityAbilities.GlobalAbilities;
+using ELLEDEX.EntityAbilities.Projectiles;
 using ELLEDEX.EntityAbilities.Spells;
 using ELLEDEX.GenericGameEvents;
 using ELLEDEX.Keywords;
 using ELLEDEX.Startup;
+using Rewired;
 using UnityEngine;
 using Xunit;
 using static ELLEDEX.Entities.EntityDataEnums;
@@ -75,6 +77,37 @@ namespace Game.Tests
 
             Assert.Equal(40f, enemySpawner.SpawnedEntity.DataSheetInstance.fHealth);
             Assert.Equal(100f, player.DataSheetInstance.fHealth);
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// Job: a target-type projectile of a global ability cast for the player homes on the
+        /// visual centre of the enemy the player's cursor is locked on, not on the cursor.
+        /// </summary>
+        [Fact]
+        public void GlobalTargetProjectileHomesOnEntityTheCursorSnappedOn()
+        {
+            Entity player = StartWorld(out SingleEntitySpawner enemySpawner);
+            HeadlessWorld.AddAbilities(1f);
+            SpellAbility bolt = HeadlessWorld.CreateProjectileSpell("Bolt", 10f, 1.5f, 0.25f);
+            bolt.TargetingData.m_eTargetingType = AbilityBase.TargetingType.Target;
+            GlobalAbilityRegistrationData registration = new GlobalAbilityRegistrationData();
+            SetField(registration, "m_ability", bolt);
+            CastGlobalAbilityGameEvent castEvent = new CastGlobalAbilityGameEvent();
+            SetField(castEvent, "m_globalAblityRegistrationData", registration);
+            // On a gamepad the hard-lock press snaps the cursor on the enemy in front.
+            Joystick pad = new Joystick(0, "Pad");
+            ReInput.players.GetPlayer(0).controllers.AddController(pad);
+            pad.SetButton(0, true);
+            RunInputFrames(3);
+            Press("HardLockPress");
+            Assert.Same(enemySpawner.SpawnedEntity, player.EntityCursor.CurrentSnapTargetEntity);
+
+            castEvent.OnActivation(player.gameObject, player.gameObject);
+            RunInputFrames(2);
+
+            ProjectileSpawnData spawnData = HeadlessWorld.Get<ProjectileSpawnData>(Projectile.s_liSpawnedProjectiles[0], "m_projectileSpawnData");
+            Assert.Same(enemySpawner.SpawnedEntity.tVisualCenterAnchor, spawnData.m_tProjectileTarget);
             Assert.Empty(m_liLoggedExceptions);
         }
 
