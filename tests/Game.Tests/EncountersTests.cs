@@ -374,7 +374,6 @@ namespace Game.Tests
             Assert.Equal(2, iCasts);
             Assert.Empty(m_liLoggedExceptions);
         }
-    
 
         /// <summary>
         /// An empty combat encounter a step left of player 0 whose ability handler casts a sphere

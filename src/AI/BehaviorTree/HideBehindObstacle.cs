@@ -65,12 +65,10 @@ namespace ELLEDEX.AI.BehaviorTree
             }
             if (m_bIsMovingToHidePosition)
             {
-                EntityAIAgent aiAgent = m_sharedEntity.Value.SubComponent<EntityAIAgent>();
                 // The hide position counts as reached within 2 units, so a point the path cannot
                 // reach exactly still ends the walk.
                 if (Vector3.Magnitude(m_v3HidePosition - m_sharedEntity.Value.transform.position) < 2)
                 {
-                    aiAgent.SetMovementInput(Vector2.zero);
                     m_bIsMovingToHidePosition = false;
                     m_bIsInHiding = true;
                     // Real-time wait, so the hiding time ignores Time.timeScale.
@@ -79,7 +77,9 @@ namespace ELLEDEX.AI.BehaviorTree
                 else
                 {
                     // Walks along the path as camera-relative input, the form a player's stick
-                    // would give, as MoveTowardsEntityTargetPosition does.
+                    // would give, as MoveTowardsEntityTargetPosition does; the input handler
+                    // clears it each frame, so the walk stops once no more is sent.
+                    EntityAIAgent aiAgent = m_sharedEntity.Value.SubComponent<EntityAIAgent>();
                     Vector3 v3MovementDelta = aiAgent.GetMovementDeltaTowardsTarget(m_v3HidePosition, m_sharedEntity.Value.fDeltaTime);
                     aiAgent.SetMovementInput(((Vector2)Camera.main.transform.InverseTransformDirection(v3MovementDelta)).normalized);
                 }
