@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using BehaviorDesigner.Runtime;
+using ELLEDEX.AI.BehaviorTree;
+using ELLEDEX.DataConditions.GenericDataConditionComparers;
 using ELLEDEX.Entities;
 using ELLEDEX.Entities.SubComponents;
 using ELLEDEX.Startup;
@@ -187,6 +190,61 @@ namespace Game.Tests
 
             Assert.True(condition.bUpdateConditionMetState(ready));
             Assert.False(condition.bUpdateConditionMetState(cooling));
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// The abilities-ready condition follows its comparer: for the start's enemy, whose one
+        /// attack is ready, Is is met and IsNot is not.
+        /// </summary>
+        [Fact]
+        public void AbilitiesReadyConditionWithIsNotIsUnmetWhenTheAbilityIsReady()
+        {
+            StartWorld(out SingleEntitySpawner enemySpawner);
+            Entity enemy = enemySpawner.SpawnedEntity;
+            Assert.True(enemy.SubComponent<EntityAIAgent>().AgentCooldowns.bIsAbilityReady(0));
+            AIAgentAbilitiesReady isReady = new AIAgentAbilitiesReady();
+            SetField(isReady, "m_eTComparer", IsComparer.Is);
+            SetField(isReady, "m_eTCompareValue", new[] { 0 });
+            AIAgentAbilitiesReady isNotReady = new AIAgentAbilitiesReady();
+            SetField(isNotReady, "m_eTComparer", IsComparer.IsNot);
+            SetField(isNotReady, "m_eTCompareValue", new[] { 0 });
+
+            Assert.True(isReady.bUpdateConditionMetState(enemy));
+            Assert.False(isNotReady.bUpdateConditionMetState(enemy));
+            Assert.Empty(m_liLoggedExceptions);
+        }
+
+        /// <summary>
+        /// The start's enemy running a hide task, a pillar on the wall layer in its reach and the
+        /// player as the one to hide from: it walks to the pillar's edge away from the player, at
+        /// (-4.4, 0, 9.5), until it is within 2 m of it.
+        /// </summary>
+        [Fact]
+        public void HideBehindObstacleWalksTheEnemyToTheObstaclesFarSide()
+        {
+            Entity player = StartWorld(out SingleEntitySpawner enemySpawner);
+            Entity enemy = enemySpawner.SpawnedEntity;
+            GameObject goPillar = new GameObject("Pillar");
+            goPillar.layer = HeadlessWorld.c_iWallLayer;
+            goPillar.transform.position = new Vector3(-4f, 1f, 9f);
+            goPillar.AddComponent<BoxCollider>().size = new Vector3(1f, 2f, 1f);
+            HideBehindObstacle hide = new HideBehindObstacle
+            {
+                m_sharedEntity = new SharedEntity { Value = enemy },
+                m_tTargetTransform = new SharedTransform { Value = player.transform },
+            };
+            SetField(hide, "m_fObstacleCheckRadius", 8f);
+            SetField(hide, "m_iMaxHideAmount", 1);
+            SetField(hide, "m_obstacleMask", (LayerMask)(1 << HeadlessWorld.c_iWallLayer));
+            ExternalBehavior tree = HeadlessWorld.CreateAsset<ExternalBehavior>("HideTree");
+            tree.SetTasks(hide);
+            enemy.SubComponent<EntityAIAgent>().SetExternalBehavior(tree);
+            Vector3 v3HideSpot = new Vector3(-4.4f, 0f, 9.5f);
+
+            EngineLoop.RunFrames(180);
+
+            Assert.True(Vector3.Distance(enemy.transform.position, v3HideSpot) < 2f, $"enemy at {enemy.transform.position}");
             Assert.Empty(m_liLoggedExceptions);
         }
     }
