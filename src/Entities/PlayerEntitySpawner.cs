@@ -351,6 +351,8 @@ namespace ELLEDEX.Entities
                 m_iPlayersAlive--;
                 if (m_iPlayersAlive == 0)
                     OnAllPlayersDefeated();
+                // Player two has one body; the loop ends before listeners' changes could reach it.
+                break;
             }
             m_playerTwoCharacterConfig = null;
         }
